@@ -1,0 +1,9 @@
+/// <summary>
+/// LETTER is zero and so is the default choice.
+/// </summary>
+public enum AnimatePerOptions
+{
+	LETTER,
+	WORD,
+	LINE
+}

@@ -1,0 +1,43 @@
+public enum CBUI_TYPE
+{
+	BG_IMAGE_ACTIVE,
+	BG_IMAGE_INACTIVE,
+	TEXT_EDIT_BUTTON,
+	TEXT_RESET_BUTTON,
+	METER_BG,
+	METER_METER,
+	METER_COVER,
+	SLIDER_BG,
+	SLIDER_BUTTON,
+	AUDIO_RESET_BUTTON,
+	AUDIO_STOP_BUTTON,
+	AUDIO_PAUSE_BUTTON,
+	AUDIO_RECORD_BUTTON,
+	AUDIO_PLAY_BUTTON,
+	TEXT_VIEW_BG_ACTIVE,
+	TEXT_VIEW_BG_INACTIVE,
+
+	/// <summary>
+	/// Pressed entries must stay after the unpressed ones, because the range markers depend on that
+	/// order.
+	/// </summary>
+	TEXT_EDIT_BUTTON_PRESSED,
+	TEXT_RESET_BUTTON_PRESSED,
+	AUDIO_RESET_BUTTON_PRESSED,
+	DONE_BUTTON
+
+	,
+
+	FIRST = 0,
+
+	FIRST_UNPRESSED = FIRST,
+	LAST_UNPRESSED = TEXT_EDIT_BUTTON_PRESSED,
+
+	FIRST_PRESSED = TEXT_EDIT_BUTTON_PRESSED,
+	LAST_PRESSED = DONE_BUTTON,
+
+	/// <summary>
+	/// LAST is 20, one past DONE_BUTTON, so it gives the value count.
+	/// </summary>
+	LAST = LAST_PRESSED + 1
+}

@@ -1,0 +1,12 @@
+namespace Calmenia.BookEngine.ChalkBox.LitJson {
+    /// <summary>
+    /// Condition values used inside the JSON library.
+    /// </summary>
+    internal enum Condition {
+        InArray,
+        InObject,
+        NotAProperty,
+        Property,
+        Value
+    }
+}

@@ -1,0 +1,6 @@
+namespace Calmenia.BookEngine.CrazyHairDay.LitJson {
+    /// <summary>
+    /// Non-generic importer from object to object.
+    /// </summary>
+    internal delegate object ImporterFunc (object input);
+}

@@ -1,0 +1,6 @@
+namespace Calmenia.BookEngine.CrazyHairDay.LitJson {
+    /// <summary>
+    /// Typed exporter for values of T.
+    /// </summary>
+    public delegate void ExporterFunc<T> (T obj, JsonWriter writer);
+}

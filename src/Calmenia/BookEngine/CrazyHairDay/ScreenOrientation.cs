@@ -1,0 +1,10 @@
+namespace Calmenia.BookEngine.CrazyHairDay
+{
+	/// <summary>
+	/// Landscape is the default value.
+	/// </summary>
+	public enum ScreenOrientation{
+		landscape,
+		portrait
+	}
+}

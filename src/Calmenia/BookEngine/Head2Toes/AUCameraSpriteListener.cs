@@ -1,0 +1,8 @@
+namespace Calmenia.BookEngine.Head2Toes{
+	/// <summary>
+	/// Passes the camera sprite that completed.
+	/// </summary>
+	public interface AUCameraSpriteListener{
+		void OnCameraSpriteCompleted(AUCameraSprite cameraSprite);
+	}
+}

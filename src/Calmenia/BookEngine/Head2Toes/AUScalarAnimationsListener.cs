@@ -1,0 +1,12 @@
+namespace Calmenia.BookEngine.Head2Toes{
+	/// <summary>
+	/// Scalar animation callbacks carry no arguments.
+	/// </summary>
+	public interface AUScalarAnimationsListener{
+		void OnAnimationStarted();
+		void OnAnimationStopped();
+		void OnAnimationPaused();
+		void OnAnimationResumed();
+		void OnAnimationUpdated();
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using UnityEngine;
+
+namespace Calmenia.BookEngine.LittleMermaid
+{
+    /// <summary>
+    /// Parses "rgba(r,g,b,a)" markup; fewer than four comma parts throws, and each part goes to
+    /// float.Parse with the current culture's number format.
+    /// </summary>
+    public class ColorRGBA
+    {
+        public float[] rgba;
+        public UnityEngine.Color colorVector;
+        public ColorRGBA(string color) 
+        {
+            //rgba(126,0,255,0.1)
+            color = color.Replace("rgba", string.Empty);
+            color = color.Replace("(", string.Empty);
+            color = color.Replace(")", string.Empty);
+
+            rgba = new float[4];
+
+            var split = color.Split(',');
+
+            rgba[0] = float.Parse(split[0].Trim());
+            rgba[1] = float.Parse(split[1].Trim());
+            rgba[2] = float.Parse(split[2].Trim());
+            rgba[3] = float.Parse(split[3].Trim());
+
+            // Values pass to Color unscaled, so 126 stays 126 rather than 126/255.
+            colorVector = new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
+        }
+    }
+}

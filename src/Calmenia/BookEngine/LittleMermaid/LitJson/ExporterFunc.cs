@@ -1,0 +1,7 @@
+namespace Calmenia.BookEngine.LittleMermaid.LitJson {
+    /// <summary>
+    /// Non-generic exporter that takes the value as object.
+    /// </summary>
+    internal delegate void ExporterFunc (object obj,
+        JsonWriter writer);
+}

@@ -1,0 +1,9 @@
+namespace Calmenia.BookEngine.QuickBook {
+	//an animation has ended
+	public interface AUAnimationsListener {
+		/// <summary>
+		/// Passes the animation that ended.
+		/// </summary>
+		void OnAnimationEnded(AUAnimations anim);
+	}
+}

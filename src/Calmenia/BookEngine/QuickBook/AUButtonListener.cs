@@ -1,0 +1,9 @@
+namespace Calmenia.BookEngine.QuickBook {
+	/// <summary>
+	/// Down and up are reported separately.
+	/// </summary>
+	public interface AUButtonListener {
+		void OnButtonDown(AUButton button);
+		void OnButtonUp(AUButton button);
+	}
+}

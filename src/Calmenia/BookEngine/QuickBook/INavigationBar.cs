@@ -1,0 +1,8 @@
+namespace Calmenia.BookEngine.QuickBook {
+    public interface INavigationBar {
+        /// <summary>
+        /// Index of the selected thumbnail.
+        /// </summary>
+        void OnThumbnailSelected(int index);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calmenia.BookEngine.QuickBook {
+    public interface IQBCaptureAudio {
+        /// <summary>
+        /// The identifier tells which capture loaded its audio.
+        /// </summary>
+        void OnAudioLoaded(string identifier);
+    }
+}

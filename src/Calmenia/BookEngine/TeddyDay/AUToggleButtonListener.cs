@@ -1,0 +1,8 @@
+namespace Calmenia.BookEngine.TeddyDay{
+	/// <summary>
+	/// Receives the toggled button.
+	/// </summary>
+	public interface AUToggleButtonListener{
+		void OnButtonToggled(AUToggleButton button);
+	}
+}

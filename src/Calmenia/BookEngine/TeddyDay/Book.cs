@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Calmenia.BookEngine.TeddyDay;
+
+namespace Calmenia.BookEngine.TeddyDay
+{
+	/// <summary>
+	/// Book settings deserialized from the book configuration; field names follow the configuration
+	/// keys.
+	/// </summary>
+	public class Book
+	{
+		public string title;
+		public int version_number;
+		public string version_string;
+		public string screen_orientation;
+		public int[] expected_screen_resolution;    // [width, height]
+		public string screen_fitting_method;
+		public string screen_fitting_bar_tile_image;
+		public string prev_page_transition_style;
+		public string next_page_transition_style;
+		public string[] available_languages; 
+		public bool enable_language_option;
+		public string default_language;
+		public List<Page> pages;
+	}
+}

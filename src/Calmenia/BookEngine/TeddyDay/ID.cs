@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Calmenia.BookEngine.TeddyDay
+{
+	public class ID
+	{
+		public string id;
+	}
+}

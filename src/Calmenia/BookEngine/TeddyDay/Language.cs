@@ -1,0 +1,32 @@
+using Calmenia.BookEngine.TeddyDay;
+
+namespace Calmenia.BookEngine.TeddyDay
+{
+	public class Language
+	{
+		public PageManager.LanguageVersion val;
+		
+		/// <summary>
+		/// Unrecognised strings leave val at the enum's default value.
+		/// </summary>
+		public Language(string language_string)
+		{
+			if (language_string == "english") 
+			{
+				val = PageManager.LanguageVersion.ENGLISH;
+			}
+			else if (language_string == "chinese") 
+			{
+				val = PageManager.LanguageVersion.CHINESE;
+			}
+			else if (language_string == "german") 
+			{
+				val = PageManager.LanguageVersion.GERMAN;
+			}
+			else if (language_string == "thai") 
+			{
+				val = PageManager.LanguageVersion.THAI;
+			}
+		}
+	}
+}

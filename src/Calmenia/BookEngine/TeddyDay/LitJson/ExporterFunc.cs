@@ -1,0 +1,7 @@
+namespace Calmenia.BookEngine.TeddyDay.LitJson {
+    /// <summary>
+    /// Non-generic exporter that takes the value as object.
+    /// </summary>
+    internal delegate void ExporterFunc (object obj,
+        JsonWriter writer);
+}

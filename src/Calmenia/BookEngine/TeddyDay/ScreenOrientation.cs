@@ -1,0 +1,10 @@
+namespace Calmenia.BookEngine.TeddyDay
+{
+	/// <summary>
+	/// Landscape is the default value.
+	/// </summary>
+	public enum ScreenOrientation{
+		landscape,
+		portrait
+	}
+}

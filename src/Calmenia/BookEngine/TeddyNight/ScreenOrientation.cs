@@ -1,0 +1,10 @@
+namespace Calmenia.BookEngine.TeddyNight
+{
+    /// <summary>
+    /// Landscape is the default value.
+    /// </summary>
+    public enum ScreenOrientation{
+        landscape,
+        portrait
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// LOOP is zero and the default. LOOP_REVERSE is one.
+/// </summary>
+public enum LOOP_TYPE
+{
+	LOOP,
+	LOOP_REVERSE
+}

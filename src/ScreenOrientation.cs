@@ -1,0 +1,8 @@
+/// <summary>
+/// Global copy, separate from Born's type with matching members.
+/// </summary>
+public enum ScreenOrientation
+{
+	landscape,
+	portrait
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// STORE is zero, so an unset view reads as the store.
+/// </summary>
+public enum View
+{
+	STORE,
+	LIBRARY,
+	SETTING
+}
