@@ -424,7 +424,7 @@ public class CustomizationBlock : MonoBehaviour
     {
         // A touch that was not a flick counts as a tap, and its start position is sent through the
         // same raycast handling.
-        if (manager.objFlick.GetFlick() == Flick.NoFlick)
+        if (manager.objFlick.GetFlick() == FlickControl.FlickType.Touchd)
         {
             onTouchReceived(manager.objFlick.touchStartPos);
         }

@@ -8,6 +8,10 @@ using UnityEngine;
 /// same way as on other asynchronous work.
 /// </summary>
 public static class FileSystemUtils {
+	public static string GetLocalFileSystemUrl(string localPath) {
+		return new Uri(System.IO.Path.GetFullPath(localPath)).AbsoluteUri;
+	}
+
 	public enum FsItemType {
 		FILE,
 		DIRECTORY,

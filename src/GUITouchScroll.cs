@@ -637,7 +637,7 @@ public class GUITouchScroll: MonoBehaviour {
       // Account actions appear only once a session exists. Anonymous users get register and login.
       // Registered users get change password and log out.
       if(readerMain.readerData.user.sessionId != null) {
-        if(readerMain.readerData.user.userType == User.UserType.ANONYMOUS) {
+        if(readerMain.readerData.user.userType == UserType.ANONYMOUS) {
           if(GUI.Button(ScaleRect.scaledRect(groupPosX, groupPosY+offset_height*2, groupPosXwidth, posYheight), "Register Account")) {
             readerMain.readerUserManager.registerUser();
           }
@@ -3514,7 +3514,7 @@ public class GUITouchScroll: MonoBehaviour {
   IEnumerator InitiatePurchase(RDProduct product) {
     // A paid product (non-null store code) bought by an anonymous user first goes through register
     // or login.
-    if(product.appleAppStoreProductCode != null && readerMain.readerData.user.userType == User.UserType.ANONYMOUS) {
+    if(product.appleAppStoreProductCode != null && readerMain.readerData.user.userType == UserType.ANONYMOUS) {
       ImprovedCoroutineWithReturn<bool> registerLoginUserCoroutine = readerMain.readerUserManager.registerLoginUser();
       yield return registerLoginUserCoroutine.UnityCoroutine;
       registerLoginUserCoroutine.GetReturnValue();
@@ -3674,7 +3674,7 @@ public class GUITouchScroll: MonoBehaviour {
   /// CANCELING_PURCHASE.
   /// </summary>
   PurchaseButtonStates GetPurchaseButtonStateForProduct(RDProduct product) {
-    if(product.purchaseState == ProductPurchaseState.NO_PURCHASES) {
+    if(product.purchaseState == ProductPurchaseState.NO_ACTIVE_PURCHASE) {
       return PurchaseButtonStates.BUY;
     }else if(product.purchaseState == ProductPurchaseState.INITIATING_PURCHASE) {
       return PurchaseButtonStates.INITIATING_PURCHASE;
@@ -3682,7 +3682,7 @@ public class GUITouchScroll: MonoBehaviour {
              ProductPurchaseState.ACTIVE_PURCHASE) {
       RDPurchase purchase =
         readerMain.readerData.purchaseCollection[product.activePurchaseId];
-      if(purchase.state == PurchaseState.PENDING) {
+      if(purchase.state == EnumTypes.PurchaseState.PENDING) {
         return PurchaseButtonStates.PENDING;
       }else {
         return PurchaseButtonStates.VERIFYING;
@@ -3816,7 +3816,7 @@ public class GUITouchScroll: MonoBehaviour {
   }
 
   /// <summary>
-  /// Opens an installed book in the reader scene. It throws ArgumentException for an unknown
+  /// Opens an installed book in its book engine. It throws ArgumentException for an unknown
   /// variant, a missing revision, or a revision that is not fully installed and unzipped.
   /// </summary>
   void InitiateReadBook(RDBook book, EnumTypes.BookVariantType bookVariantType,
@@ -3851,22 +3851,15 @@ public class GUITouchScroll: MonoBehaviour {
                                           bookVariantType).ToLower(),
                       book.name, book.bookId));
     }
-    // The open time and read count are updated before the scene changes. The count is what the
-    // popup's "Times Read" shows.
-    bookToRead.lastOpenedTime = System.DateTime.UtcNow;
-    bookToRead.bookReadCount++;
-
     appState.idForPopUp = appStateIdForPopUp;
 
-    // The state file must be written before LoadLevel, because the scene change destroys this
-    // object. Awake reads the file back on return.
+    // The state file must be written before the book's scene loads, because the scene change
+    // destroys this object. Awake reads the file back on return.
     System.IO.File.WriteAllText (SplashScript.persistentData + "/" + currentState, ConstructSignature ());
-    // The reader scene gets the book and personalization locations through PlayerPrefs, as file
-    // URLs.
-    PlayerPrefs.SetString (bookdatapath, HorizontalScroll.file_protocol + bookToRead.unzippedFileLocation);
-    PlayerPrefs.SetString (personalizationpath, HorizontalScroll.file_protocol + bookToRead.personalizationFileLocation);
-    PageFlipScript.isLoadedFromUI = false;
-    Application.LoadLevel ("Phase01");
+    // The book opens in the engine its revision names, which updates the open time and the read
+    // count ("Times Read") once the book has launched.
+    readerMain.bookLauncher.startBook (book.bookId, bookVariantType == EnumTypes.BookVariantType.FULL ?
+      BookRevisionType.FULL_REVISION : BookRevisionType.SAMPLE_REVISION, delegate () {}, delegate (string reason) {});
   }
 
   #region Android Intent Methods
@@ -3903,12 +3896,15 @@ public class GUITouchScroll: MonoBehaviour {
 
         //Read the appState from the URL
         AppState appState = null;
-        // A URL without a valid state throws ArgumentException. That is treated as no state.
+        // A URL without a valid state throws ArgumentException, and an intent that is no URL at
+        // all (such as the launcher's "#Intent;...;end") UriFormatException. Both are treated as
+        // no state.
         try {
           appState = AppStateUrl.UrlToAppState(androidIntentStr);
         }catch(ArgumentException) {
           //If we fail to read the state from the URL,
           //don't do anything and return null
+        }catch(UriFormatException) {
         }
 
         // The intent is replaced with the "use current state" URL, so a later read of the same

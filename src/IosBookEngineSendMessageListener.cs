@@ -106,14 +106,14 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
     
     // Each callback is disposed after it replies, so every request gets exactly one answer.
     using (var callback = NativeInteropCallbackManager.GetCallbackById(parameter.resultCallbackId)) {
-      var result = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+      var result = new NativeInteropCallbackResult(1, null);
       try {
         var resultObj = new queryAvailableEnginesResult();
         resultObj.engineNames = this.bookEngineManager.getAvailableBookEngine();
 
         result.v = resultObj;
       } catch (Exception ex) {
-        result.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+        result.s = 0;
         result.v = NativeInteropExceptionTranslator.TranslateException(ex);
       }
       callback.Call(JsonMapper.ToJson(result));
@@ -125,19 +125,19 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
     var parameter = JsonMapper.ToObject<testVersionWithEngineParameter>(message);
 
     using (var callback = NativeInteropCallbackManager.GetCallbackById(parameter.resultCallbackId)) {
-      var result = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+      var result = new NativeInteropCallbackResult(1, null);
       IBookEngine engine = null;
       try {      
                            // A lookup failure is wrapped as an unrecognized-engine error carrying
                            // the requested name, and the version check is then skipped.
                            engine = this.bookEngineManager.getBookEngineByName(parameter.engineName);
       } catch (Exception ex) {
-        result.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+        result.s = 0;
         result.v = NativeInteropExceptionTranslator.TranslateException(
             new IosBookEngineUnrecognizedEngineNameException(@"Book Engine name " + parameter.engineName + " is not found", ex));
       }
 
-      if (result.s == NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE) {
+      if (result.s == 1) {
         try {
           var resultObj = new testVersionWithEngineResult();
           
@@ -153,7 +153,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
 
           result.v = resultObj;
         } catch (Exception ex) {
-          result.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+          result.s = 0;
           result.v = NativeInteropExceptionTranslator.TranslateException(ex);
         }
       }
@@ -168,7 +168,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
     // The terminate callback is fetched a second time here only to report a launch failure. On
     // success it is not called here; the engine calls it later through its delegate.
     using (var launchResultCallback = NativeInteropCallbackManager.GetCallbackById(parameter.onDidTerminateCallbackId)) {
-      var result = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+      var result = new NativeInteropCallbackResult(1, null);
       
       // Retrieve callbacks (from their Id's) before we invoke the book engine (so that any
       // premature exceptions caused by giving bad callback Id's to the callback manager
@@ -198,15 +198,15 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
                 onAnalyticsEventCallback = NativeInteropCallbackManager.GetCallbackById(parameter.onAnalyticsEventCallbackId);
                 onDidTerminateCallback = NativeInteropCallbackManager.GetCallbackById(parameter.onDidTerminateCallbackId);
       } catch (Exception ex) {
-        result.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+        result.s = 0;
         result.v = NativeInteropExceptionTranslator.TranslateException(ex);
       }
       
       // Delegates are built only after every callback id has resolved, so the engine is never
       // started with a partial set of callbacks.
-      if (result.s == NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE) {
+      if (result.s == 1) {
         onCanAttachCallbackDelegate = delegate () {
-          var onCanAttachCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+          var onCanAttachCallbackMessage = new NativeInteropCallbackResult(1, null);
           
           onCanAttachCallback.Call(JsonMapper.ToJson(onCanAttachCallbackMessage));
         };
@@ -214,7 +214,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
         onCanDisplayCallbackDelegate = delegate () {
            var v = new onCanDisplayCallbackResult();
            v.didDisplayMsg = "DUMMY";
-           var onCanDisplayCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, v);
+           var onCanDisplayCallbackMessage = new NativeInteropCallbackResult(1, v);
           
           onCanDisplayCallback.Call(JsonMapper.ToJson(onCanDisplayCallbackMessage));
         };
@@ -223,7 +223,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
            var v = new onCanExitCallbackResult();
            v.exitCode = exitCode;
            v.didHideMsg = "DUMMY";
-           var onCanExitCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, v);
+           var onCanExitCallbackMessage = new NativeInteropCallbackResult(1, v);
           
           onCanExitCallback.Call(JsonMapper.ToJson(onCanExitCallbackMessage));
         };
@@ -231,13 +231,13 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
         onEngineIsActiveCallbackDelegate = delegate (bool active) {
            var v = new onEngineIsActiveCallbackResult();
            v.isActive = active;
-           var onEngineIsActiveCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, v);
+           var onEngineIsActiveCallbackMessage = new NativeInteropCallbackResult(1, v);
           
           onEngineIsActiveCallback.Call(JsonMapper.ToJson(onEngineIsActiveCallbackMessage));
         };
 
         onUserActivityCallbackDelegate = delegate () {
-          var onUserActivityCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+          var onUserActivityCallbackMessage = new NativeInteropCallbackResult(1, null);
           
           onUserActivityCallback.Call(JsonMapper.ToJson(onUserActivityCallbackMessage));
         };
@@ -246,16 +246,16 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
           var v = new analyticsCallbackResult();
           v.eventName = eventName;
           v.detail = detail;
-          var onAnalyticsEventCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, v);
+          var onAnalyticsEventCallbackMessage = new NativeInteropCallbackResult(1, v);
           
           onAnalyticsEventCallback.Call(JsonMapper.ToJson(onAnalyticsEventCallbackMessage));
         };
         
         onDidTerminateCallbackDelegate = delegate (Exception exception) {
-          var onDidTerminateCallbackMessage = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+          var onDidTerminateCallbackMessage = new NativeInteropCallbackResult(1, null);
           
           if (exception != null) {
-            onDidTerminateCallbackMessage.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+            onDidTerminateCallbackMessage.s = 0;
             onDidTerminateCallbackMessage.v = NativeInteropExceptionTranslator.TranslateException(exception);
           }
 
@@ -279,7 +279,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
              onAnalyticsEventCallbackDelegate,
              onDidTerminateCallbackDelegate);
         } catch (Exception ex) {
-          result.s = NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE;
+          result.s = 0;
           result.v = NativeInteropExceptionTranslator.TranslateException(ex);
         }  
       }
@@ -287,7 +287,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
       // If there was an exception in launchBookWithEngine, though, we won't
       // be able to invoke the terminate callback (and we never gave that
       // callback to the book engine)
-      if (result.s == NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_FALSE) {
+      if (result.s == 0) {
         launchResultCallback.Call(JsonMapper.ToJson(result));
       }
     }
@@ -303,7 +303,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
       resultObj.spaceFree = Caching.spaceFree;
       resultObj.spaceOccupied = Caching.spaceOccupied;
 
-      var result = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, resultObj);
+      var result = new NativeInteropCallbackResult(1, resultObj);
       callback.Call(JsonMapper.ToJson(result));
     }
   }
@@ -314,7 +314,7 @@ public class IosBookEngineSendMessageListener : MonoBehaviour {
     using (var callback = NativeInteropCallbackManager.GetCallbackById(parameter.resultCallbackId)) {
       Caching.CleanCache();
 
-      var result = new NativeInteropCallbackResult(NativeInteropCallbackResult.NATIVE_INTEROP_CALLBACK_RESULT_TRUE, null);
+      var result = new NativeInteropCallbackResult(1, null);
       callback.Call(JsonMapper.ToJson(result));
     }
   }

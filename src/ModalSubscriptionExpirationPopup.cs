@@ -176,7 +176,7 @@ public class ModalSubscriptionExpirationPopup
 
         // We've gotten any renewals available.  Check the state of our expiring subscription ownership to
         // determine if we found a renewal, and notify the user as to whether or not that's the case.
-        if (expiringSubscriptionOwnership.subscriptionExpirationState == SubscriptionExpirationState.RENEWED)
+        if (expiringSubscriptionOwnership.subscriptionExpirationState == SubscriptionExpirationState.NOT_EXPIRED)
         {
             var messagePopup = new ModalMessagePopup(popupManager, "Subscription Renewed", "Your subscription has been successfully renewed.\n\nThank your for your purchase.", "Ok");
             yield return messagePopup.UnityCoroutine;

@@ -2122,29 +2122,32 @@ public class PageFlipScript : MonoBehaviour, IPersonalizeMask {
     }
 
     /// <summary>
-    /// Shifts the pages back. Both load flags are set at once because the arrays already hold the
-    /// previous page; only the back slot is refilled later, through changePlaneBackURL.
+    /// Shifts the pages back. The texture flag is set at once because the arrays already hold the
+    /// previous page; its narration is loaded again, and the back slot is refilled through
+    /// changePlaneBackURL.
     /// </summary>
     void action_backPage()
     {
         checkReadToMe = false;
         checkPlayOnce = false;
         changePageBackURL();
+        changePlaneBackURL();
+        preoloadAudio();
 
         Resources.UnloadUnusedAssets();
 		m_is_texture_loaded = true;
-        textScriptObject.audio_loaded = true;
 
 	}
 	/// <summary>
-	/// Shifts the pages forward and preloads the new next page. On the last page nothing loads, so
-	/// page turns and curl drawing are allowed again right away.
+	/// Shifts the pages forward, loads the new page's narration and preloads the new next page. On
+	/// the last page no next page loads, so page turns and curl drawing are allowed again right away.
 	/// </summary>
 	void action_nextPage()
 	{
 		checkReadToMe = false;
         checkPlayOnce = false;
 		changePageNextURL();
+		preoloadAudio();
         // Skip loading the next page for the last page.
         // This will solve the double dialog box problem on the widget.
 		if( nextPageIndex < pageLength )  

@@ -94,12 +94,12 @@ public class PopupManager: MonoBehaviour
 		}	
 	}
 	/// <summary>
-	/// Call this once per page, after pageScriptObj is set. Original audio mode always uses the
+	/// Call this once per page, after pageScriptObj is set. Default audio mode always uses the
 	/// book's own colour map and ignores any custom mask.
 	/// </summary>
 	public void loadMaskCustomizationData()
 	{
-		if(pageScriptObj.audioMode == PageFlipScript.AudioCustomizationMode.AudioCustomizationModeOriginal)
+		if(pageScriptObj.audioMode == PageFlipScript.AudioCustomizationMode.AudioCustomizationModeDefault)
 		{
 			is_mask_customized = false;
 			return;

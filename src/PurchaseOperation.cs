@@ -6,8 +6,6 @@ using UnityEngine;
 
 using LitJson;
 
-using StoriesAliveReaderCommonLib;
-
 public class PurchaseOperation
 {
     private enum OperationType
@@ -1151,7 +1149,7 @@ public class PurchaseOperation
         PurchaseConfirmationPopupConfirmationResult purchaseConfirmationResult = purchaseConfirmationPopup.GetConfirmationResult ();
 
         // A cancel here comes before any server call, so nothing has to be undone.
-        if (purchaseConfirmationResult == PurchaseConfirmationPopupConfirmationResult.CANCEL) {
+        if (purchaseConfirmationResult == PurchaseConfirmationPopupConfirmationResult.CANCEL_PURCHASE) {
             throw new PurchaseCanceledException ("Purchase canceled by user via pre-purchase confirmation popup", product, this.purchase, GetPurchaseExceptionOperationType ());
         }
 
@@ -1910,9 +1908,9 @@ public class PurchaseOperation
 
                 CheckForCancellation ("after notifying user of expired subscription");
 
-                // QUIT stops all remaining popups. Ownerships not yet shown are left for a later
+                // LEFT_APPLICATION stops all remaining popups. Ownerships not yet shown are left for a later
                 // run.
-                if (exitMode == SubscriptionExpirationPopupExitMode.QUIT) {
+                if (exitMode == SubscriptionExpirationPopupExitMode.LEFT_APPLICATION) {
                     // We are canceling the entire app right now, so don't show any more messages.
                     break;
                 }
@@ -1935,14 +1933,14 @@ public class PurchaseOperation
 
 	/// <summary>
 	/// Marks current book-list subscriptions as EXPIRING once their last expiration time plus the
-	/// grace period has passed. Only CURRENT ownerships change, so running this again leaves
+	/// grace period has passed. Only NOT_EXPIRED ownerships change, so running this again leaves
 	/// already-EXPIRING ones untouched.
 	/// </summary>
 	void UpdateSubscriptionExpirations ()
 	{
 		foreach (RDOwnership ownership in readerData.ownershipCollection.Values) {
 			if (ownership.ownershipType == EnumTypes.OwnershipType.BOOK_LIST_SUBSCRIPTION
-				&& ownership.subscriptionExpirationState == SubscriptionExpirationState.CURRENT) {
+				&& ownership.subscriptionExpirationState == SubscriptionExpirationState.NOT_EXPIRED) {
 				// A missing expiration time becomes DateTime's default, which is year 1. Adding
 				// the grace period still gives a time in the past, so such an ownership is always
 				// marked EXPIRING.

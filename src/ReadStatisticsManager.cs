@@ -193,7 +193,7 @@ public class ReadStatisticsManager
                                                                    bool isBookFree,
                                                                    string subscriptionId )
     {
-        string bookVariantStr = ( BookRevisionType.FULL == bookVariant ) ? "FULL" : "SAMPLE";
+        string bookVariantStr = ( BookRevisionType.FULL_REVISION == bookVariant ) ? "FULL" : "SAMPLE";
 
         using ( var frameScopeGuard = new AndroidJniLocalFrameScopeGuard( 1 ) )
         {

@@ -11,7 +11,7 @@ using System.Linq;
 /// <summary>
 /// This class is responsible of downloading a zip file from a URL and reporting its progress.
 /// </summary>
-public class ReaderBookDownloader
+public partial class ReaderBookDownloader
 {
 
 

@@ -501,10 +501,10 @@ public class ReaderData {
       // Format 1 kept no separate installed revision. Any latest revision whose media was
       // available is taken as installed. This reads latestSampleRevision and latestFullRevision
       // without a null check, so format-1 data is expected to always carry both.
-      if (book.latestSampleRevision.mediaState != MediaState.NOT_AVAILABLE) {
+      if (book.latestSampleRevision.mediaState != MediaState.NOT_DOWNLOADED) {
         book.installedSampleRevision = new RDRevision(book.latestSampleRevision);
       }
-      if (book.latestFullRevision.mediaState != MediaState.NOT_AVAILABLE) {
+      if (book.latestFullRevision.mediaState != MediaState.NOT_DOWNLOADED) {
         book.installedFullRevision = new RDRevision(book.latestFullRevision);
       }
     }
@@ -1331,9 +1331,9 @@ public class ReaderData {
     // find all purchases that are in progress
     Dictionary<string, RDPurchase> activePurchaseByProductId = new Dictionary<string, RDPurchase>();
     foreach (RDPurchase purchase in purchaseCollection.Values) {
-      // Only CREATING, VERIFYING and VERIFICATION_TIMED_OUT purchases count as in progress. When a
+      // Only PENDING, VERIFYING and VERIFICATION_TIMED_OUT purchases count as in progress. When a
       // product has several of these, the last one enumerated wins.
-      if (purchase.state == EnumTypes.PurchaseState.CREATING || purchase.state == EnumTypes.PurchaseState.VERIFYING || purchase.state == EnumTypes.PurchaseState.VERIFICATION_TIMED_OUT) {
+      if (purchase.state == EnumTypes.PurchaseState.PENDING || purchase.state == EnumTypes.PurchaseState.VERIFYING || purchase.state == EnumTypes.PurchaseState.VERIFICATION_TIMED_OUT) {
         activePurchaseByProductId[purchase.productId] = purchase;
       }
     }

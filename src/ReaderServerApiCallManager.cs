@@ -463,7 +463,7 @@ public class ReaderServerApiCallManager
 
 			// If we're using an enum here, the serializer interprets it as an int
 			// The server requires an enum string as well
-			if(record.bookVariant == VelrotiaXmlReaderBase.ActiveBookVariantFull)
+			if(record.bookVariant == BookRevisionType.FULL_REVISION)
 			{
 				// The string is written out because an enum here would be serialized as an int,
 				// and the server requires the name.

@@ -228,13 +228,13 @@ public class UnitySendMessageMethod : MonoBehaviour {
 			try {
 				// The popup factories forward to native callbacks by id, so the native side draws
 				// all of the store UI.
-				ReaderUi.IMessagePopupFactory				mpFactory	= new NativeInteropMessagePopupFactory(para.createMessagePopupCallbackId);
-				ReaderUi.IYesNoConfirmationPopupFactory		ycFactory	= new NativeInteropYesNoConfirmationPopupFactory(para.createYesNoConfirmationPopupCallbackId);
-				ReaderUi.IIndeterminateProgressPopupFactory	ipFactory	= new NativeInteropIndeterminateProgressPopupFactory(para.createIndeterminateProgressPopupCallbackId);
-				ReaderUi.IPurchaseConfirmationPopupFactory	pcpFactory	= new NativeInteropPurchaseConfirmationPopupFactory(para.createPurchaseConfirmationPopupCallbackId);
+				IMessagePopupFactory				mpFactory	= new NativeInteropMessagePopupFactory(para.createMessagePopupCallbackId);
+				IYesNoConfirmationPopupFactory		ycFactory	= new NativeInteropYesNoConfirmationPopupFactory(para.createYesNoConfirmationPopupCallbackId);
+				IIndeterminateProgressPopupFactory	ipFactory	= new NativeInteropIndeterminateProgressPopupFactory(para.createIndeterminateProgressPopupCallbackId);
+				IPurchaseConfirmationPopupFactory	pcpFactory	= new NativeInteropPurchaseConfirmationPopupFactory(para.createPurchaseConfirmationPopupCallbackId);
 				// Unlike the other factories, this one is built from readerData and not from a
 				// native callback id.
-				ReaderUi.ISubscriptionExpirationPopupFactory	spFactory	= new NativeInteropSubscriptionExpirationPopupFactory(readerData);
+				ISubscriptionExpirationPopupFactory	spFactory	= new NativeInteropSubscriptionExpirationPopupFactory(readerData);
 				// Returns null unless both purchase callback ids were supplied.
 				// readerMain.Initialize therefore receives null on platforms without that store.
 				IGooglePlayStoreInAppPurchaseManager		iGPSIAPManager		= initBackEndGetGooglePlayStoreInAppPurchaseManager(para);
@@ -244,16 +244,16 @@ public class UnitySendMessageMethod : MonoBehaviour {
 				// The data-loaded reply comes later, on its own callback. Detach lets this method
 				// return without waiting for loading to finish.
 				waitForReaderDataToLoad(para.readerDataLoadedCallbackId).Detach();
+
+				// The success reply is sent after Initialize returns, even though data loading is
+				// still in progress.
+				resultCallback.Call("{\"s\":1,\"v\":{}}");
 			} catch(System.Exception e) {
 				NativeInteropCallbackResult	result	= new NativeInteropCallbackResult();
 				result.s	= 0;
 				result.v	= NativeInteropExceptionTranslator.TranslateException(e);
 				resultCallback.Call(LitJson.JsonMapper.ToJson(result));
 			}
-
-			// The success reply is sent after Initialize returns, even though data loading is
-			// still in progress.
-			resultCallback.Call("{\"s\":1,\"v\":{}}");
 		}
 	}
 

@@ -115,7 +115,7 @@ namespace Calmenia.BookEngine.ChalkBox {
         /// Vertex order is top-left, top-right, bottom-left, bottom-right. Rotated maps the region
         /// turned a quarter turn, for atlas cells stored sideways.
         /// </summary>
-        public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated) {
+        public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated = false) {
             Vector2[] uvs = new Vector2[4];
             if (rotated) {
                 uvs[0] = new Vector2(xEnd, yEnd);

@@ -192,7 +192,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 		/// </summary>
 		/// <param name="sceneName">Scene name.</param>
 		/// <param name="type">Type of using transition.</param>
-		public static void ChangeScene(string sceneName, AUSceneTransition.TransitionType type = AUSceneTransition.TransitionType.NoTransition) {
+		public static void ChangeScene(string sceneName, AUSceneTransition.TransitionType type = AUSceneTransition.TransitionType.None) {
 			// do not change scene while the scene is playing transition.
 			if (AUSceneTransition.isPlayingTransition ) {
 				Debug.LogWarning ("Can not change scene since the scene is currently playing transition.");
@@ -214,7 +214,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 				return;
 			}
 			// If the transition type was not defined in editor, apply type took from arguments.
-			if (sceneLayer.transitionType == AUSceneTransition.TransitionType.NoTransition) {
+			if (sceneLayer.transitionType == AUSceneTransition.TransitionType.None) {
 				sceneLayer.transitionType = type;
 			}
 			// Once set, targetScene stays on this component, so a later call with another
@@ -227,7 +227,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 			sceneLayer.sceneTransition.transitionSpeed = sceneLayer.transitionSpeed;
 			sceneLayer.sceneTransition.keepAnimating = sceneLayer.keepAnimating;
 			// Load scene directly if transion type was none
-			if (sceneLayer.sceneTransition.transitionType == AUSceneTransition.TransitionType.NoTransition) {
+			if (sceneLayer.sceneTransition.transitionType == AUSceneTransition.TransitionType.None) {
 				foreach (AUSceneListener listener in sceneLayer.listeners) {
 					listener.OnSceneWillChange(sceneLayer);
 				}

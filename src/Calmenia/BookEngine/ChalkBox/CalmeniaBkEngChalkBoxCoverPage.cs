@@ -112,7 +112,7 @@ namespace Calmenia.BookEngine.ChalkBox
 				{
 						// Auto-rotation limited to the two landscape orientations keeps the book
 						// landscape while still letting it turn over.
-						Screen.orientation = ScreenOrientation.AutoRotation;
+						Screen.orientation = UnityEngine.ScreenOrientation.AutoRotation;
 						Screen.autorotateToPortrait = false;
 						Screen.autorotateToPortraitUpsideDown = false;
 						Screen.autorotateToLandscapeLeft = true;

@@ -106,7 +106,7 @@ namespace Calmenia.BookEngine.ChalkBox
 			layoutObj.GetComponent<AULayer>().parent = _attachTo.GetComponent<AULayer>();
 			
 			_auTextBlock = (AUTextBlock)layoutObj.GetComponent(typeof(AUTextBlock));
-			layoutObj.GetComponent<AULayer>().AddListener(_auTextBlock as AULayerListener);
+			layoutObj.GetComponent<AULayer>().AddListener(_auTextBlock as AUTouchListener);
 
 			this._replayButtonPosition = replayButtonPosition;
 			this._textAlignment = textAlignment;

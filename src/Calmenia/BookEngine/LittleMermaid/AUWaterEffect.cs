@@ -1074,7 +1074,7 @@ namespace Calmenia.BookEngine.LittleMermaid
     /// createVertexBuffers.
     /// </summary>
     public override void initParameters (Vector2 img_dim,
-					 float input_aspect_ratio, Texture2D init_img, float update_frame_rate)
+					 float input_aspect_ratio, Texture2D init_img, float update_frame_rate = -1.0f)
     {
       initBaseSettings (img_dim, input_aspect_ratio, update_frame_rate);
       Vector2 ndc_bbox_ur = NDCBBoxUR;

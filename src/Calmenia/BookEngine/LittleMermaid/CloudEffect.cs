@@ -369,7 +369,7 @@ public class CloudEffect : AUVisualEffect {
 		Vector2 mapped_pt = new Vector2(Mathf.Lerp(bbox_ll_ndc.x, bbox_ur_ndc.x, input_pt.x / current_img_dim.x),
                            				Mathf.Lerp(bbox_ll_ndc.y, bbox_ur_ndc.y, input_pt.y / current_img_dim.y));
 
-		if (motion_type == TouchType.TOUCH_BEGIN) {
+		if (motion_type == TouchType.TOUCH_START) {
 			m_touch_location = mapped_pt;
 			m_touch_movement = Vector2.zero;
 			m_touch_started = true;

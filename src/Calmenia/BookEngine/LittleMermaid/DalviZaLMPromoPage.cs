@@ -238,7 +238,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		IEnumerator AllowRotation()
 	    {
 	        yield return new WaitForSeconds(2.5f);
-	        Screen.orientation = ScreenOrientation.Portrait;
+	        Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
 	    }
     	
     	/// <summary>
@@ -249,7 +249,7 @@ namespace Calmenia.BookEngine.LittleMermaid
     	{
       		print ("Email Status::: " + msg);
 			// Portrait is forced now and again 2.5 seconds later by AllowRotation.
-			Screen.orientation = ScreenOrientation.Portrait;
+			Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
 			StartCoroutine("AllowRotation");
       		_mailComposer.DeleteMailComposer ();
 			showPromoBG();

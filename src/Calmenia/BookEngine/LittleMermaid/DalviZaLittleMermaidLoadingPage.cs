@@ -1,5 +1,5 @@
 using System;
-using Calmenia.BookEngine.LittleMermaid.LitJson;
+using LitJson;
 using UnityEngine;
 using System.Collections;
 
@@ -55,9 +55,9 @@ public class DalviZaLittleMermaidLoadingPage : MonoBehaviour {
 		// Any orientation value other than "landscape" or "portrait" leaves the screen orientation
 		// unchanged.
 		if (bookOrientation == "landscape") {
-          Screen.orientation = ScreenOrientation.LandscapeLeft;
+          Screen.orientation = UnityEngine.ScreenOrientation.LandscapeLeft;
         } else if (bookOrientation == "portrait") {
-          Screen.orientation = ScreenOrientation.Portrait;
+          Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
         }
 
         PageManager.Instance.OnCanAttach();

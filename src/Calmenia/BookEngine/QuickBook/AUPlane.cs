@@ -107,7 +107,7 @@ namespace Calmenia.BookEngine.QuickBook {
 		}
 		
 		
-		public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated) {
+		public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated = false) {
 			Vector2[] uvs = new Vector2[4];
 			// When rotated, the texture region is sampled a quarter turn round, so the top-left
 			// vertex reads (xEnd, yEnd).

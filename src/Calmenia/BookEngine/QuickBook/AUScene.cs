@@ -169,7 +169,7 @@ namespace Calmenia.BookEngine.QuickBook
 			// Values set on the component win over the arguments: the given type is used only when
 			// the component's own type is none, and the given name only when its own target is
 			// empty.
-			if (sceneComponent.transitionType == AUSceneTransition.TransitionType.none) {
+			if (sceneComponent.transitionType == AUSceneTransition.TransitionType.None) {
 				sceneComponent.transitionType = type;
 			}
 			
@@ -186,7 +186,7 @@ namespace Calmenia.BookEngine.QuickBook
 			
 			// With no transition, listeners are told before the load, but the old page is not
 			// kept, so it is replaced right away.
-			if (sceneComponent.SceneTransition.transitionType == AUSceneTransition.TransitionType.none) {
+			if (sceneComponent.SceneTransition.transitionType == AUSceneTransition.TransitionType.None) {
 				foreach (AUSceneListener listener in sceneComponent.listeners) {
 					listener.OnSceneWillChange (sceneComponent);
 				}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Calmenia.BookEngine.TeddyDay.LitJson;
+using LitJson;
 
 namespace Calmenia.BookEngine.TeddyDay
 {
@@ -51,10 +51,10 @@ namespace Calmenia.BookEngine.TeddyDay
 			// Any value other than "landscape" or "portrait" leaves the current orientation
 			// unchanged.
 			if(bookOrientation == "landscape"){
-				Screen.orientation = ScreenOrientation.LandscapeRight;
+				Screen.orientation = UnityEngine.ScreenOrientation.LandscapeRight;
 			}
 			else if(bookOrientation == "portrait"){
-				Screen.orientation = ScreenOrientation.Portrait;
+				Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
 			}
 			
 			PageManager.Instance.OnCanAttach();

@@ -192,7 +192,7 @@ namespace Calmenia.BookEngine.TeddyNight
                         // For example, with size (100, 50) and no rotation or scale, the center is
                         // position + (50, 25). The matrix applies rotation and scale to that
                         // offset.
-                        return LocalToParent(size / 2f);
+                        return LocalToParent(this.size / 2f);
                     case Anchor.TopLeft:
                         Vector2 size = this.size;
                         return LocalToParent(new Vector2(size.x / 2f, -size.y / 2f));
@@ -218,7 +218,7 @@ namespace Calmenia.BookEngine.TeddyNight
                     case Anchor.Center:
                         return LocalToWorld(Vector2.zero);
                     case Anchor.BottomLeft:
-                        return LocalToWorld(size / 2f);
+                        return LocalToWorld(this.size / 2f);
                     case Anchor.TopLeft:
                         Vector2 size = this.size;
                         return LocalToWorld(new Vector2(size.x / 2f, -size.y / 2f));

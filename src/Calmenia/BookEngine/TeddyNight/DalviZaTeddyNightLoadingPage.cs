@@ -46,9 +46,9 @@ namespace Calmenia.BookEngine.TeddyNight {
 			string bookOrientation = PageManager.Instance.bookConfig.book.screen_orientation;
 			// Any other orientation value leaves the current screen orientation unchanged.
 			if (bookOrientation == "landscape") {	
-				Screen.orientation = ScreenOrientation.Landscape;
+				Screen.orientation = UnityEngine.ScreenOrientation.Landscape;
 			} else if (bookOrientation == "portrait") { 
-				Screen.orientation = ScreenOrientation.Portrait;
+				Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
 			}
 			PageManager.Instance.OnCanAttach();
 			PageManager.Instance.OnLaunched();			

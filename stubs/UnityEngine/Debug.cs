@@ -1,0 +1,25 @@
+// Part of the stand-in of the Unity engine: Debug, writing the log to standard output.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+
+		static void Write(string level, object message)
+		{
+			Console.Out.WriteLine(level + (message == null ? "Null" : message.ToString()));
+			Console.Out.Flush();
+		}
+
+		public static void Log(object message) { Write("", message); }
+		public static void Log(object message, Object context) { Write("", message); }
+		public static void LogWarning(object message) { Write("Warning: ", message); }
+		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
+		public static void LogException(Exception exception) { Write("Exception: ", exception); }
+		public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
+	}
+}

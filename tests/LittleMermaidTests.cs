@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.LittleMermaid;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches the Little Mermaid sample book as BookLauncher does and runs frames until its first
+	/// page's level is loaded. Scenes are not written: the loading page's splash objects and the
+	/// main camera are made here, kept across the level load.
+	/// </summary>
+	static class MermaidFixture
+	{
+		public class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
+			public void OnUserActivity() { calls.Add("OnUserActivity"); }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
+		}
+
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
+				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
+					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "littlemermaid_sample");
+					if (Directory.Exists(book)) return book + "/";
+				}
+			throw new DirectoryNotFoundException("stubs/ReaderServer/books/littlemermaid_sample");
+		}
+
+		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "mermaid-user-" + Guid.NewGuid().ToString("N")); }
+
+		public static RecordingClient Launch(string userDir)
+		{
+			Host.Reset();
+			foreach (string name in new[] { "LoadingPage", "LoadingPage2", "Main Camera" })
+				UnityEngine.Object.DontDestroyOnLoad(new GameObject(name));
+			GameObject.Find("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+			var client = new RecordingClient();
+			new DalviZaLittleMermaidBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			// The splashes take 3 s of frames; the config and the bundles are read on WWW's thread.
+			Stopwatch watch = Stopwatch.StartNew();
+			while (Application.loadedLevelName != "DalviZaLittleMermaid_Page00" && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return client;
+		}
+	}
+
+	public class FakeMailComposer
+	{
+		public static readonly List<string> calls = new List<string>();
+		public void setActivity(object activity) { }
+		public void setListener(string listener) { calls.Add("setListener " + listener); }
+		public void setTo(string to) { calls.Add("setTo " + to); }
+		public void setSubject(string subject) { }
+		public void setBody(string body) { }
+		public void showMailComposer() { calls.Add("showMailComposer"); }
+	}
+
+	public class FakeUnityPlayer { public object currentActivity = new object(); }
+
+	[Collection("UnityEngine.Host")]
+	public class LittleMermaidTests
+	{
+		[Fact]
+		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
+		{
+			string userDir = MermaidFixture.NewUserDir();
+			MermaidFixture.RecordingClient client = MermaidFixture.Launch(userDir);
+
+			Assert.Equal("DalviZaLittleMermaid_Page00", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal("Sample Little Mermaid", PageManager.Instance.bookConfig.book.title);
+			Assert.Equal(AUSceneTransition.TransitionType.PageCurlForward, PageManager.Instance.nextPageTransitionStyle);
+			Assert.Equal("file://" + MermaidFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.True(Directory.Exists(userDir));
+			// A 1024x768 book on the wider landscape screen keeps its aspect between side bars.
+			Rect view = Camera.main.rect;
+			Assert.Equal(1024f / 768f, view.width * Screen.width / (view.height * Screen.height), 3);
+			Assert.Equal(1f, view.x * 2 + view.width, 3);
+		}
+
+		[Theory]
+		[InlineData("DalviZaLittleMermaid_Page00", "DalviZaLittleMermaid_Page01", "DalviZaLittleMermaid_Page00")]
+		[InlineData("DalviZaLittleMermaid_Page02", "DalviZaLittleMermaid_Subscription", "DalviZaLittleMermaid_Page01")]
+		[InlineData("DalviZaLittleMermaid_Subscription", "DalviZaLittleMermaid_Subscription", "DalviZaLittleMermaid_Page02")]
+		public void The_page_arrows_go_to_the_neighbouring_pages_and_stop_at_the_ends(string current, string next, string previous)
+		{
+			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.LittleMermaid.BookConfig>(File.ReadAllText(MermaidFixture.SampleBookDir() + "DalviZaLittleMermaid_book_config.json"));
+			AUScene.currentLevelName = current;
+
+			Assert.Equal(next, PageManager.Instance.nextPage);
+			Assert.Equal(previous, PageManager.Instance.previousPage);
+		}
+
+		[Fact]
+		public void Language_and_sound_chosen_are_back_at_the_next_launch()
+		{
+			string userDir = MermaidFixture.NewUserDir();
+			MermaidFixture.RecordingClient client = MermaidFixture.Launch(userDir);
+			PageManager.Instance.languageVersion = PageManager.LanguageVersion.CHINESE;
+			PageManager.Instance.isAudioOn = false;
+			PageManager.Instance.OnBookEngineExit("ExitBook");
+			Assert.Equal("OnExit ExitBook", client.calls[client.calls.Count - 1]);
+			PageManager.Instance.isAudioOn = true;
+
+			MermaidFixture.Launch(userDir);
+
+			Assert.Equal(PageManager.LanguageVersion.CHINESE, PageManager.Instance.languageVersion);
+			Assert.False(PageManager.Instance.isAudioOn);
+		}
+
+		[Theory]
+		[InlineData(16, true)]
+		[InlineData(15, false)]
+		[InlineData(99, true)]
+		[InlineData(100, false)]
+		public void The_promo_code_mail_is_offered_for_birth_years_16_to_99_years_back(int yearsBack, bool offered)
+		{
+			MermaidFixture.Launch(MermaidFixture.NewUserDir());
+			AndroidJavaObject.Register("com.calmenia.bookengine.littlemermaid.DalviZaLittleMermaidMailComposer", typeof(FakeMailComposer));
+			try { new AndroidJavaClass("com.unity3d.player.UnityPlayer"); }
+			catch (AndroidJavaException) { AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", new FakeUnityPlayer()); }
+			FakeMailComposer.calls.Clear();
+			foreach (string name in new[] { "AgeGate", "AgeBarFailed", "PromoPopUp" })
+				new GameObject(name).AddComponent<MeshRenderer>();
+			foreach (string name in new[] { "AgeGateCancel", "AgeGateOk", "AgeFailOK", "PromoCodeButton" })
+				new GameObject(name).AddComponent<AUButton>().gameObject.AddComponent<MeshRenderer>();
+			DalviZaLMPromoPage page = new GameObject("PromoPage").AddComponent<DalviZaLMPromoPage>();
+			Host.Frame();
+
+			page.OnButtonUp(GameObject.Find("PromoCodeButton").GetComponent<AUButton>());
+			Input.FeedText((DateTime.Now.Year - yearsBack).ToString());
+			Host.Frame();
+			page.OnButtonUp(GameObject.Find("AgeGateOk").GetComponent<AUButton>());
+
+			Assert.Equal(offered ? new[] { "setListener Scene", "setTo promotions@talebox.example", "showMailComposer" } : new string[0], FakeMailComposer.calls);
+			Assert.Equal(!offered, GameObject.Find("AgeBarFailed").renderer.enabled);
+		}
+	}
+}

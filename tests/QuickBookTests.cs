@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.QuickBook;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches the QuickBook sample book as BookLauncher does, with level "Phase01" registered as
+	/// the Player registers it, and runs frames until the home page takes input.
+	/// </summary>
+	static class QuickBookFixture
+	{
+		/// <summary>The sample book folder, found above the test binaries or this source file.</summary>
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
+				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
+					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "quickbook_sample");
+					if (Directory.Exists(book)) return book + "/";
+				}
+			throw new DirectoryNotFoundException("stubs/ReaderServer/books/quickbook_sample");
+		}
+
+		/// <summary>Runs frames until the condition holds (the WWW reads on its own thread).</summary>
+		public static bool FramesUntil(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return done();
+		}
+
+		public static PageFlipScript Launch(ChalkBoxFixture.RecordingClient client)
+		{
+			Host.Reset();
+			Host.RegisterLevel(2, "Phase01", typeof(QuickBookReaderScene));
+			string userDir = Path.Combine(Path.GetTempPath(), "quickbook-user-" + Guid.NewGuid().ToString("N")) + "/";
+			new QuickbookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			PageFlipScript reader = null;
+			FramesUntil(() => (reader = UnityEngine.Object.FindObjectOfType<PageFlipScript>()) != null
+				&& !GameObject.Find("Splash").renderer.enabled && Time.time > reader.totalCount);
+			return reader;
+		}
+
+		/// <summary>A finger down at one screen point and up at another, a frame apart.</summary>
+		public static void Drag(Vector2 from, Vector2 to)
+		{
+			Input.FeedTouch(TouchPhase.Began, from, 0);
+			Input.FeedTouch(TouchPhase.Ended, to, 0);
+		}
+
+		public static void Tap(string objectName)
+		{
+			Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(objectName).transform.position);
+			Drag(new Vector2(p.x, p.y), new Vector2(p.x, p.y));
+		}
+
+		public static string[] ShownText()
+		{
+			return GameObject.FindGameObjectsWithTag("text").Select(t => t.GetComponent<TextMesh>().text).ToArray();
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class QuickBookReaderTests
+	{
+		[Fact]
+		public void LaunchBook_reaches_the_reader_home_page_with_the_sample_config()
+		{
+			var client = new ChalkBoxFixture.RecordingClient();
+
+			PageFlipScript reader = QuickBookFixture.Launch(client);
+
+			Assert.Equal("Sample QuickBook", reader.bookConfig.book.title);
+			Assert.Equal(3, reader.pageLength);
+			Assert.True(reader.homePage);
+			Assert.Equal(new[] { "AddAnalyticsEvent bookOpen", "OnBookEngineActiveChanged True", "OnCanAttach", "OnLaunched" }, client.calls);
+		}
+
+		[Fact]
+		public void Tapping_read_to_me_opens_page_one_with_its_text()
+		{
+			var client = new ChalkBoxFixture.RecordingClient();
+			PageFlipScript reader = QuickBookFixture.Launch(client);
+
+			QuickBookFixture.Tap("RTM_Plane");
+
+			Assert.True(QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox")));
+			Assert.True(reader.readToMe && !reader.readMyself && !reader.autoPlay);
+			Assert.Contains("AddAnalyticsEvent quickBookReadStart", client.calls);
+			Assert.Equal(new[] { "Hello", ",", " ", "fox", "." }, QuickBookFixture.ShownText());
+		}
+
+		[Fact]
+		public void A_left_swipe_turns_to_page_two_and_shows_its_text()
+		{
+			var client = new ChalkBoxFixture.RecordingClient();
+			PageFlipScript reader = QuickBookFixture.Launch(client);
+			QuickBookFixture.Tap("RTM_Plane");
+			QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));
+			int pagesRead = client.calls.Count(c => c == "AddAnalyticsEvent bookPageRead");
+
+			QuickBookFixture.Drag(new Vector2(900, 400), new Vector2(300, 400));
+
+			Assert.True(QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("night")));
+			Assert.Equal(2, reader.currPageIndex);
+			Assert.Equal(pagesRead + 1, client.calls.Count(c => c == "AddAnalyticsEvent bookPageRead"));
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class QuickBookRuleTests
+	{
+		[Theory]
+		[InlineData(-100, 0, FlickControl.FlickType.Left)]
+		[InlineData(100, 20, FlickControl.FlickType.Right)]
+		[InlineData(10, 100, FlickControl.FlickType.Up)]
+		[InlineData(0, -61, FlickControl.FlickType.Down)]
+		[InlineData(60, 60, FlickControl.FlickType.Touchd)]
+		public void A_drag_over_60_pixels_is_a_flick_along_its_longer_axis(float dx, float dy, FlickControl.FlickType expected)
+		{
+			Host.Reset();
+			var flick = new FlickControl(true);
+			QuickBookFixture.Drag(new Vector2(500, 300), new Vector2(500 + dx, 300 + dy));
+			Host.Frame();
+			Assert.Equal(FlickControl.FlickType.None, flick.GetFlick());
+			Host.Frame();
+			Assert.Equal(expected, flick.GetFlick());
+		}
+
+		[Fact]
+		public void Text_lines_split_into_words_spaces_and_punctuation_and_word_groups_join_words()
+		{
+			textScript text = new GameObject("text").AddComponent<textScript>();
+			var block = new TextBlock { text_lines = new List<string> { "Hi, Sam's 3.5 cats.", "Go!" }, text_word_groups = new List<int>() };
+
+			Assert.Equal(new[] { "Hi", ",", " ", "Sam's", " ", "3.5", " ", "cats", ".", "Go", "!" }, text.getTextLineToStringArray(block));
+			Assert.Equal(new[] { 9, 2 }, text.lineBreak);
+
+			block.text_word_groups = new List<int> { 2 };
+			Assert.Equal(new[] { "Hi, Sam's", " ", "3.5", " ", "cats", ".", "Go", "!" }, text.getTextLineToStringArray(block));
+		}
+
+		[Fact]
+		public void Book_positions_read_both_numbers_of_the_text()
+		{
+			Position position = new Position("page(-12.5px, 40px)");
+			Assert.Equal(-12.5f, position.x);
+			Assert.Equal(40f, position.y);
+		}
+
+		[Theory]
+		[InlineData(0, -1)]
+		[InlineData(1, 0)]
+		[InlineData(4, 0)]
+		[InlineData(5, 1)]
+		public void Book_data_formats_1_to_4_are_supported(int version, int expected)
+		{
+			Assert.Equal(expected, new QuickbookEngine().IsBookDataFormatVersionSupported(version));
+		}
+	}
+}
