@@ -233,12 +233,12 @@ public class CustomizationManager : MonoBehaviour
         Application.LoadLevel("Phase01");
     }
 
-    /// <summary>A plane with a renderer and a collider, named for the element it shows.</summary>
+    /// <summary>A plane with a renderer of its own material and a collider, named for the element it shows.</summary>
     private GameObject MakeElement(string name, Transform parent)
     {
         GameObject element = new GameObject(name);
         element.AddComponent<MeshFilter>();
-        element.AddComponent<MeshRenderer>();
+        element.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
         element.AddComponent<BoxCollider>();
         element.transform.parent = parent;
         return element;
@@ -282,7 +282,11 @@ public class CustomizationManager : MonoBehaviour
 
     public void DeleteFile(int pageIndex, int phaseIndex, int tbIndex)
     {
-        File.Delete(TextFilePath(pageIndex, phaseIndex, tbIndex));
+        string path = TextFilePath(pageIndex, phaseIndex, tbIndex);
+        if (File.Exists(path))
+        {
+            File.Delete(path);
+        }
     }
 
     /// <summary>Reads a clip into recordedaudios (silence trimmed) or defaultaudios.</summary>

@@ -24,7 +24,7 @@ public static class Levels
 
     static void Add(int index, string name, params string[] rootClasses)
     {
-        Type[] roots = rootClasses.Select(c => typeof(ReaderMain).Assembly.GetType(c)).Where(t => t != null).ToArray();
+        Type[] roots = rootClasses.Select(c => typeof(BookEngineManager).Assembly.GetType(c)).Where(t => t != null).ToArray();
         Host.RegisterLevel(index, name, roots);
     }
 }

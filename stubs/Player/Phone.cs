@@ -1,12 +1,18 @@
 // Stand-in of the phone's side: the Java objects the reader asks for by class name, as plain C# objects.
 // The reader server the activity offers is a setting (READER_SERVER_HOST, default localhost:8443).
+// The native store UI answers its popups as a user would: message popups OK, yes/no and purchase
+// confirmations as the setting READER_CONFIRM says (yes unless "no"); Google Play billing answers unpaid.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using LitJson;
 using UnityEngine;
 
 public static class Phone
 {
+    /// <summary>Raised with each native callback's id and argument (for the tests).</summary>
+    public static Action<int, string> Called;
+
     public static void Register()
     {
         AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", new UnityPlayer());
@@ -16,6 +22,11 @@ public static class Phone
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.UnityInteropCallbackManagerSingleton", typeof(CallbackManager));
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.SVReaderBookPlayer", typeof(BookPlayer));
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.UnityInteropReadStatisticsRecorder", typeof(ReadStatisticsRecorder));
+        NativeUi.roles.Clear();
+        NativeUi.queue.Clear();
+        Billing.Paid = false;
+        Billing.held.Clear();
+        UnityEngine.Object.DontDestroyOnLoad(new GameObject("NativeUi", typeof(NativeUi)));
     }
 
     public class UnityPlayer { public Activity currentActivity { get; } = new Activity(); }
@@ -48,7 +59,7 @@ public static class Phone
 
     public class Display
     {
-        public void getMetrics(DisplayMetrics m) { m.widthPixels = Screen.width; m.heightPixels = Screen.height; m.xdpi = m.ydpi = Screen.dpi > 0 ? Screen.dpi : 160; }
+        public void getMetrics(DisplayMetrics m) { m.widthPixels = Screen.width; m.heightPixels = Screen.height; m.xdpi = m.ydpi = 160; }
     }
 
     public class DisplayMetrics { public int widthPixels, heightPixels; public float xdpi, ydpi; }
@@ -83,7 +94,106 @@ public static class Phone
         public string call(string arg)
         {
             Console.WriteLine("callback " + id + ": " + arg);
-            return "{\"s\":1,\"v\":{}}";
+            if (Called != null) Called(id, arg);
+            NativeUi.Answer(id, arg);
+            return NativeUi.Ok;
+        }
+    }
+
+    /// <summary>
+    /// The native store UI's popups and billing: their callbacks' ids come from initializeReaderNativeStoreUiBackEnd's
+    /// parameter; each answer goes back through UnitySendMessageMethod callUnityCallback on the next frame.
+    /// </summary>
+    public class NativeUi : MonoBehaviour
+    {
+        public const string Ok = "{\"s\":1,\"v\":{}}";
+        internal static readonly Dictionary<int, string> roles = new Dictionary<int, string>();
+        internal static readonly List<string> queue = new List<string>();
+        static int nextId = 100000;
+
+        /// <summary>Learns the callbacks' roles from the initialization message's JSON.</summary>
+        public static void Learn(string initJson)
+        {
+            JsonData p = JsonMapper.ToObject(initJson);
+            foreach (var role in new[] { "createMessagePopup", "createYesNoConfirmationPopup", "createIndeterminateProgressPopup", "createPurchaseConfirmationPopup",
+                                         "googlePlayStoreInAppPurchaseManagerPerformPurchase", "googlePlayStoreInAppPurchaseManagerGetPurchaseDetails" })
+                if (p.ContainsKey(role + "CallbackId") && p[role + "CallbackId"] != null) roles[(int)p[role + "CallbackId"]] = role;
+        }
+
+        static int NewId() { return nextId++; }
+
+        static void Reply(JsonData arg, string key, string value)
+        {
+            queue.Add(JsonMapper.ToJson(new CallUnityCallbackParameter { callbackId = (int)arg[key], callbackArg = value, resultCallbackId = NewId() }));
+        }
+
+        internal static void Answer(int id, string json)
+        {
+            string role;
+            if (!roles.TryGetValue(id, out role)) return;
+            JsonData arg = JsonMapper.ToObject(json);
+            bool yes = Environment.GetEnvironmentVariable("READER_CONFIRM") != "no";
+            switch (role)
+            {
+                case "createMessagePopup":
+                    Reply(arg, "resultCallbackId", Ok);
+                    Reply(arg, "onDismissCallbackId", Ok);
+                    break;
+                case "createYesNoConfirmationPopup":
+                    Reply(arg, "resultCallbackId", "{\"s\":1,\"v\":{\"disposePopupCallbackId\":" + NewId() + "}}");
+                    Reply(arg, "onUserResponseCallbackId", "{\"s\":1,\"v\":{\"confirmationResult\":\"" + (yes ? "YES" : "NO") + "\"}}");
+                    break;
+                case "createIndeterminateProgressPopup":
+                    int display = NewId();
+                    roles[display] = "displayPopup";
+                    Reply(arg, "resultCallbackId", "{\"s\":1,\"v\":{\"displayPopupCallbackId\":" + display + ",\"dismissPopupCallbackId\":" + NewId() +
+                                                   ",\"disposePopupCallbackId\":" + NewId() + "}}");
+                    break;
+                case "displayPopup":
+                    roles.Remove(id);
+                    Reply(arg, "resultCallbackId", Ok);
+                    break;
+                case "createPurchaseConfirmationPopup":
+                    Reply(arg, "resultCallbackId", Ok);
+                    Reply(arg, "onDismissCallbackId", "{\"s\":1,\"v\":{\"confirmationResult\":\"" + (yes ? "PERFORM_PURCHASE" : "CANCEL_PURCHASE") + "\"}}");
+                    break;
+                case "googlePlayStoreInAppPurchaseManagerPerformPurchase":
+                    Reply(arg, "resultCallbackId", Billing.Purchase((string)arg["productType"], (string)arg["productCode"], arg["developerPayload"]?.ToString()));
+                    break;
+                case "googlePlayStoreInAppPurchaseManagerGetPurchaseDetails":
+                    Reply(arg, "resultCallbackId", "{\"s\":1,\"v\":{\"purchaseDetails\":[" + string.Join(",", Billing.held) + "]}}");
+                    break;
+            }
+        }
+
+        void Update()
+        {
+            if (queue.Count == 0) return;
+            string[] due = queue.ToArray();
+            queue.Clear();
+            GameObject target = GameObject.Find("UnitySendMessageMethod");
+            foreach (string message in due)
+            {
+                Console.WriteLine("native UI: UnitySendMessageMethod callUnityCallback " + message);
+                if (target != null) target.SendMessage("callUnityCallback", message);
+            }
+        }
+    }
+
+    /// <summary>Google Play billing: unpaid, so a purchase comes back canceled and none is held. Only a test's own call sets Paid.</summary>
+    public static class Billing
+    {
+        public static bool Paid;
+        internal static readonly List<string> held = new List<string>();
+
+        internal static string Purchase(string productType, string productCode, string developerPayload)
+        {
+            if (!Paid) return "{\"s\":1,\"v\":{\"purchaseCanceled\":true}}";
+            string data = JsonMapper.ToJson(new Dictionary<string, string> { { "productId", productCode }, { "developerPayload", developerPayload },
+                                                                              { "purchaseToken", Guid.NewGuid().ToString() } });
+            held.Add(JsonMapper.ToJson(new Dictionary<string, string> { { "productType", productType }, { "productCode", productCode },
+                                                                         { "purchaseDataJsonStr", data }, { "purchaseDataSignature", "" } }));
+            return "{\"s\":1,\"v\":{\"purchaseCanceled\":false,\"purchaseDataJsonStr\":" + JsonMapper.ToJson(data) + ",\"purchaseDataSignature\":\"\"}}";
         }
     }
 

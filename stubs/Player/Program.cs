@@ -22,7 +22,7 @@ public static class Program
         Levels.Register(store);
         Host.Quitting += () => quit = true;
         Application.LoadLevel(0);
-        Host.Frame();
+        Host.Frames(2); // the level loads at the end of the first frame, its objects start in the second
         using (TextReader input = inputFile != null ? File.OpenText(inputFile) : Console.In)
         {
             string line;
@@ -68,10 +68,18 @@ public static class Program
                 return;
             }
         }
-        GameObject target = GameObject.Find(w[0]);
-        if (target == null || w.Length < 2) { Console.WriteLine("no game object '" + w[0] + "'"); return; }
-        target.SendMessage(w[1], w.Length > 2 ? w[2] : null, SendMessageOptions.RequireReceiver);
+        if (w.Length < 2 || !Deliver(w[0], w[1], w.Length > 2 ? w[2] : null)) { Console.WriteLine("no game object '" + w[0] + "'"); return; }
         Frames(1);
+    }
+
+    /// <summary>Delivers a message as the native UI does; it learns its callbacks' roles from the initialization message.</summary>
+    public static bool Deliver(string gameObject, string method, string argument)
+    {
+        GameObject target = GameObject.Find(gameObject);
+        if (target == null) return false;
+        if (method == "initializeReaderNativeStoreUiBackEnd") Phone.NativeUi.Learn(argument);
+        target.SendMessage(method, argument, SendMessageOptions.RequireReceiver);
+        return true;
     }
 
     static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }

@@ -49,11 +49,11 @@ namespace Calmenia.BookEngine.Head2Toes
             string bookOrientation = "portrait";
             if (bookOrientation == "landscape")
             {
-                Screen.orientation = ScreenOrientation.LandscapeLeft;
+                Screen.orientation = UnityEngine.ScreenOrientation.LandscapeLeft;
             }
             else if (bookOrientation == "portrait")
             {
-                Screen.orientation = ScreenOrientation.Portrait;
+                Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
             }
 
             // These run before the orientation wait, so the page manager is told to attach while

@@ -12,6 +12,7 @@ namespace Calmenia.BookEngine.Head2Toes {
     public class AUSceneTransition {
     public enum TransitionType
     {
+        Default,
         None,
         MoveLeft,
         MoveRight,

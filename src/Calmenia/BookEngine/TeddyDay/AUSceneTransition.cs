@@ -190,8 +190,8 @@ namespace Calmenia.BookEngine.TeddyDay
 
             //CCW cull back is back face
 
-            _transitionLayer.GetComponent<MeshRenderer>().material.shader = Shader.Find("DalviZaChalkBox/Alpha Blended CullBack");
-            _nextLayer.GetComponent<MeshRenderer>().material.shader = Shader.Find("DalviZaChalkBox/Alpha Blended CullBack");
+            _transitionLayer.GetComponent<MeshRenderer>().material.shader = Shader.Find("ex2D/Alpha Blended CullBack");
+            _nextLayer.GetComponent<MeshRenderer>().material.shader = Shader.Find("ex2D/Alpha Blended CullBack");
 
             if (_preSceneTransitionType == TransitionType.MoveLeft ||
                 _preSceneTransitionType == TransitionType.BothMoveLeft)

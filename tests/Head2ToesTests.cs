@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.Head2Toes;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches the Head2Toes sample book as BookLauncher does and runs frames until the main page's
+	/// level is loaded. Scenes are not written: the loading page's splash objects are made here.
+	/// </summary>
+	static class Head2ToesFixture
+	{
+		public class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
+			public void OnUserActivity() { }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
+		}
+
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "head2toes_sample")) + "/";
+		}
+
+		public static RecordingClient Launch(string userDir)
+		{
+			Host.Reset();
+			foreach (string name in new[] { "LoadingPage", "LoadingPage2" })
+				UnityEngine.Object.DontDestroyOnLoad(new GameObject(name));
+			var client = new RecordingClient();
+			new DalviZaHead2ToesBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			// The splashes take 2 s of frames; the bundles are read on WWW's thread.
+			Stopwatch watch = Stopwatch.StartNew();
+			while (Application.loadedLevelName != "DalviZaHead2Toes_MainPage" && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return client;
+		}
+
+		/// <summary>
+		/// Makes the main page's scene objects (as its Start looks them up) and runs its Start.
+		/// </summary>
+		public static DalviZaHead2Toes_MainPage BuildMainPage(Texture2D touchMask)
+		{
+			DalviZaHead2Toes_MainPage page = UnityEngine.Object.FindObjectOfType<DalviZaHead2Toes_MainPage>();
+			page.gameObject.AddComponent<AudioSource>();
+			new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+			foreach (string name in new[] { "08_Cover", "02_Touch Mask", "02_Touch Layer" })
+				new GameObject(name).AddComponent<AULayer>();
+			GameObject.Find("02_Touch Mask").AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse")) { mainTexture = touchMask };
+			new GameObject("03_Language Button Layer").AddComponent<DalviZaHead2ToesShowHideLayer>();
+			new GameObject("Fading Word").AddComponent<DalviZaHead2ToesFadingWord>().gameObject.AddComponent<AudioSource>();
+			new GameObject("01_Video Sprite").AddComponent<MeshRenderer>().gameObject.AddComponent<AUVideoSprite>();
+			new GameObject("02_Touch Hint").AddComponent<DalviZaHead2ToesTouchHint>();
+			foreach (string name in new[] { "Button English", "Button French", "Button Spanish", "Button Japanese" })
+				new GameObject(name).AddComponent<AUGrayButton>();
+			new GameObject("06_Button Record").AddComponent<AUFlashButton>().gameObject.AddComponent<DalviZaHead2ToesShowHideLayer>();
+			foreach (string name in new[] { "05_Button Play", "04_Button Hand", "07_Button Exit" })
+				new GameObject(name).AddComponent<AUButton>().gameObject.AddComponent<DalviZaHead2ToesShowHideLayer>();
+			foreach (string name in new[] { "Button Home", "Cover Button Home" })
+				new GameObject(name).AddComponent<AUButton>();
+			foreach (string name in new[] { "Tapping Audio", "Song Audio", "Giggle Audio", "Change Language Audio" })
+				new GameObject(name).AddComponent<AudioSource>();
+			Host.Frames(5);
+			return page;
+		}
+
+		public static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
+
+		public class VideoLog : AUVideoSpriteListener
+		{
+			public readonly List<string> completed = new List<string>();
+			public void OnVideoSpriteCompleted(AUVideoSprite videoSprite, string videoName) { completed.Add(Path.GetFileName(videoName)); }
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class Head2ToesTests
+	{
+		[Fact]
+		public void LaunchBook_loads_the_sample_bundles_and_opens_the_main_page_in_portrait()
+		{
+			string userDir = Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N"));
+			Head2ToesFixture.RecordingClient client = Head2ToesFixture.Launch(userDir);
+
+			Assert.Equal("DalviZaHead2Toes_MainPage", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + Head2ToesFixture.SampleBookDir() + "levels.unity3d", 1));
+			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + Head2ToesFixture.SampleBookDir() + "resources.unity3d", 1));
+			Assert.True(Screen.width < Screen.height);
+			Assert.Null(GameObject.Find("LoadingPage"));
+			Assert.NotNull(GameObject.Find("LoadingPage2"));
+			Assert.Equal(Head2ToesFixture.SampleBookDir(), PageManager.Instance.videoFileDir);
+			Assert.True(Directory.Exists(userDir));
+		}
+
+		[Theory]
+		[InlineData(1, "word")]
+		[InlineData(133, "laugh")]
+		[InlineData(0, "nothing")]
+		public void A_touch_in_touch_mode_says_the_body_part_under_it_or_laughs_at_the_belly(int maskCode, string expected)
+		{
+			Head2ToesFixture.Launch(Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")));
+			Texture2D mask = new Texture2D(8, 8);
+			mask.SetPixels32(new Color32[64]);
+			mask.SetPixel(3, 5, new Color32((byte)maskCode, 0, 0, 255));
+			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(mask);
+			AULayer word = Head2ToesFixture.Find<AULayer>("Fading Word");
+			Vector2 wordCenter = word.center;
+
+			page.OnButtonUp(Head2ToesFixture.Find<AUButton>("04_Button Hand"));
+			Host.Frames(30);
+			page.OnLayerTouchBegan(Head2ToesFixture.Find<AULayer>("02_Touch Mask"), new AUTouchEvent(0, new Vector2(3, 5)));
+
+			Assert.Equal(expected == "word" ? new Vector2(3, 5) : wordCenter, word.center);
+			Assert.Equal(expected == "laugh" ? "DalviZaHead2Toes_Eng_Laugh.m4v" : "DalviZaHead2Toes_Eng_MovingHold.m4v",
+			             Path.GetFileName(Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite").videoFileName));
+		}
+
+		[Fact]
+		public void Switching_language_plays_the_old_exit_then_the_new_entry_and_disables_only_the_new_language_button()
+		{
+			Head2ToesFixture.Launch(Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")));
+			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
+			var log = new Head2ToesFixture.VideoLog();
+			Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite").AddListener(log);
+
+			page.OnButtonUp(Head2ToesFixture.Find<AUGrayButton>("Button French"));
+			Host.Frames(30);
+
+			Assert.Equal(new[] { "DalviZaHead2Toes_Eng_Exit.m4v", "DalviZaHead2Toes_Fre_Entry.m4v" }, log.completed.GetRange(0, 2));
+			Assert.False(Head2ToesFixture.Find<AUGrayButton>("Button French").enabled);
+			Assert.True(Head2ToesFixture.Find<AUGrayButton>("Button English").enabled);
+			Assert.True(Head2ToesFixture.Find<AUGrayButton>("Button Japanese").enabled);
+		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void The_play_button_plays_the_recording_of_the_current_language_and_does_nothing_without_one(bool recorded)
+		{
+			string userDir = Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N"));
+			Head2ToesFixture.Launch(userDir);
+			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
+			AudioClip recording = AudioClip.Create("Eng", 22050, 1, 11025, false, false);
+			if (recorded) Assert.True(DalviZaHead2ToesSaveWav.Save(userDir + "/Eng.wav", recording));
+
+			page.OnButtonUp(Head2ToesFixture.Find<AUButton>("05_Button Play"));
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!Head2ToesFixture.Find<AudioSource>("Song Audio").isPlaying && watch.ElapsedMilliseconds < 2000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+
+			AudioSource song = Head2ToesFixture.Find<AudioSource>("Song Audio");
+			Assert.Equal(recorded, song.isPlaying);
+			Assert.Equal(recorded ? 2f : 0f, song.clip != null ? song.clip.length : 0f);
+		}
+	}
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.TeddyDay;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches the Teddy Day sample book as BookLauncher does and runs frames until its cover's
+	/// level is loaded. Scenes are not written: the loading page's splash objects are made here,
+	/// kept across the level load.
+	/// </summary>
+	static class TeddyDayFixture
+	{
+		public class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
+			public void OnUserActivity() { calls.Add("OnUserActivity"); }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
+		}
+
+		public const string CONFIG = "DalviZaTeddyDay_book_config.json";
+
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
+				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
+					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "teddyday_sample");
+					if (Directory.Exists(book)) return book + "/";
+				}
+			throw new DirectoryNotFoundException("stubs/ReaderServer/books/teddyday_sample");
+		}
+
+		public static string NewTempDir(string kind) { return Path.Combine(Path.GetTempPath(), "teddyday-" + kind + "-" + Guid.NewGuid().ToString("N")); }
+
+		public static GameObject[] splashes;
+
+		public static RecordingClient Launch(string bookDir, string userDir)
+		{
+			Host.Reset();
+			splashes = new[] { new GameObject("LoadingPage"), new GameObject("LoadingPage2") };
+			foreach (GameObject splash in splashes) UnityEngine.Object.DontDestroyOnLoad(splash);
+			var client = new RecordingClient();
+			new DalviZaTeddyDayBookEngine().LaunchBook("file://" + bookDir, "file://" + userDir, client);
+			// The splashes take 2 s of frames; the config and the bundles are read on WWW's thread.
+			Stopwatch watch = Stopwatch.StartNew();
+			while (Application.loadedLevelName != "DalviZaTeddyDayCover" && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return client;
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class TeddyDayTests
+	{
+		[Fact]
+		public void LaunchBook_reads_the_sample_config_and_opens_its_cover()
+		{
+			string userDir = TeddyDayFixture.NewTempDir("user");
+			TeddyDayFixture.RecordingClient client = TeddyDayFixture.Launch(TeddyDayFixture.SampleBookDir(), userDir);
+
+			Assert.Equal("DalviZaTeddyDayCover", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal("Sample Teddy Day", PageManager.Instance.bookConfig.book.title);
+			Assert.True(PageManager.Instance.isSampleVersion());
+			Assert.Equal(AUSceneTransition.TransitionType.MoveLeft, PageManager.Instance.nextPageTransitionStyle);
+			Assert.Equal(AUSceneTransition.TransitionType.MoveRight, PageManager.Instance.prevPageTransitionStyle);
+			Assert.Equal("file://" + TeddyDayFixture.SampleBookDir() + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
+			Assert.False(TeddyDayFixture.splashes[0].activeSelf);
+			Assert.True(TeddyDayFixture.splashes[1].activeSelf);
+			Assert.True(Directory.Exists(userDir));
+		}
+
+		[Theory]
+		[InlineData(true, PageManager.LanguageVersion.GERMAN)]
+		[InlineData(false, PageManager.LanguageVersion.ENGLISH)]
+		public void The_language_chosen_is_back_at_the_next_launch_only_when_the_book_offers_the_choice(bool languageOption, PageManager.LanguageVersion expected)
+		{
+			string bookDir = TeddyDayFixture.NewTempDir("book") + "/";
+			Directory.CreateDirectory(bookDir);
+			foreach (string file in Directory.GetFiles(TeddyDayFixture.SampleBookDir()))
+				File.Copy(file, bookDir + Path.GetFileName(file));
+			File.WriteAllText(bookDir + TeddyDayFixture.CONFIG, File.ReadAllText(bookDir + TeddyDayFixture.CONFIG)
+				.Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
+			string userDir = TeddyDayFixture.NewTempDir("user");
+			TeddyDayFixture.RecordingClient client = TeddyDayFixture.Launch(bookDir, userDir);
+			PageManager.Instance.languageVersion = PageManager.LanguageVersion.GERMAN;
+			PageManager.Instance.OnBookEngineExit("ExitBook");
+			Assert.Equal("OnExit ExitBook", client.calls[client.calls.Count - 1]);
+
+			TeddyDayFixture.Launch(bookDir, userDir);
+
+			Assert.Equal("DalviZaTeddyDayCover", Application.loadedLevelName);
+			Assert.Equal(expected, PageManager.Instance.languageVersion);
+		}
+
+		[Theory]
+		[InlineData("DalviZaTeddyDayCover", "DalviZaTeddyDayPage1HugTeddy", "DalviZaTeddyDayCover")]
+		[InlineData("DalviZaTeddyDayPage1HugTeddy", "DalviZaTeddyDaySample", "DalviZaTeddyDayCover")]
+		[InlineData("DalviZaTeddyDaySample", "DalviZaTeddyDaySample", "DalviZaTeddyDayPage1HugTeddy")]
+		public void The_page_arrows_go_to_the_neighbouring_pages_and_stop_at_the_ends(string current, string next, string previous)
+		{
+			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.TeddyDay.BookConfig>(File.ReadAllText(TeddyDayFixture.SampleBookDir() + TeddyDayFixture.CONFIG));
+			AUScene.currentLevelName = current;
+
+			Assert.Equal(next, PageManager.Instance.nextPage);
+			Assert.Equal(previous, PageManager.Instance.previousPage);
+		}
+
+		[Theory]
+		[InlineData(30f, 14.9f, true)]
+		[InlineData(30f, 15f, false)]
+		[InlineData(60f, 29f, true)]
+		[InlineData(60f, 31f, false)]
+		public void A_jigsaw_piece_snaps_in_only_closer_than_half_its_radius_to_its_place(float radius, float distance, bool done)
+		{
+			Host.Reset();
+			JigsawPuzzleBlock block = new GameObject("piece").AddComponent<JigsawPuzzleBlock>();
+			block.m_radius = radius;
+			block.m_destination = new Vector3(100f, 200f, 0f);
+			block.transform.localPosition = new Vector3(100f + distance * 0.6f, 200f + distance * 0.8f, 5f);
+
+			Assert.Equal(done, block.IsDone());
+		}
+	}
+}
