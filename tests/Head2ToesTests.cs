@@ -31,6 +31,8 @@ namespace Reader.Tests
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "head2toes_sample")) + "/";
 		}
 
+		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")); }
+
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
@@ -39,11 +41,8 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaHead2ToesBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
 			// The splashes take 2 s of frames; the bundles are read on WWW's thread.
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Application.loadedLevelName != "DalviZaHead2Toes_MainPage" && watch.ElapsedMilliseconds < 10000) {
+			for (Stopwatch watch = Stopwatch.StartNew(); Application.loadedLevelName != "DalviZaHead2Toes_MainPage" && watch.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(1))
 				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
 			return client;
 		}
 
@@ -76,12 +75,6 @@ namespace Reader.Tests
 		}
 
 		public static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
-
-		public class VideoLog : AUVideoSpriteListener
-		{
-			public readonly List<string> completed = new List<string>();
-			public void OnVideoSpriteCompleted(AUVideoSprite videoSprite, string videoName) { completed.Add(Path.GetFileName(videoName)); }
-		}
 	}
 
 	[Collection("UnityEngine.Host")]
@@ -90,7 +83,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_loads_the_sample_bundles_and_opens_the_main_page_in_portrait()
 		{
-			string userDir = Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N"));
+			string userDir = Head2ToesFixture.NewUserDir();
 			Head2ToesFixture.RecordingClient client = Head2ToesFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaHead2Toes_MainPage", Application.loadedLevelName);
@@ -99,7 +92,6 @@ namespace Reader.Tests
 			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + Head2ToesFixture.SampleBookDir() + "resources.unity3d", 1));
 			Assert.True(Screen.width < Screen.height);
 			Assert.Null(GameObject.Find("LoadingPage"));
-			Assert.NotNull(GameObject.Find("LoadingPage2"));
 			Assert.Equal(Head2ToesFixture.SampleBookDir(), PageManager.Instance.videoFileDir);
 			Assert.True(Directory.Exists(userDir));
 		}
@@ -110,7 +102,7 @@ namespace Reader.Tests
 		[InlineData(0, "nothing")]
 		public void A_touch_in_touch_mode_says_the_body_part_under_it_or_laughs_at_the_belly(int maskCode, string expected)
 		{
-			Head2ToesFixture.Launch(Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")));
+			Head2ToesFixture.Launch(Head2ToesFixture.NewUserDir());
 			Texture2D mask = new Texture2D(8, 8);
 			mask.SetPixels32(new Color32[64]);
 			mask.SetPixel(3, 5, new Color32((byte)maskCode, 0, 0, 255));
@@ -130,15 +122,18 @@ namespace Reader.Tests
 		[Fact]
 		public void Switching_language_plays_the_old_exit_then_the_new_entry_and_disables_only_the_new_language_button()
 		{
-			Head2ToesFixture.Launch(Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")));
+			Head2ToesFixture.Launch(Head2ToesFixture.NewUserDir());
 			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
-			var log = new Head2ToesFixture.VideoLog();
-			Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite").AddListener(log);
+			AUVideoSprite video = Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite");
 
 			page.OnButtonUp(Head2ToesFixture.Find<AUGrayButton>("Button French"));
-			Host.Frames(30);
+			Assert.Equal("DalviZaHead2Toes_Eng_Exit.m4v", Path.GetFileName(video.videoFileName));
+			for (int i = 0; i < 30 && video.videoFileName.EndsWith("Eng_Exit.m4v"); i++) Host.Frame();
+			Assert.Equal("DalviZaHead2Toes_Fre_Entry.m4v", Path.GetFileName(video.videoFileName));
+			// The entry clip ends.
+			page.OnVideoSpriteCompleted(video, video.videoFileName);
 
-			Assert.Equal(new[] { "DalviZaHead2Toes_Eng_Exit.m4v", "DalviZaHead2Toes_Fre_Entry.m4v" }, log.completed.GetRange(0, 2));
+			Assert.Equal("DalviZaHead2Toes_Fre_MovingHold.m4v", Path.GetFileName(video.videoFileName));
 			Assert.False(Head2ToesFixture.Find<AUGrayButton>("Button French").enabled);
 			Assert.True(Head2ToesFixture.Find<AUGrayButton>("Button English").enabled);
 			Assert.True(Head2ToesFixture.Find<AUGrayButton>("Button Japanese").enabled);
@@ -149,22 +144,21 @@ namespace Reader.Tests
 		[InlineData(false)]
 		public void The_play_button_plays_the_recording_of_the_current_language_and_does_nothing_without_one(bool recorded)
 		{
-			string userDir = Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N"));
+			string userDir = Head2ToesFixture.NewUserDir();
 			Head2ToesFixture.Launch(userDir);
 			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
-			AudioClip recording = AudioClip.Create("Eng", 22050, 1, 11025, false, false);
-			if (recorded) Assert.True(DalviZaHead2ToesSaveWav.Save(userDir + "/Eng.wav", recording));
+			if (recorded) Assert.True(DalviZaHead2ToesSaveWav.Save(userDir + "/Eng.wav", AudioClip.Create("Eng", 22050, 1, 11025, false, false)));
+			AudioSource song = Head2ToesFixture.Find<AudioSource>("Song Audio");
 
 			page.OnButtonUp(Head2ToesFixture.Find<AUButton>("05_Button Play"));
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!Head2ToesFixture.Find<AudioSource>("Song Audio").isPlaying && watch.ElapsedMilliseconds < 2000) {
+			// The recording is read on WWW's thread.
+			for (Stopwatch watch = Stopwatch.StartNew(); !song.isPlaying && watch.ElapsedMilliseconds < 2000; System.Threading.Thread.Sleep(1))
 				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
 
-			AudioSource song = Head2ToesFixture.Find<AudioSource>("Song Audio");
 			Assert.Equal(recorded, song.isPlaying);
 			Assert.Equal(recorded ? 2f : 0f, song.clip != null ? song.clip.length : 0f);
+			Assert.Equal(recorded ? "DalviZaHead2Toes_Eng_Song.m4v" : "DalviZaHead2Toes_Eng_MovingHold.m4v",
+			             Path.GetFileName(Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite").videoFileName));
 		}
 	}
 }

@@ -188,12 +188,16 @@ public static class Phone
 
         internal static string Purchase(string productType, string productCode, string developerPayload)
         {
-            if (!Paid) return "{\"s\":1,\"v\":{\"purchaseCanceled\":true}}";
-            string data = JsonMapper.ToJson(new Dictionary<string, string> { { "productId", productCode }, { "developerPayload", developerPayload },
-                                                                              { "purchaseToken", Guid.NewGuid().ToString() } });
-            held.Add(JsonMapper.ToJson(new Dictionary<string, string> { { "productType", productType }, { "productCode", productCode },
-                                                                         { "purchaseDataJsonStr", data }, { "purchaseDataSignature", "" } }));
-            return "{\"s\":1,\"v\":{\"purchaseCanceled\":false,\"purchaseDataJsonStr\":" + JsonMapper.ToJson(data) + ",\"purchaseDataSignature\":\"\"}}";
+            var v = new Dictionary<string, object> { { "purchaseCanceled", !Paid } };
+            if (Paid)
+            {
+                v["purchaseDataJsonStr"] = JsonMapper.ToJson(new Dictionary<string, string> { { "productId", productCode }, { "developerPayload", developerPayload },
+                                                                                                { "purchaseToken", Guid.NewGuid().ToString() } });
+                v["purchaseDataSignature"] = "";
+                held.Add(JsonMapper.ToJson(new Dictionary<string, object> { { "productType", productType }, { "productCode", productCode },
+                                                                             { "purchaseDataJsonStr", v["purchaseDataJsonStr"] }, { "purchaseDataSignature", "" } }));
+            }
+            return JsonMapper.ToJson(new Dictionary<string, object> { { "s", 1 }, { "v", v } });
         }
     }
 

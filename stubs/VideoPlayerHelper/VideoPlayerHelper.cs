@@ -93,11 +93,13 @@ public class VideoPlayerHelper
 	/// <summary>The app is going to the background: a playing clip pauses.</summary>
 	public void OnPause() { Pause(); }
 
-	/// <summary>Per-frame update of the video texture: a playing clip, having no frames, ends.</summary>
+	/// <summary>Per-frame update of the video texture: a playing clip, having no frames, is seen
+	/// playing once and ends at the next update.</summary>
 	public MediaState UpdateVideoData()
 	{
+		MediaState seen = m_state;
 		if (m_state == MediaState.PLAYING)
 			m_state = MediaState.REACHED_END;
-		return m_state;
+		return seen;
 	}
 }

@@ -135,7 +135,7 @@ namespace Calmenia.BookEngine.Born {
     /// Vertex order is top-left, top-right, bottom-left, bottom-right; rotated maps the texture
     /// turned a quarter.
     /// </summary>
-    public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated) {
+    public void UpdateUVs(float xStart, float yStart, float xEnd, float yEnd, bool rotated = false) {
       Vector2[] uvs = new Vector2[4];
       if ( rotated ) {
         uvs[0] = new Vector2(xEnd, yEnd);

@@ -47,9 +47,9 @@ namespace Calmenia.BookEngine.Born
             // waitScreenOrientationChange then never finishes, because it waits for one of those
             // two.
             if(bookOrientation == "landscape"){
-                Screen.orientation = ScreenOrientation.Landscape;
+                Screen.orientation = UnityEngine.ScreenOrientation.Landscape;
             }else if (bookOrientation == "portrait"){
-                Screen.orientation = ScreenOrientation.Portrait;
+                Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
             }
             PageManager.Instance.OnCanAttach();
             PageManager.Instance.OnLaunched();

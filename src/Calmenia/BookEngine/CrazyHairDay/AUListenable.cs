@@ -40,6 +40,11 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			}
 		}
 
+		public void ClearListener()
+		{
+			_listeners.Clear();
+		}
+
 		public void RemoveListener( T listener )
 		{
 			if( !(listener is UnityEngine.Object) )

@@ -25,7 +25,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		private const float PREVIOUS_SCENE_Z_OFFSET = -100000.0f;
 		private const float DEFAULT_TRANSITION_SPEED = 0.8f;
 
-		[SerializeField] private AUSceneTransition.TransitionType _transitionType = AUSceneTransition.TransitionType.NONE;
+		[SerializeField] private AUSceneTransition.TransitionType _transitionType = AUSceneTransition.TransitionType.None;
 		[SerializeField] private string _targetScene = string.Empty;
 		[SerializeField] private float _transitionSpeed = DEFAULT_TRANSITION_SPEED;
 		[SerializeField] private bool _keepAnimating = true;
@@ -197,7 +197,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			
 			// Values set on the component take priority: the argument type is used only when the
 			// component's type is NONE, and sceneName only when targetScene is empty.
-			if (scene.transitionType == AUSceneTransition.TransitionType.NONE) {
+			if (scene.transitionType == AUSceneTransition.TransitionType.None) {
 				scene.transitionType = type;
 			}
 			
@@ -209,7 +209,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			scene.sceneTransition.transitionSpeed = scene.transitionSpeed;
 			scene.sceneTransition.keepAnimating = scene.keepAnimating;
 			
-			if (scene.sceneTransition.transitionType == AUSceneTransition.TransitionType.NONE) {
+			if (scene.sceneTransition.transitionType == AUSceneTransition.TransitionType.None) {
 				foreach (AUSceneListener listener in scene.listeners) {
 					listener.OnSceneWillChange (scene);
 				}

@@ -44,9 +44,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 
 			PageManager.Instance.LoadVersionConfig();
 			if (bookOrientation == "landscape") {
-				Screen.orientation = ScreenOrientation.Landscape;
+				Screen.orientation = UnityEngine.ScreenOrientation.Landscape;
 			} else if (bookOrientation == "portrait") {
-				Screen.orientation = ScreenOrientation.Portrait;
+				Screen.orientation = UnityEngine.ScreenOrientation.Portrait;
 			}
 
 			PageManager.Instance.OnCanAttach();

@@ -183,7 +183,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		private IEnumerator LoadTextFromFile () {
 			// _note_text_filename is treated as a local file URL here, and converted to a path
 			// only for the existence check.
-			if(!File.Exists(URLUtils.GetLocalPathFromLocalFileUrl(_note_text_filename))) {
+			if(!File.Exists(UrlUtils.GetLocalPathFromLocalFileUrl(_note_text_filename))) {
 				// not sure if there are existing text file
 				if(_is_debug_mode) Debug.Log ("File " + _note_text_filename + " does not exist");
 				// just set empty string as initial value

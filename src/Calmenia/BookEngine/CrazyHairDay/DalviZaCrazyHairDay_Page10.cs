@@ -251,7 +251,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 
 					// The clip is loaded asynchronously. The animations start only in the
 					// callback, so the mouth movement begins together with the audio.
-					AUAssetLoader.LoadResources (new CoroutineManager (this), PageManager.Instance.ResourceAssetBundleURL, (int)ResourceType.AUDIO, resName , delegate(UnityEngine.Object val) {			
+					AUAssetLoader.LoadResources (new CoroutineManager (this), PageManager.Instance.ResourceAssetBundleURL, (int)AUAssetLoader.ResourceType.Audio, resName , delegate(UnityEngine.Object val) {			
 						GameObject.Find("_3_pg10_stanley_mouth").GetComponent<AudioSource>().clip = val as AudioClip;
 						GameObject.Find("_3_pg10_stanley_mouth").GetComponent<AudioSource>().Play();
 						

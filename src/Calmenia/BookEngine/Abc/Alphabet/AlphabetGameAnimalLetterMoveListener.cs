@@ -1,4 +1,4 @@
-namespace Calmenia.BookEngine.Abc.Alphabet
+namespace Calmenia.BookEngine.Abc
 {
 	/// <summary>
 	/// AnimalLetter Animation event listener.

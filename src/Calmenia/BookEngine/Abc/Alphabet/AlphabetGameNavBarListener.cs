@@ -1,4 +1,4 @@
-namespace Calmenia.BookEngine.Abc.Alphabet
+namespace Calmenia.BookEngine.Abc
 {
 	/// <summary>
 	/// Listener for nav bar event.

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.Abc;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches an Abc book as BookLauncher does. Scenes are not written: the book's one scene
+	/// loads as its AbcScene root, and the objects its pages look up are made here.
+	/// </summary>
+	[Collection("UnityEngine.Host")]
+	public class AbcTests
+	{
+		class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("Active " + bookEngineActive); }
+			public void OnUserActivity() { }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add(eventName); }
+		}
+
+		static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "abc_sample")) + "/";
+		}
+
+		static RecordingClient Launch(string bookDir)
+		{
+			Host.Reset();
+			var client = new RecordingClient();
+			new AbcBookEngine().LaunchBook("file://" + bookDir, "file://" + Path.GetTempPath() + "abc-user/", client);
+			Host.Frames(2);
+			return client;
+		}
+
+		[Fact]
+		public void LaunchBook_opens_the_book_scene_with_the_sample_folders()
+		{
+			Launch(SampleBookDir());
+
+			Assert.Equal("AbcScene", Application.loadedLevelName);
+			AbcBookEngineArgs args = GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME).GetComponent<AbcBookEngineArgs>();
+			Assert.Equal("file://" + SampleBookDir(), args.BookDataDir);
+			Assert.Equal("file://" + SampleBookDir() + "prefabs.unity3d", AUAssetLoader.PrefabAssetBundleURL);
+			Assert.Equal("file://" + SampleBookDir() + "levels.unity3d", AUAssetLoader.LevelAssetBundleURL);
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void A_sample_folder_holds_the_marker_that_turns_on_sample_mode(bool sample)
+		{
+			string bookDir = Path.Combine(Path.GetTempPath(), "abc-book-" + Guid.NewGuid().ToString("N")) + "/";
+			Directory.CreateDirectory(bookDir);
+			if (sample) File.WriteAllText(bookDir + "sample", "");
+
+			Launch(bookDir);
+
+			Assert.Equal(sample, AbcSampleModeHelper.GetInstance().IsSampleMode());
+		}
+
+		/// <summary>
+		/// On the sample page only the subscribe button leaves the book for the store.
+		/// </summary>
+		[Theory]
+		[InlineData("_2_page_sample_subscribe_button", new[] { "Active False", "bookClose", "OnExit BuyFullBook" }, false)]
+		[InlineData("Other Button", new string[0], true)]
+		public void The_sample_page_leaves_the_book_only_from_its_subscribe_button(string pressed, string[] expected, bool argsKept)
+		{
+			RecordingClient client = Launch(SampleBookDir());
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			AUButton subscribe = new GameObject("_2_page_sample_subscribe_button").AddComponent<AUButton>();
+			AUButton other = new GameObject("Other Button").AddComponent<AUButton>();
+			GameObject pageObject = new GameObject("Page sample");
+			pageObject.AddComponent<AULayer>();
+			AbcSamplePageTouchListener page = pageObject.AddComponent<AbcSamplePageTouchListener>();
+			Host.Frame();
+
+			page.OnButtonUp(pressed == "Other Button" ? other : subscribe);
+			Host.Frame();
+
+			Assert.Equal(expected, client.calls);
+			Assert.Equal(argsKept, GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME) != null);
+		}
+	}
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// The back end as the Player joins it: the back-end scene, messages to UnitySendMessageMethod as the
+	/// native UI sends them, answers on the phone's callbacks; against the server stand-in that tests/run
+	/// starts (READER_SERVER_HOST). Each test starts afresh in its own data folder, with its own user.
+	/// </summary>
+	public class BackEndTests
+	{
+		const string Book = "book-chalkbox", FreeProduct = "product-chalkbox", Subscription = "product-subscription";
+		static int nextId = 1000;
+		readonly Dictionary<int, string> answers = new Dictionary<int, string>();
+		readonly string dataPath = Path.Combine(Path.GetTempPath(), "reader-backend-tests", Guid.NewGuid().ToString("N"));
+		readonly string email = Guid.NewGuid().ToString("N") + "@example.com";
+		bool dataFileExisted;
+
+		public BackEndTests()
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("READER_DATA_PATH", dataPath);
+			StartUp();
+		}
+
+		/// <summary>Start-up as the phone runs it: the back-end scene, initialization, start-up completion.</summary>
+		void StartUp()
+		{
+			Phone.Register();
+			Phone.Called = (id, arg) => answers[id] = arg;
+			Levels.Register(false);
+			Application.LoadLevel(0);
+			Host.Frames(2);
+			int loaded = nextId++;
+			Ok(Call("initializeReaderNativeStoreUiBackEnd", new {
+				createMessagePopupCallbackId = 1, createYesNoConfirmationPopupCallbackId = 2, createIndeterminateProgressPopupCallbackId = 3,
+				createPurchaseConfirmationPopupCallbackId = 4, googlePlayStoreInAppPurchaseManagerPerformPurchaseCallbackId = 5,
+				googlePlayStoreInAppPurchaseManagerGetPurchaseDetailsCallbackId = 6, readerDataLoadedCallbackId = loaded }));
+			dataFileExisted = (bool)Ok(Await(loaded))["readerDataFileExists"];
+			Ok(Call("waitForStartupCompletion", null, "onStartupCompletionCallbackId"));
+		}
+
+		/// <summary>Sends a message as the native UI does, with a new callback id, and runs frames until that callback is called.</summary>
+		JsonData Call(string method, object parameter = null, string callbackField = "resultCallbackId")
+		{
+			JsonData p = JsonMapper.ToObject(parameter == null ? "{}" : JsonMapper.ToJson(parameter));
+			int id = nextId++;
+			p[callbackField] = id;
+			Assert.True(Program.Deliver("UnitySendMessageMethod", method, p.ToJson()));
+			return Await(id);
+		}
+
+		JsonData Await(int id)
+		{
+			FramesUntil(() => answers.ContainsKey(id));
+			return JsonMapper.ToObject(answers[id]);
+		}
+
+		static void FramesUntil(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 60000) { Host.Frame(); Thread.Sleep(1); }
+			Assert.True(done(), "not done in 60 s");
+		}
+
+		/// <summary>The value of a successful answer.</summary>
+		static JsonData Ok(JsonData answer)
+		{
+			Assert.True((int)answer["s"] == 1, answer.ToJson());
+			return answer["v"];
+		}
+
+		static string Error(JsonData answer)
+		{
+			Assert.Equal(0, (int)answer["s"]);
+			return (string)answer["v"]["code"];
+		}
+
+		JsonData BookDetails() { return Ok(Call("getBookById", new { bookId = Book })); }
+
+		string BookFolder { get { return Path.Combine(dataPath, "book", "rev-chalkbox-full", "chalkbox"); } }
+
+		void Download()
+		{
+			Ok(Call("initiatePurchase", new { productId = FreeProduct }));
+			Ok(Call("downloadBookRevision", new { bookId = Book, type = (int)BookRevisionType.FULL_REVISION }));
+			FramesUntil(() => BookDetails()["installedFullRevision"] != null);
+		}
+
+		[Fact]
+		public void StartUpMakesAnAnonymousAccountAndSynchronizesTheCatalogue()
+		{
+			Assert.False(dataFileExisted);
+			JsonData user = Ok(Call("getUserInfo"));
+			Assert.False(string.IsNullOrEmpty((string)user["userId"]));
+			Assert.Null(user["userName"]);
+			Assert.Equal("[\"list-short\"]", Ok(Call("getDisplayShortProductListCollection")).ToJson());
+		}
+
+		[Fact]
+		public void RegisteredUserLogsInWithItsPasswordOnlyAndStaysLoggedInOnRestart()
+		{
+			Ok(Call("registerUser", new { emailAddress = email, password = "secret1" }));
+			Assert.Equal("INVALID_PASSWORD", Error(Call("loginUser", new { emailAddress = email, password = "wrong" })));
+			Ok(Call("loginUser", new { emailAddress = email, password = "secret1" }));
+			JsonData user = Ok(Call("getUserInfo"));
+			Assert.Equal(email, (string)user["userName"]);
+
+			Host.Reset();
+			StartUp();
+			Assert.True(dataFileExisted);
+			Assert.Equal((string)user["userId"], (string)Ok(Call("getUserInfo"))["userId"]);
+		}
+
+		[Fact]
+		public void CatalogueListsTheServersProductsAndBooks()
+		{
+			Assert.Equal("[\"list-full\"]", Ok(Call("getDisplayLongProductListCollection")).ToJson());
+			JsonData list = Ok(Call("getProductListById", new { productListId = "list-full" }));
+			Assert.Contains(FreeProduct, list["productIds"].Cast<JsonData>().Select(id => (string)id));
+			Assert.Equal("Sample ChalkBox", (string)Ok(Call("getProductById", new { productId = FreeProduct }))["name"]);
+			Assert.False((bool)BookDetails()["currentlyOwned"]);
+			Assert.Equal("UNKNOWN_ERROR", Error(Call("getProductById", new { productId = "product-none" })));
+		}
+
+		[Fact]
+		public void SettingsAreKeptAndTheServerIsTheActivitysOne()
+		{
+			Ok(Call("setUserSetting", new { shouldAutoUpdate = false }));
+			Assert.False((bool)Ok(Call("getUserSetting")));
+			Ok(Call("setReadingLevelFilter", new { readingLevelFilter = new[] { (int)ReadingLevel.READING_LEVEL_2 } }));
+			Assert.Equal("[1]", Ok(Call("getReadingLevelFilter")).ToJson());
+			Ok(Call("setShouldPlayIntroVideo", new { shouldPlayIntroVideo = false }));
+			Assert.False((bool)Ok(Call("getShouldPlayIntroVideo")));
+			JsonData servers = Ok(Call("getServerDetailList"));
+			int current = (int)servers["currentServerHost"];
+			Assert.Equal(Environment.GetEnvironmentVariable("READER_SERVER_HOST"), (string)servers["serverDetailList"][current]["serverHost"]);
+			Assert.Equal("5", (string)Ok(Call("getServerApiVersion")));
+		}
+
+		[Fact]
+		public void GooglePlayPurchaseUnpaidIsRefusedAndOwnsNothing()
+		{
+			Ok(Call("registerUser", new { emailAddress = email, password = "secret1" }));
+			Assert.Equal("CANCELED_ERROR", Error(Call("performGooglePlayStorePurchase", new { productId = Subscription })));
+			Assert.Null(Ok(Call("getCurrentSubscriptionOwnership")));
+			Phone.Billing.Paid = true; // paid on the phone, but a purchase the server can't verify stays refused
+			Assert.Equal("XXX", Error(Call("performGooglePlayStorePurchase", new { productId = Subscription })));
+			Assert.Null(Ok(Call("getCurrentSubscriptionOwnership")));
+		}
+
+		[Fact]
+		public void FreePurchaseOwnsTheBook()
+		{
+			Ok(Call("initiatePurchase", new { productId = FreeProduct }));
+			Assert.True((bool)BookDetails()["currentlyOwned"]);
+		}
+
+		[Fact]
+		public void DownloadInstallsTheOwnedBooksZipUnpacked()
+		{
+			Assert.Equal("BOOK_REVISION_NOT_AVAILABLE_ERROR", Error(Call("downloadBookRevision", new { bookId = "book-none", type = 0 })));
+			Download();
+			Assert.True(File.Exists(Path.Combine(BookFolder, "levels.unity3d")));
+			Assert.Equal("[\"" + Book + "\"]", Ok(Call("getDisplayDownloadedBookCollection")).ToJson());
+		}
+
+		[Fact]
+		public void StartBookRevisionLaunchesADownloadedBookInItsEngine()
+		{
+			Assert.Equal("FAILED_TO_OPERATE_ERROR", Error(Call("startBookRevision", new { bookId = Book, type = 0, onLaunchedCallbackId = nextId++, onExitCallbackId = nextId++ })));
+			Download();
+			int launched = nextId++;
+			Ok(Call("startBookRevision", new { bookId = Book, type = 0, onLaunchedCallbackId = launched, onExitCallbackId = nextId++ }));
+			Ok(Await(launched));
+			Assert.NotNull(GameObject.Find("DalviZaChalkboxParameterGO"));
+		}
+
+		[Fact]
+		public void FactoryResetDeletesBooksAndStartsANewAnonymousAccount()
+		{
+			Ok(Call("registerUser", new { emailAddress = email, password = "secret1" }));
+			string userId = (string)Ok(Call("getUserInfo"))["userId"];
+			Download();
+			Ok(Call("factoryReset"));
+			Assert.False(Directory.Exists(BookFolder));
+			JsonData user = Ok(Call("getUserInfo"));
+			Assert.NotEqual(userId, (string)user["userId"]);
+			Assert.Null(user["userName"]);
+		}
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.Born;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches the Born sample as BookLauncher does and runs frames until its first page's level
+	/// is loaded (the loading page takes two seconds of frames; the config is read at launch).
+	/// </summary>
+	static class BornFixture
+	{
+		public class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
+			public void OnUserActivity() { }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
+		}
+
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "born_sample")) + "/";
+		}
+
+		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "born-user-" + Guid.NewGuid().ToString("N")) + "/"; }
+
+		public static RecordingClient Launch(string userDir)
+		{
+			Host.Reset();
+			var client = new RecordingClient();
+			new BrimeNiaBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			Stopwatch watch = Stopwatch.StartNew();
+			while (Application.loadedLevelName != "BrimeNiaPage00_Cover" && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return client;
+		}
+
+		/// <summary>
+		/// A one-second 16-bit WAV, as the recording pages save them.
+		/// </summary>
+		public static void Record(string path)
+		{
+			AudioClip clip = AudioClip.Create("rec", 44100, 1, 44100, false, false);
+			clip.SetData(Enumerable.Range(0, 44100).Select(i => Mathf.Sin(i * 0.05f) * 0.5f).ToArray(), 0);
+			Assert.True(SavWav.Save(path, clip));
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class BornTests
+	{
+		[Fact]
+		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
+		{
+			string userDir = BornFixture.NewUserDir();
+			BornFixture.RecordingClient client = BornFixture.Launch(userDir);
+
+			Assert.Equal("BrimeNiaPage00_Cover", Application.loadedLevelName);
+			Assert.Equal("BrimeNiaPage00_Cover", AUScene.currentLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal("Sample Born", PageManager.Instance.bookConfig.book.title);
+			Assert.True(PageManager.Instance.isSampleVersion());
+			Assert.Equal("file://" + BornFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.True(Directory.Exists(userDir + "Personalization"));
+		}
+
+		[Theory]
+		[InlineData(true, 3, true)]
+		[InlineData(false, 3, false)]
+		[InlineData(true, 4, false)]
+		public void A_page_is_read_by_the_chosen_custom_reader_only_with_the_voiceover_on_and_a_recording_of_it(bool voiceover, int page, bool custom)
+		{
+			BornFixture.Launch(BornFixture.NewUserDir());
+			PersonalizationData data = PersonalizationData.Instance;
+			BornFixture.Record(data.CustomReaderPath + "Mum/page_3.wav");
+			data.SaveCurrentCustomReader("Mum");
+			data.SavePersonalizationPreference("voiceover_enabled", voiceover);
+			AudioSource source = new GameObject("reader").AddComponent<AudioSource>();
+			bool? told = null;
+
+			bool used = data.LoadReaderAudio(page, source, val => told = val);
+
+			Assert.Equal(custom, used);
+			Assert.Equal(custom, told);
+			Assert.Equal(custom ? 1f : 0f, source.clip == null ? 0f : source.clip.length, 3);
+			Assert.Equal(new[] { "Mum" }, data.GetReadersList());
+		}
+
+		[Theory]
+		[InlineData(false, "Dad", 5, "Dad")]
+		[InlineData(false, "Gran", 5, null)]
+		[InlineData(true, "Gran", 5, "Dad")]
+		[InlineData(true, "Dad", 6, "Gran")]
+		public void A_page_whispers_in_the_chosen_whisperer_or_with_shuffle_in_any_that_recorded_it(bool shuffle, string current, int page, string expected)
+		{
+			BornFixture.Launch(BornFixture.NewUserDir());
+			PersonalizationData data = PersonalizationData.Instance;
+			BornFixture.Record(data.MoonWhisperersPath + "Dad/slot_5.wav");
+			BornFixture.Record(data.MoonWhisperersPath + "Gran/slot_6.wav");
+			data.SaveCurrentMoonWhisperer(current);
+			data.SavePersonalizationPreference("whisper_shuffle_enabled", shuffle);
+
+			string path = data.GetMoonWhispererAudio(page);
+
+			Assert.Equal(expected == null ? null : data.MoonWhisperersPath + expected + "/slot_" + page + ".wav", path);
+		}
+
+		[Theory]
+		[InlineData("duck", 0.71f)]
+		[InlineData("bear", 1.43f)]
+		public void The_name_recording_is_heard_in_each_animal_voice_higher_and_shorter_or_lower_and_longer(string voice, float length)
+		{
+			BornFixture.Launch(BornFixture.NewUserDir());
+			PersonalizationData data = PersonalizationData.Instance;
+			BornFixture.Record(data.NameAudioFilepath);
+			AudioSource source = new GameObject("name").AddComponent<AudioSource>();
+			data.LoadNameAudio(source);
+			data.SaveAudioEffects(source.clip);
+
+			data.LoadNameAudio(source, voice);
+
+			Assert.Equal(length, source.clip.length, 2);
+		}
+
+		[Theory]
+		[InlineData("IL", 22)]
+		[InlineData("il", 22)]
+		[InlineData("I L", 22)]
+		[InlineData("", 0)]
+		public void The_name_is_packed_into_one_shape_per_lit_cell_of_its_block_letters(string name, int shapes)
+		{
+			Host.Reset();
+			ParticlePack pack = new GameObject("pack").AddComponent<ParticlePack>();
+			pack.text = name;
+
+			pack.StartParticlePacking();
+
+			Assert.Equal(shapes, pack.PackShapes.Count);
+			Assert.All(pack.PackShapes, s => Assert.InRange(s.m_position.y, 0f, pack.m_letter_height));
+		}
+	}
+}

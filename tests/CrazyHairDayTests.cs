@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Calmenia.BookEngine.CrazyHairDay;
+using UnityEngine;
+using Xunit;
+
+namespace Reader.Tests
+{
+	/// <summary>
+	/// Launches a Crazy Hair Day book as BookLauncher does and runs frames until its first page's
+	/// level is loaded. Scenes are not written: the loading page's splash object is made here.
+	/// </summary>
+	static class CrazyHairDayFixture
+	{
+		public class RecordingClient : IBookEngineClient
+		{
+			public readonly List<string> calls = new List<string>();
+			public void OnCanAttach() { calls.Add("OnCanAttach"); }
+			public void OnLaunched() { calls.Add("OnLaunched"); }
+			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
+			public void OnUserActivity() { }
+			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
+		}
+
+		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "crazyhairday_sample")) + "/";
+		}
+
+		public static string NewDir(string kind) { return Path.Combine(Path.GetTempPath(), "crazyhairday-" + kind + "-" + Guid.NewGuid().ToString("N")) + "/"; }
+
+		public static void RunFramesUntil(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 10000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		public static RecordingClient Launch(string userDir)
+		{
+			Host.Reset();
+			UnityEngine.Object.DontDestroyOnLoad(new GameObject("LoadingPage"));
+			var client = new RecordingClient();
+			new DalviZaCrazyHairDayBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			// The loading page waits 2 s of frames; the bundles are read on WWW's thread.
+			RunFramesUntil(() => Application.loadedLevelName == "DalviZaCrazyHairDay_Page00");
+			return client;
+		}
+	}
+
+	[Collection("UnityEngine.Host")]
+	public class CrazyHairDayTests
+	{
+		[Fact]
+		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
+		{
+			string userDir = CrazyHairDayFixture.NewDir("user");
+			CrazyHairDayFixture.RecordingClient client = CrazyHairDayFixture.Launch(userDir);
+
+			Assert.Equal("DalviZaCrazyHairDay_Page00", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal("Sample Crazy Hair Day", PageManager.Instance.bookConfig.book.title);
+			Assert.True(PageManager.Instance.isSampleVersion());
+			Assert.Equal(AUSceneTransition.TransitionType.MoveLeft, PageManager.Instance.nextPageTransitionStyle);
+			Assert.Equal("file://" + CrazyHairDayFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.True(Directory.Exists(userDir));
+		}
+
+		[Theory]
+		[InlineData(true, true, true)]
+		[InlineData(true, false, false)]
+		[InlineData(false, true, false)]
+		public void A_page_narrates_with_the_readers_recording_only_when_custom_voiceover_is_on_and_one_was_recorded(bool enabled, bool recorded, bool expectCustom)
+		{
+			CrazyHairDayFixture.Launch(CrazyHairDayFixture.NewDir("user"));
+			PersonalizationData data = PersonalizationData.Instance;
+			AudioSource source = new GameObject("pg03_reader_audio").AddComponent<AudioSource>();
+			data.SavePersonalizationPreference("custom_vo_enabled", enabled);
+			data.ClearCustomVoiceover(3);
+			if (recorded) {
+				source.clip = AudioClip.Create("recording", 800, 1, 8000, false, false);
+				data.SaveCustomVoiceover(3, source);
+				source.clip = null;
+			}
+			bool? usedCustom = null;
+
+			bool returned = data.LoadReaderAudio(3, "pg03_text_audio", source, val => usedCustom = val);
+			CrazyHairDayFixture.RunFramesUntil(() => usedCustom != null);
+
+			Assert.Equal(expectCustom, returned);
+			Assert.Equal(expectCustom, usedCustom);
+			Assert.Equal(recorded, data.GetCustomVoiceoverAudio(3) != null);
+		}
+	}
+}
