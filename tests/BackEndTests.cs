@@ -147,13 +147,15 @@ namespace Reader.Tests
 		}
 
 		[Fact]
-		public void GooglePlayPurchaseUnpaidIsRefusedAndOwnsNothing()
+		public void GooglePlayPurchaseIsRefusedUnpaidOrUnverifiedAndOwnsNothing()
 		{
 			Ok(Call("registerUser", new { emailAddress = email, password = "secret1" }));
 			Assert.Equal("CANCELED_ERROR", Error(Call("performGooglePlayStorePurchase", new { productId = Subscription })));
 			Assert.Null(Ok(Call("getCurrentSubscriptionOwnership")));
 			Phone.Billing.Paid = true; // paid on the phone, but a purchase the server can't verify stays refused
-			Assert.Equal("XXX", Error(Call("performGooglePlayStorePurchase", new { productId = Subscription })));
+			JsonData paid = Call("performGooglePlayStorePurchase", new { productId = Subscription });
+			Error(paid);
+			Assert.Contains("APP_STORE_VERIFICATION_FAILED", (string)paid["v"]["msg"]);
 			Assert.Null(Ok(Call("getCurrentSubscriptionOwnership")));
 		}
 

@@ -111,6 +111,7 @@ namespace Reader.Tests
 			BornFixture.Record(data.MoonWhisperersPath + "Gran/slot_6.wav");
 			data.SaveCurrentMoonWhisperer(current);
 			data.SavePersonalizationPreference("whisper_shuffle_enabled", shuffle);
+			data.LoadLatestData();
 
 			string path = data.GetMoonWhispererAudio(page);
 

@@ -28,3 +28,9 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>A camera's GUI layer: nothing is drawn.</summary>
+	public sealed class GUILayer : Behaviour { }
+}
