@@ -66,7 +66,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed products and returns a list of all product IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedProductsReturnValue> GetChangedProducts(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedProductsReturnValue> GetChangedProducts(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		// When no time is given, the key is left out entirely rather than sent with an empty
@@ -96,7 +96,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed curated product lists and returns a list of all curated product list IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedCuratedProductListsReturnValue> GetChangedCuratedProductLists(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedCuratedProductListsReturnValue> GetChangedCuratedProductLists(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {
@@ -120,7 +120,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed marketing slots and returns a list of all marketing slot IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedMarketingSlotsReturnValue> GetChangedMarketingSlots(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedMarketingSlotsReturnValue> GetChangedMarketingSlots(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {
@@ -144,7 +144,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed books and returns a list of all book IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedBooksReturnValue> GetChangedBooks(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedBooksReturnValue> GetChangedBooks(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {
@@ -172,7 +172,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed user purchases and returns a list of all purchase IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedUserPurchasesReturnValue> GetChangedUserPurchases(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedUserPurchasesReturnValue> GetChangedUserPurchases(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {
@@ -196,7 +196,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed user ownership records and returns a list of all ownership IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedUserOwnershipRecordsReturnValue> GetChangedUserOwnershipRecords(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedUserOwnershipRecordsReturnValue> GetChangedUserOwnershipRecords(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {
@@ -220,7 +220,7 @@ public class ReaderServerApiCallManager
 	/// <summary>
 	/// Gets a count of the changed booklists and returns a list of all booklist IDs.
 	/// </summary>
-	public TypedReaderServerApiCall<ReaderServerApiGetChangedBookListsReturnValue> GetChangedBookLists(DateTime? lastModifiedTime)
+	public TypedReaderServerApiCall<ReaderServerApiGetChangedBookListsReturnValue> GetChangedBookLists(DateTime? lastModifiedTime = null)
 	{
 		var parameters = new Hashtable();
 		if(lastModifiedTime != null) {

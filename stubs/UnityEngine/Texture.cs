@@ -61,6 +61,7 @@ namespace UnityEngine
 		}
 
 		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
+		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel) { return GetPixels(x, y, blockWidth, blockHeight); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
 			var block = new Color[blockWidth * blockHeight];
@@ -70,6 +71,7 @@ namespace UnityEngine
 			return block;
 		}
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, m_width, m_height, colors); }
+		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel) { SetPixels(x, y, blockWidth, blockHeight, colors); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
 			if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
