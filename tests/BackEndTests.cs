@@ -180,6 +180,7 @@ namespace Reader.Tests
 		{
 			Assert.Equal("FAILED_TO_OPERATE_ERROR", Error(Call("startBookRevision", new { bookId = Book, type = 0, onLaunchedCallbackId = nextId++, onExitCallbackId = nextId++ })));
 			Download();
+			Calmenia.BookEngine.ChalkBox.EventManager.mIsBookEngineInitiated = false; // as in a new process: other tests leave a ChalkBox book open
 			int launched = nextId++;
 			Ok(Call("startBookRevision", new { bookId = Book, type = 0, onLaunchedCallbackId = launched, onExitCallbackId = nextId++ }));
 			Ok(Await(launched));

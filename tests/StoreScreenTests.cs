@@ -1,9 +1,81 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Reader.Tests
 {
-	// The store screen's job tests (tabs, detail popup, login popup, free book bought, downloaded and
-	// opened from the library) join this file once the store screen's scripts are in Reader.csproj.
+	/// <summary>
+	/// The in-Unity store as `Player.exe --store` starts it (the Player's levels 0 and 1), driven by
+	/// clicks on the GUI drawn in the last frame.
+	/// </summary>
+	static class StoreScreenFixture
+	{
+		/// <summary>A fresh start: new data folder, the statics of the screen at their launch values.</summary>
+		public static void Start()
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("READER_DATA_PATH", Path.Combine(Path.GetTempPath(), "store-test-" + Guid.NewGuid().ToString("N")));
+			File.Delete(SplashScript.persistentData + "/" + GUITouchScroll.currentState);   // as ReaderMain.OnApplicationQuit does
+			GlobalVariables.storeSceneEnabled = true;
+			GlobalVariables.librarySceneEnabled = GlobalVariables.settingsSceneEnabled = false;
+			GUITouchScroll.POPUP_ENABLED = false;
+			GUITouchScroll.showMainScene = GUITouchScroll.popup_des = true;
+			GUITouchScroll.menuIndexForStore = GUITouchScroll.menuIndexForLibrary = 0;
+			Phone.Register();
+			Levels.Register(true);
+			Application.LoadLevel(0);
+			Assert.True(FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() != null && Shown("Button", "FREE")),
+				"the store's grid shows the free books");
+		}
+
+		/// <summary>Runs frames until the condition holds; server calls and downloads run on threads.</summary>
+		public static bool FramesUntil(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 30000) {
+				Host.Frame();
+				System.Threading.Thread.Sleep(2);
+			}
+			return done();
+		}
+
+		static GUI.Control Find(string kind, string text)
+		{
+			return GUI.LastFrameControls.FirstOrDefault(c => c.Kind == kind && c.Text == text && c.Enabled && c.Visible);
+		}
+
+		public static bool Shown(string kind, string text) { return Find(kind, text) != null; }
+
+		public static void Click(string kind, string text)
+		{
+			GUI.Control control = Find(kind, text);
+			Assert.True(control != null, kind + " \"" + text + "\" is not on the screen:\n" + GUI.DumpLastFrame());
+			Click(control.Rect.center.x, control.Rect.center.y);
+		}
+
+		public static void Click(float x, float y)
+		{
+			Input.FeedClick(x, y);
+			Host.Frames(3);
+		}
+
+		/// <summary>The header's tab buttons, right to left: settings, library, store (drawHeader).</summary>
+		public static void Tab(int fromRight)
+		{
+			Click(Screen.width - 44 * fromRight + 2, 17);
+			Host.Frames(60);
+		}
+
+		public static void Type(string text)
+		{
+			Input.FeedText(text);
+			Host.Frames(1);
+		}
+	}
+
 	[Collection("UnityEngine.Host")]
 	public class StoreScreenTests
 	{
@@ -17,6 +89,63 @@ namespace Reader.Tests
 			string reason;
 			Assert.Equal(strong, UserRegistrationFormLogic.CheckPasswordStrength(password, out reason));
 			Assert.Equal(message, reason);
+		}
+
+		[Fact]
+		public void Tabs_switch_and_a_book_opens_its_detail_popup()
+		{
+			StoreScreenFixture.Start();
+
+			StoreScreenFixture.Tab(2);
+			Assert.True(StoreScreenFixture.Shown("Button", "Recently Download"));
+			StoreScreenFixture.Tab(1);
+			Assert.True(StoreScreenFixture.Shown("Button", "Factory Reset"));
+			StoreScreenFixture.Tab(3);
+			Assert.True(StoreScreenFixture.Shown("Label", "Sample ChalkBox"));
+
+			StoreScreenFixture.Click("Label", "Sample ChalkBox");
+			Assert.True(StoreScreenFixture.Shown("Button", "Buy for FREE"));
+			Assert.True(StoreScreenFixture.Shown("Button", "Download Sample"));
+			StoreScreenFixture.Click("Button", "Back");
+			Assert.False(StoreScreenFixture.Shown("Button", "Buy for FREE"));
+		}
+
+		[Fact]
+		public void Login_popup_asks_for_an_email_then_logs_in()
+		{
+			StoreScreenFixture.Start();
+			StoreScreenFixture.Tab(1);
+			StoreScreenFixture.Click("Button", "Log In Account");
+
+			StoreScreenFixture.Click("Button", "Log In");
+			Assert.True(StoreScreenFixture.Shown("Label", "Email address can not be empty"));
+
+			StoreScreenFixture.Click("TextField", "");
+			StoreScreenFixture.Type("reader@example.com");
+			StoreScreenFixture.Click("PasswordField", "");
+			StoreScreenFixture.Type("secret");
+			StoreScreenFixture.Click("Button", "Log In");
+
+			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out")));
+			Assert.True(StoreScreenFixture.Shown("Box", "User ID : 00000000-0000-0000-0000-000000000001"));
+		}
+
+		[Fact]
+		public void A_free_book_is_bought_downloaded_and_opened_from_the_library()
+		{
+			StoreScreenFixture.Start();
+			StoreScreenFixture.Click("Label", "Sample ChalkBox");
+			StoreScreenFixture.Click("Button", "Buy for FREE");
+			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Download")));
+			StoreScreenFixture.Click("Button", "Download");
+			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Read Book")));
+			StoreScreenFixture.Click("Button", "Back");
+
+			StoreScreenFixture.Tab(2);
+			Assert.True(StoreScreenFixture.Shown("Label", "Sample ChalkBox"));
+			StoreScreenFixture.Click("Button", "Read");
+			Assert.True(StoreScreenFixture.FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() == null),
+				"the book's engine replaces the store screen");
 		}
 	}
 }

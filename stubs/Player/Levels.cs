@@ -1,6 +1,5 @@
 // The scenes of the player's build, which are not written: each level loaded by index, or by a name
 // no class carries, loads as GameObjects holding the root classes named here.
-using System;
 using System.Linq;
 using UnityEngine;
 
@@ -10,21 +9,64 @@ public static class Levels
     {
         if (store)
         {
-            Add(0, "Splash", "SplashScript", "ReaderMainInitializer", "StoreUiModalPopupManagerComponent");
-            Add(1, "Main", "GUITouchScroll");
+            Host.RegisterLevel(0, "Splash", typeof(SplashScene));
+            Host.RegisterLevel(1, "Main", typeof(MainScene));
+            // A book's exit returns to the back end's level: in the store start, the main screen.
+            Host.RegisterLevel(5, "ReaderNativeStoreUiBackEnd", typeof(MainScene));
         }
         else
         {
-            Add(0, "ReaderNativeStoreUiBackEnd", "ReaderMainInitializer", "ReaderNativeStoreUiBackEndUnityInitializationNotifierInitializer");
+            Host.RegisterLevel(0, "ReaderNativeStoreUiBackEnd", typeof(ReaderMainInitializer), typeof(ReaderNativeStoreUiBackEndUnityInitializationNotifierInitializer));
         }
-        Add(2, "Phase01", "PageFlipScript");
-        Add(3, "BookCreator", "PageEditor");
-        Add(4, "PersonalizationPage", "HomePage");
+        Host.RegisterLevel(2, "Phase01", typeof(Calmenia.BookEngine.QuickBook.QuickBookReaderScene));
+        Host.RegisterLevel(3, "BookCreator", typeof(BookCreatorScene));
+        Host.RegisterLevel(4, "PersonalizationPage", typeof(PersonalizationPageScene));
     }
 
-    static void Add(int index, string name, params string[] rootClasses)
+    /// <summary>The store start's level 0: the camera the splash fades over, the splash with its logo, ReaderMain.</summary>
+    public class SplashScene : MonoBehaviour
     {
-        Type[] roots = rootClasses.Select(c => typeof(BookEngineManager).Assembly.GetType(c)).Where(t => t != null).ToArray();
-        Host.RegisterLevel(index, name, roots);
+        void Awake()
+        {
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<AudioListener>();
+            camera.AddComponent<GUILayer>();
+            new GameObject("Splash").AddComponent<SplashScript>().splashLogo = (Texture2D)Resources.Load("splash_logo");
+            new GameObject("ReaderMainInitializer").AddComponent<ReaderMainInitializer>();
+            new GameObject("StoreUiReaderMainInitializer").AddComponent<StoreUiReaderMainInitializer>();
+        }
+    }
+
+    /// <summary>The store start's level 1: the main screen's scripts on one object, and the popups' host.</summary>
+    public class MainScene : MonoBehaviour
+    {
+        void Awake()
+        {
+            new GameObject("ReaderMainInitializer").AddComponent<ReaderMainInitializer>();
+            GameObject main = new GameObject("GUITouchScroll");
+            main.AddComponent<GlobalVariables>();
+            GUITouchScroll screen = main.AddComponent<GUITouchScroll>();
+            foreach (var field in typeof(GUITouchScroll).GetFields().Where(f => f.FieldType == typeof(GUIStyle)))
+                field.SetValue(screen, new GUIStyle());
+            main.AddComponent<HorizontalScroll>();
+            main.AddComponent<VerticalScroll>().groupBoxHeight = 160;
+            main.AddComponent<MenuScript>();
+            main.AddComponent<HeaderUIScript>();
+            new GameObject("StoreUiModalPopupManagerComponent").AddComponent<StoreUiModalPopupManagerComponent>();
+        }
+
+        /// <summary>The scene's Resources folders (the header's images, the age icons), which
+        /// Resources.LoadAll of the stand-in does not find, as blank placeholders.</summary>
+        void LateUpdate()
+        {
+            HeaderUIScript header = FindObjectOfType<HeaderUIScript>();
+            if (header != null && header.textureArrayHeader != null)
+                for (int i = 0; i < header.textureArrayHeader.Length; i++)
+                    if (header.textureArrayHeader[i] == null) header.textureArrayHeader[i] = (Texture2D)Resources.Load("HeaderImages/header_" + i);
+            if (VerticalScroll.iconTexture != null && VerticalScroll.iconTexture.Length == 0)
+                VerticalScroll.iconTexture = Enumerable.Range(0, 5).Select(i => (Texture2D)Resources.Load("Icons/details_popover_age_tag_" + i)).ToArray();
+        }
     }
 }

@@ -96,7 +96,7 @@ def build_catalogue(zip_dir):
         product = dict(common, productId=product_id, productType="BOOK", bookId=book_id, price=price,
                        availableDistributionChannels=["ALL"])
         if price not in ("0", "0.00"):
-            product["googlePlayStoreProductCode"] = "book." + folder
+            product["googlePlayStoreProductCode"] = product["appleAppStoreProductCode"] = "book." + folder
         cat["products"][product_id] = product
     t = stamp()
     all_books = list(cat["books"])
@@ -110,7 +110,7 @@ def build_catalogue(zip_dir):
         "shortDescription": "Read every book", "longDescription": "Read every book while subscribed",
         "smallThumbnailUrl": "/images/all.png", "largeThumbnailUrl": "/images/all.png", "coverflowImageUrl": "/images/all.png",
         "screenshotUrls": [], "releaseDate": ts(t), "lastModifiedTime": t, "availableDistributionChannels": ["ALL"],
-        "googlePlayStoreProductCode": "subscription.all.monthly", "bookListId": BOOK_LIST_ID,
+        "googlePlayStoreProductCode": "subscription.all.monthly", "appleAppStoreProductCode": "subscription.all.monthly", "bookListId": BOOK_LIST_ID,
         "durationOfSubscriptionPeriod": 30, "price": "4.99"}
     for list_id, handle, ids in [("list-short", "PRODUCT_CATEGORY_SHORT|1|list-full", book_products),
                                  ("list-full", "PRODUCT_CATEGORY_FULL|1", book_products),

@@ -53,6 +53,10 @@ namespace UnityEngine
 			RunInvokes();
 			Resume(Coroutine.Wait.NextFrame);
 			Broadcast("LateUpdate");
+			foreach (Camera camera in Object.FindObjectsOfType<Camera>())
+				if (camera.enabled)
+					foreach (Component c in camera.gameObject.m_components.ToArray())
+						if (c is MonoBehaviour mb && !mb.m_destroyed && mb.m_started) Call(mb, "OnPostRender");
 			GUI.BeginFrame();
 			Broadcast("OnGUI");
 			GUI.EndFrame();

@@ -1,11 +1,38 @@
-// Part of the stand-in of the Unity engine: physics, plain: nothing is simulated and no ray hits.
+// Part of the stand-in of the Unity engine: physics, plain: nothing is simulated; a ray hits only
+// enabled box colliders of active objects (the nearest one).
+using System;
 namespace UnityEngine
 {
     public class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default(RaycastHit); return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+        {
+            hitInfo = default(RaycastHit);
+            float nearest = float.PositiveInfinity;
+            foreach (BoxCollider box in Object.FindObjectsOfType<BoxCollider>())
+            {
+                if (!box.enabled) continue;
+                // In the box's own space (scale included) the box spans -size/2 .. size/2.
+                Vector3 o = box.transform.InverseTransformPoint(ray.origin);
+                Vector3 d = box.transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+                float enter = 0f, exit = float.PositiveInfinity;
+                for (int axis = 0; axis < 3 && enter <= exit; axis++)
+                {
+                    float half = box.size[axis] / 2f;
+                    if (Math.Abs(d[axis]) < 1e-9f) { if (Math.Abs(o[axis]) > half) exit = -1f; continue; }
+                    float t1 = (-half - o[axis]) / d[axis], t2 = (half - o[axis]) / d[axis];
+                    enter = Math.Max(enter, Math.Min(t1, t2));
+                    exit = Math.Min(exit, Math.Max(t1, t2));
+                }
+                if (enter > exit || enter >= nearest) continue;
+                nearest = enter;
+                Vector3 point = ray.origin + ray.direction * enter;
+                hitInfo = new RaycastHit { collider = box, point = point, distance = (point - ray.origin).magnitude };
+            }
+            return hitInfo.collider != null;
+        }
         public static RaycastHit[] SphereCastAll(Ray ray, float radius) { return new RaycastHit[0]; }
     }
 

@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public sealed class Font : Object
 	{
-		public Material material { get; set; }
+		public Material material { get; set; } = new Material((Shader)null);
 	}
 
 	public sealed class TextMesh : Component
