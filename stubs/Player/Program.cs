@@ -1,7 +1,7 @@
 // Stand-in of the Unity player: loads the start level, runs frames and reads the host's input lines:
 //   GAMEOBJECT METHOD ARGUMENT   delivered with SendMessage, as the phone's native UI does
 //   click X Y | touch began|moved|ended X Y [FINGER] | type TEXT | key KEYCODE   fed input
-//   frames N | await TEXT (frames until a printed line holds TEXT) | gui | quit
+//   frames N | await TEXT (frames until TEXT is printed, since the last command that is not an await) | gui | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -11,6 +11,7 @@ using UnityEngine;
 public static class Program
 {
     static bool quit;
+    static int commandMark;
     static int frameSleepMs = int.TryParse(Environment.GetEnvironmentVariable("READER_FRAME_SLEEP_MS"), out var ms) ? ms : 5;
 
     public static int Main(string[] args)
@@ -28,6 +29,7 @@ public static class Program
             string line;
             while (!quit && (line = input.ReadLine()) != null)
             {
+                if (!line.TrimStart().StartsWith("await")) commandMark = Printed.Count;
                 Console.WriteLine("> " + line);
                 Execute(line.Trim());
             }
@@ -62,9 +64,8 @@ public static class Program
             }
             case "await":
             {
-                int mark = Printed.Count;
-                for (int i = 0; i < 3000 && !quit && !Printed.Since(mark).Contains(rest); i++) Frames(1);
-                if (!Printed.Since(mark).Contains(rest)) Console.WriteLine("await: '" + rest + "' not seen in 3000 frames");
+                for (int i = 0; i < 3000 && !quit && !Seen(rest); i++) Frames(1);
+                if (!Seen(rest)) Console.WriteLine("await: '" + rest + "' not seen in 3000 frames");
                 return;
             }
         }
@@ -80,6 +81,12 @@ public static class Program
         if (method == "initializeReaderNativeStoreUiBackEnd") Phone.NativeUi.Learn(argument);
         target.SendMessage(method, argument, SendMessageOptions.RequireReceiver);
         return true;
+    }
+
+    /// <summary>Whether TEXT was printed (input lines echoed aside) since the last command that is not an await.</summary>
+    static bool Seen(string text)
+    {
+        return Printed.Since(commandMark).Split('\n').Any(l => !l.StartsWith("> ") && l.Contains(text));
     }
 
     static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }

@@ -52,7 +52,19 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
+        Vector3? m_size;
+
+        /// <summary>Unless set, the box fits the object's mesh, as the engine fits a box added beside one.</summary>
+        public Vector3 size
+        {
+            get
+            {
+                if (m_size.HasValue) return m_size.Value;
+                MeshFilter filter = GetComponent<MeshFilter>();
+                return filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds.size : new Vector3(1f, 1f, 1f);
+            }
+            set { m_size = value; }
+        }
     }
 
     public class MeshCollider : Collider
