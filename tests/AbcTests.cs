@@ -1,7 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
+using System.Linq;
 using Calmenia.BookEngine.Abc;
 using UnityEngine;
 using Xunit;
@@ -15,22 +14,6 @@ namespace Reader.Tests
 	[Collection("UnityEngine.Host")]
 	public class AbcTests
 	{
-		class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("Active " + bookEngineActive); }
-			public void OnUserActivity() { }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add(eventName); }
-		}
-
-		static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "abc_sample")) + "/";
-		}
-
 		static RecordingClient Launch(string bookDir)
 		{
 			Host.Reset();
@@ -43,13 +26,14 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_opens_the_book_scene_with_the_sample_folders()
 		{
-			Launch(SampleBookDir());
+			string book = BookTests.SampleBookDir("abc_sample");
+			Launch(book);
 
 			Assert.Equal("AbcScene", Application.loadedLevelName);
 			AbcBookEngineArgs args = GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME).GetComponent<AbcBookEngineArgs>();
-			Assert.Equal("file://" + SampleBookDir(), args.BookDataDir);
-			Assert.Equal("file://" + SampleBookDir() + "prefabs.unity3d", AUAssetLoader.PrefabAssetBundleURL);
-			Assert.Equal("file://" + SampleBookDir() + "levels.unity3d", AUAssetLoader.LevelAssetBundleURL);
+			Assert.Equal("file://" + book, args.BookDataDir);
+			Assert.Equal("file://" + book + "prefabs.unity3d", AUAssetLoader.PrefabAssetBundleURL);
+			Assert.Equal("file://" + book + "levels.unity3d", AUAssetLoader.LevelAssetBundleURL);
 		}
 
 		[Theory]
@@ -70,11 +54,11 @@ namespace Reader.Tests
 		/// On the sample page only the subscribe button leaves the book for the store.
 		/// </summary>
 		[Theory]
-		[InlineData("_2_page_sample_subscribe_button", new[] { "Active False", "bookClose", "OnExit BuyFullBook" }, false)]
+		[InlineData("_2_page_sample_subscribe_button", new[] { "OnBookEngineActiveChanged False", "AddAnalyticsEvent bookClose", "OnExit BuyFullBook" }, false)]
 		[InlineData("Other Button", new string[0], true)]
 		public void The_sample_page_leaves_the_book_only_from_its_subscribe_button(string pressed, string[] expected, bool argsKept)
 		{
-			RecordingClient client = Launch(SampleBookDir());
+			RecordingClient client = Launch(BookTests.SampleBookDir("abc_sample"));
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
@@ -88,7 +72,7 @@ namespace Reader.Tests
 			page.OnButtonUp(pressed == "Other Button" ? other : subscribe);
 			Host.Frame();
 
-			Assert.Equal(expected, client.calls);
+			Assert.Equal(expected, client.calls.Where(c => c != "OnUserActivity").ToArray());
 			Assert.Equal(argsKept, GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME) != null);
 		}
 	}

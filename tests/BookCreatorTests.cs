@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -14,17 +13,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class BookCreatorFixture
 	{
-		/// <summary>The sample book folder, found above the test binaries or this source file.</summary>
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "creator_sample");
-					if (Directory.Exists(book)) return book + "/";
-				}
-			throw new DirectoryNotFoundException("stubs/ReaderServer/books/creator_sample");
-		}
-
 		public static string NewUserDir()
 		{
 			return Path.Combine(Path.GetTempPath(), "creator-user-" + Guid.NewGuid().ToString("N")) + "/";
@@ -41,11 +29,11 @@ namespace Reader.Tests
 			return done();
 		}
 
-		public static PageEditor Launch(ChalkBoxFixture.RecordingClient client, string userDir)
+		public static PageEditor Launch(RecordingClient client, string userDir)
 		{
 			Host.Reset();
 			Host.RegisterLevel(3, "BookCreator", typeof(BookCreatorScene));
-			new BookCreatorEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new BookCreatorEngine().LaunchBook("file://" + BookTests.SampleBookDir("creator_sample"), "file://" + userDir, client);
 			FramesUntil(() => client.calls.Contains("OnLaunched"));
 			return UnityEngine.Object.FindObjectOfType<PageEditor>();
 		}
@@ -71,7 +59,7 @@ namespace Reader.Tests
 		public void A_text_block_typed_in_the_editor_is_saved_to_the_user_folder_and_shown_on_the_next_launch()
 		{
 			string userDir = BookCreatorFixture.NewUserDir();
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			Assert.NotNull(BookCreatorFixture.Launch(client, userDir));
 			Assert.Equal(new[] { "AddAnalyticsEvent bookOpen", "OnBookEngineActiveChanged True", "OnCanAttach", "OnLaunched" },
 				client.calls.Where(c => !c.EndsWith("bookPageRead")).ToArray());
@@ -88,7 +76,7 @@ namespace Reader.Tests
 			Assert.Equal("Hello", File.ReadAllText(userDir + "_bc_page0/1.txt"));
 			Assert.Contains("\"Hello\"", File.ReadAllText(userDir + "new_book_config.json"));
 
-			BookCreatorFixture.Launch(new ChalkBoxFixture.RecordingClient(), userDir);
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
 			Assert.True(BookCreatorFixture.FramesUntil(() => BookCreatorFixture.TextBlocks().Contains("Hello")));
 			Assert.Contains("My Book", BookCreatorFixture.TextBlocks());
 		}
@@ -96,7 +84,7 @@ namespace Reader.Tests
 		[Fact]
 		public void The_library_button_closes_the_book_through_the_client()
 		{
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			BookCreatorFixture.Launch(client, BookCreatorFixture.NewUserDir());
 
 			BookCreatorFixture.Click("LibraryButton");

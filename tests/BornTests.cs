@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.Born;
 using UnityEngine;
 using Xunit;
@@ -16,29 +14,13 @@ namespace Reader.Tests
 	/// </summary>
 	static class BornFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
-			public void OnUserActivity() { }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
-		}
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "born_sample")) + "/";
-		}
-
 		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "born-user-" + Guid.NewGuid().ToString("N")) + "/"; }
 
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
 			var client = new RecordingClient();
-			new BrimeNiaBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new BrimeNiaBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("born_sample"), "file://" + userDir, client);
 			Stopwatch watch = Stopwatch.StartNew();
 			while (Application.loadedLevelName != "BrimeNiaPage00_Cover" && watch.ElapsedMilliseconds < 10000) {
 				Host.Frame();
@@ -65,14 +47,14 @@ namespace Reader.Tests
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
 			string userDir = BornFixture.NewUserDir();
-			BornFixture.RecordingClient client = BornFixture.Launch(userDir);
+			RecordingClient client = BornFixture.Launch(userDir);
 
 			Assert.Equal("BrimeNiaPage00_Cover", Application.loadedLevelName);
 			Assert.Equal("BrimeNiaPage00_Cover", AUScene.currentLevelName);
-			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 			Assert.Equal("Sample Born", PageManager.Instance.bookConfig.book.title);
 			Assert.True(PageManager.Instance.isSampleVersion());
-			Assert.Equal("file://" + BornFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("born_sample") + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
 			Assert.True(Directory.Exists(userDir + "Personalization"));
 		}
 

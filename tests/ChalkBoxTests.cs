@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.ChalkBox;
 using UnityEngine;
 using Xunit;
@@ -18,17 +16,6 @@ namespace Reader.Tests
 	{
 		public const string EventManagerPrefsKey = "CALMENIA_BOOKENGINE_CHALKBOX_EVENT_MANAGER_PLAYER_PREFS_KEY";
 
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
-			public void OnUserActivity() { calls.Add("OnUserActivity"); }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
-		}
-
 		public static void Reset()
 		{
 			Host.Reset();
@@ -36,17 +23,6 @@ namespace Reader.Tests
 			EventManager.SetListener(null);
 			EventManager.mIsLoadingFromPlayerPref = false;
 			PlayerPrefs.DeleteKey(EventManagerPrefsKey);
-		}
-
-		/// <summary>The sample book folder, found above the test binaries or this source file.</summary>
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "chalkbox");
-					if (Directory.Exists(book)) return book + "/";
-				}
-			throw new DirectoryNotFoundException("stubs/ReaderServer/books/chalkbox");
 		}
 
 		/// <summary>Runs frames until the named object is there (the WWW reads on its own thread).</summary>
@@ -66,7 +42,7 @@ namespace Reader.Tests
 			TextWriter console = Console.Out;
 			Console.SetOut(log);
 			try {
-				new ChalkBoxBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+				new ChalkBoxBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("chalkbox"), "file://" + userDir, client);
 				GameObject cover = FramesUntil("CalmeniaBkEngChalkboxCoverPage");
 				return cover == null ? null : cover.GetComponent<CalmeniaBkEngChalkboxCoverPage>();
 			} finally {
@@ -117,7 +93,7 @@ namespace Reader.Tests
 		public void LaunchBook_reaches_the_cover_page_reading_the_sample_book_folder()
 		{
 			ChalkBoxFixture.Reset();
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			string userDir = Path.Combine(Path.GetTempPath(), "chalkbox-user-" + Guid.NewGuid().ToString("N"));
 			var log = new StringWriter();
 
@@ -125,7 +101,7 @@ namespace Reader.Tests
 
 			Assert.NotNull(cover);
 			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
-			Assert.Equal("file://" + ChalkBoxFixture.SampleBookDir() + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("chalkbox") + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
 			Assert.DoesNotContain("Could not load asset bundle", log.ToString());
 			Assert.True(Directory.Exists(userDir));
 		}
@@ -143,7 +119,7 @@ namespace Reader.Tests
 	[Collection("UnityEngine.Host")]
 	public class ChalkBoxCoverPageTests
 	{
-		CalmeniaBkEngChalkboxCoverPage LaunchWithScene(ChalkBoxFixture.RecordingClient client)
+		CalmeniaBkEngChalkboxCoverPage LaunchWithScene(RecordingClient client)
 		{
 			ChalkBoxFixture.Reset();
 			string userDir = Path.Combine(Path.GetTempPath(), "chalkbox-user-" + Guid.NewGuid().ToString("N"));
@@ -156,7 +132,7 @@ namespace Reader.Tests
 		[Fact]
 		public void Info_button_leaves_the_book_through_the_client()
 		{
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			CalmeniaBkEngChalkboxCoverPage cover = LaunchWithScene(client);
 
 			cover.OnButtonUp(GameObject.Find("InfoButton").GetComponent<AUButton>());
@@ -170,7 +146,7 @@ namespace Reader.Tests
 		[Fact]
 		public void Reset_yes_forgets_the_progress_and_the_drawings()
 		{
-			CalmeniaBkEngChalkboxCoverPage cover = LaunchWithScene(new ChalkBoxFixture.RecordingClient());
+			CalmeniaBkEngChalkboxCoverPage cover = LaunchWithScene(new RecordingClient());
 			PlayerPrefs.SetInt(ChalkBoxFixture.EventManagerPrefsKey, 20);
 			string drawings = Application.persistentDataPath + "/chalkbox/";
 			Directory.CreateDirectory(drawings);

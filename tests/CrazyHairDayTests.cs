@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.CrazyHairDay;
 using UnityEngine;
 using Xunit;
@@ -15,22 +13,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class CrazyHairDayFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
-			public void OnUserActivity() { }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
-		}
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "crazyhairday_sample")) + "/";
-		}
-
 		public static string NewDir(string kind) { return Path.Combine(Path.GetTempPath(), "crazyhairday-" + kind + "-" + Guid.NewGuid().ToString("N")) + "/"; }
 
 		public static void RunFramesUntil(Func<bool> done)
@@ -47,7 +29,7 @@ namespace Reader.Tests
 			Host.Reset();
 			UnityEngine.Object.DontDestroyOnLoad(new GameObject("LoadingPage"));
 			var client = new RecordingClient();
-			new DalviZaCrazyHairDayBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new DalviZaCrazyHairDayBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("crazyhairday_sample"), "file://" + userDir, client);
 			// The loading page waits 2 s of frames; the bundles are read on WWW's thread.
 			RunFramesUntil(() => Application.loadedLevelName == "DalviZaCrazyHairDay_Page00");
 			return client;
@@ -61,14 +43,14 @@ namespace Reader.Tests
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
 			string userDir = CrazyHairDayFixture.NewDir("user");
-			CrazyHairDayFixture.RecordingClient client = CrazyHairDayFixture.Launch(userDir);
+			RecordingClient client = CrazyHairDayFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaCrazyHairDay_Page00", Application.loadedLevelName);
-			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 			Assert.Equal("Sample Crazy Hair Day", PageManager.Instance.bookConfig.book.title);
 			Assert.True(PageManager.Instance.isSampleVersion());
 			Assert.Equal(AUSceneTransition.TransitionType.MoveLeft, PageManager.Instance.nextPageTransitionStyle);
-			Assert.Equal("file://" + CrazyHairDayFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("crazyhairday_sample") + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
 			Assert.True(Directory.Exists(userDir));
 		}
 

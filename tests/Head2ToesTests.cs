@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.Head2Toes;
 using UnityEngine;
 using Xunit;
@@ -15,22 +13,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class Head2ToesFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
-			public void OnUserActivity() { }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
-		}
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "head2toes_sample")) + "/";
-		}
-
 		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")); }
 
 		public static RecordingClient Launch(string userDir)
@@ -39,7 +21,7 @@ namespace Reader.Tests
 			foreach (string name in new[] { "LoadingPage", "LoadingPage2" })
 				UnityEngine.Object.DontDestroyOnLoad(new GameObject(name));
 			var client = new RecordingClient();
-			new DalviZaHead2ToesBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new DalviZaHead2ToesBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("head2toes_sample"), "file://" + userDir, client);
 			// The splashes take 2 s of frames; the bundles are read on WWW's thread.
 			for (Stopwatch watch = Stopwatch.StartNew(); Application.loadedLevelName != "DalviZaHead2Toes_MainPage" && watch.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(1))
 				Host.Frame();
@@ -84,15 +66,16 @@ namespace Reader.Tests
 		public void LaunchBook_loads_the_sample_bundles_and_opens_the_main_page_in_portrait()
 		{
 			string userDir = Head2ToesFixture.NewUserDir();
-			Head2ToesFixture.RecordingClient client = Head2ToesFixture.Launch(userDir);
+			RecordingClient client = Head2ToesFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaHead2Toes_MainPage", Application.loadedLevelName);
-			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
-			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + Head2ToesFixture.SampleBookDir() + "levels.unity3d", 1));
-			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + Head2ToesFixture.SampleBookDir() + "resources.unity3d", 1));
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
+			string book = BookTests.SampleBookDir("head2toes_sample");
+			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + book + "levels.unity3d", 1));
+			Assert.NotNull(AUAssetBundleManager.getAssetBundle("file://" + book + "resources.unity3d", 1));
 			Assert.True(Screen.width < Screen.height);
 			Assert.Null(GameObject.Find("LoadingPage"));
-			Assert.Equal(Head2ToesFixture.SampleBookDir(), PageManager.Instance.videoFileDir);
+			Assert.Equal(book, PageManager.Instance.videoFileDir);
 			Assert.True(Directory.Exists(userDir));
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.LittleMermaid;
 using UnityEngine;
 using Xunit;
@@ -16,27 +15,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class MermaidFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
-			public void OnUserActivity() { calls.Add("OnUserActivity"); }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
-		}
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "littlemermaid_sample");
-					if (Directory.Exists(book)) return book + "/";
-				}
-			throw new DirectoryNotFoundException("stubs/ReaderServer/books/littlemermaid_sample");
-		}
-
 		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "mermaid-user-" + Guid.NewGuid().ToString("N")); }
 
 		public static RecordingClient Launch(string userDir)
@@ -46,7 +24,7 @@ namespace Reader.Tests
 				UnityEngine.Object.DontDestroyOnLoad(new GameObject(name));
 			GameObject.Find("Main Camera").AddComponent<Camera>().tag = "MainCamera";
 			var client = new RecordingClient();
-			new DalviZaLittleMermaidBookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new DalviZaLittleMermaidBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("littlemermaid_sample"), "file://" + userDir, client);
 			// The splashes take 3 s of frames; the config and the bundles are read on WWW's thread.
 			Stopwatch watch = Stopwatch.StartNew();
 			while (Application.loadedLevelName != "DalviZaLittleMermaid_Page00" && watch.ElapsedMilliseconds < 10000) {
@@ -77,13 +55,13 @@ namespace Reader.Tests
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
 			string userDir = MermaidFixture.NewUserDir();
-			MermaidFixture.RecordingClient client = MermaidFixture.Launch(userDir);
+			RecordingClient client = MermaidFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaLittleMermaid_Page00", Application.loadedLevelName);
 			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
 			Assert.Equal("Sample Little Mermaid", PageManager.Instance.bookConfig.book.title);
 			Assert.Equal(AUSceneTransition.TransitionType.PageCurlForward, PageManager.Instance.nextPageTransitionStyle);
-			Assert.Equal("file://" + MermaidFixture.SampleBookDir() + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("littlemermaid_sample") + "resources.unity3d", PageManager.Instance.ResourceAssetBundleURL);
 			Assert.True(Directory.Exists(userDir));
 			// A 1024x768 book on the wider landscape screen keeps its aspect between side bars.
 			Rect view = Camera.main.rect;
@@ -97,7 +75,7 @@ namespace Reader.Tests
 		[InlineData("DalviZaLittleMermaid_Subscription", "DalviZaLittleMermaid_Subscription", "DalviZaLittleMermaid_Page02")]
 		public void The_page_arrows_go_to_the_neighbouring_pages_and_stop_at_the_ends(string current, string next, string previous)
 		{
-			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.LittleMermaid.BookConfig>(File.ReadAllText(MermaidFixture.SampleBookDir() + "DalviZaLittleMermaid_book_config.json"));
+			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.LittleMermaid.BookConfig>(File.ReadAllText(BookTests.SampleBookDir("littlemermaid_sample") + "DalviZaLittleMermaid_book_config.json"));
 			AUScene.currentLevelName = current;
 
 			Assert.Equal(next, PageManager.Instance.nextPage);
@@ -108,7 +86,7 @@ namespace Reader.Tests
 		public void Language_and_sound_chosen_are_back_at_the_next_launch()
 		{
 			string userDir = MermaidFixture.NewUserDir();
-			MermaidFixture.RecordingClient client = MermaidFixture.Launch(userDir);
+			RecordingClient client = MermaidFixture.Launch(userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.CHINESE;
 			PageManager.Instance.isAudioOn = false;
 			PageManager.Instance.OnBookEngineExit("ExitBook");

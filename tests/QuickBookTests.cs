@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.QuickBook;
 using UnityEngine;
 using Xunit;
@@ -16,17 +15,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class QuickBookFixture
 	{
-		/// <summary>The sample book folder, found above the test binaries or this source file.</summary>
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "quickbook_sample");
-					if (Directory.Exists(book)) return book + "/";
-				}
-			throw new DirectoryNotFoundException("stubs/ReaderServer/books/quickbook_sample");
-		}
-
 		/// <summary>Runs frames until the condition holds (the WWW reads on its own thread).</summary>
 		public static bool FramesUntil(Func<bool> done)
 		{
@@ -38,12 +26,12 @@ namespace Reader.Tests
 			return done();
 		}
 
-		public static PageFlipScript Launch(ChalkBoxFixture.RecordingClient client)
+		public static PageFlipScript Launch(RecordingClient client)
 		{
 			Host.Reset();
 			Host.RegisterLevel(2, "Phase01", typeof(QuickBookReaderScene));
 			string userDir = Path.Combine(Path.GetTempPath(), "quickbook-user-" + Guid.NewGuid().ToString("N")) + "/";
-			new QuickbookEngine().LaunchBook("file://" + SampleBookDir(), "file://" + userDir, client);
+			new QuickbookEngine().LaunchBook("file://" + BookTests.SampleBookDir("quickbook_sample"), "file://" + userDir, client);
 			PageFlipScript reader = null;
 			FramesUntil(() => (reader = UnityEngine.Object.FindObjectOfType<PageFlipScript>()) != null
 				&& !GameObject.Find("Splash").renderer.enabled && Time.time > reader.totalCount);
@@ -75,7 +63,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reaches_the_reader_home_page_with_the_sample_config()
 		{
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 
 			PageFlipScript reader = QuickBookFixture.Launch(client);
 
@@ -88,7 +76,7 @@ namespace Reader.Tests
 		[Fact]
 		public void Tapping_read_to_me_opens_page_one_with_its_text()
 		{
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			PageFlipScript reader = QuickBookFixture.Launch(client);
 
 			QuickBookFixture.Tap("RTM_Plane");
@@ -102,7 +90,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_left_swipe_turns_to_page_two_and_shows_its_text()
 		{
-			var client = new ChalkBoxFixture.RecordingClient();
+			var client = new RecordingClient();
 			PageFlipScript reader = QuickBookFixture.Launch(client);
 			QuickBookFixture.Tap("RTM_Plane");
 			QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.TeddyDay;
 using UnityEngine;
 using Xunit;
@@ -16,28 +14,7 @@ namespace Reader.Tests
 	/// </summary>
 	static class TeddyDayFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
-			public void OnUserActivity() { calls.Add("OnUserActivity"); }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
-		}
-
 		public const string CONFIG = "DalviZaTeddyDay_book_config.json";
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", "teddyday_sample");
-					if (Directory.Exists(book)) return book + "/";
-				}
-			throw new DirectoryNotFoundException("stubs/ReaderServer/books/teddyday_sample");
-		}
 
 		public static string NewTempDir(string kind) { return Path.Combine(Path.GetTempPath(), "teddyday-" + kind + "-" + Guid.NewGuid().ToString("N")); }
 
@@ -67,7 +44,7 @@ namespace Reader.Tests
 		public void LaunchBook_reads_the_sample_config_and_opens_its_cover()
 		{
 			string userDir = TeddyDayFixture.NewTempDir("user");
-			TeddyDayFixture.RecordingClient client = TeddyDayFixture.Launch(TeddyDayFixture.SampleBookDir(), userDir);
+			RecordingClient client = TeddyDayFixture.Launch(BookTests.SampleBookDir("teddyday_sample"), userDir);
 
 			Assert.Equal("DalviZaTeddyDayCover", Application.loadedLevelName);
 			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
@@ -75,7 +52,7 @@ namespace Reader.Tests
 			Assert.True(PageManager.Instance.isSampleVersion());
 			Assert.Equal(AUSceneTransition.TransitionType.MoveLeft, PageManager.Instance.nextPageTransitionStyle);
 			Assert.Equal(AUSceneTransition.TransitionType.MoveRight, PageManager.Instance.prevPageTransitionStyle);
-			Assert.Equal("file://" + TeddyDayFixture.SampleBookDir() + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("teddyday_sample") + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
 			Assert.False(TeddyDayFixture.splashes[0].activeSelf);
 			Assert.True(TeddyDayFixture.splashes[1].activeSelf);
 			Assert.True(Directory.Exists(userDir));
@@ -88,12 +65,12 @@ namespace Reader.Tests
 		{
 			string bookDir = TeddyDayFixture.NewTempDir("book") + "/";
 			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(TeddyDayFixture.SampleBookDir()))
+			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddyday_sample")))
 				File.Copy(file, bookDir + Path.GetFileName(file));
 			File.WriteAllText(bookDir + TeddyDayFixture.CONFIG, File.ReadAllText(bookDir + TeddyDayFixture.CONFIG)
 				.Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
 			string userDir = TeddyDayFixture.NewTempDir("user");
-			TeddyDayFixture.RecordingClient client = TeddyDayFixture.Launch(bookDir, userDir);
+			RecordingClient client = TeddyDayFixture.Launch(bookDir, userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.GERMAN;
 			PageManager.Instance.OnBookEngineExit("ExitBook");
 			Assert.Equal("OnExit ExitBook", client.calls[client.calls.Count - 1]);
@@ -110,7 +87,7 @@ namespace Reader.Tests
 		[InlineData("DalviZaTeddyDaySample", "DalviZaTeddyDaySample", "DalviZaTeddyDayPage1HugTeddy")]
 		public void The_page_arrows_go_to_the_neighbouring_pages_and_stop_at_the_ends(string current, string next, string previous)
 		{
-			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.TeddyDay.BookConfig>(File.ReadAllText(TeddyDayFixture.SampleBookDir() + TeddyDayFixture.CONFIG));
+			PageManager.Instance.bookConfig = LitJson.JsonMapper.ToObject<Calmenia.BookEngine.TeddyDay.BookConfig>(File.ReadAllText(BookTests.SampleBookDir("teddyday_sample") + TeddyDayFixture.CONFIG));
 			AUScene.currentLevelName = current;
 
 			Assert.Equal(next, PageManager.Instance.nextPage);

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Calmenia.BookEngine.TeddyNight;
 using UnityEngine;
 using Xunit;
@@ -17,22 +15,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class TeddyNightFixture
 	{
-		public class RecordingClient : IBookEngineClient
-		{
-			public readonly List<string> calls = new List<string>();
-			public void OnCanAttach() { calls.Add("OnCanAttach"); }
-			public void OnLaunched() { calls.Add("OnLaunched"); }
-			public void OnExit(string reason) { calls.Add("OnExit " + reason); }
-			public void OnBookEngineActiveChanged(bool bookEngineActive) { }
-			public void OnUserActivity() { }
-			public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { }
-		}
-
-		public static string SampleBookDir([CallerFilePath] string sourceFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "stubs", "ReaderServer", "books", "teddynight_sample")) + "/";
-		}
-
 		public static string NewDir(string kind) { return Path.Combine(Path.GetTempPath(), "teddynight-" + kind + "-" + Guid.NewGuid().ToString("N")) + "/"; }
 
 		public static RecordingClient Launch(string bookDir, string userDir)
@@ -59,14 +41,14 @@ namespace Reader.Tests
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
 			string userDir = TeddyNightFixture.NewDir("user");
-			TeddyNightFixture.RecordingClient client = TeddyNightFixture.Launch(TeddyNightFixture.SampleBookDir(), userDir);
+			RecordingClient client = TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), userDir);
 
 			Assert.Equal("DalviZaTeddyNightCover", Application.loadedLevelName);
-			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.calls);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 			Assert.Equal("Sample Teddy Night", PageManager.Instance.bookConfig.book.title);
 			Assert.Equal(AUSceneTransition.TransitionType.MoveLeft, PageManager.Instance.nextPageTransitionStyle);
 			Assert.Equal(PageManager.LanguageVersion.ENGLISH, PageManager.Instance.languageVersion);
-			Assert.Equal("file://" + TeddyNightFixture.SampleBookDir() + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
+			Assert.Equal("file://" + BookTests.SampleBookDir("teddynight_sample") + "levels.unity3d", PageManager.Instance.LevelAssetBundleURL);
 			Assert.True(Directory.Exists(userDir));
 		}
 
@@ -77,15 +59,15 @@ namespace Reader.Tests
 		{
 			string bookDir = TeddyNightFixture.NewDir("book");
 			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(TeddyNightFixture.SampleBookDir()))
+			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddynight_sample")))
 				File.Copy(file, bookDir + Path.GetFileName(file));
 			string config = bookDir + "DalviZaTeddyNight_book_config.json";
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
 			string userDir = TeddyNightFixture.NewDir("user");
-			TeddyNightFixture.RecordingClient client = TeddyNightFixture.Launch(bookDir, userDir);
+			RecordingClient client = TeddyNightFixture.Launch(bookDir, userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.GERMAN;
 			PageManager.Instance.OnBookEngineExit("ExitBook");
-			Assert.Equal("OnExit ExitBook", client.calls.Last());
+			Assert.Equal("OnExit ExitBook", client.Lifecycle.Last());
 
 			TeddyNightFixture.Launch(bookDir, userDir);
 
@@ -97,7 +79,7 @@ namespace Reader.Tests
 		[InlineData(PageManager.LanguageVersion.GERMAN, "Teddys Nacht", "Ein Beispiel")]
 		public void A_page_shows_its_text_in_the_current_language_and_reports_its_narration(PageManager.LanguageVersion language, string title, string author)
 		{
-			TeddyNightFixture.Launch(TeddyNightFixture.SampleBookDir(), TeddyNightFixture.NewDir("user"));
+			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), TeddyNightFixture.NewDir("user"));
 			GameObject[] texts = new[] { "pg0_text_gameobject", "pg0_text_gameobject_shadow", "pg0_text_author" }
 				.Select(name => { var go = new GameObject(name); go.AddComponent<TextMesh>(); return go; }).ToArray();
 			AudioSource narration = new GameObject("pg0_text_read").AddComponent<AudioSource>();
@@ -116,7 +98,7 @@ namespace Reader.Tests
 		[InlineData(false)]
 		public void Two_cards_of_a_pair_stay_face_up_and_two_others_turn_back(bool samePair)
 		{
-			TeddyNightFixture.Launch(TeddyNightFixture.SampleBookDir(), TeddyNightFixture.NewDir("user"));
+			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), TeddyNightFixture.NewDir("user"));
 			new GameObject("youdidit").AddComponent<MeshRenderer>();
 			new GameObject("grout").AddComponent<AudioSource>();
 			GameObject prefab = new GameObject("card");

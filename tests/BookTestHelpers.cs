@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace Reader.Tests
+{
+	/// <summary>A book engine client that records every call made to it, in order.</summary>
+	public class RecordingClient : IBookEngineClient
+	{
+		public readonly List<string> calls = new List<string>();
+		public void OnCanAttach() { calls.Add("OnCanAttach"); }
+		public void OnLaunched() { calls.Add("OnLaunched"); }
+		public void OnExit(string reason) { calls.Add("OnExit " + reason); }
+		public void OnBookEngineActiveChanged(bool bookEngineActive) { calls.Add("OnBookEngineActiveChanged " + bookEngineActive); }
+		public void OnUserActivity() { calls.Add("OnUserActivity"); }
+		public void AddAnalyticsEvent(string eventName, Dictionary<string, string> detail) { calls.Add("AddAnalyticsEvent " + eventName); }
+
+		/// <summary>The OnCanAttach, OnLaunched and OnExit calls only, in order.</summary>
+		public string[] Lifecycle
+		{
+			get { return calls.Where(c => c == "OnCanAttach" || c == "OnLaunched" || c.StartsWith("OnExit ")).ToArray(); }
+		}
+	}
+
+	static class BookTests
+	{
+		/// <summary>The folder of stubs/ReaderServer/books/, found above the test binaries or this source file.</summary>
+		public static string SampleBookDir(string folder, [CallerFilePath] string sourceFile = "")
+		{
+			foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(sourceFile) })
+				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
+					string book = Path.Combine(d.FullName, "stubs", "ReaderServer", "books", folder);
+					if (Directory.Exists(book)) return book + "/";
+				}
+			throw new DirectoryNotFoundException("stubs/ReaderServer/books/" + folder);
+		}
+	}
+}
