@@ -157,15 +157,13 @@ class ReaderServer:
     # -- helpers
     def _new_session(self, user):
         session_id = secrets.token_hex(16)
-        self.s["sessions"][session_id] = {"user": user, "stale": False}
+        self.s["sessions"][session_id] = {"user": user}
         return {"userUuid": user, "sessionId": session_id}
 
     def _user_of(self, args):
         session = self.s["sessions"].get(args.get("sessionId"))
         if session is None:
             raise ApiError("INVALID_SESSION", "unknown session")
-        if session["stale"]:
-            raise ApiError("SESSION_STALE", "the session was replaced by a newer one")
         if session["user"] not in self.s["accounts"]:
             raise ApiError("UNKNOWN_USER_ACCOUNT", "the session's account no longer exists")
         return session["user"]
@@ -284,9 +282,6 @@ class ReaderServer:
         if not args.get("newPassword"):
             raise ApiError("INVALID_PASSWORD", "the new password is empty")
         account["password"] = args["newPassword"]
-        for session in self.s["sessions"].values():
-            if session["user"] == user:
-                session["stale"] = True
         return self._new_session(user)
 
     def resetUserPassword(self, args):

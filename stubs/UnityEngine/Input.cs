@@ -52,8 +52,8 @@ namespace UnityEngine
             FeedTouchStep(joins ? last : new Step(), phase, pos, fingerId);
         }
 
-        /// <summary>Text typed and confirmed in the next frame: the open TouchScreenKeyboard gets it and is
-        /// done, and the focused GUI text field (else the first one drawn) returns it.</summary>
+        /// <summary>Text typed in the next frame: the open TouchScreenKeyboard gets it (and is done the frame
+        /// after), and the focused GUI text field (else the first one drawn) returns it.</summary>
         public static void FeedText(string text) { pending.Add(new Step { text = text ?? string.Empty }); }
 
         /// <summary>A key pressed in the next frame and released in the frame after (KeyCode.Escape is the
@@ -79,6 +79,7 @@ namespace UnityEngine
         {
             Step step = null;
             if (pending.Count > 0) { step = pending[0]; pending.RemoveAt(0); }
+            TouchScreenKeyboard.Confirm();
 
             List<Touch> touches = new List<Touch>();
             foreach (Touch t in current)
@@ -187,10 +188,11 @@ namespace UnityEngine
 
     public enum TouchScreenKeyboardType { Default = 0, NumberPad = 4, NamePhonePad = 6 }
 
-    /// <summary>The on-screen keyboard: one is open at a time; fed text confirms it, the back key cancels it.</summary>
+    /// <summary>The on-screen keyboard: one is open at a time; fed text is typed into it and confirmed the
+    /// frame after, the back key cancels it.</summary>
     public class TouchScreenKeyboard
     {
-        static TouchScreenKeyboard open;
+        static TouchScreenKeyboard open, typed;
 
         public static bool hideInput { get; set; }
         public static bool visible { get { return open != null; } }
@@ -215,8 +217,15 @@ namespace UnityEngine
         {
             if (open == null) return;
             open.text = text;
-            open.done = true;
-            open = null;
+            typed = open;
+        }
+
+        internal static void Confirm()
+        {
+            if (typed == null) return;
+            typed.done = true;
+            if (open == typed) open = null;
+            typed = null;
         }
 
         internal static void Cancel()
