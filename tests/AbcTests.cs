@@ -41,7 +41,7 @@ namespace Reader.Tests
 		[InlineData(true)]
 		public void A_sample_folder_holds_the_marker_that_turns_on_sample_mode(bool sample)
 		{
-			string bookDir = Path.Combine(Path.GetTempPath(), "abc-book-" + Guid.NewGuid().ToString("N")) + "/";
+			string bookDir = BookTests.NewTempDir("abc-book") + "/";
 			Directory.CreateDirectory(bookDir);
 			if (sample) File.WriteAllText(bookDir + "sample", "");
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -20,7 +18,7 @@ namespace Reader.Tests
 		const string Book = "book-chalkbox", FreeProduct = "product-chalkbox", Subscription = "product-subscription";
 		static int nextId = 1000;
 		readonly Dictionary<int, string> answers = new Dictionary<int, string>();
-		readonly string dataPath = Path.Combine(Path.GetTempPath(), "reader-backend-tests", Guid.NewGuid().ToString("N"));
+		readonly string dataPath = BookTests.NewTempDir("reader-backend-tests");
 		readonly string email = Guid.NewGuid().ToString("N") + "@example.com";
 		bool dataFileExisted;
 
@@ -60,15 +58,8 @@ namespace Reader.Tests
 
 		JsonData Await(int id)
 		{
-			FramesUntil(() => answers.ContainsKey(id));
+			Assert.True(BookTests.FramesUntil(() => answers.ContainsKey(id), 60000), "not done in 60 s");
 			return JsonMapper.ToObject(answers[id]);
-		}
-
-		static void FramesUntil(Func<bool> done)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 60000) { Host.Frame(); Thread.Sleep(1); }
-			Assert.True(done(), "not done in 60 s");
 		}
 
 		/// <summary>The value of a successful answer.</summary>
@@ -92,7 +83,7 @@ namespace Reader.Tests
 		{
 			Ok(Call("initiatePurchase", new { productId = FreeProduct }));
 			Ok(Call("downloadBookRevision", new { bookId = Book, type = (int)BookRevisionType.FULL_REVISION }));
-			FramesUntil(() => BookDetails()["installedFullRevision"] != null);
+			Assert.True(BookTests.FramesUntil(() => BookDetails()["installedFullRevision"] != null, 60000), "not done in 60 s");
 		}
 
 		[Fact]

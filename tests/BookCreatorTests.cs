@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -13,28 +12,12 @@ namespace Reader.Tests
 	/// </summary>
 	static class BookCreatorFixture
 	{
-		public static string NewUserDir()
-		{
-			return Path.Combine(Path.GetTempPath(), "creator-user-" + Guid.NewGuid().ToString("N")) + "/";
-		}
-
-		/// <summary>Runs frames until the condition holds (the WWW reads on its own thread).</summary>
-		public static bool FramesUntil(Func<bool> done)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
-			return done();
-		}
-
 		public static PageEditor Launch(RecordingClient client, string userDir)
 		{
 			Host.Reset();
 			Host.RegisterLevel(3, "BookCreator", typeof(BookCreatorScene));
 			new BookCreatorEngine().LaunchBook("file://" + BookTests.SampleBookDir("creator_sample"), "file://" + userDir, client);
-			FramesUntil(() => client.calls.Contains("OnLaunched"));
+			BookTests.FramesUntil(() => client.calls.Contains("OnLaunched"));
 			return UnityEngine.Object.FindObjectOfType<PageEditor>();
 		}
 
@@ -58,7 +41,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_text_block_typed_in_the_editor_is_saved_to_the_user_folder_and_shown_on_the_next_launch()
 		{
-			string userDir = BookCreatorFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
 			var client = new RecordingClient();
 			Assert.NotNull(BookCreatorFixture.Launch(client, userDir));
 			Assert.Equal(new[] { "AddAnalyticsEvent bookOpen", "OnBookEngineActiveChanged True", "OnCanAttach", "OnLaunched" },
@@ -71,13 +54,13 @@ namespace Reader.Tests
 			Input.FeedText("Hello");
 			Host.Frames(2);
 			BookCreatorFixture.Click("EditButton");
-			BookCreatorFixture.FramesUntil(() => File.Exists(userDir + "new_book_config.json"));
+			BookTests.FramesUntil(() => File.Exists(userDir + "new_book_config.json"));
 
 			Assert.Equal("Hello", File.ReadAllText(userDir + "_bc_page0/1.txt"));
 			Assert.Contains("\"Hello\"", File.ReadAllText(userDir + "new_book_config.json"));
 
 			BookCreatorFixture.Launch(new RecordingClient(), userDir);
-			Assert.True(BookCreatorFixture.FramesUntil(() => BookCreatorFixture.TextBlocks().Contains("Hello")));
+			Assert.True(BookTests.FramesUntil(() => BookCreatorFixture.TextBlocks().Contains("Hello")));
 			Assert.Contains("My Book", BookCreatorFixture.TextBlocks());
 		}
 
@@ -85,7 +68,7 @@ namespace Reader.Tests
 		public void The_library_button_closes_the_book_through_the_client()
 		{
 			var client = new RecordingClient();
-			BookCreatorFixture.Launch(client, BookCreatorFixture.NewUserDir());
+			BookCreatorFixture.Launch(client, BookTests.NewTempDir("creator-user") + "/");
 
 			BookCreatorFixture.Click("LibraryButton");
 
@@ -112,7 +95,7 @@ namespace Reader.Tests
 		public void A_recording_is_saved_without_its_silent_ends_where_the_block_reads_it()
 		{
 			Host.Reset();
-			string userDir = BookCreatorFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
 			PageFlipScript.personalizationDataPath = "file://" + userDir;
 			AudioClip recording = AudioClip.Create("take", 8, 1, 8000, false, false);
 			recording.SetData(new[] { 0f, 0f, 0.5f, 0f, -0.25f, 0f, 0f, 0f }, 0);

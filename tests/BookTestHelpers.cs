@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
 
 namespace Reader.Tests
 {
@@ -35,6 +38,20 @@ namespace Reader.Tests
 					if (Directory.Exists(book)) return book + "/";
 				}
 			throw new DirectoryNotFoundException("stubs/ReaderServer/books/" + folder);
+		}
+
+		/// <summary>Runs frames until the condition holds or the time is up (WWW, server calls and downloads run on threads).</summary>
+		public static bool FramesUntil(Func<bool> done, int milliseconds = 10000)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < milliseconds) { Host.Frame(); Thread.Sleep(1); }
+			return done();
+		}
+
+		/// <summary>A fresh path under the temp folder, named after its kind; not created, no trailing "/".</summary>
+		public static string NewTempDir(string kind)
+		{
+			return Path.Combine(Path.GetTempPath(), kind + "-" + Guid.NewGuid().ToString("N"));
 		}
 	}
 }

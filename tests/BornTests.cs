@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Calmenia.BookEngine.Born;
@@ -14,18 +13,12 @@ namespace Reader.Tests
 	/// </summary>
 	static class BornFixture
 	{
-		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "born-user-" + Guid.NewGuid().ToString("N")) + "/"; }
-
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
 			var client = new RecordingClient();
 			new BrimeNiaBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("born_sample"), "file://" + userDir, client);
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Application.loadedLevelName != "BrimeNiaPage00_Cover" && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
+			BookTests.FramesUntil(() => Application.loadedLevelName == "BrimeNiaPage00_Cover");
 			return client;
 		}
 
@@ -46,7 +39,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
-			string userDir = BornFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("born-user") + "/";
 			RecordingClient client = BornFixture.Launch(userDir);
 
 			Assert.Equal("BrimeNiaPage00_Cover", Application.loadedLevelName);
@@ -64,7 +57,7 @@ namespace Reader.Tests
 		[InlineData(true, 4, false)]
 		public void A_page_is_read_by_the_chosen_custom_reader_only_with_the_voiceover_on_and_a_recording_of_it(bool voiceover, int page, bool custom)
 		{
-			BornFixture.Launch(BornFixture.NewUserDir());
+			BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
 			PersonalizationData data = PersonalizationData.Instance;
 			BornFixture.Record(data.CustomReaderPath + "Mum/page_3.wav");
 			data.SaveCurrentCustomReader("Mum");
@@ -87,7 +80,7 @@ namespace Reader.Tests
 		[InlineData(true, "Dad", 6, "Gran")]
 		public void A_page_whispers_in_the_chosen_whisperer_or_with_shuffle_in_any_that_recorded_it(bool shuffle, string current, int page, string expected)
 		{
-			BornFixture.Launch(BornFixture.NewUserDir());
+			BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
 			PersonalizationData data = PersonalizationData.Instance;
 			BornFixture.Record(data.MoonWhisperersPath + "Dad/slot_5.wav");
 			BornFixture.Record(data.MoonWhisperersPath + "Gran/slot_6.wav");
@@ -105,7 +98,7 @@ namespace Reader.Tests
 		[InlineData("bear", 1.43f)]
 		public void The_name_recording_is_heard_in_each_animal_voice_higher_and_shorter_or_lower_and_longer(string voice, float length)
 		{
-			BornFixture.Launch(BornFixture.NewUserDir());
+			BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
 			PersonalizationData data = PersonalizationData.Instance;
 			BornFixture.Record(data.NameAudioFilepath);
 			AudioSource source = new GameObject("name").AddComponent<AudioSource>();

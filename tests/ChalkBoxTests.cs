@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Calmenia.BookEngine.ChalkBox;
 using UnityEngine;
@@ -28,12 +27,8 @@ namespace Reader.Tests
 		/// <summary>Runs frames until the named object is there (the WWW reads on its own thread).</summary>
 		public static GameObject FramesUntil(string name)
 		{
-			Stopwatch watch = Stopwatch.StartNew();
-			GameObject go;
-			while ((go = GameObject.Find(name)) == null && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
+			GameObject go = null;
+			BookTests.FramesUntil(() => (go = GameObject.Find(name)) != null);
 			return go;
 		}
 
@@ -94,7 +89,7 @@ namespace Reader.Tests
 		{
 			ChalkBoxFixture.Reset();
 			var client = new RecordingClient();
-			string userDir = Path.Combine(Path.GetTempPath(), "chalkbox-user-" + Guid.NewGuid().ToString("N"));
+			string userDir = BookTests.NewTempDir("chalkbox-user");
 			var log = new StringWriter();
 
 			CalmeniaBkEngChalkboxCoverPage cover = ChalkBoxFixture.Launch(client, userDir, log);
@@ -122,7 +117,7 @@ namespace Reader.Tests
 		CalmeniaBkEngChalkboxCoverPage LaunchWithScene(RecordingClient client)
 		{
 			ChalkBoxFixture.Reset();
-			string userDir = Path.Combine(Path.GetTempPath(), "chalkbox-user-" + Guid.NewGuid().ToString("N"));
+			string userDir = BookTests.NewTempDir("chalkbox-user");
 			CalmeniaBkEngChalkboxCoverPage cover = ChalkBoxFixture.Launch(client, userDir, new StringWriter());
 			ChalkBoxFixture.MakeCoverScene(cover);
 			Host.Frame();

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Calmenia.BookEngine.CrazyHairDay;
 using UnityEngine;
@@ -13,17 +12,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class CrazyHairDayFixture
 	{
-		public static string NewDir(string kind) { return Path.Combine(Path.GetTempPath(), "crazyhairday-" + kind + "-" + Guid.NewGuid().ToString("N")) + "/"; }
-
-		public static void RunFramesUntil(Func<bool> done)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
-		}
-
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
@@ -31,7 +19,7 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaCrazyHairDayBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("crazyhairday_sample"), "file://" + userDir, client);
 			// The loading page waits 2 s of frames; the bundles are read on WWW's thread.
-			RunFramesUntil(() => Application.loadedLevelName == "DalviZaCrazyHairDay_Page00");
+			BookTests.FramesUntil(() => Application.loadedLevelName == "DalviZaCrazyHairDay_Page00");
 			return client;
 		}
 	}
@@ -42,7 +30,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
-			string userDir = CrazyHairDayFixture.NewDir("user");
+			string userDir = BookTests.NewTempDir("crazyhairday-user") + "/";
 			RecordingClient client = CrazyHairDayFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaCrazyHairDay_Page00", Application.loadedLevelName);
@@ -60,7 +48,7 @@ namespace Reader.Tests
 		[InlineData(false, true, false)]
 		public void A_page_narrates_with_the_readers_recording_only_when_custom_voiceover_is_on_and_one_was_recorded(bool enabled, bool recorded, bool expectCustom)
 		{
-			CrazyHairDayFixture.Launch(CrazyHairDayFixture.NewDir("user"));
+			CrazyHairDayFixture.Launch(BookTests.NewTempDir("crazyhairday-user") + "/");
 			PersonalizationData data = PersonalizationData.Instance;
 			AudioSource source = new GameObject("pg03_reader_audio").AddComponent<AudioSource>();
 			data.SavePersonalizationPreference("custom_vo_enabled", enabled);
@@ -73,7 +61,7 @@ namespace Reader.Tests
 			bool? usedCustom = null;
 
 			bool returned = data.LoadReaderAudio(3, "pg03_text_audio", source, val => usedCustom = val);
-			CrazyHairDayFixture.RunFramesUntil(() => usedCustom != null);
+			BookTests.FramesUntil(() => usedCustom != null);
 
 			Assert.Equal(expectCustom, returned);
 			Assert.Equal(expectCustom, usedCustom);

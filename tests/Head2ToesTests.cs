@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Calmenia.BookEngine.Head2Toes;
 using UnityEngine;
@@ -13,8 +12,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class Head2ToesFixture
 	{
-		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "head2toes-user-" + Guid.NewGuid().ToString("N")); }
-
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
@@ -23,8 +20,7 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaHead2ToesBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("head2toes_sample"), "file://" + userDir, client);
 			// The splashes take 2 s of frames; the bundles are read on WWW's thread.
-			for (Stopwatch watch = Stopwatch.StartNew(); Application.loadedLevelName != "DalviZaHead2Toes_MainPage" && watch.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(1))
-				Host.Frame();
+			BookTests.FramesUntil(() => Application.loadedLevelName == "DalviZaHead2Toes_MainPage");
 			return client;
 		}
 
@@ -65,7 +61,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_loads_the_sample_bundles_and_opens_the_main_page_in_portrait()
 		{
-			string userDir = Head2ToesFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("head2toes-user");
 			RecordingClient client = Head2ToesFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaHead2Toes_MainPage", Application.loadedLevelName);
@@ -85,7 +81,7 @@ namespace Reader.Tests
 		[InlineData(0, "nothing")]
 		public void A_touch_in_touch_mode_says_the_body_part_under_it_or_laughs_at_the_belly(int maskCode, string expected)
 		{
-			Head2ToesFixture.Launch(Head2ToesFixture.NewUserDir());
+			Head2ToesFixture.Launch(BookTests.NewTempDir("head2toes-user"));
 			Texture2D mask = new Texture2D(8, 8);
 			mask.SetPixels32(new Color32[64]);
 			mask.SetPixel(3, 5, new Color32((byte)maskCode, 0, 0, 255));
@@ -105,7 +101,7 @@ namespace Reader.Tests
 		[Fact]
 		public void Switching_language_plays_the_old_exit_then_the_new_entry_and_disables_only_the_new_language_button()
 		{
-			Head2ToesFixture.Launch(Head2ToesFixture.NewUserDir());
+			Head2ToesFixture.Launch(BookTests.NewTempDir("head2toes-user"));
 			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
 			AUVideoSprite video = Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite");
 
@@ -127,7 +123,7 @@ namespace Reader.Tests
 		[InlineData(false)]
 		public void The_play_button_plays_the_recording_of_the_current_language_and_does_nothing_without_one(bool recorded)
 		{
-			string userDir = Head2ToesFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("head2toes-user");
 			Head2ToesFixture.Launch(userDir);
 			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
 			if (recorded) Assert.True(DalviZaHead2ToesSaveWav.Save(userDir + "/Eng.wav", AudioClip.Create("Eng", 22050, 1, 11025, false, false)));
@@ -135,8 +131,7 @@ namespace Reader.Tests
 
 			page.OnButtonUp(Head2ToesFixture.Find<AUButton>("05_Button Play"));
 			// The recording is read on WWW's thread.
-			for (Stopwatch watch = Stopwatch.StartNew(); !song.isPlaying && watch.ElapsedMilliseconds < 2000; System.Threading.Thread.Sleep(1))
-				Host.Frame();
+			BookTests.FramesUntil(() => song.isPlaying, 2000);
 
 			Assert.Equal(recorded, song.isPlaying);
 			Assert.Equal(recorded ? 2f : 0f, song.clip != null ? song.clip.length : 0f);

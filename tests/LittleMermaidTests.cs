@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using Calmenia.BookEngine.LittleMermaid;
 using UnityEngine;
@@ -15,8 +14,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class MermaidFixture
 	{
-		public static string NewUserDir() { return Path.Combine(Path.GetTempPath(), "mermaid-user-" + Guid.NewGuid().ToString("N")); }
-
 		public static RecordingClient Launch(string userDir)
 		{
 			Host.Reset();
@@ -26,11 +23,7 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaLittleMermaidBookEngine().LaunchBook("file://" + BookTests.SampleBookDir("littlemermaid_sample"), "file://" + userDir, client);
 			// The splashes take 3 s of frames; the config and the bundles are read on WWW's thread.
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Application.loadedLevelName != "DalviZaLittleMermaid_Page00" && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
+			BookTests.FramesUntil(() => Application.loadedLevelName == "DalviZaLittleMermaid_Page00");
 			return client;
 		}
 	}
@@ -54,7 +47,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
-			string userDir = MermaidFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("mermaid-user");
 			RecordingClient client = MermaidFixture.Launch(userDir);
 
 			Assert.Equal("DalviZaLittleMermaid_Page00", Application.loadedLevelName);
@@ -85,7 +78,7 @@ namespace Reader.Tests
 		[Fact]
 		public void Language_and_sound_chosen_are_back_at_the_next_launch()
 		{
-			string userDir = MermaidFixture.NewUserDir();
+			string userDir = BookTests.NewTempDir("mermaid-user");
 			RecordingClient client = MermaidFixture.Launch(userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.CHINESE;
 			PageManager.Instance.isAudioOn = false;
@@ -106,7 +99,7 @@ namespace Reader.Tests
 		[InlineData(100, false)]
 		public void The_promo_code_mail_is_offered_for_birth_years_16_to_99_years_back(int yearsBack, bool offered)
 		{
-			MermaidFixture.Launch(MermaidFixture.NewUserDir());
+			MermaidFixture.Launch(BookTests.NewTempDir("mermaid-user"));
 			AndroidJavaObject.Register("com.calmenia.bookengine.littlemermaid.DalviZaLittleMermaidMailComposer", typeof(FakeMailComposer));
 			try { new AndroidJavaClass("com.unity3d.player.UnityPlayer"); }
 			catch (AndroidJavaException) { AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", new FakeUnityPlayer()); }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Calmenia.BookEngine.QuickBook;
@@ -15,25 +14,14 @@ namespace Reader.Tests
 	/// </summary>
 	static class QuickBookFixture
 	{
-		/// <summary>Runs frames until the condition holds (the WWW reads on its own thread).</summary>
-		public static bool FramesUntil(Func<bool> done)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
-			return done();
-		}
-
 		public static PageFlipScript Launch(RecordingClient client)
 		{
 			Host.Reset();
 			Host.RegisterLevel(2, "Phase01", typeof(QuickBookReaderScene));
-			string userDir = Path.Combine(Path.GetTempPath(), "quickbook-user-" + Guid.NewGuid().ToString("N")) + "/";
+			string userDir = BookTests.NewTempDir("quickbook-user") + "/";
 			new QuickbookEngine().LaunchBook("file://" + BookTests.SampleBookDir("quickbook_sample"), "file://" + userDir, client);
 			PageFlipScript reader = null;
-			FramesUntil(() => (reader = UnityEngine.Object.FindObjectOfType<PageFlipScript>()) != null
+			BookTests.FramesUntil(() => (reader = UnityEngine.Object.FindObjectOfType<PageFlipScript>()) != null
 				&& !GameObject.Find("Splash").renderer.enabled && Time.time > reader.totalCount);
 			return reader;
 		}
@@ -81,7 +69,7 @@ namespace Reader.Tests
 
 			QuickBookFixture.Tap("RTM_Plane");
 
-			Assert.True(QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox")));
+			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox")));
 			Assert.True(reader.readToMe && !reader.readMyself && !reader.autoPlay);
 			Assert.Contains("AddAnalyticsEvent quickBookReadStart", client.calls);
 			Assert.Equal(new[] { "Hello", ",", " ", "fox", "." }, QuickBookFixture.ShownText());
@@ -93,12 +81,12 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			PageFlipScript reader = QuickBookFixture.Launch(client);
 			QuickBookFixture.Tap("RTM_Plane");
-			QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));
+			BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));
 			int pagesRead = client.calls.Count(c => c == "AddAnalyticsEvent bookPageRead");
 
 			QuickBookFixture.Drag(new Vector2(900, 400), new Vector2(300, 400));
 
-			Assert.True(QuickBookFixture.FramesUntil(() => QuickBookFixture.ShownText().Contains("night")));
+			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("night")));
 			Assert.Equal(2, reader.currPageIndex);
 			Assert.Equal(pagesRead + 1, client.calls.Count(c => c == "AddAnalyticsEvent bookPageRead"));
 		}

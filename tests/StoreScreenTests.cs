@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -17,7 +16,7 @@ namespace Reader.Tests
 		public static void Start()
 		{
 			Host.Reset();
-			Environment.SetEnvironmentVariable("READER_DATA_PATH", Path.Combine(Path.GetTempPath(), "store-test-" + Guid.NewGuid().ToString("N")));
+			Environment.SetEnvironmentVariable("READER_DATA_PATH", BookTests.NewTempDir("store-test"));
 			File.Delete(SplashScript.persistentData + "/" + GUITouchScroll.currentState);   // as ReaderMain.OnApplicationQuit does
 			GlobalVariables.storeSceneEnabled = true;
 			GlobalVariables.librarySceneEnabled = GlobalVariables.settingsSceneEnabled = false;
@@ -27,19 +26,8 @@ namespace Reader.Tests
 			Phone.Register();
 			Levels.Register(true);
 			Application.LoadLevel(0);
-			Assert.True(FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() != null && Shown("Button", "FREE")),
+			Assert.True(BookTests.FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() != null && Shown("Button", "FREE"), 30000),
 				"the store's grid shows the free books");
-		}
-
-		/// <summary>Runs frames until the condition holds; server calls and downloads run on threads.</summary>
-		public static bool FramesUntil(Func<bool> done)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 30000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(2);
-			}
-			return done();
 		}
 
 		static GUI.Control Find(string kind, string text)
@@ -126,7 +114,7 @@ namespace Reader.Tests
 			StoreScreenFixture.Type("secret");
 			StoreScreenFixture.Click("Button", "Log In");
 
-			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out")));
+			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out"), 30000));
 			Assert.True(StoreScreenFixture.Shown("Box", "User ID : 00000000-0000-0000-0000-000000000001"));
 		}
 
@@ -136,15 +124,15 @@ namespace Reader.Tests
 			StoreScreenFixture.Start();
 			StoreScreenFixture.Click("Label", "Sample ChalkBox");
 			StoreScreenFixture.Click("Button", "Buy for FREE");
-			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Download")));
+			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Download"), 30000));
 			StoreScreenFixture.Click("Button", "Download");
-			Assert.True(StoreScreenFixture.FramesUntil(() => StoreScreenFixture.Shown("Button", "Read Book")));
+			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Read Book"), 30000));
 			StoreScreenFixture.Click("Button", "Back");
 
 			StoreScreenFixture.Tab(2);
 			Assert.True(StoreScreenFixture.Shown("Label", "Sample ChalkBox"));
 			StoreScreenFixture.Click("Button", "Read");
-			Assert.True(StoreScreenFixture.FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() == null),
+			Assert.True(BookTests.FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() == null, 30000),
 				"the book's engine replaces the store screen");
 		}
 	}

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Calmenia.BookEngine.TeddyDay;
 using UnityEngine;
@@ -16,8 +15,6 @@ namespace Reader.Tests
 	{
 		public const string CONFIG = "DalviZaTeddyDay_book_config.json";
 
-		public static string NewTempDir(string kind) { return Path.Combine(Path.GetTempPath(), "teddyday-" + kind + "-" + Guid.NewGuid().ToString("N")); }
-
 		public static GameObject[] splashes;
 
 		public static RecordingClient Launch(string bookDir, string userDir)
@@ -28,11 +25,7 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaTeddyDayBookEngine().LaunchBook("file://" + bookDir, "file://" + userDir, client);
 			// The splashes take 2 s of frames; the config and the bundles are read on WWW's thread.
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Application.loadedLevelName != "DalviZaTeddyDayCover" && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
+			BookTests.FramesUntil(() => Application.loadedLevelName == "DalviZaTeddyDayCover");
 			return client;
 		}
 	}
@@ -43,7 +36,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_cover()
 		{
-			string userDir = TeddyDayFixture.NewTempDir("user");
+			string userDir = BookTests.NewTempDir("teddyday-user");
 			RecordingClient client = TeddyDayFixture.Launch(BookTests.SampleBookDir("teddyday_sample"), userDir);
 
 			Assert.Equal("DalviZaTeddyDayCover", Application.loadedLevelName);
@@ -63,13 +56,13 @@ namespace Reader.Tests
 		[InlineData(false, PageManager.LanguageVersion.ENGLISH)]
 		public void The_language_chosen_is_back_at_the_next_launch_only_when_the_book_offers_the_choice(bool languageOption, PageManager.LanguageVersion expected)
 		{
-			string bookDir = TeddyDayFixture.NewTempDir("book") + "/";
+			string bookDir = BookTests.NewTempDir("teddyday-book") + "/";
 			Directory.CreateDirectory(bookDir);
 			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddyday_sample")))
 				File.Copy(file, bookDir + Path.GetFileName(file));
 			File.WriteAllText(bookDir + TeddyDayFixture.CONFIG, File.ReadAllText(bookDir + TeddyDayFixture.CONFIG)
 				.Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
-			string userDir = TeddyDayFixture.NewTempDir("user");
+			string userDir = BookTests.NewTempDir("teddyday-user");
 			RecordingClient client = TeddyDayFixture.Launch(bookDir, userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.GERMAN;
 			PageManager.Instance.OnBookEngineExit("ExitBook");

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Calmenia.BookEngine.TeddyNight;
@@ -15,8 +14,6 @@ namespace Reader.Tests
 	/// </summary>
 	static class TeddyNightFixture
 	{
-		public static string NewDir(string kind) { return Path.Combine(Path.GetTempPath(), "teddynight-" + kind + "-" + Guid.NewGuid().ToString("N")) + "/"; }
-
 		public static RecordingClient Launch(string bookDir, string userDir)
 		{
 			Host.Reset();
@@ -25,11 +22,7 @@ namespace Reader.Tests
 			var client = new RecordingClient();
 			new DalviZaTeddyNightBookEngine().LaunchBook("file://" + bookDir, "file://" + userDir, client);
 			// The splashes take 2 s of frames; the config and the bundles are read on WWW's thread.
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Application.loadedLevelName != "DalviZaTeddyNightCover" && watch.ElapsedMilliseconds < 10000) {
-				Host.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
+			BookTests.FramesUntil(() => Application.loadedLevelName == "DalviZaTeddyNightCover");
 			return client;
 		}
 	}
@@ -40,7 +33,7 @@ namespace Reader.Tests
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
-			string userDir = TeddyNightFixture.NewDir("user");
+			string userDir = BookTests.NewTempDir("teddynight-user") + "/";
 			RecordingClient client = TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), userDir);
 
 			Assert.Equal("DalviZaTeddyNightCover", Application.loadedLevelName);
@@ -57,13 +50,13 @@ namespace Reader.Tests
 		[InlineData(false, PageManager.LanguageVersion.ENGLISH)]
 		public void The_language_chosen_comes_back_at_the_next_launch_unless_the_book_disables_the_option(bool languageOption, PageManager.LanguageVersion expected)
 		{
-			string bookDir = TeddyNightFixture.NewDir("book");
+			string bookDir = BookTests.NewTempDir("teddynight-book") + "/";
 			Directory.CreateDirectory(bookDir);
 			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddynight_sample")))
 				File.Copy(file, bookDir + Path.GetFileName(file));
 			string config = bookDir + "DalviZaTeddyNight_book_config.json";
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
-			string userDir = TeddyNightFixture.NewDir("user");
+			string userDir = BookTests.NewTempDir("teddynight-user") + "/";
 			RecordingClient client = TeddyNightFixture.Launch(bookDir, userDir);
 			PageManager.Instance.languageVersion = PageManager.LanguageVersion.GERMAN;
 			PageManager.Instance.OnBookEngineExit("ExitBook");
@@ -79,7 +72,7 @@ namespace Reader.Tests
 		[InlineData(PageManager.LanguageVersion.GERMAN, "Teddys Nacht", "Ein Beispiel")]
 		public void A_page_shows_its_text_in_the_current_language_and_reports_its_narration(PageManager.LanguageVersion language, string title, string author)
 		{
-			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), TeddyNightFixture.NewDir("user"));
+			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), BookTests.NewTempDir("teddynight-user") + "/");
 			GameObject[] texts = new[] { "pg0_text_gameobject", "pg0_text_gameobject_shadow", "pg0_text_author" }
 				.Select(name => { var go = new GameObject(name); go.AddComponent<TextMesh>(); return go; }).ToArray();
 			AudioSource narration = new GameObject("pg0_text_read").AddComponent<AudioSource>();
@@ -98,7 +91,7 @@ namespace Reader.Tests
 		[InlineData(false)]
 		public void Two_cards_of_a_pair_stay_face_up_and_two_others_turn_back(bool samePair)
 		{
-			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), TeddyNightFixture.NewDir("user"));
+			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), BookTests.NewTempDir("teddynight-user") + "/");
 			new GameObject("youdidit").AddComponent<MeshRenderer>();
 			new GameObject("grout").AddComponent<AudioSource>();
 			GameObject prefab = new GameObject("card");
