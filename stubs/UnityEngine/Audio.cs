@@ -144,14 +144,35 @@ namespace UnityEngine
 		public static int outputSampleRate { get { return 44100; } }
 	}
 
-	/// <summary>The machine has no microphone: no devices, nothing records.</summary>
+	/// <summary>A plain microphone that records silence: one device; a recording's position advances with
+	/// game time, or with the clock where a caller waits for it within one frame.</summary>
 	public static class Microphone
 	{
-		public static string[] devices { get { return new string[0]; } }
-		public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) { return null; }
-		public static void End(string deviceName) { }
-		public static bool IsRecording(string deviceName) { return false; }
-		public static int GetPosition(string deviceName) { return 0; }
+		const string Device = "Built-in Microphone";
+		static AudioClip s_clip;
+		static bool s_loop;
+		static float s_startTime;
+		static System.Diagnostics.Stopwatch s_clock = new System.Diagnostics.Stopwatch();
+
+		public static string[] devices { get { return new[] { Device }; } }
+
+		public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+		{
+			s_clip = AudioClip.Create(Device, lengthSec * frequency, 1, frequency, false, false);
+			s_loop = loop;
+			s_startTime = Time.time;
+			s_clock.Restart();
+			return s_clip;
+		}
+		public static void End(string deviceName) { s_clip = null; }
+		public static bool IsRecording(string deviceName) { return s_clip != null; }
+		public static int GetPosition(string deviceName)
+		{
+			if (s_clip == null || s_clip.samples == 0) return 0;
+			double seconds = Math.Max(Time.time - s_startTime, s_clock.Elapsed.TotalSeconds);
+			long position = (long)(seconds * s_clip.frequency);
+			return (int)(s_loop ? position % s_clip.samples : Math.Min(position, s_clip.samples));
+		}
 		public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = maxFreq = 0; }
 	}
 }
