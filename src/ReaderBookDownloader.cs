@@ -193,9 +193,9 @@ public partial class ReaderBookDownloader
                   	this.revision.unzippedFileLocation = this.fileDirectory + "book/" + this.revision.revisionId + "/" + folderName + "/";
 				
 					if (this.type == BookRevisionType.FULL_REVISION) {
-						this.revision.personalizationFileLocation = this.fileDirectory + "personalization/" + this.bookId + "_full";
+						this.revision.personalizationFileLocation = this.fileDirectory + "personalization/" + this.bookId + "_full/";
 					} else {
-						this.revision.personalizationFileLocation = this.fileDirectory + "personalization/" + this.bookId + "_sample";
+						this.revision.personalizationFileLocation = this.fileDirectory + "personalization/" + this.bookId + "_sample/";
 					}
 					// get the book engine from revision book engine string.
 					IBookEngine bookEngine = readerMain.bookEngineManager.getBookEngineByName(this.revision.bookVariantBookEngineString);
