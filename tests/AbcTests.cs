@@ -19,7 +19,8 @@ namespace Reader.Tests
 			Host.Reset();
 			var client = new RecordingClient();
 			new AbcBookEngine().LaunchBook("file://" + bookDir, "file://" + Path.GetTempPath() + "abc-user/", client);
-			Host.Frames(2);
+			// The level bundle is read on WWW's thread before the scene loads.
+			BookTests.FramesUntil(() => Application.loadedLevelName == "AbcScene");
 			return client;
 		}
 
@@ -27,9 +28,10 @@ namespace Reader.Tests
 		public void LaunchBook_opens_the_book_scene_with_the_sample_folders()
 		{
 			string book = BookTests.SampleBookDir("abc_sample");
-			Launch(book);
+			RecordingClient client = Launch(book);
 
 			Assert.Equal("AbcScene", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 			AbcBookEngineArgs args = GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME).GetComponent<AbcBookEngineArgs>();
 			Assert.Equal("file://" + book, args.BookDataDir);
 			Assert.Equal("file://" + book + "prefabs.unity3d", AUAssetLoader.PrefabAssetBundleURL);
@@ -48,6 +50,23 @@ namespace Reader.Tests
 			Launch(bookDir);
 
 			Assert.Equal(sample, AbcSampleModeHelper.GetInstance().IsSampleMode());
+		}
+
+		[Fact]
+		public void The_reader_counts_a_read_once_the_book_scene_reports_launched()
+		{
+			Host.Reset();
+			Phone.Register();
+			ReaderMain reader = new GameObject("ReaderMain").AddComponent<ReaderMain>();
+			var revision = new RDRevision { mediaState = MediaState.INSTALLED, bookVariantBookEngineString = "ABC_UNITY", bookApiVersion = 1,
+				unzippedFileLocation = BookTests.SampleBookDir("abc_sample"), personalizationFileLocation = Path.GetTempPath() + "abc-user/" };
+			reader.readerData.bookCollection["book-abc_sample"] = new RDBook { bookId = "book-abc_sample", installedFullRevision = revision };
+			bool launched = false;
+			reader.bookLauncher.startBook("book-abc_sample", BookRevisionType.FULL_REVISION, () => launched = true, reason => { });
+
+			Assert.True(BookTests.FramesUntil(() => launched));
+			Assert.Equal("AbcScene", Application.loadedLevelName);
+			Assert.Equal(1, revision.bookReadCount);
 		}
 
 		/// <summary>
@@ -72,7 +91,8 @@ namespace Reader.Tests
 			page.OnButtonUp(pressed == "Other Button" ? other : subscribe);
 			Host.Frame();
 
-			Assert.Equal(expected, client.calls.Where(c => c != "OnUserActivity").ToArray());
+			// After the scene's OnCanAttach and OnLaunched.
+			Assert.Equal(expected, client.calls.Skip(2).Where(c => c != "OnUserActivity").ToArray());
 			Assert.Equal(argsKept, GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME) != null);
 		}
 	}

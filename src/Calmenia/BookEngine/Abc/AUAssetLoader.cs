@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Calmenia.BookEngine.Abc
 {
 	/// <summary>
-	/// Loads assets out of the book's asset bundles, which sit in the book data folder the engine
-	/// put on the args holder. Each bundle url is fetched once; later calls share that fetch.
+	/// Loads the level and assets out of the book's asset bundles, which sit in the book data folder
+	/// the engine put on the args holder. Each bundle url is fetched once; later calls share that fetch.
 	/// </summary>
 	public static class AUAssetLoader
 	{
@@ -49,6 +49,17 @@ namespace Calmenia.BookEngine.Abc
 				Debug.LogError("Could not load asset bundle " + url + ": " + www.error);
 				m_asset_bundle_downloads.Remove(url);
 			}
+		}
+
+		private static IEnumerator LoadLevelCoroutine(CoroutineManager coroutine_manager, string url, string level_name)
+		{
+			yield return coroutine_manager.StartCoroutine(DownloadAssetBundle(url));
+			Application.LoadLevel(level_name);
+		}
+
+		public static void LoadLevel(CoroutineManager coroutine_manager, string url, int version, string level_name)
+		{
+			coroutine_manager.StartCoroutine(LoadLevelCoroutine(coroutine_manager, url, level_name));
 		}
 
 		private static IEnumerator LoadResourcesCoroutine(CoroutineManager coroutine_manager, string url, string resources_name, Action<UnityEngine.Object> callback)

@@ -53,7 +53,8 @@ namespace Calmenia.BookEngine.Abc
 			// The sample mode is read once per helper; a new launch reads it afresh.
 			AbcSampleModeHelper.Reset();
 
-			Application.LoadLevel(BOOKENGINE_START_SCENE_NAME);
+			// The scene comes out of the level bundle, fetched first; the fetch runs on the kept holder.
+			AUAssetLoader.LoadLevel(new CoroutineManager(args), AUAssetLoader.LevelAssetBundleURL, 1, BOOKENGINE_START_SCENE_NAME);
 		}
 	}
 }

@@ -5,6 +5,12 @@ namespace Calmenia.BookEngine.Abc
 	public class AbcScene : MonoBehaviour
 	{
 		void Awake(){
+			// The book is up: the reader may attach, and counts the launch.
+			AbcBookEngineArgs args = GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME).GetComponent<AbcBookEngineArgs>();
+			if (args.BookEngineClient != null) {
+				args.BookEngineClient.OnCanAttach();
+				args.BookEngineClient.OnLaunched();
+			}
 			AULayer layer = GetComponent<AULayer>();
 			// Hands the layer its orthographic camera and render-texture object, looked up by
 			// name, so both must exist at Awake.
