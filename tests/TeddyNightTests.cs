@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Calmenia.BookEngine.TeddyNight;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,70 @@ namespace Reader.Tests
 			TeddyNightFixture.Launch(bookDir, userDir);
 
 			Assert.Equal(expected, PageManager.Instance.languageVersion);
+		}
+
+		[Fact]
+		public void A_sprite_shows_the_atlas_image_SetImage_names()
+		{
+			Host.Reset();
+			exAtlas atlas = new exAtlas { elements = new[] {
+				new exAtlas.Element { name = "ted_default", coords = new Rect(0f, 0f, 0.5f, 0.5f), trimRect = new Rect(0f, 0f, 100f, 50f) },
+				new exAtlas.Element { name = "ted_laugh", coords = new Rect(0.5f, 0.25f, 0.5f, 0.75f), trimRect = new Rect(0f, 0f, 80f, 60f) } } };
+			GameObject teddy = new GameObject("teddy");
+			teddy.SetActive(false);
+			AUSprite sprite = teddy.AddComponent<AUSprite>();
+			// The atlas and the image are the sprite's serialized fields, set before Awake as the page's scene holds them.
+			typeof(AUSprite).GetField("_atlas", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sprite, atlas);
+			typeof(AUSprite).GetField("_imageName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sprite, "ted_default");
+			teddy.SetActive(true);
+			Assert.Equal(new Vector2(0f, 0.5f), teddy.GetComponent<MeshFilter>().mesh.uv[0]);
+
+			Assert.True(sprite.SetImage("ted_laugh"));
+
+			Mesh mesh = teddy.GetComponent<MeshFilter>().mesh;
+			Assert.Equal(new[] { new Vector2(0.5f, 1f), new Vector2(1f, 1f), new Vector2(0.5f, 0.25f), new Vector2(1f, 0.25f) }, mesh.uv);
+			Assert.Equal(new Vector3(80f, 60f, 0f), mesh.vertices[1]);
+			Assert.Equal("ted_laugh", sprite.imageName);
+		}
+
+		[Fact]
+		public void A_move_left_transition_slides_the_old_page_out_to_the_left()
+		{
+			Host.Reset();
+			Camera oldCamera = NewPage();
+			AUScene.ChangeScene("DalviZaTeddyNightPage1", AUSceneTransition.TransitionType.MoveLeft);
+			Host.Frames(2);
+			// AUScene itself loads no level: the next page's camera and scene are made here, beside
+			// the old ones kept for the transition.
+			NewPage();
+			Host.Frames(2);
+			// The old page, live from its camera, starts centred on the new camera.
+			AULayer oldPage = GameObject.Find("TRANSITION_LAYER").GetComponent<AULayer>();
+			Assert.Same(oldCamera.targetTexture, oldPage.GetComponent<AUSprite>().texture);
+			Assert.Equal(-512f, oldPage.transform.localPosition.x);
+
+			Host.Frames(19);
+			Assert.InRange(oldPage.transform.localPosition.x, -512f - 0.6f * 1024f, -512f - 0.4f * 1024f);
+
+			Assert.True(BookTests.FramesUntil(() => !AUScene.isPlayingTransition, 3000));
+			Assert.Equal(-512f - 1024f, oldPage.transform.localPosition.x);
+			Host.Frame();
+			Assert.Null(GameObject.Find("PREVIOUS_SCENE"));
+			Assert.Null(GameObject.Find("TRANSITION_LAYER"));
+		}
+
+		/// <summary>A page's 1024x768 camera and its scene layer, without the navigation bar.</summary>
+		static Camera NewPage()
+		{
+			Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			camera.orthographic = true;
+			camera.orthographicSize = 384f;
+			camera.aspect = 4f / 3f;
+			GameObject scene = new GameObject("Scene");
+			scene.AddComponent<AULayer>();
+			scene.AddComponent<AUScene>().hasDock = false;
+			return camera;
 		}
 
 		[Theory]

@@ -25,7 +25,8 @@ namespace UnityEngine
 			get { return Array.ConvertAll(m_colors, c => (Color32)c); }
 			set { m_colors = value == null ? new Color[0] : Array.ConvertAll(value, c => (Color)c); }
 		}
-		public int[] triangles { get { return Copy(m_triangles); } set { m_triangles = Copy(value); } }
+		// Like the engine, assigning the triangles recalculates the bounds.
+		public int[] triangles { get { return Copy(m_triangles); } set { m_triangles = Copy(value); RecalculateBounds(); } }
 		public Bounds bounds { get; set; }
 
 		public void Clear()

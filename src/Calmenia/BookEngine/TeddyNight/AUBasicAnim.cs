@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Calmenia.BookEngine.TeddyNight
 {
 	/// <summary>
-	/// A timed animation driven by its owner's calls to Update; it tells its listeners when it
-	/// ends. Listeners are kept once each.
+	/// A timed animation driven by its owner's calls to Update; it starts after its delay and
+	/// tells its listeners when it ends. Listeners are kept once each.
 	/// </summary>
 	public class AUBasicAnim
 	{
@@ -17,6 +17,7 @@ namespace Calmenia.BookEngine.TeddyNight
 		private List<AUBasicAnimListener> _listeners = new List<AUBasicAnimListener>();
 
 		public float duration;
+		public float delay;
 		public EasingFunc easingFunc = EaseNone;
 
 		public static float EaseNone(float t)
@@ -38,6 +39,11 @@ namespace Calmenia.BookEngine.TeddyNight
 		public static float EaseOut(float t)
 		{
 			return Mathf.SmoothStep(0, 2, Mathf.Clamp01(t) / 2.0f + 0.5f) - 1;
+		}
+
+		public static float EaseInOut(float t)
+		{
+			return Mathf.SmoothStep(0, 1, Mathf.Clamp01(t));
 		}
 
 		public bool isPlaying
@@ -68,8 +74,8 @@ namespace Calmenia.BookEngine.TeddyNight
 	}
 
 	/// <summary>
-	/// Moves a float from fromValue to toValue over the duration, handing each value to the
-	/// targets (the book animates floats only).
+	/// Moves a float, or a Vector3 (the page transitions), from fromValue to toValue over the
+	/// duration, handing each value to the targets.
 	/// </summary>
 	public class AUBasicAnim<T> : AUBasicAnim
 	{
@@ -95,12 +101,18 @@ namespace Calmenia.BookEngine.TeddyNight
 		{
 			if (!_isPlaying) return;
 			_timer += Time.deltaTime;
-			if (_timer >= duration) {
-				_timer = duration;
+			// The timer counts the delay too.
+			if (_timer < delay) return;
+			if (_timer - delay >= duration) {
+				_timer = duration + delay;
 				_isPlaying = false;
 			}
-			float t = easingFunc(duration > 0 ? _timer / duration : 1.0f);
-			SetTargets((T)(object)Mathf.Lerp((float)(object)fromValue, (float)(object)toValue, t));
+			float t = easingFunc(duration > 0 ? (_timer - delay) / duration : 1.0f);
+			if (typeof(T) == typeof(Vector3)) {
+				SetTargets((T)(object)Vector3.Lerp((Vector3)(object)fromValue, (Vector3)(object)toValue, t));
+			} else {
+				SetTargets((T)(object)Mathf.Lerp((float)(object)fromValue, (float)(object)toValue, t));
+			}
 			if (!_isPlaying) {
 				foreach (AUBasicAnimListener listener in listeners) listener.OnBasicAnimEnded(this);
 			}
