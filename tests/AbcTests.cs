@@ -31,7 +31,7 @@ namespace Reader.Tests
 			RecordingClient client = Launch(book);
 
 			Assert.Equal("AbcScene", Application.loadedLevelName);
-			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched", "OnBookEngineActiveChanged True" }, client.calls.Take(3));
 			AbcBookEngineArgs args = GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME).GetComponent<AbcBookEngineArgs>();
 			Assert.Equal("file://" + book, args.BookDataDir);
 			Assert.Equal("file://" + book + "prefabs.unity3d", AUAssetLoader.PrefabAssetBundleURL);
@@ -91,8 +91,8 @@ namespace Reader.Tests
 			page.OnButtonUp(pressed == "Other Button" ? other : subscribe);
 			Host.Frame();
 
-			// After the scene's OnCanAttach and OnLaunched.
-			Assert.Equal(expected, client.calls.Skip(2).Where(c => c != "OnUserActivity").ToArray());
+			// After the scene's OnCanAttach, OnLaunched and engine active report.
+			Assert.Equal(expected, client.calls.Skip(3).Where(c => c != "OnUserActivity").ToArray());
 			Assert.Equal(argsKept, GameObject.Find(AbcBookEngine.ARGS_HOLDER_NAME) != null);
 		}
 	}
