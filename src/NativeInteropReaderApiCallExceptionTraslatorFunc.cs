@@ -28,13 +28,13 @@ public static class NativeInteropReaderApiCallExceptionTraslatorFunc
             // errors the server returned.
             error.domain = "ReaderServerCallError";
             error.code = "UNKNOWN_ERROR";
-            if (e is LowLevelReaderServerApiException)
-            {
-                error.code = "LOW_LEVEL_API_ERROR";
-            }
-            else if (e is ReaderServerApiServerConnectionException)
+            if (e is ReaderServerApiServerConnectionException)
             {
                 error.code = "SERVER_CONNECTION_ERROR";
+            }
+            else if (e is LowLevelReaderServerApiException)
+            {
+                error.code = "LOW_LEVEL_API_ERROR";
             }
         }
         NativeInteropExceptionTranslationUtils.AddCauseToError(error, e);
