@@ -76,26 +76,26 @@ public class IosBookLauncher {
 		//Store the activeObjects in the Scene
 		activeObjects = UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour));
 		
+			// One-shot 60000 ms timeout, started before LaunchBook, since an engine may report
+			// display during it. If onCanDisplay is not called first, the launch is cancelled.
+			timer = new Timer(60000);
+			timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+   			timer.AutoReset = false;
+			timer.Start();
+
 		try
 		{
 			bookEngine.LaunchBook(bookPath, userPath, iosStoreBookEngineClient);
 		}
 		catch(Exception e){
 			bookEngine = null;
+			timer.Stop();
 			throw new IosBookEngineEngineOperationFailedException("Exception caught in book engine ("+ engineName + ")" + " LaunchBook()", e);
 		}
-
-			// One-shot 60000 ms timeout, started only after LaunchBook returns. If onCanDisplay is
-			// not called first, the launch is cancelled.
-			timer = new Timer(60000);
-			timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
-   			timer.AutoReset = false;
-			timer.Start();
 
 	}
 
 	public void onCanDisplay() {
-		// Throws if the engine reports display before the timer exists.
 		timer.Stop();
 
 		if (onCanDisplayCallbackDelegate != null) {
