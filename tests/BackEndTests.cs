@@ -151,6 +151,17 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void ACallToAServerThatIsNotListeningIsAServerConnectionError()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			Call("setServerHost", new { serverHost = "localhost:" + port });
+			Assert.Equal("SERVER_CONNECTION_ERROR", Error(Call("loginUser", new { emailAddress = email, password = "secret1" })));
+		}
+
+		[Fact]
 		public void FreePurchaseOwnsTheBook()
 		{
 			Ok(Call("initiatePurchase", new { productId = FreeProduct }));
