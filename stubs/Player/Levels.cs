@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class Levels
 {
-    public static void Register(bool store)
+    public static void Register(bool store, bool ios = false, bool viewer = false)
     {
         if (store)
         {
@@ -13,6 +13,14 @@ public static class Levels
             Host.RegisterLevel(1, "Main", typeof(MainScene));
             // A book's exit returns to the back end's level: in the store start, the main screen.
             Host.RegisterLevel(5, "ReaderNativeStoreUiBackEnd", typeof(MainScene));
+        }
+        else if (ios)
+        {
+            Host.RegisterLevel(0, "ReaderNativeStoreUiBackEndIos", typeof(IosBookEngineIntializer));
+        }
+        else if (viewer)
+        {
+            Host.RegisterLevel(0, "BookViewer", typeof(BookViewerUi));
         }
         else
         {

@@ -20,7 +20,7 @@ public static class Program
         string inputFile = args.FirstOrDefault(a => !a.StartsWith("--"));
         Console.SetOut(Printed.Writer);
         Phone.Register();
-        Levels.Register(store);
+        Levels.Register(store, args.Contains("--ios"), args.Contains("--viewer"));
         Host.Quitting += () => quit = true;
         Application.LoadLevel(0);
         Host.Frames(2); // the level loads at the end of the first frame, its objects start in the second
