@@ -21,9 +21,14 @@ namespace UnityEngine
             public float usedW, usedH;          // room taken
             public bool ownsGroup;              // area or scroll view: pops a GUI group too
             public GUILayoutOption[] options;
+            public int index, tailOf = -1;      // order among the frame's groups; the ExpandHeight group before the tail
+            public float tailFrom;
         }
 
         static readonly List<Layout> stack = new List<Layout>();
+        // The room the controls after each ExpandHeight group took last frame, which it leaves them (Unity measures them first).
+        static readonly Dictionary<int, float> tails = new Dictionary<int, float>();
+        static int groups;
 
         static Layout Top { get { return stack[stack.Count - 1]; } }
 
@@ -31,6 +36,7 @@ namespace UnityEngine
         {
             stack.Clear();
             stack.Add(new Layout { width = Screen.width, height = Screen.height });
+            groups = 0;
         }
 
         internal static void PushArea(Rect r)
@@ -88,8 +94,10 @@ namespace UnityEngine
         {
             Layout p = Top;
             float width = Option(options, GUILayoutOption.Kind.Width) ?? (p.horizontal ? p.x + p.width - p.cx : p.width);
-            float height = Option(options, GUILayoutOption.Kind.Height) ?? (p.y + p.height - p.cy);
-            stack.Add(new Layout { horizontal = horizontal, x = p.cx, y = p.cy, cx = p.cx, cy = p.cy, width = width, height = height, options = options });
+            float tail;
+            if (!tails.TryGetValue(groups, out tail) || Option(options, GUILayoutOption.Kind.ExpandHeight) != 1) tail = 0;
+            float height = Option(options, GUILayoutOption.Kind.Height) ?? (p.y + p.height - p.cy - tail);
+            stack.Add(new Layout { horizontal = horizontal, x = p.cx, y = p.cy, cx = p.cx, cy = p.cy, width = width, height = height, options = options, index = groups++ });
         }
 
         static void EndGroup()
@@ -101,7 +109,11 @@ namespace UnityEngine
             float width = Option(g.options, GUILayoutOption.Kind.Width) ?? (Top.horizontal ? g.usedW : g.width);
             float height = Option(g.options, GUILayoutOption.Kind.Height) ?? (g.ownsGroup ? g.height : g.usedH);
             Advance(Top, width, height);
+            EndTail(g);
+            if (Option(g.options, GUILayoutOption.Kind.ExpandHeight) == 1) { Top.tailOf = g.index; Top.tailFrom = Top.cy; }
         }
+
+        static void EndTail(Layout g) { if (g.tailOf >= 0) tails[g.tailOf] = g.cy - g.tailFrom; }
 
         // ---- options ----
 
@@ -121,6 +133,7 @@ namespace UnityEngine
         public static void EndArea()
         {
             if (stack.Count <= 1) return;
+            EndTail(Top);
             stack.RemoveAt(stack.Count - 1);
             GUI.PopGroup();
         }
