@@ -33,7 +33,7 @@ public static class Levels
             camera.AddComponent<Camera>();
             camera.AddComponent<AudioListener>();
             camera.AddComponent<GUILayer>();
-            new GameObject("Splash").AddComponent<SplashScript>().splashLogo = (Texture2D)Resources.Load("splash_logo");
+            new GameObject("SplashScript").AddComponent<SplashScript>().splashLogo = (Texture2D)Resources.Load("splash_logo");
             new GameObject("ReaderMainInitializer").AddComponent<ReaderMainInitializer>();
             new GameObject("StoreUiReaderMainInitializer").AddComponent<StoreUiReaderMainInitializer>();
         }
@@ -55,18 +55,6 @@ public static class Levels
             main.AddComponent<MenuScript>();
             main.AddComponent<HeaderUIScript>();
             new GameObject("StoreUiModalPopupManagerComponent").AddComponent<StoreUiModalPopupManagerComponent>();
-        }
-
-        /// <summary>The scene's Resources folders (the header's images, the age icons), which
-        /// Resources.LoadAll of the stand-in does not find, as blank placeholders.</summary>
-        void LateUpdate()
-        {
-            HeaderUIScript header = FindObjectOfType<HeaderUIScript>();
-            if (header != null && header.textureArrayHeader != null)
-                for (int i = 0; i < header.textureArrayHeader.Length; i++)
-                    if (header.textureArrayHeader[i] == null) header.textureArrayHeader[i] = (Texture2D)Resources.Load("HeaderImages/header_" + i);
-            if (VerticalScroll.iconTexture != null && VerticalScroll.iconTexture.Length == 0)
-                VerticalScroll.iconTexture = Enumerable.Range(0, 5).Select(i => (Texture2D)Resources.Load("Icons/details_popover_age_tag_" + i)).ToArray();
         }
     }
 }

@@ -49,12 +49,12 @@ public static class Program
         string rest = line.Length > w[0].Length ? line.Substring(w[0].Length).Trim() : "";
         switch (w[0])
         {
-            case "quit": quit = true; return;
+            case "quit": Application.Quit(); return;
             case "frames": Frames(int.Parse(w[1])); return;
             case "gui": Console.WriteLine(GUI.DumpLastFrame()); return;
             case "type": Input.FeedText(rest); Frames(1); return;
             case "key": Input.FeedKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Frames(2); return;
-            case "click": Input.FeedClick(F(w[1]), F(w[2].Split(' ')[0])); Frames(2); return;
+            case "click": Input.FeedClick(F(w[1]), F(w[2].Split(' ')[0])); Frames(3); return;
             case "touch":
             {
                 string[] t = rest.Split(' ');

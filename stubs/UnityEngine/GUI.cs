@@ -8,9 +8,9 @@ namespace UnityEngine
 {
     /// <summary>
     /// Nothing is painted: every control drawn in a frame is recorded (kind, screen rect, text) so the
-    /// Player can print the screen as text. A fed click (Input.FeedClick, or finger 0 going down) goes to
-    /// the first enabled clickable control drawn under it, inside the front-most window (last frame's
-    /// windows) that holds the point, if any. Fed text (Input.FeedText) goes to the text field last
+    /// Player can print the screen as text. A fed click (Input.FeedClick, or finger 0 going down and up)
+    /// goes, on release as in Unity, to the first enabled clickable control drawn under both the press and
+    /// the release, inside the front-most window (last frame's windows) that holds the point, if any. Fed text (Input.FeedText) goes to the text field last
     /// clicked, else to the first text field drawn.
     /// </summary>
     public class GUI
@@ -51,7 +51,7 @@ namespace UnityEngine
         static readonly Dictionary<int, Rect> windowRects = new Dictionary<int, Rect>();
         static Dictionary<int, Rect> lastWindowRects = new Dictionary<int, Rect>();
         static bool clicked;
-        static Vector2 clickPoint;
+        static Vector2 clickPoint, pressPoint;
         static int clickWindow = -1;
         static int focusedField = -1;
         static bool textTaken;
@@ -80,7 +80,7 @@ namespace UnityEngine
             depth = 0;
             nextName = null;
             textTaken = false;
-            clicked = Input.GuiClick(out clickPoint);
+            clicked = Input.GuiClick(out clickPoint, out pressPoint);
             clickWindow = -1;
             if (clicked)
             {
@@ -139,7 +139,7 @@ namespace UnityEngine
         static bool Hit(Control c)
         {
             Group g = groups[groups.Count - 1];
-            if (!clicked || !c.Enabled || g.window != clickWindow || !Inside(c.Rect, clickPoint) || !Inside(g.clip, clickPoint)) return false;
+            if (!clicked || !c.Enabled || g.window != clickWindow || !Inside(c.Rect, clickPoint) || !Inside(c.Rect, pressPoint) || !Inside(g.clip, clickPoint)) return false;
             clicked = false;
             return true;
         }
@@ -196,7 +196,8 @@ namespace UnityEngine
 
         internal static Rect DoWindow(int id, Rect rect, WindowFunction func, string title, bool layout)
         {
-            Record("Window", rect, title).WindowId = id;
+            Control window = Record("Window", rect, title);
+            window.WindowId = id;
             if (!windowOrder.Contains(id)) windowOrder.Add(id);
             Group g = groups[groups.Count - 1];
             windowRects[id] = new Rect(rect.x + g.ox, rect.y + g.oy, rect.width, rect.height);
@@ -205,7 +206,14 @@ namespace UnityEngine
             try { func(id); }
             finally
             {
-                if (layout) GUILayout.PopArea();
+                if (layout)
+                {
+                    // A layout window grows to fit what it laid out, as in Unity.
+                    Vector2 used = GUILayout.PopArea();
+                    rect.width = Math.Max(rect.width, used.x + 2 * GUILayout.Padding);
+                    rect.height = Math.Max(rect.height, GUILayout.TitleHeight + used.y + GUILayout.Padding);
+                    window.Rect = windowRects[id] = new Rect(rect.x + g.ox, rect.y + g.oy, rect.width, rect.height);
+                }
                 PopGroup();
             }
             return rect;

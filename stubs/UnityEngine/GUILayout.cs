@@ -38,7 +38,14 @@ namespace UnityEngine
             stack.Add(new Layout { x = r.x, y = r.y, cx = r.x, cy = r.y, width = r.width, height = r.height });
         }
 
-        internal static void PopArea() { if (stack.Count > 1) stack.RemoveAt(stack.Count - 1); }
+        /// <summary>Ends an area and returns the room its controls took.</summary>
+        internal static Vector2 PopArea()
+        {
+            if (stack.Count <= 1) return new Vector2(0, 0);
+            Layout g = Top;
+            stack.RemoveAt(stack.Count - 1);
+            return new Vector2(g.usedW, g.usedH);
+        }
 
         static float? Option(GUILayoutOption[] options, GUILayoutOption.Kind kind)
         {

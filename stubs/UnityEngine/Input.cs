@@ -24,7 +24,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static KeyCode keyDownNow, keyUpNow;
         static bool mouseHeld, mouseDown, mouseUp;
-        static Vector3 mousePos;
+        static Vector3 mousePos, pressPos;
         static Vector3 accel;
         static AccelerationEvent[] accelEvents = new AccelerationEvent[0];
 
@@ -100,6 +100,7 @@ namespace UnityEngine
             mouseUp = f0 >= 0 && (touches[f0].phase == TouchPhase.Ended || touches[f0].phase == TouchPhase.Canceled);
             mouseHeld = f0 >= 0 && !mouseUp;
             if (f0 >= 0) mousePos = new Vector3(touches[f0].position.x, touches[f0].position.y, 0);
+            if (mouseDown) pressPos = mousePos;
 
             keyDownNow = step != null ? step.keyDown : KeyCode.None;
             keyUpNow = step != null ? step.keyUp : KeyCode.None;
@@ -118,11 +119,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The GUI point (origin top-left) where the mouse went down this frame.</summary>
-        internal static bool GuiClick(out Vector2 point)
+        /// <summary>The GUI points (origin top-left) where the mouse went up this frame and where it went down before.</summary>
+        internal static bool GuiClick(out Vector2 point, out Vector2 pressPoint)
         {
             point = new Vector2(mousePos.x, Screen.height - mousePos.y);
-            return mouseDown;
+            pressPoint = new Vector2(pressPos.x, Screen.height - pressPos.y);
+            return mouseUp;
         }
 
         // ---- Unity's reading side ----

@@ -54,7 +54,20 @@ namespace UnityEngine
 			return made;
 		}
 
-		public static Object[] LoadAll(string path, Type systemTypeInstance) { return new Object[0]; }
+		/// <summary>The Resources folders the code loads whole, with the assets each holds.</summary>
+		static readonly Dictionary<string, string[]> s_folders = new Dictionary<string, string[]>
+		{
+			{ "HeaderImages", Enumerable.Range(0, 8).Select(i => "header_" + i).ToArray() },
+			{ "Icons", Enumerable.Range(0, 5).Select(i => "details_popover_age_tag_" + i).ToArray() },
+		};
+
+		/// <summary>A blank placeholder of each asset of a known folder; other folders hold nothing.</summary>
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			string[] names;
+			if (!s_folders.TryGetValue(path, out names)) return new Object[0];
+			return names.Select(n => Load(path + "/" + n, systemTypeInstance)).ToArray();
+		}
 
 		public static AsyncOperation UnloadUnusedAssets()
 		{
