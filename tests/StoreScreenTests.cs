@@ -119,6 +119,27 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void Register_popup_asks_for_an_email_then_creates_the_account()
+		{
+			StoreScreenFixture.Start();
+			StoreScreenFixture.Tab(1);
+			StoreScreenFixture.Click("Button", "Register Account");
+
+			StoreScreenFixture.Click("Button", "Create Account");
+			Assert.True(StoreScreenFixture.Shown("Label", "Email address can not be empty"));
+
+			StoreScreenFixture.Click("TextField", "");
+			StoreScreenFixture.Type("ann@example.com");
+			StoreScreenFixture.Click("PasswordField", "");
+			StoreScreenFixture.Type("Secret12");
+			StoreScreenFixture.Click("PasswordField", "");
+			StoreScreenFixture.Type("Secret12");
+			StoreScreenFixture.Click("Button", "Create Account");
+
+			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out"), 30000));
+		}
+
+		[Fact]
 		public void A_free_book_is_bought_downloaded_and_opened_from_the_library()
 		{
 			StoreScreenFixture.Start();
@@ -130,7 +151,9 @@ namespace Reader.Tests
 			StoreScreenFixture.Click("Button", "Back");
 
 			StoreScreenFixture.Tab(2);
-			Assert.True(StoreScreenFixture.Shown("Label", "Sample ChalkBox"));
+			StoreScreenFixture.Tab(1);
+			StoreScreenFixture.Tab(2);
+			Assert.True(StoreScreenFixture.Shown("Label", "Sample ChalkBox"), "the library still lists the book on a second visit");
 			StoreScreenFixture.Click("Button", "Read");
 			Assert.True(BookTests.FramesUntil(() => UnityEngine.Object.FindObjectOfType<GUITouchScroll>() == null, 30000),
 				"the book's engine replaces the store screen");
