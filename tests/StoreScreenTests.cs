@@ -62,6 +62,22 @@ namespace Reader.Tests
 			Input.FeedText(text);
 			Host.Frames(1);
 		}
+
+		/// <summary>On the settings tab, opens an account popup and submits it empty (its message shows),
+		/// then fills the first empty field of each kind given (kind, text, kind, text, ...) and submits it.</summary>
+		public static void SubmitAccountPopup(string open, string submit, params string[] kindsAndTexts)
+		{
+			Tab(1);
+			Click("Button", open);
+			Click("Button", submit);
+			Assert.True(Shown("Label", "Email address can not be empty"));
+			for (int i = 0; i < kindsAndTexts.Length; i += 2)
+			{
+				Click(kindsAndTexts[i], "");
+				Type(kindsAndTexts[i + 1]);
+			}
+			Click("Button", submit);
+		}
 	}
 
 	[Collection("UnityEngine.Host")]
@@ -102,18 +118,7 @@ namespace Reader.Tests
 		public void Login_popup_asks_for_an_email_then_logs_in()
 		{
 			StoreScreenFixture.Start();
-			StoreScreenFixture.Tab(1);
-			StoreScreenFixture.Click("Button", "Log In Account");
-
-			StoreScreenFixture.Click("Button", "Log In");
-			Assert.True(StoreScreenFixture.Shown("Label", "Email address can not be empty"));
-
-			StoreScreenFixture.Click("TextField", "");
-			StoreScreenFixture.Type("reader@example.com");
-			StoreScreenFixture.Click("PasswordField", "");
-			StoreScreenFixture.Type("secret");
-			StoreScreenFixture.Click("Button", "Log In");
-
+			StoreScreenFixture.SubmitAccountPopup("Log In Account", "Log In", "TextField", "reader@example.com", "PasswordField", "secret");
 			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out"), 30000));
 			Assert.True(StoreScreenFixture.Shown("Box", "User ID : 00000000-0000-0000-0000-000000000001"));
 		}
@@ -122,20 +127,8 @@ namespace Reader.Tests
 		public void Register_popup_asks_for_an_email_then_creates_the_account()
 		{
 			StoreScreenFixture.Start();
-			StoreScreenFixture.Tab(1);
-			StoreScreenFixture.Click("Button", "Register Account");
-
-			StoreScreenFixture.Click("Button", "Create Account");
-			Assert.True(StoreScreenFixture.Shown("Label", "Email address can not be empty"));
-
-			StoreScreenFixture.Click("TextField", "");
-			StoreScreenFixture.Type("ann@example.com");
-			StoreScreenFixture.Click("PasswordField", "");
-			StoreScreenFixture.Type("Secret12");
-			StoreScreenFixture.Click("PasswordField", "");
-			StoreScreenFixture.Type("Secret12");
-			StoreScreenFixture.Click("Button", "Create Account");
-
+			StoreScreenFixture.SubmitAccountPopup("Register Account", "Create Account",
+				"TextField", "ann@example.com", "PasswordField", "Secret12", "PasswordField", "Secret12");
 			Assert.True(BookTests.FramesUntil(() => StoreScreenFixture.Shown("Button", "Log out"), 30000));
 		}
 
