@@ -10,8 +10,8 @@ namespace UnityEngine
     /// Nothing is painted: every control drawn in a frame is recorded (kind, screen rect, text) so the
     /// Player can print the screen as text. A fed click (Input.FeedClick, or finger 0 going down and up)
     /// goes, on release as in Unity, to the first enabled clickable control drawn under both the press and
-    /// the release, inside the front-most window (last frame's windows) that holds the point, if any. Fed text (Input.FeedText) goes to the text field last
-    /// clicked, else to the first text field drawn.
+    /// the release, inside the front-most window (last frame's windows) that holds the point, if any. Fed
+    /// text (Input.FeedText) goes to the text field last clicked, else to the first text field drawn.
     /// </summary>
     public class GUI
     {
