@@ -11,7 +11,7 @@ namespace Reader.Tests
 	/// IosBookEngineIntializer, messages to IosBookEngineSendMessageListener as the native side's
 	/// UnitySendMessage sends them, answers on the phone's callbacks.
 	/// </summary>
-	public class IosTests
+	public class IosTests : IDisposable
 	{
 		const int OnCanDisplay = 2, OnCanExit = 3, OnDidTerminate = 7;
 		readonly Dictionary<int, string> answers = new Dictionary<int, string>();
@@ -20,6 +20,7 @@ namespace Reader.Tests
 		void Start(string nativeEngines = null)
 		{
 			Host.Reset();
+			Dispose();
 			Phone.Register();
 			Phone.Called = (id, arg) => answers[id] = arg;
 			Levels.Register(false, true);
@@ -27,6 +28,13 @@ namespace Reader.Tests
 			Application.LoadLevel(0);
 			Host.Frames(2);
 			Environment.SetEnvironmentVariable("READER_NATIVE_ENGINES", null);
+		}
+
+		/// <summary>Exception translators stay registered for the process; each start of the Player is a new process.</summary>
+		public void Dispose()
+		{
+			((System.Collections.IList)typeof(NativeInteropExceptionTranslator).GetField("translatorEntries",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}
 
 		void Launch(string engineName, string bookPath)
