@@ -42,6 +42,8 @@ public class CustomizationManager : MonoBehaviour
     public AudioClip recordedaudios;
     public AudioClip defaultaudios;
 
+    /// <summary>The plane every block element, thumbnail and the done button are copied from.</summary>
+    public GameObject elementPrefab;
     public FlickControl objFlick = new FlickControl();
     /// <summary>GUI pixels per design pixel.</summary>
     public float lratio;
@@ -233,13 +235,11 @@ public class CustomizationManager : MonoBehaviour
         Application.LoadLevel("Phase01");
     }
 
-    /// <summary>A plane with a renderer of its own material and a collider, named for the element it shows.</summary>
+    /// <summary>A copy of the scene's element plane (renderer and collider), named for the element it shows.</summary>
     private GameObject MakeElement(string name, Transform parent)
     {
-        GameObject element = new GameObject(name);
-        element.AddComponent<MeshFilter>();
-        element.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
-        element.AddComponent<BoxCollider>();
+        GameObject element = (GameObject)Instantiate(elementPrefab);
+        element.name = name;
         element.transform.parent = parent;
         return element;
     }

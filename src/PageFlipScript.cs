@@ -2364,7 +2364,7 @@ public class PageFlipScript : MonoBehaviour, IPersonalizeMask {
 				{
 					
 					string path = "/Text/pg" + currPageIndex.ToString() + "ph" + currentPhaseIndex.ToString() + "tb" + j.ToString() + ".txt";
-				    Debug.Log("Loading custom audio for reading text at path " + PageFlipScript.path + path);
+				    Debug.Log("Loading custom audio for reading text at path " + personalizationDataPath + path);
 					if((textMode == TextCustomizationMode.TextCustomizationModeCustom || customization_mode) 
 						&& File.Exists(UrlUtils.GetLocalPathFromLocalFileUrl(personalizationDataPath + path))
 						)

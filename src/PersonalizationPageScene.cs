@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The root of level "PersonalizationPage": the camera, and the "Background" object whose
-/// CustomizationManager builds the page (the blocks find it by that name).
+/// CustomizationManager builds the page (the blocks find it by that name) from copies of the
+/// element plane, a plane facing the camera kept under an inactive holder.
 /// </summary>
 public class PersonalizationPageScene : MonoBehaviour
 {
@@ -18,6 +19,14 @@ public class PersonalizationPageScene : MonoBehaviour
 		GameObject background = new GameObject("Background");
 		background.AddComponent<MeshFilter>();
 		background.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
-		background.AddComponent<CustomizationManager>();
+		GameObject templates = new GameObject("Templates");
+		templates.SetActive(false);
+		GameObject element = new GameObject("Element");
+		element.transform.parent = templates.transform;
+		element.transform.eulerAngles = new Vector3(270f, 180f, 0f);
+		element.AddComponent<MeshFilter>().sharedMesh = Calmenia.BookEngine.QuickBook.QuickBookReaderScene.PlaneMesh();
+		element.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+		element.AddComponent<BoxCollider>();
+		background.AddComponent<CustomizationManager>().elementPrefab = element;
 	}
 }

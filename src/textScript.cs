@@ -1135,6 +1135,7 @@ public class textScript : MonoBehaviour {
 					// neither, no clip and no flag are added, and the following blocks move down
 					// an index.
 					if (PageFlpScrptObject.audioMode == PageFlipScript.AudioCustomizationMode.AudioCustomizationModeCustom && File.Exists (UrlUtils.GetLocalPathFromLocalFileUrl(PageFlipScript.personalizationDataPath + customPath))) {
+						Debug.Log (string.Concat ("Loading custom audio for reading text at path ", (PageFlipScript.personalizationDataPath + customPath)));
 						yield return StartCoroutine (loadAudio (audios, PageFlipScript.personalizationDataPath + customPath));
 						custom_audio_bools.Add(true);
 					} else if (textblock.text_audio != null) {
@@ -1146,6 +1147,7 @@ public class textScript : MonoBehaviour {
 			} else {
 				var customPath = "/Audio/pg" + pageIndex.ToString() + "ph" + ph.ToString() + "tb" + 0 + ".wav";
 				if (PageFlpScrptObject.audioMode == PageFlipScript.AudioCustomizationMode.AudioCustomizationModeCustom && File.Exists (UrlUtils.GetLocalPathFromLocalFileUrl(PageFlipScript.personalizationDataPath + customPath))) {
+					Debug.Log (string.Concat ("Loading custom audio for reading text at path ", (PageFlipScript.personalizationDataPath + customPath)));
 					yield return StartCoroutine (loadAudio (audios, PageFlipScript.personalizationDataPath + customPath));
 					custom_audio_bools.Add(true);					
 				} else if (phase.text_audio != null) {

@@ -14,12 +14,19 @@ namespace Reader.Tests
 	/// </summary>
 	static class QuickBookFixture
 	{
-		public static PageFlipScript Launch(RecordingClient client)
+		public static PageFlipScript Launch(RecordingClient client, string folder = "quickbook_sample")
 		{
 			Host.Reset();
 			Host.RegisterLevel(2, "Phase01", typeof(QuickBookReaderScene));
+			Host.RegisterLevel(4, "PersonalizationPage", typeof(PersonalizationPageScene));
 			string userDir = BookTests.NewTempDir("quickbook-user") + "/";
-			new QuickbookEngine().LaunchBook("file://" + BookTests.SampleBookDir("quickbook_sample"), "file://" + userDir, client);
+			new QuickbookEngine().LaunchBook("file://" + BookTests.SampleBookDir(folder), "file://" + userDir, client);
+			return HomePage();
+		}
+
+		/// <summary>Runs frames until the reader's home page takes input.</summary>
+		public static PageFlipScript HomePage()
+		{
 			PageFlipScript reader = null;
 			BookTests.FramesUntil(() => (reader = UnityEngine.Object.FindObjectOfType<PageFlipScript>()) != null
 				&& !GameObject.Find("Splash").renderer.enabled && Time.time > reader.totalCount);
@@ -89,6 +96,42 @@ namespace Reader.Tests
 			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("night")));
 			Assert.Equal(2, reader.currPageIndex);
 			Assert.Equal(pagesRead + 1, client.calls.Count(c => c == "AddAnalyticsEvent bookPageRead"));
+		}
+
+		[Fact]
+		public void The_personalization_page_saves_a_text_and_a_recording_that_the_book_then_reads_with()
+		{
+			var client = new RecordingClient();
+			QuickBookFixture.Launch(client, "quickbook_personalized_sample");
+			string userDir = UrlUtils.GetLocalPathFromLocalFileUrl(PageFlipScript.personalizationDataPath);
+
+			QuickBookFixture.Tap("Personalization_button");
+			BookTests.FramesUntil(() => GameObject.Find("Personalization_Selector_Button").renderer.enabled);
+			QuickBookFixture.Tap("Personalization_Selector_Button");
+			Assert.True(BookTests.FramesUntil(() => GameObject.Find("cb0/recordButton") != null));
+			Host.Frames(2);
+			Vector3 edit = Camera.main.WorldToScreenPoint(GameObject.Find("cb0/textEditButton").transform.position);
+			Input.FeedClick(edit.x, Screen.height - edit.y);
+			Host.Frames(2);
+			Input.FeedText("Hello, Ann.");
+			QuickBookFixture.Tap("cb0/recordButton");
+			Host.Frames(30);
+			QuickBookFixture.Tap("cb0/stopButton");
+			Host.Frames(2);
+			QuickBookFixture.Tap("DoneButton");
+			PageFlipScript reader = QuickBookFixture.HomePage();
+
+			Assert.Equal("Hello, Ann.", File.ReadAllText(userDir + "Text/pg1ph0tb0.txt"));
+			Assert.True(File.Exists(userDir + "Audio/pg1ph0tb0.wav"));
+			QuickBookFixture.Tap("Personalization_button");
+			BookTests.FramesUntil(() => GameObject.Find("Personalization_Selector_Button").renderer.enabled);
+			QuickBookFixture.Tap("Personalization_Selector_Text_Custom");
+			QuickBookFixture.Tap("Personalization_Selector_Audio_Custom");
+			QuickBookFixture.Tap("RTM_Plane");
+			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("Hello, Ann.")));
+			textScript text = reader.GetComponent<textScript>();
+			Assert.True(BookTests.FramesUntil(() => text.is_audio_custom.Count > 0 && text.is_audio_custom[0].SequenceEqual(new[] { true })));
+			Assert.Contains("AddAnalyticsEvent quickBookPersonalizationEditorOpen", client.calls);
 		}
 	}
 

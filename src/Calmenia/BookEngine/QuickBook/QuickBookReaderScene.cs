@@ -33,12 +33,20 @@ namespace Calmenia.BookEngine.QuickBook
 			Make("AP_Plane", "Autoplayobj", true);
 			Make("Close_Plane", "closeplane", true);
 			foreach (string name in new string[] { "Home_Button", "Navi_Button", "Buy_BUtton", "Sample_text", "Navi_BG",
-				"Customization_Banner", "Customization_Done_Button", "Customization_Selector", "Personalization_button",
+				"Customization_Selector", "Personalization_button" })
+			{
+				Make(name, "Untagged", true);
+			}
+			// Hidden until shown: the personalization selector (by the personalization button), the
+			// customization banner and its done button (in customization mode).
+			foreach (string name in new string[] { "Customization_Banner", "Customization_Done_Button",
 				"Personalization_Selector", "Personalization_Selector_BG", "Personalization_Selector_Button",
 				"Personalization_Selector_Audio_Custom", "Personalization_Selector_Audio_Default",
 				"Personalization_Selector_Text_Custom", "Personalization_Selector_Text_Default" })
 			{
-				Make(name, "Untagged", true);
+				GameObject hidden = Make(name, "Untagged", true);
+				hidden.renderer.enabled = false;
+				hidden.collider.enabled = false;
 			}
 			GameObject pageCurl = Make("PageCurl", "Untagged", true);
 			pageCurl.AddComponent<PageCurl>();
@@ -126,7 +134,7 @@ namespace Calmenia.BookEngine.QuickBook
 			return go;
 		}
 
-		private static Mesh PlaneMesh()
+		internal static Mesh PlaneMesh()
 		{
 			if (sPlaneMesh == null)
 			{
