@@ -232,6 +232,8 @@ public class CustomizationManager : MonoBehaviour
         m_last_active_block = null;
         noCustBlocks = 0;
         CustomizationBlock.thumbnail = 0;
+        // As from a thumbnail: the book comes back, it is not launched again.
+        PageFlipScript.isLoadedFromUI = false;
         Application.LoadLevel("Phase01");
     }
 

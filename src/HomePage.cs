@@ -419,6 +419,10 @@ public class HomePage : MonoBehaviour
 	
 	
 	public void homepageInit(BookConfig bookConfig) {
+		// The page's loaders read the field and the orientation, which this page's own config load
+		// may not have set yet.
+		this.bookConfig = bookConfig;
+		bookOrientation = bookConfig.book.screen_orientation;
 		
 		// The personalization button only exists for format version 3 and up. Otherwise it is
 		// destroyed, and personalizationbutton stays null.

@@ -132,6 +132,7 @@ namespace Reader.Tests
 			textScript text = reader.GetComponent<textScript>();
 			Assert.True(BookTests.FramesUntil(() => text.is_audio_custom.Count > 0 && text.is_audio_custom[0].SequenceEqual(new[] { true })));
 			Assert.Contains("AddAnalyticsEvent quickBookPersonalizationEditorOpen", client.calls);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 		}
 	}
 
