@@ -26,6 +26,17 @@ public class BookCreatorScene : MonoBehaviour
 		"CameraMenu", "TakeFromMenu", "PagesMenu", "ColorMenu", "ResetMenu", "HomePageMenu", "GlobalHintBG", "PaintGO",
 		"outlineGO", "PageCurl", "PageGO", "PicsDeleteButton", "PM_Canvas" };
 
+	/// <summary>The audio panel's buttons, BUTTON_SIZE squares in a row BUTTON_STEP apart, centred, above the middle.</summary>
+	public static readonly string[] AUDIO_BUTTONS = { "record", "playPause", "reset", "x" };
+	/// <summary>The crayon painter's palette, PALETTE_SIZE squares in a row PALETTE_STEP apart along the top.</summary>
+	public static readonly string[] PALETTE_BUTTONS = {
+		"Color_button_red", "Color_button_orange", "Color_button_yellow", "Color_button_green", "Color_button_lightblue",
+		"Color_button_blue", "Color_button_purpel", "Color_button_pink", "Color_button_brown", "Color_button_grey",
+		"Color_button_black", "Color_button_white", "Brush_thickness_button_1", "Brush_thickness_button_2",
+		"Brush_thickness_button_3", "Brush_thickness_button_4", "Mode_brush_button", "Mode_erase_button" };
+	public const float PALETTE_SIZE = 60f;
+	public const float PALETTE_STEP = 70f;
+
 	private List<GameObject> mObjects = new List<GameObject>();
 	private GameObject mTemplates;
 
@@ -34,6 +45,20 @@ public class BookCreatorScene : MonoBehaviour
 	{
 		int i = System.Array.IndexOf(BUTTONS, name);
 		return new Vector2((i % 10) * BUTTON_STEP + BUTTON_SIZE, (i / 10) * BUTTON_STEP + BUTTON_SIZE);
+	}
+
+	/// <summary>The screen point (origin bottom-left) at the middle of the named audio panel button.</summary>
+	public static Vector2 AudioButtonCenter(string name)
+	{
+		int i = System.Array.IndexOf(AUDIO_BUTTONS, name);
+		return new Vector2(Screen.width / 2f + (i - (AUDIO_BUTTONS.Length - 1) / 2f) * BUTTON_STEP, Screen.height / 2f + BUTTON_STEP);
+	}
+
+	/// <summary>The screen point (origin bottom-left) at the middle of the named palette button.</summary>
+	public static Vector2 PaletteButtonCenter(string name)
+	{
+		int i = System.Array.IndexOf(PALETTE_BUTTONS, name);
+		return new Vector2(PALETTE_STEP / 2f + i * PALETTE_STEP, Screen.height - PALETTE_STEP / 2f);
 	}
 
 	void Awake()
@@ -49,12 +74,15 @@ public class BookCreatorScene : MonoBehaviour
 		mObjects.Find(go => go.name == "PageCurl").AddComponent<EditorPageCurl>();
 		GameObject page = mObjects.Find(go => go.name == "PageGO");
 		page.AddComponent<AUSwipe>();
+		// The page covers the screen, so a swipe turns pages from anywhere.
+		page.GetComponent<AULayer>().anchor = AULayer.Anchor.Center;
+		page.GetComponent<AULayer>().size = new Vector2(Screen.width, Screen.height);
 		page.AddComponent<ScreenCapture>();
 		Make("EditBar").AddComponent<AUScalarAnimations>();
 		Make("LayoutHolder").AddComponent<AUScalarAnimations>();
 		Make("HintManager").AddComponent<HintManager>();
 		Make("pageAudio").AddComponent<AudioSource>();
-		Make("PicsManager").AddComponent<CameraPicsManager>();
+		CameraPicsManager pics = Make("PicsManager").AddComponent<CameraPicsManager>();
 		Make("TextblockManager").AddComponent<TextBlockManager>();
 		Make("BrushCamera").AddComponent<Camera>().enabled = false;
 
@@ -68,11 +96,8 @@ public class BookCreatorScene : MonoBehaviour
 
 		for (int i = 0; i < BUTTONS.Length; i++)
 		{
-			GameObject button = Make(BUTTONS[i]);
-			button.AddComponent<AUButton>().AddListener(editor);
-			button.GetComponent<AULayer>().size = new Vector2(BUTTON_SIZE, BUTTON_SIZE);
 			Vector2 corner = ButtonCenter(BUTTONS[i]) - new Vector2(BUTTON_SIZE / 2f, BUTTON_SIZE / 2f);
-			button.transform.position = new Vector3(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f, 0f);
+			Button(Make(BUTTONS[i]), editor, new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f), BUTTON_SIZE);
 		}
 
 		// The navigation bar PageEditor loads from Resources: its page button (with the highlight) and the
@@ -91,7 +116,46 @@ public class BookCreatorScene : MonoBehaviour
 		editor.mHotSpotPrefab = Template("PersonalizeMask", mTemplates);
 		editor.mHotSpotPrefab.AddComponent<PersonalizeMask>();
 		editor.mGoAudioPanel = Template("AudioPanel", mTemplates);
-		editor.mGoAudioPanel.AddComponent<AudioPanel>();
+		AudioPanel audioPanel = editor.mGoAudioPanel.AddComponent<AudioPanel>();
+		// Copied at twice its size to the middle of the screen: its buttons in a row above the middle.
+		for (int i = 0; i < AUDIO_BUTTONS.Length; i++)
+		{
+			Vector2 corner = AudioButtonCenter(AUDIO_BUTTONS[i]) - new Vector2(BUTTON_SIZE / 2f, BUTTON_SIZE / 2f);
+			Button(Template(AUDIO_BUTTONS[i], editor.mGoAudioPanel), audioPanel,
+				new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f) / 2f, BUTTON_SIZE / 2f);
+		}
+		Template("needle", editor.mGoAudioPanel);
+		Template("slider", editor.mGoAudioPanel).AddComponent<AUScalarAnimations>();
+
+		// The photo the camera or library gives, on a unit plane the editor scales to the page.
+		pics.mPicsPrefab = Plane(Template("pics", mTemplates));
+		pics.mPicsPrefab.tag = "pics";
+		pics.mPicsPrefab.AddComponent<BoxCollider>();
+		pics.mPicsPrefab.AddComponent<AULayer>().size = Vector2.one;
+
+		// The crayon painter PageEditor loads from Resources: its canvas, the design-sized layer, and
+		// the palette ("UI") of PALETTE_BUTTONS with the selected colour's mark; and the brush stamps.
+		GameObject painterPrefab = (GameObject)Resources.Load("CrayonPainterPrefab");
+		painterPrefab.transform.parent = mTemplates.transform;
+		CrayonPainter painter = painterPrefab.AddComponent<CrayonPainter>();
+		painterPrefab.AddComponent<AULayer>();
+		Plane(Template("canvas", painterPrefab));
+		Template("BrushCameraLayer", painterPrefab).AddComponent<AULayer>().size = new Vector2(1024f, 768f);
+		Template("DisplayFPSText", painterPrefab);
+		GameObject palette = Template("UI", painterPrefab);
+		palette.AddComponent<BoxCollider>();
+		palette.AddComponent<AULayer>();
+		for (int i = 0; i < PALETTE_BUTTONS.Length; i++)
+		{
+			Vector2 corner = PaletteButtonCenter(PALETTE_BUTTONS[i]) - new Vector2(PALETTE_SIZE / 2f, PALETTE_SIZE / 2f);
+			Button(Template(PALETTE_BUTTONS[i], palette), painter,
+				new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f), PALETTE_SIZE);
+		}
+		Template("0_Color_button_select", palette).AddComponent<AUSprite>();
+		foreach (string stamp in new[] { "brush_Prefab", "erase_Prefab" })
+		{
+			Plane((GameObject)Resources.Load(stamp)).transform.parent = mTemplates.transform;
+		}
 
 		mObjects.Remove(camera);
 		foreach (GameObject go in mObjects)
@@ -110,6 +174,14 @@ public class BookCreatorScene : MonoBehaviour
 		go.SetActive(false);
 		mObjects.Add(go);
 		return go;
+	}
+
+	/// <summary>A size x size button at the local position, with the listener listening to it.</summary>
+	private static void Button(GameObject go, AUButtonListener listener, Vector2 position, float size)
+	{
+		go.AddComponent<AUButton>().AddListener(listener);
+		go.GetComponent<AULayer>().size = new Vector2(size, size);
+		go.transform.localPosition = new Vector3(position.x, position.y, 0f);
 	}
 
 	/// <summary>A plane with a renderer of its own material.</summary>

@@ -22,6 +22,7 @@ public static class Phone
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.UnityInteropCallbackManagerSingleton", typeof(CallbackManager));
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.SVReaderBookPlayer", typeof(BookPlayer));
         AndroidJavaObject.Register("com.calmenia.reader.storeui.common.UnityInteropReadStatisticsRecorder", typeof(ReadStatisticsRecorder));
+        AndroidJavaObject.Register("com.calmenia.bookengine.quickbook.ImagePicker", typeof(ImagePicker));
         NativeUi.roles.Clear();
         NativeUi.queue.Clear();
         Billing.Paid = false;
