@@ -15,6 +15,7 @@ namespace Reader.Tests
 		public static PageEditor Launch(RecordingClient client, string userDir)
 		{
 			Host.Reset();
+			Phone.Register();
 			Host.RegisterLevel(3, "BookCreator", typeof(BookCreatorScene));
 			new BookCreatorEngine().LaunchBook("file://" + BookTests.SampleBookDir("creator_sample"), "file://" + userDir, client);
 			BookTests.FramesUntil(() => client.calls.Contains("OnLaunched"));
@@ -24,8 +25,36 @@ namespace Reader.Tests
 		/// <summary>A tap on the button, then the half second the editor ignores further presses.</summary>
 		public static void Click(string button)
 		{
-			Vector2 p = BookCreatorScene.ButtonCenter(button);
+			Click(BookCreatorScene.ButtonCenter(button));
+		}
+
+		/// <summary>A tap at the screen point (origin bottom-left), then the half second the editor ignores further presses.</summary>
+		public static void Click(Vector2 p)
+		{
 			Input.FeedClick(p.x, Screen.height - p.y);
+			Host.Frames(20);
+		}
+
+		/// <summary>Hints off, then Edit.</summary>
+		public static void EditWithoutHints()
+		{
+			Click("GlobalHintButton");
+			Click("GlobalHintOnButton");
+			Click("EditButton");
+		}
+
+		/// <summary>Edit pressed again saves the book: until its config is written.</summary>
+		public static void SaveBook(string userDir)
+		{
+			Click("EditButton");
+			BookTests.FramesUntil(() => File.Exists(userDir + "new_book_config.json"));
+		}
+
+		/// <summary>A swipe to the left away from the middle of the screen: the next page.</summary>
+		public static void Swipe()
+		{
+			Input.FeedTouch(TouchPhase.Began, new Vector2(900, 200), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(300, 200), 0);
 			Host.Frames(20);
 		}
 
@@ -47,14 +76,11 @@ namespace Reader.Tests
 			Assert.Equal(new[] { "AddAnalyticsEvent bookOpen", "OnBookEngineActiveChanged True", "OnCanAttach", "OnLaunched" },
 				client.calls.Where(c => !c.EndsWith("bookPageRead")).ToArray());
 
-			BookCreatorFixture.Click("GlobalHintButton");
-			BookCreatorFixture.Click("GlobalHintOnButton");
-			BookCreatorFixture.Click("EditButton");
+			BookCreatorFixture.EditWithoutHints();
 			BookCreatorFixture.Click("TextButton");
 			Input.FeedText("Hello");
 			Host.Frames(2);
-			BookCreatorFixture.Click("EditButton");
-			BookTests.FramesUntil(() => File.Exists(userDir + "new_book_config.json"));
+			BookCreatorFixture.SaveBook(userDir);
 
 			Assert.Equal("Hello", File.ReadAllText(userDir + "_bc_page0/1.txt"));
 			Assert.Contains("\"Hello\"", File.ReadAllText(userDir + "new_book_config.json"));
@@ -62,6 +88,71 @@ namespace Reader.Tests
 			BookCreatorFixture.Launch(new RecordingClient(), userDir);
 			Assert.True(BookTests.FramesUntil(() => BookCreatorFixture.TextBlocks().Contains("Hello")));
 			Assert.Contains("My Book", BookCreatorFixture.TextBlocks());
+		}
+
+		[Fact]
+		public void A_recording_made_in_the_audio_panel_is_saved_with_its_page_and_loaded_with_it_on_the_next_launch()
+		{
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+
+			BookCreatorFixture.EditWithoutHints();
+			BookCreatorFixture.Click("AudioButton");
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("x"));
+			BookCreatorFixture.SaveBook(userDir);
+
+			Assert.True(File.Exists(userDir + "_bc_page0/audio.wav"));
+			Assert.Contains("\"text_audio\":\"_bc_page0/audio.wav\"", File.ReadAllText(userDir + "new_book_config.json"));
+			PageEditor editor = BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			Assert.True(BookTests.FramesUntil(() => editor.pageAudio.clip != null && editor.pageAudio.clip.length > 0.5f));
+		}
+
+		[Fact]
+		public void A_photo_picked_from_the_library_on_the_second_page_is_saved_with_it_and_placed_again_on_the_next_launch()
+		{
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+
+			BookCreatorFixture.EditWithoutHints();
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("CameraButton");
+			BookCreatorFixture.Click("TakeFromLibraryButton");
+			BookCreatorFixture.Click("AcceptPic");
+			BookCreatorFixture.SaveBook(userDir);
+
+			Assert.Contains("\"pg1pics0.png\"", File.ReadAllText(userDir + "_bc_page1/Camera/pg1.json"));
+			Assert.True(File.Exists(userDir + "_bc_page1/Camera/pg1pics0.png"));
+			Assert.Contains("\"background_image\":\"_bc_page1/pageBG.png\"", File.ReadAllText(userDir + "new_book_config.json"));
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("EditButton");
+			Assert.True(BookTests.FramesUntil(() => GameObject.Find("pics0") != null));
+			Assert.Equal(400, GameObject.Find("pics0").renderer.material.mainTexture.width);
+		}
+
+		[Fact]
+		public void A_painting_in_the_colour_module_is_saved_with_its_page_and_shown_again_on_the_next_launch()
+		{
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+
+			BookCreatorFixture.EditWithoutHints();
+			BookCreatorFixture.Click("ColorButton");
+			BookCreatorFixture.Click(BookCreatorScene.PaletteButtonCenter("Color_button_blue"));
+			Input.FeedTouch(TouchPhase.Began, new Vector2(600, 400), 0);
+			Input.FeedTouch(TouchPhase.Moved, new Vector2(700, 450), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(700, 450), 0);
+			Host.Frames(3);
+			BookCreatorFixture.Click("ColorSave");
+			BookCreatorFixture.SaveBook(userDir);
+
+			Assert.True(File.Exists(userDir + "_bc_page0/painting.png"));
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Click("EditButton");
+			GameObject paint = GameObject.Find("PaintGO");
+			Assert.True(BookTests.FramesUntil(() => paint.renderer.enabled && paint.renderer.material.mainTexture is Texture2D t && t.width == 1024));
 		}
 
 		[Fact]
