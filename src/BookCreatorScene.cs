@@ -5,8 +5,9 @@ using Calmenia.BookEngine.QuickBook;
 /// <summary>
 /// The root of level "BookCreator", the book creator. It makes what the scene holds: the camera with
 /// PageEditor, the objects PageEditor and its helpers find by name, and the templates they copy (the
-/// navigation bar, the hotspot mask and the audio panel, kept under an inactive holder so they are
-/// neither found nor run). The buttons, in BUTTONS order, are BUTTON_SIZE squares in rows of ten from
+/// navigation bar, the hotspot mask, the audio panel, the photo plane, the crayon painter and its brush
+/// stamps, kept under an inactive holder so they are neither found nor run). The page covers the
+/// screen. The buttons, in BUTTONS order, are BUTTON_SIZE squares in rows of ten from
 /// the bottom-left corner of the screen, BUTTON_STEP apart, with PageEditor listening to them. The
 /// fields are linked first and everything wakes afterwards; the camera last, since PageEditor looks
 /// the other objects up in its Awake.
@@ -127,11 +128,13 @@ public class BookCreatorScene : MonoBehaviour
 		Template("needle", editor.mGoAudioPanel);
 		Template("slider", editor.mGoAudioPanel).AddComponent<AUScalarAnimations>();
 
-		// The photo the camera or library gives, on a unit plane the editor scales to the page.
+		// The photo the camera or library gives, on a unit plane round its middle that the editor scales to the page.
 		pics.mPicsPrefab = Plane(Template("pics", mTemplates));
 		pics.mPicsPrefab.tag = "pics";
 		pics.mPicsPrefab.AddComponent<BoxCollider>();
-		pics.mPicsPrefab.AddComponent<AULayer>().size = Vector2.one;
+		AULayer picsLayer = pics.mPicsPrefab.AddComponent<AULayer>();
+		picsLayer.anchor = AULayer.Anchor.Center;
+		picsLayer.size = Vector2.one;
 
 		// The crayon painter PageEditor loads from Resources: its canvas, the design-sized layer, and
 		// the palette ("UI") of PALETTE_BUTTONS with the selected colour's mark; and the brush stamps.
