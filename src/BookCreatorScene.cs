@@ -97,8 +97,7 @@ public class BookCreatorScene : MonoBehaviour
 
 		for (int i = 0; i < BUTTONS.Length; i++)
 		{
-			Vector2 corner = ButtonCenter(BUTTONS[i]) - new Vector2(BUTTON_SIZE / 2f, BUTTON_SIZE / 2f);
-			Button(Make(BUTTONS[i]), editor, new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f), BUTTON_SIZE);
+			Button(Make(BUTTONS[i]), editor, ButtonCenter(BUTTONS[i]), BUTTON_SIZE, 1f);
 		}
 
 		// The navigation bar PageEditor loads from Resources: its page button (with the highlight) and the
@@ -121,9 +120,7 @@ public class BookCreatorScene : MonoBehaviour
 		// Copied at twice its size to the middle of the screen: its buttons in a row above the middle.
 		for (int i = 0; i < AUDIO_BUTTONS.Length; i++)
 		{
-			Vector2 corner = AudioButtonCenter(AUDIO_BUTTONS[i]) - new Vector2(BUTTON_SIZE / 2f, BUTTON_SIZE / 2f);
-			Button(Template(AUDIO_BUTTONS[i], editor.mGoAudioPanel), audioPanel,
-				new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f) / 2f, BUTTON_SIZE / 2f);
+			Button(Template(AUDIO_BUTTONS[i], editor.mGoAudioPanel), audioPanel, AudioButtonCenter(AUDIO_BUTTONS[i]), BUTTON_SIZE, 2f);
 		}
 		Template("needle", editor.mGoAudioPanel);
 		Template("slider", editor.mGoAudioPanel).AddComponent<AUScalarAnimations>();
@@ -150,9 +147,7 @@ public class BookCreatorScene : MonoBehaviour
 		palette.AddComponent<AULayer>();
 		for (int i = 0; i < PALETTE_BUTTONS.Length; i++)
 		{
-			Vector2 corner = PaletteButtonCenter(PALETTE_BUTTONS[i]) - new Vector2(PALETTE_SIZE / 2f, PALETTE_SIZE / 2f);
-			Button(Template(PALETTE_BUTTONS[i], palette), painter,
-				new Vector2(corner.x - Screen.width / 2f, corner.y - Screen.height / 2f), PALETTE_SIZE);
+			Button(Template(PALETTE_BUTTONS[i], palette), painter, PaletteButtonCenter(PALETTE_BUTTONS[i]), PALETTE_SIZE, 1f);
 		}
 		Template("0_Color_button_select", palette).AddComponent<AUSprite>();
 		foreach (string stamp in new[] { "brush_Prefab", "erase_Prefab" })
@@ -179,12 +174,14 @@ public class BookCreatorScene : MonoBehaviour
 		return go;
 	}
 
-	/// <summary>A size x size button at the local position, with the listener listening to it.</summary>
-	private static void Button(GameObject go, AUButtonListener listener, Vector2 position, float size)
+	/// <summary>A button of size x size screen pixels centred on the screen point (origin bottom-left), under
+	/// a parent of that scale at the middle of the screen, with the listener listening to it.</summary>
+	private static void Button(GameObject go, AUButtonListener listener, Vector2 center, float size, float scale)
 	{
 		go.AddComponent<AUButton>().AddListener(listener);
-		go.GetComponent<AULayer>().size = new Vector2(size, size);
-		go.transform.localPosition = new Vector3(position.x, position.y, 0f);
+		go.GetComponent<AULayer>().size = new Vector2(size, size) / scale;
+		Vector2 corner = (center - new Vector2(size + Screen.width, size + Screen.height) / 2f) / scale;
+		go.transform.localPosition = new Vector3(corner.x, corner.y, 0f);
 	}
 
 	/// <summary>A plane with a renderer of its own material.</summary>

@@ -35,6 +35,15 @@ namespace Reader.Tests
 			Host.Frames(20);
 		}
 
+		/// <summary>A fresh user folder (returned), the book launched on it, hints off and Edit pressed.</summary>
+		public static string LaunchAndEdit()
+		{
+			string userDir = BookTests.NewTempDir("creator-user") + "/";
+			Launch(new RecordingClient(), userDir);
+			EditWithoutHints();
+			return userDir;
+		}
+
 		/// <summary>Hints off, then Edit.</summary>
 		public static void EditWithoutHints()
 		{
@@ -93,10 +102,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_recording_made_in_the_audio_panel_is_saved_with_its_page_and_loaded_with_it_on_the_next_launch()
 		{
-			string userDir = BookTests.NewTempDir("creator-user") + "/";
-			BookCreatorFixture.Launch(new RecordingClient(), userDir);
-
-			BookCreatorFixture.EditWithoutHints();
+			string userDir = BookCreatorFixture.LaunchAndEdit();
 			BookCreatorFixture.Click("AudioButton");
 			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
 			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
@@ -112,10 +118,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_photo_picked_from_the_library_on_the_second_page_is_saved_with_it_and_placed_again_on_the_next_launch()
 		{
-			string userDir = BookTests.NewTempDir("creator-user") + "/";
-			BookCreatorFixture.Launch(new RecordingClient(), userDir);
-
-			BookCreatorFixture.EditWithoutHints();
+			string userDir = BookCreatorFixture.LaunchAndEdit();
 			BookCreatorFixture.Swipe();
 			BookCreatorFixture.Click("CameraButton");
 			BookCreatorFixture.Click("TakeFromLibraryButton");
@@ -135,10 +138,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_painting_in_the_colour_module_is_saved_with_its_page_and_shown_again_on_the_next_launch()
 		{
-			string userDir = BookTests.NewTempDir("creator-user") + "/";
-			BookCreatorFixture.Launch(new RecordingClient(), userDir);
-
-			BookCreatorFixture.EditWithoutHints();
+			string userDir = BookCreatorFixture.LaunchAndEdit();
 			BookCreatorFixture.Click("ColorButton");
 			BookCreatorFixture.Click(BookCreatorScene.PaletteButtonCenter("Color_button_blue"));
 			Input.FeedTouch(TouchPhase.Began, new Vector2(600, 400), 0);
