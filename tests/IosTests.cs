@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -20,7 +22,6 @@ namespace Reader.Tests
 		void Start(string nativeEngines = null)
 		{
 			Host.Reset();
-			Dispose();
 			Phone.Register();
 			Phone.Called = (id, arg) => answers[id] = arg;
 			Levels.Register(false, true);
@@ -30,11 +31,13 @@ namespace Reader.Tests
 			Environment.SetEnvironmentVariable("READER_NATIVE_ENGINES", null);
 		}
 
-		/// <summary>Exception translators stay registered for the process; each start of the Player is a new process.</summary>
+		/// <summary>The exception translator the iOS start registers stays for the process; each start of the Player is a new process.</summary>
 		public void Dispose()
 		{
-			((System.Collections.IList)typeof(NativeInteropExceptionTranslator).GetField("translatorEntries",
-				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			var entries = (System.Collections.IList)typeof(NativeInteropExceptionTranslator).GetField("translatorEntries", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			foreach (object entry in entries.Cast<object>().ToArray())
+				if (((Delegate)entry.GetType().GetField("translatorFunc").GetValue(entry)).Method.DeclaringType == typeof(NativeInteropIosExceptionTraslatorFunc))
+					entries.Remove(entry);
 		}
 
 		void Launch(string engineName, string bookPath)
