@@ -50,7 +50,9 @@ public class BookConfigReader : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-		StartCoroutine(loadJSONToString ("file:///C:/Users/example_user/Desktop/BookConfig/book_config.json"));
+		string configPath = Application.streamingAssetsPath + "/BookConfig/book_config.json";
+		if (!configPath.Contains("://")) configPath = "file://" + configPath;
+		StartCoroutine(loadJSONToString (configPath));
 	}
 	
 	// Update is called once per frame

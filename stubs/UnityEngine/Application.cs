@@ -25,6 +25,8 @@ namespace UnityEngine
 		}
 		/// <summary>Where the application's own files would be: "app" under the data folder.</summary>
 		public static string dataPath { get { return Path.Combine(persistentDataPath, "app"); } }
+		/// <summary>The application's read-only files: "StreamingAssets" under dataPath.</summary>
+		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
