@@ -95,11 +95,17 @@ public class BookLauncher {
 			readerStoreBookEngineClient.onExitCallbackDelegate = new OnExitCallbackDelegate(OnExit);
 
 			// The caller's delegates are stored before LaunchBook, since the engine may call back
-			// during the call. If LaunchBook throws, currentRevision stays set.
+			// during the call. If LaunchBook throws, currentRevision is cleared.
 			this.onLaunchedCallbackDelegate = onLaunchedCallbackDelegate;
 			this.onExitCallbackDelegate = onExitCallbackDelegate;
 
-			bookEngine.LaunchBook("file://" + currentRevision.unzippedFileLocation, "file://" + currentRevision.personalizationFileLocation, readerStoreBookEngineClient);
+			try {
+				bookEngine.LaunchBook("file://" + currentRevision.unzippedFileLocation, "file://" + currentRevision.personalizationFileLocation, readerStoreBookEngineClient);
+			}
+			catch {
+				currentRevision = null;
+				throw;
+			}
 
 		} else {
 			throw new BookLaunchBookRevisionNotAvailableException("Book does not exist", bookId, type);
