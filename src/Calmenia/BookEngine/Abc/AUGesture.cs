@@ -205,7 +205,7 @@ namespace Calmenia.BookEngine.Abc
 		
 		private void PrepareForScale()
 		{
-			if ( ! scaleXEnabled && ! scaleYEnabled ) return ;
+			if ( ! scaleXEnabled && ! scaleYEnabled ) { _shouldScaleX = _shouldScaleY = false ; return ; }
 			if ( _fingersScreenPos.Count < 2 ) return ;
 			
 			Vector2 pos1 = _fingersScreenPos[_fingersOrder[0]] ;
