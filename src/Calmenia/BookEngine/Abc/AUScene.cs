@@ -205,7 +205,7 @@ public class AUScene : AUListenableMonoBehaviour<AUSceneListener>, AUBasicAnimLi
                 listener.OnSceneWillChange(scene);
             }
             Resources.UnloadUnusedAssets();
-            Application.LoadLevelAsync(sceneName);
+            Application.LoadLevelAsync(scene.targetScene);
         }
         else if (scene.targetScene == string.Empty)
 	     {
