@@ -255,6 +255,7 @@ namespace Calmenia.BookEngine.Abc
 			}
 			
 			// WARNING: If there is no mesh, the UV will be created at the end of this function
+			_imageName = _atlas.elements[atlasIndex].name;
 			if(mesh == null)
 				CreateMissingMesh();
 		
