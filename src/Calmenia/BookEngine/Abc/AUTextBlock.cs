@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -143,7 +144,7 @@ namespace Calmenia.BookEngine.Abc
 			_audioSource = GetComponent <AudioSource>();
 
 			// Each line must read "word begin end", separated by spaces. A blank line or a line
-			// with fewer than three fields throws, and float.Parse uses the current culture.
+			// with fewer than three fields throws, and float.Parse uses the invariant culture.
 			string [] syncDataEntries = syncData.Split('\n');
 			for (int d = 0; d < syncDataEntries.Length; d++)
 			{
@@ -151,8 +152,8 @@ namespace Calmenia.BookEngine.Abc
 				textChunk tempTextChunk = new textChunk();
 				tempTextChunk.index = d;
 				tempTextChunk.word = tempStrings[0];
-				tempTextChunk.t_begin = float.Parse(tempStrings[1]);
-				tempTextChunk.t_end = float.Parse(tempStrings[2]);
+				tempTextChunk.t_begin = float.Parse(tempStrings[1], CultureInfo.InvariantCulture);
+				tempTextChunk.t_end = float.Parse(tempStrings[2], CultureInfo.InvariantCulture);
 
 				_textChunks.Add(tempTextChunk);
 			}
@@ -440,6 +441,7 @@ namespace Calmenia.BookEngine.Abc
 
 		public	void Pause()
 		{
+			_audioSource.Stop();
 			_state = states.statePaused;
 		}
 		
