@@ -67,6 +67,7 @@ namespace Calmenia.BookEngine.Abc
         /// must not change mid-flip.
         /// </summary>
         private int _targetPageIndex = -1;
+        private bool _isLoadingFlip = false;
         private AUBasicAnim<float> _flipForwardAnim = new AUBasicAnim<float>();
         private AUBasicAnim<float> _flipBackwardAnim = new AUBasicAnim<float>();
         private AUBasicAnim<float> _flipHalfAnim = new AUBasicAnim<float>();
@@ -91,7 +92,8 @@ namespace Calmenia.BookEngine.Abc
                 return (_flipForwardAnim.isPlaying ||
                         _flipBackwardAnim.isPlaying ||
                         _slidingPageAnim.isPlaying ||
-                        _waitingAnim.isPlaying);
+                        _waitingAnim.isPlaying ||
+                        _isLoadingFlip);
             }
         }
 
@@ -771,15 +773,18 @@ namespace Calmenia.BookEngine.Abc
                 // Equal indices start no flip; FlipToPage already refuses a turn to the same page.
                 if (_targetPageIndex > _curPageIndex)
                 {
+                    _isLoadingFlip = true;
                     FlipForward();
                 }
                 else if (_targetPageIndex < _curPageIndex)
                 {
+                    _isLoadingFlip = true;
                     FlipBackward();
                 }
             }
             else if (anim == _flipForwardAnim)
             {
+                _isLoadingFlip = false;
                 prePageBackLayer.opacity = 1;
                 char targetLetter = GetTargetPageLetter();
                 string backSideImageName = "prev_page_" + targetLetter;
@@ -810,6 +815,7 @@ namespace Calmenia.BookEngine.Abc
             }
             else if (anim == _flipBackwardAnim)
             {
+                _isLoadingFlip = false;
                 // If the older page loaded behind is still there, it goes back to the layer hidden
                 // from the perspective camera.
                 if (alphabetPages.childCount > 1)
