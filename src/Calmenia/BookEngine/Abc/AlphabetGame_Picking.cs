@@ -293,7 +293,7 @@ namespace Calmenia.BookEngine.Abc
         }
 
         // On other platforms this button does nothing.
-        if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
+        if (Application.platform == RuntimePlatform.Android)
         {
           Resources.UnloadUnusedAssets();
           DisableAllButtons();
