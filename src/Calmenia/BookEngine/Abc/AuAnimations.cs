@@ -599,7 +599,8 @@ namespace Calmenia.BookEngine.Abc
                 transformAnimIndex = defaultTransformAnimIndex;
             }
 
-            if (transformAnimIndex < 0 || transformAnimIndex >= _transformAnims.Count)
+            if (transformAnimIndex < 0 || transformAnimIndex >= _transformAnims.Count
+                || frameIndex < 0 || frameIndex >= _transformAnims[transformAnimIndex].frameCount)
             {
                 return;
             }
@@ -676,7 +677,7 @@ namespace Calmenia.BookEngine.Abc
             // Gated by the flag from LateUpdate rather than _isPlayingImageAnim, so an animation
             // started during a frame first advances on the next frame and its start frame is not
             // skipped.
-            if (_shouldUpdateImageAnim == true)
+            if (_shouldUpdateImageAnim == true && currentImageAnim != null)
             {
                 // Records whether the timer was still before the end frame before this step, so
                 // the end frame is counted as reached only once when the timer crosses it, not on
@@ -733,7 +734,7 @@ namespace Calmenia.BookEngine.Abc
             #region Transform Anim
             // Same gating and loop counting as the image animation above, applied to the transform
             // timer and end frame.
-            if (_shouldUpdateTransformAnim == true)
+            if (_shouldUpdateTransformAnim == true && currentTransformAnim != null)
             {
                 bool oldAnimEnded = _transformAnimTimer < _transformAnimEndFrame;
 
