@@ -608,7 +608,7 @@ namespace Calmenia.BookEngine.Born {
 			{
 				_imageAnimTimer = startFrame;
 			}
-			else if(animIndex != _previousImageAnimIndex)
+			else if(animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex))
 			{
 				_imageAnimTimer = 0;
 			}
@@ -675,7 +675,7 @@ namespace Calmenia.BookEngine.Born {
 			{
 				_transformAnimTimer = startFrame;
 			}
-			else if(animIndex != _previousTransformAnimIndex)
+			else if(animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex))
 			{
 				_transformAnimTimer = 0;
 			}
