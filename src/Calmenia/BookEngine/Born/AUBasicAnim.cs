@@ -235,9 +235,8 @@ namespace Calmenia.BookEngine.Born {
 					_isPlaying = false;
 				}
 
-				// With duration 0 this divides by zero; the built-in easings clamp the result so
-				// the end value is sent.
-				var t = easingFunc((_timer-delay) / duration);
+				// With duration 0 the normalized time is taken as 1 so the end value is sent.
+				var t = easingFunc(duration > 0.0f ? (_timer-delay) / duration : 1.0f);
 
 				// Runtime type checks choose the matching Lerp; the casts through object are
 				// needed because T is unconstrained.
