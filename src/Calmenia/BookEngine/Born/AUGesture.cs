@@ -215,7 +215,7 @@ namespace Calmenia.BookEngine.Born
 		
 		private void PrepareForScale()
 		{
-			if(!scaleXEnabled && !scaleYEnabled) { return; }
+			if(!scaleXEnabled && !scaleYEnabled) { _shouldScaleX = false; _shouldScaleY = false; return; }
 			
 			if(_fingersScreenPos.Count < 2) { return; }
 
