@@ -309,7 +309,7 @@ namespace Calmenia.BookEngine.Born
                 if (Camera.main)
                 {
                     var pos = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y, 0));
-                    transform.position = new Vector3(pos.x, pos.y, transform.position.z);
+                    worldCenter = new Vector2(pos.x, pos.y);
                 }
                 else
                 {
@@ -1022,10 +1022,20 @@ namespace Calmenia.BookEngine.Born
                 _previousAnchor = _anchor;
             }
 
-            // Only the layer currently first in the list sorts. Sorting ascending by world z and
+            // Only the first active layer in the list sorts. Sorting ascending by world z and
             // then reversing leaves the largest z first. StartTouchEvent walks backward, so it
             // reaches the smallest-z root first.
-            if (_rootLayers.Count > 0 && this == _rootLayers[0])
+            AULayer sortingLayer = null;
+            for (int i = 0; i < _rootLayers.Count; i++)
+            {
+                if (_rootLayers[i].gameObject.activeInHierarchy)
+                {
+                    sortingLayer = _rootLayers[i];
+                    break;
+                }
+            }
+
+            if (_rootLayers.Count > 0 && this == sortingLayer)
             {
                 _rootLayers.Sort();
                 _rootLayers.Reverse();
