@@ -424,6 +424,7 @@ public class AUScene : AUListenableMonoBehaviour<AUSceneListener>, AUBasicAnimLi
 	private IEnumerator PrepareTransition()
 	{
 		Debug.Log ("call PrepareTransition");
+		AUSceneTransition.isPlayingTransition = true;
 		if (this._hasDock) {
 			// When a dock is present, the change waits 1.5 seconds before the dock is reset and
 			// touches are cancelled.
