@@ -709,10 +709,10 @@ namespace Calmenia.BookEngine.Born
 							} else if (r < 1) {
 								AUPlane plane = _tiles [i].GetComponent<AUPlane> ();
 								// The tile shrinks around its center. The UVs are cropped by the
-								// same r/2 margin on each side, so the visible part of the image
+								// same (1 - r)/2 margin on each side, so the visible part of the image
 								// stays fixed in place.
 								plane.Size = tile_dim * r;
-								plane.UpdateUVs ((x * tile_dim.x + tile_dim.x * r / 2) / _transitionLayer.size.x, (y * tile_dim.y + tile_dim.y * r / 2) / _transitionLayer.size.y, (x * tile_dim.x + tile_dim.x * (2 - r) / 2) / _transitionLayer.size.x, (y * tile_dim.y + tile_dim.y * (2 - r) / 2) / _transitionLayer.size.y);
+								plane.UpdateUVs ((x * tile_dim.x + tile_dim.x * (1 - r) / 2) / _transitionLayer.size.x, (y * tile_dim.y + tile_dim.y * (1 - r) / 2) / _transitionLayer.size.y, (x * tile_dim.x + tile_dim.x * (1 + r) / 2) / _transitionLayer.size.x, (y * tile_dim.y + tile_dim.y * (1 + r) / 2) / _transitionLayer.size.y);
 								_tiles [i].transform.localPosition = new Vector3 (x * tile_dim.x - curCamWorldSize.x / 2 + tile_dim.x * (1.0f - r) / 2, y * tile_dim.y - curCamWorldSize.y / 2 + tile_dim.y * (1.0f - r) / 2, Camera.main.near + (Camera.main.far - Camera.main.near) / 4 - 10);
 								_tiles [i].opacity = 1.0f;
 							} else {
