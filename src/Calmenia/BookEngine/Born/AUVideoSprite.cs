@@ -51,10 +51,10 @@ namespace Calmenia.BookEngine.Born {
 		private int _meshHeight = 0;
 		private Texture2D _texture2 = null;
 		/// <summary>
-		/// Static, so one counter is shared by every instance. Load sets it to 1, Update counts it
+		/// Each instance has its own counter. Load sets it to 1, Update counts it
 		/// up to _VIDEO_LOAD_DELAY, and SwapTextures reads it.
 		/// </summary>
-		private static int _swapTextureCounter = 0;
+		private int _swapTextureCounter = 0;
 		private bool _isFinishTransition = false;
 		private int _videoLoadCount = 0;
 		
@@ -372,6 +372,7 @@ namespace Calmenia.BookEngine.Born {
 				// Recovers by loading and playing the same clip again. If that fails every frame,
 				// it is retried every frame.
 				_currentState = VideoPlayerHelper.MediaState.NOT_READY;
+				enabled = true;
 				Load(_filename, _meshWidth, _meshHeight);
 				Play(_isPlayLoop);
 			}
