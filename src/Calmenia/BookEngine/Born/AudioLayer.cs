@@ -320,13 +320,12 @@ namespace Calmenia.BookEngine.Born
 						
 						_progress_layer.GetComponent<Transform>().transform.localScale = new Vector3(0.0f, 1.0f, 1.0f);	
 
-						_state = AudioLayer.state.state_recording;	
 						// Records into a buffer the full 30 s long at the output sample rate.
 						// stopRecording later trims it to the time actually recorded.
 						audio.clip = Microphone.Start(null, false, _max_duration, AudioSettings.outputSampleRate);
 						
 						//wait on microphone to start recording, stopping it before it has started gives an error
- 					    while(Microphone.GetPosition(null)<=0){}
+						StartCoroutine(waitForMicrophone());
 					}
 					
 					break;
@@ -428,6 +427,20 @@ namespace Calmenia.BookEngine.Born
 		//AUButtonListener implementation
 		public void OnButtonUp(AUButton button)
 		{
+		}
+		
+		//Enter the recording state once the microphone has started delivering samples
+		private IEnumerator waitForMicrophone()
+		{
+			while(Microphone.IsRecording(null) && Microphone.GetPosition(null)<=0)
+				yield return null;
+			
+			if(Microphone.GetPosition(null) > 0)
+			{
+				_state = AudioLayer.state.state_recording;
+				//the enabled state turned the record toggle off while waiting
+				_recButtonT.GetComponent<AUToggleButton>().isOn = true;
+			}
 		}
 				
 		public void stopRecording()
