@@ -223,8 +223,8 @@ public class BrimeNiaDockScroll : AUMovable, AUBasicAnimListener, AUVideoSpriteL
 		// Every anim end settles to None. Only a snap or bounce arms the scene-change countdown.
 		_state = BrimeNiaDockScroll.State.None;
 		if (anim == _snapAnim || anim == _bounceAnim) {
-			// The page is truncated, not rounded; snapped positions sit exactly on the grid.
-			int newPage = (int) ((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);			
+			// The page is rounded to the nearest grid position, so float error cannot drop it a page.
+			int newPage = Mathf.RoundToInt((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);			
 			// The countdown is armed only when the page differs. Page 0 in the sample version
 			// always re-arms.
 			if (_currentPage != newPage || (newPage == 0 && PageManager.Instance.isSampleVersion()) ) {
@@ -248,7 +248,7 @@ public class BrimeNiaDockScroll : AUMovable, AUBasicAnimListener, AUVideoSpriteL
 	}
 	
 	public void OnVideoSpriteCompleted(AUVideoSprite videoSprite, string videoName) {
-		int newPage = (int) ((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);			
+		int newPage = Mathf.RoundToInt((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);			
 		
 		// Departure end leads to landing; landing end leads to the scene change. Both match by
 		// clip name.
@@ -331,7 +331,7 @@ public class BrimeNiaDockScroll : AUMovable, AUBasicAnimListener, AUVideoSpriteL
 			if (_startTime != TIMER_OFF) {
             	if (Time.time - _startTime >= SCENE_CHANGE_DELAY) {	// timeout
 					_startTime = TIMER_OFF;
-					int newPage = (int) ((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);
+					int newPage = Mathf.RoundToInt((_layer.center.y - _contentSize.y / 2) / PAGE_SPACING);
 					
 					// Cancel the following events
 					BrimeNiaDock dock = transform.parent.gameObject.GetComponent<BrimeNiaDock>();
