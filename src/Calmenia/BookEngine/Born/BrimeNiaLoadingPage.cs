@@ -44,8 +44,7 @@ namespace Calmenia.BookEngine.Born
             
             string bookOrientation = PageManager.Instance.bookConfig.book.screen_orientation;
             // Values other than "landscape" or "portrait" leave the orientation as it is.
-            // waitScreenOrientationChange then never finishes, because it waits for one of those
-            // two.
+            // waitScreenOrientationChange then returns without waiting for a size change.
             if(bookOrientation == "landscape"){
                 Screen.orientation = UnityEngine.ScreenOrientation.Landscape;
             }else if (bookOrientation == "portrait"){
@@ -74,8 +73,8 @@ namespace Calmenia.BookEngine.Born
         public IEnumerator waitScreenOrientationChange(string bookOrientation)
         {
             while(true){
-                // Equal width and height match neither branch, so a square screen keeps waiting.
-                if(bookOrientation == "landscape" && Screen.width > Screen.height){
+                // Equal width and height match either branch, so a square screen does not wait.
+                if(bookOrientation == "landscape" && Screen.width >= Screen.height){
                     // After a match, it waits until the frame count changes so the new screen size
                     // is in effect.
                     int initial_frame_count = Time.frameCount;
@@ -87,7 +86,7 @@ namespace Calmenia.BookEngine.Born
                         }
                     }
                     break;
-                }else if(bookOrientation == "portrait" && Screen.width < Screen.height){
+                }else if(bookOrientation == "portrait" && Screen.width <= Screen.height){
                     int initial_frame_count = Time.frameCount;
                     while(true){
                         if(initial_frame_count != Time.frameCount){
@@ -96,6 +95,8 @@ namespace Calmenia.BookEngine.Born
                             yield return null;
                         }
                     }
+                    break;
+                }else if(bookOrientation != "landscape" && bookOrientation != "portrait"){
                     break;
                 }else{
                     yield return null;
