@@ -38,6 +38,7 @@ namespace Calmenia.BookEngine.Born
         public AudioSource background_audio_source;
        
 		private Timer _name_timer;
+		private volatile bool _name_timer_fired;
         
 		private AUAnimations _moon_glow_anim;
         private AUAnimations _stuffani_shdw_anim;
@@ -115,6 +116,12 @@ namespace Calmenia.BookEngine.Born
 		// Update is called once per frame
 		void Update ()
 		{
+			if(_name_timer_fired)
+			{
+				_name_timer_fired = false;
+				StopStuffaniAnim();
+			}
+
 			// Don't handle touches the book is flipping
 			if(GetComponent<BrimeNiaPageTransition>().disabled)
 			{
@@ -261,7 +268,7 @@ namespace Calmenia.BookEngine.Born
         /// </summary>
         private void _name_timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            StopStuffaniAnim();
+            _name_timer_fired = true;
         }
         
         
