@@ -19,6 +19,7 @@ namespace Calmenia.BookEngine.Born
         public AudioSource background_audio_source;
 
         private System.Timers.Timer _name_timer;
+        private volatile bool _name_timer_fired;
 
         private List<BornIncrementalDisplayer> _displayer = new List<BornIncrementalDisplayer>();
         
@@ -129,6 +130,12 @@ namespace Calmenia.BookEngine.Born
         /// </summary>
         void Update()
         {
+            if (_name_timer_fired)
+            {
+                _name_timer_fired = false;
+                ReplayNameClips();
+            }
+
             if (gameObject.GetComponent<BrimeNiaPageTransition>().disabled)
             {
                 return;
@@ -359,6 +366,11 @@ namespace Calmenia.BookEngine.Born
         }
         
         private void _name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            _name_timer_fired = true;
+        }
+
+        private void ReplayNameClips()
         {
             _dolphinSplashAnim.PlayDefault(AUAnimations.AnimationType.Once);
             _dolphinRippleAnim.PlayDefault(AUAnimations.AnimationType.Once);
