@@ -19,6 +19,8 @@ namespace Calmenia.BookEngine.Born
         
         private System.Timers.Timer _name_timer;
 
+        private readonly Queue<System.Action> _mainThreadActions = new Queue<System.Action>();
+
         private AUTextFxManager _text_fx_manager;
         
         public AudioSource name_audio_source;
@@ -91,6 +93,20 @@ namespace Calmenia.BookEngine.Born
 
         void Update()
         {
+            while (true)
+            {
+                System.Action action;
+                lock (_mainThreadActions)
+                {
+                    if (_mainThreadActions.Count == 0)
+                    {
+                        break;
+                    }
+                    action = _mainThreadActions.Dequeue();
+                }
+                action();
+            }
+
             if (gameObject.GetComponent<BrimeNiaPageTransition>().disabled)
             {
                 return;
@@ -202,13 +218,22 @@ namespace Calmenia.BookEngine.Born
         /// </summary>
         private void _timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e, AUAnimations anim)
         {
-            anim.PlayDefault();
+            lock (_mainThreadActions)
+            {
+                _mainThreadActions.Enqueue(() => { anim.PlayDefault(); });
+            }
         }
         
         private void _name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            _birdAnim.StopAllAnims();
-            _birdShadowAnim.StopAllAnims();
+            lock (_mainThreadActions)
+            {
+                _mainThreadActions.Enqueue(() =>
+                {
+                    _birdAnim.StopAllAnims();
+                    _birdShadowAnim.StopAllAnims();
+                });
+            }
         }
     }
 }
