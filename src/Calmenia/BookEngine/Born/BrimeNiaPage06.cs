@@ -42,6 +42,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
     /// animates and speaks the name at a time.
     /// </summary>
     private bool _duckIsAnimating; // for control animation flag when touch
+    private volatile ElapsedEventHandler _duck_stop_pending; // set on the timer thread, run in Update
 
     // book engine
 	private List<BornIncrementalDisplayer> _displayer = new List<BornIncrementalDisplayer>();
@@ -209,14 +210,22 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         // Timer interval is in milliseconds while clip length is in seconds, hence the factor of
         // 1000.
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck01Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck01Anim; };
         // AutoReset off makes the stop callback fire a single time.
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
 
+    void Update() {
+        ElapsedEventHandler stop = _duck_stop_pending;
+        if (stop != null) {
+            _duck_stop_pending = null;
+            stop(null, null);
+        }
+    }
+
     /// <summary>
-    /// Runs on a System.Timers thread pool thread, not Unity's main thread.
+    /// Called from Update on Unity's main thread once the name timer has elapsed.
     /// </summary>
     private void StopDuck01Anim(System.Object sender, ElapsedEventArgs e) {
         _duck01_head_anim.StopAllAnims();
@@ -232,7 +241,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck02Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck02Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
@@ -252,7 +261,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck03Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck03Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
@@ -276,7 +285,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck04Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck04Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
@@ -294,7 +303,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck05Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck05Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
@@ -311,7 +320,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck06Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck06Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
@@ -328,7 +337,7 @@ public class BrimeNiaPage06 : MonoBehaviour, AUTouchListener {
         _duckIsAnimating = true;
         name_audio_source.Play();
         _name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-        _name_timer.Elapsed += new ElapsedEventHandler(StopDuck07Anim);
+        _name_timer.Elapsed += delegate { _duck_stop_pending = StopDuck07Anim; };
         _name_timer.AutoReset = false;
         _name_timer.Enabled = true;
     }
