@@ -129,9 +129,9 @@ namespace Calmenia.BookEngine.Born
 
 				m_particles[i].size = m_pack_shapes[i].m_width * m_scale_factor;
 
-				// The lifetime drives path progress in LateUpdate, so this randomises each
-				// particle's start on its path.
-				m_particles[i].lifetime = m_particles[i].startLifetime = UnityEngine.Random.Range(6.0f, m_duration);
+				// The lifetime drives path progress in LateUpdate, so this randomises when each
+				// particle sets off along its path.
+				m_particles[i].lifetime = m_particles[i].startLifetime = UnityEngine.Random.Range(6.0f, 6.0f + m_duration);
 
 				m_control_pts[i] = new CatmullRomControlPoints();
 				m_control_pts[i].m_p0 = m_particles[i].position;
