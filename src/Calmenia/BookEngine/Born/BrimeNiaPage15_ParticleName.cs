@@ -65,14 +65,18 @@ namespace Calmenia.BookEngine.Born
             m_pack_shapes = m_particle_pack_script.PackShapes;
 
 
+            int loaded_count = 0;
             for(int i = 0; i < prefab_names.Length; ++i) {
                 var prefab_name = prefab_names[i];                
+                int prefab_index = i;
+                m_lantern_prefabs.Add(null);
                 AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, prefab_name, 
                     delegate (Object val) {                    
-                        m_lantern_prefabs.Add(val);
+                        m_lantern_prefabs[prefab_index] = val;
+                        ++loaded_count;
                         // The prefabs load asynchronously. Particle setup starts only when the
                         // last of the seven has arrived.
-                        if (m_lantern_prefabs.Count == prefab_names.Length) {
+                        if (loaded_count == prefab_names.Length) {
                             StartCoroutine(InitParticles(m_position_offset));
                         }
                     }
@@ -218,7 +222,7 @@ namespace Calmenia.BookEngine.Born
         void LateUpdate()
         {
             // Does nothing until the particles exist and every lantern has been instantiated.
-            if (particleSystem.GetParticles(m_particles) <= 0 || m_lantern_gameobjects.Count < m_pack_shapes.Count) return;
+            if (m_particles == null || particleSystem.GetParticles(m_particles) <= 0 || m_lantern_gameobjects.Count < m_pack_shapes.Count) return;
 
             for (int i = 0; i < m_pack_shapes.Count; ++i)
             {
