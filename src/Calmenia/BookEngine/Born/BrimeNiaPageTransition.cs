@@ -250,7 +250,7 @@ public class BrimeNiaPageTransition : MonoBehaviour, BrimeNiaPageTransitionListe
 			if (_is_transition) {
 				_transition_timer += Time.deltaTime;
 				
-				float t = _transition_timer / _transition_duration;
+				float t = Mathf.Clamp01(_transition_timer / _transition_duration);
 				
 				// Quadratic fade: at 3 s of the 6 s duration t is 0.5, so volume is 0.25; from 6 s
 				// on it stays clamped at 0.
