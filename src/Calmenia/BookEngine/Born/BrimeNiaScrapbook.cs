@@ -45,6 +45,7 @@ namespace Calmenia.BookEngine.Born
         private int _currentVideo;
         private Video_state _current_video_state;
         private Timer _timer;
+        private volatile int _pendingPopup;
         private AUVideoSprite _thumbnailVideoSprite;
         private AUImagePicker _imagePicker= new AUImagePicker();
         private Camera _thumbnailCamera;
@@ -145,6 +146,21 @@ namespace Calmenia.BookEngine.Born
             _coroutineManager.StartCoroutine(loadPhoto());
 
             loadName();
+        }
+
+        public void Update()
+        {
+            int popup = _pendingPopup;
+            if (popup == 1)
+            {
+                _pendingPopup = 0;
+                displayPhotoPopup(null, null);
+            }
+            else if (popup == 2)
+            {
+                _pendingPopup = 0;
+                displayVideoPopup(null, null);
+            }
         }
 
         private void enableScrapbookButtons()
@@ -320,9 +336,9 @@ namespace Calmenia.BookEngine.Born
                 if(_hasPhoto && _timer==null)
                 {
                     // System.Timers raises Elapsed on a thread-pool thread, not on the Unity main
-                    // thread.
+                    // thread, so the handler only records the request and Update shows the popup.
                     _timer = new Timer(3000);
-                    _timer.Elapsed += new ElapsedEventHandler(displayPhotoPopup);
+                    _timer.Elapsed += new ElapsedEventHandler((sender, e) => { _pendingPopup = 1; });
                     _timer.Enabled = true;
                 }
             }
@@ -331,7 +347,7 @@ namespace Calmenia.BookEngine.Born
                 if(_hasVideo[_currentVideo] && _timer==null)
                 {
                     _timer = new Timer(3000);
-                    _timer.Elapsed += new ElapsedEventHandler(displayVideoPopup);
+                    _timer.Elapsed += new ElapsedEventHandler((sender, e) => { _pendingPopup = 2; });
                     _timer.Enabled = true;
                 }
             }
@@ -452,7 +468,7 @@ namespace Calmenia.BookEngine.Born
                 {
                     startEditVideo();
                 }
-                else
+                else if(_popupLayer.opacity<=0 && _pendingPopup==0)
                 {
                     // Buttons stay disabled until OnVideoSpriteCompleted runs, whether from the
                     // end of the video or from Stop.
