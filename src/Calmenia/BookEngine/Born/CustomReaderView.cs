@@ -199,7 +199,7 @@ namespace Calmenia.BookEngine.Born
 		void OnGUI() 
 		{	
 			GUI.skin = _customSkin;
-			if (GetComponent<AULayer> ().opacity != 0) {
+			if (GetComponent<AULayer> ().opacity != 0 && _currentReader != null) {
 				GUI.Label (_reader_name_rect, _currentReader.ReaderName);
 			}
 		}
@@ -228,7 +228,7 @@ namespace Calmenia.BookEngine.Born
 				Debug.Log ("custom reader set not found");
 				return;
 			}
-			if (_customReaderSets.Count > 1) {
+			if (_customReaderSets.Count > 1 && toBeDeleted == _currentReader) {
 				// Moves to the set before the current one, wrapping to the last. The index is
 				// taken before removal, so it stays valid afterwards.
 				int next_index = _customReaderSets.IndexOf (_currentReader) - 1;
@@ -294,6 +294,8 @@ namespace Calmenia.BookEngine.Born
 		}
 
 		public void transition_to_prev_reader() {
+			if (_customReaderSets.Count == 0)
+				return;
 			// If the current set is not in the list, IndexOf gives -1 and this wraps to the last
 			// set.
 			int next_index = _customReaderSets.IndexOf(_currentReader) - 1;
@@ -306,6 +308,8 @@ namespace Calmenia.BookEngine.Born
 		}
 
 		public void transition_to_next_reader() {
+			if (_customReaderSets.Count == 0)
+				return;
 			// If the current set is not in the list, this goes to index 0.
 			int next_index = _customReaderSets.IndexOf (_currentReader) + 1;
 			if (next_index >= _customReaderSets.Count)
