@@ -70,7 +70,7 @@ public class PageAudioLayer : MonoBehaviour, AUButtonListener, AUToggleButtonLis
 			{
 				Debug.Log("Loading audio file: " + expectedPageAudio);
 				// Turns the stored file path into a file URI that WWW can load.
-				string path = new System.Uri(expectedPageAudio).AbsoluteUri;
+				string path = "file://" + expectedPageAudio;
 				StartCoroutine(loadAudioClip(path));
 				if(_playButtonT != null)
 				{
@@ -204,9 +204,9 @@ public class PageAudioLayer : MonoBehaviour, AUButtonListener, AUToggleButtonLis
 				// loop is false, so the microphone fills at most _maxDuration seconds and then
 				// stops writing.
 				audio.clip = Microphone.Start (null, false, _maxDuration, AudioSettings.outputSampleRate);
-				// Spins until the microphone reports a position above zero, so recording has
-				// started before this returns.
-				while(Microphone.GetPosition(null) <= 0)
+				// Spins until the microphone reports a position above zero, or is no longer
+				// recording, so recording has started before this returns when a device works.
+				while(Microphone.IsRecording(null) && Microphone.GetPosition(null) <= 0)
 				{}
 			}
 			break;
