@@ -162,7 +162,8 @@ namespace  Calmenia.BookEngine.Born
 					
 					case state.state_recording:
 					{
-							_record_duration += Time.deltaTime;
+							if (_record_duration > 0 || Microphone.GetPosition (null) > 0)
+									_record_duration += Time.deltaTime;
 							          // Example: 12 seconds into a 30-second limit gives a bar
 							          // scale of 0.4.
 							          float width_factor = (float)_record_duration / (float)_max_duration;
@@ -249,9 +250,7 @@ namespace  Calmenia.BookEngine.Born
 									// of _max_duration seconds.
 									audio.clip = Microphone.Start (null, false, _max_duration, AudioSettings.outputSampleRate);
 							
-									// Wait until microphone position is found 
-									while (Microphone.GetPosition (null) <= 0) {
-									};
+									// Update starts counting once the microphone position is found
 							}
 					}
 					break;	
