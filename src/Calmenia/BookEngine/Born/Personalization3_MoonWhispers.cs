@@ -96,7 +96,7 @@ namespace Calmenia.BookEngine.Born
 	
 				// initializing rectangle	
 				_enter_name_rect.x  = v3.x;
-				_enter_name_rect.y  = v3.y;
+				_enter_name_rect.y  = Screen.height - v2.y;
 				_enter_name_rect.width  = v2.x - v3.x;
 				_enter_name_rect.height = v2.y - v3.y;
 			
