@@ -88,6 +88,15 @@ namespace Calmenia.BookEngine.Born
 			}
 
 			
+			if (audio_file != null)
+				StartCoroutine(loadAndPlayAudioClip(audio_file));
+			else
+				this.audio.Play();
+		}
+		
+		private IEnumerator loadAndPlayAudioClip(string path)
+		{
+			yield return StartCoroutine(loadAudioClip(path));
 			this.audio.Play();
 		}
 		
