@@ -712,22 +712,21 @@ namespace Calmenia.BookEngine.ChalkBox {
 			if (_shouldUpdateImageAnim) {
 				// timer stops at end, will wrap around when resumes because of <while> condition
 				_imageAnimTimer += frameRate * Time.deltaTime;
-				float imageAnimSpan = _imageAnimEndFrame - _imageAnimStartFrame;
+				float imageAnimSpan = _imageAnimEndFrame - _imageAnimStartFrame + 1;
 				// The loop wraps as often as needed, so a long frame hitch that skips several
-				// spans counts every loop. For a start of 2 and an end of 8 the span is 6, so a
-				// timer of 9.5 becomes 3.5 and the loop count goes up by one.
-				while (_imageAnimTimer > _imageAnimEndFrame) {
+				// spans counts every loop. For a start of 2 and an end of 8 the span is 7, so a
+				// timer of 9.5 becomes 2.5 and the loop count goes up by one.
+				while (_imageAnimTimer >= _imageAnimEndFrame + 1) {
 					++_imageAnimLoopCount;
-					// A start frame equal to the end frame gives a span of zero, and subtracting
-					// it would spin forever. The timer is pinned to the end instead, and one loop
-					// is counted.
+					// A start frame past the end frame gives a span of zero or less, and
+					// subtracting it would spin forever. The timer is pinned to the end instead,
+					// and one loop is counted.
 					if (imageAnimSpan <= 0) {
 						_imageAnimTimer = _imageAnimEndFrame;
 						break;
 					}
-					// The span is end minus start, not end minus start plus one, so after wrapping
-					// the timer lands past the start by the overshoot and never shows the start
-					// frame again until it crosses the end.
+					// The span is end minus start plus one, so the end frame is shown for a full
+					// frame, and after wrapping the timer lands past the start by the overshoot.
 					_imageAnimTimer -= imageAnimSpan;
 				}
 				// animation stops immediately when all animation countings are done 
@@ -754,8 +753,8 @@ namespace Calmenia.BookEngine.ChalkBox {
 				}
 			}
 			if (_shouldUpdateTransformAnim) {
-				// The transform timer follows the same wrap and loop rules as the image timer
-				// above.
+				// The transform timer wraps as soon as it passes the end frame, and counts loops
+				// like the image timer above.
 				_transformAnimTimer += frameRate * Time.deltaTime;
 				float transformAnimSpan = _transformAnimEndFrame - _transformAnimStartFrame;
 				while (_transformAnimTimer > _transformAnimEndFrame) {
