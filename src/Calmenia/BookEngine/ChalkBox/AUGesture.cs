@@ -280,6 +280,8 @@ namespace Calmenia.BookEngine.ChalkBox
         {
             if (!scaleXEnabled && !scaleYEnabled)
             {
+                _shouldScaleX = false;
+                _shouldScaleY = false;
                 return;
             }
             if (_fingersScreenPos.Count < 2)
