@@ -235,7 +235,7 @@ namespace Calmenia.BookEngine.ChalkBox
                 if (Camera.main)
                 {
                     var worldPos_3d = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y, 0));
-                    transform.position = new Vector3(worldPos_3d.x, worldPos_3d.y, transform.position.z);
+                    worldCenter = new Vector2(worldPos_3d.x, worldPos_3d.y);
                 }
                 else
                 {
