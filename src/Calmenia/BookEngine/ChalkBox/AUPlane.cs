@@ -239,7 +239,7 @@ namespace Calmenia.BookEngine.ChalkBox {
             mesh.triangles = tri;
             mesh.normals = normals;
             mesh.colors = colors;
-            // The old mesh is destroyed before the new one is assigned, because the mesh getter
+            // At play time the old mesh is destroyed before the new one is assigned, because the mesh getter
             // returns whichever mesh is currently assigned.
             DestroyCurrentMesh();
             this.mesh = mesh;
@@ -260,7 +260,7 @@ namespace Calmenia.BookEngine.ChalkBox {
         }
 
         private void DestroyCurrentMesh() {
-            if (mesh) {
+            if (Application.isPlaying && mesh) {
                 DestroyImmediate(mesh);
             }
         }
