@@ -52,6 +52,8 @@ namespace Calmenia.BookEngine.ChalkBox {
 		
 		private AUSceneTransition _scene_transition = new AUSceneTransition();
 		
+		private bool _isPreparingTransition = false;
+		
 		private CoroutineManager coroutineManager;
 		
 		private static List<AUScene> _sceneComponents = new List<AUScene>();
@@ -208,6 +210,10 @@ namespace Calmenia.BookEngine.ChalkBox {
 				return;
 			}
 			var sceneLayer = sceneLayers[0]; // Get the layer object (SceneLayer)
+			if (sceneLayer._isPreparingTransition) {
+				Debug.LogWarning ("Can not change scene since the scene is currently preparing transition.");
+				return;
+			}
 			var mainCamera = Camera.main;
 			if (!mainCamera) {
 				Debug.LogWarning("Unable to do transition since there was no main camera.");
@@ -239,6 +245,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 					Debug.LogError("The name of next scene was not specified.");
 					return;
 				}
+				sceneLayer._isPreparingTransition = true;
 				sceneLayer.StartCoroutine(sceneLayer.PrepareTransition());
 			}
 		}
