@@ -45,6 +45,9 @@ namespace Calmenia.BookEngine.ChalkBox
         static private GameObject _textBlockRepeatButtonPrefab;
         static private GameObject _textBlockRepeatButtonInstant= null;
         static private bool _textBlockRepeatButtonLoadRequested = false;
+
+        /// Text blocks configured before both shared prefabs have loaded
+        static private List<AUTextBlock> _blocksWaitingForPrefabs = new List<AUTextBlock>();
         #endregion
 
         #region Variables for Sync control
@@ -52,6 +55,7 @@ namespace Calmenia.BookEngine.ChalkBox
         float _timeMarker = 0.0f;
         bool _touching = false;
         float _touchBeginTime;
+        bool _pausedDuringText = false;
         #endregion Variables for Sync control
 
         #region Private Fields
@@ -151,8 +155,12 @@ namespace Calmenia.BookEngine.ChalkBox
             _wordAudioFilenamePrefix = wordAudioFilenamePrefix;
 
             // The prefab fields and load flags are static and shared by every text block; only the
-            // first block asks for a load, and later blocks wait for its callback to reach
-            // ResourceLoaded.
+            // first block asks for a load, and every block waiting in _blocksWaitingForPrefabs is
+            // passed to ResourceLoaded once the prefabs arrive.
+            if ((_textBlockWordPrefab == null || _textBlockRepeatButtonPrefab == null) && !_blocksWaitingForPrefabs.Contains(this))
+            {
+                _blocksWaitingForPrefabs.Add(this);
+            }
             if (_textBlockRepeatButtonLoadRequested == false)
             {
                 if (_textBlockRepeatButtonPrefab == null)
@@ -169,7 +177,7 @@ namespace Calmenia.BookEngine.ChalkBox
                             {
                                 Debug.LogError("Could not load _textBlockRepeatButtonPrefab");
                             }
-                            ResourceLoaded(val);
+                            PrefabLoaded(val);
                         });
                 }
             }
@@ -205,7 +213,7 @@ namespace Calmenia.BookEngine.ChalkBox
                             {
                                 Debug.LogError("Could not instantiate _textBlockWordPrefab.");
                             }
-                            ResourceLoaded(val);
+                            PrefabLoaded(val);
                         });
             }
 
@@ -222,6 +230,23 @@ namespace Calmenia.BookEngine.ChalkBox
                     });     
         }
         
+        private static void PrefabLoaded(UnityEngine.Object val)
+        {
+            if (_textBlockWordPrefab == null || _textBlockRepeatButtonPrefab == null)
+            {
+                return;
+            }
+            List<AUTextBlock> waiting = new List<AUTextBlock>(_blocksWaitingForPrefabs);
+            _blocksWaitingForPrefabs.Clear();
+            foreach (AUTextBlock block in waiting)
+            {
+                if (block != null)
+                {
+                    block.ResourceLoaded(val);
+                }
+            }
+        }
+
         private void ResourceLoaded(UnityEngine.Object obj)
         {                
 			// Config starts up to three loads, and each one calls back here; only the last to
@@ -541,7 +566,8 @@ namespace Calmenia.BookEngine.ChalkBox
             for (int i = 0; i < _lineBreaks.Count; ++i)
             {
                 // The line width runs from the left edge of its first entry to the right edge of
-                // its last. A line with no entries would index one before its start.
+                // its last. Lines with no entries are skipped.
+                if (_lineBreaks[i] == 0) continue;
                 float lineLength = _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].transform.localPosition.x + _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].renderer.bounds.size.x - _textBlockWord[currentWordIdx].transform.localPosition.x;
                 if (lineLength > maxLineLength)
                 {
@@ -555,6 +581,7 @@ namespace Calmenia.BookEngine.ChalkBox
             {
                 for (int i = 0; i < _lineBreaks.Count; ++i)
                 {
+                    if (_lineBreaks[i] == 0) continue;
                     float lineLength = _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].transform.localPosition.x + _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].renderer.bounds.size.x - _textBlockWord[currentWordIdx].transform.localPosition.x;
                     for (int j = currentWordIdx; j < currentWordIdx + _lineBreaks[i]; ++j)
                     {
@@ -571,6 +598,7 @@ namespace Calmenia.BookEngine.ChalkBox
             {
                 for (int i = 0; i < _lineBreaks.Count; ++i)
                 {
+                    if (_lineBreaks[i] == 0) continue;
                     float lineLength = _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].transform.localPosition.x + _textBlockWord[currentWordIdx + _lineBreaks[i] - 1].renderer.bounds.size.x - _textBlockWord[currentWordIdx].transform.localPosition.x;
                     for (int j = currentWordIdx; j < currentWordIdx + _lineBreaks[i]; ++j)
                     {
@@ -622,6 +650,17 @@ namespace Calmenia.BookEngine.ChalkBox
                 _currentWord = null;
             }
 
+            if (_state == states.statePaused && _pausedDuringText)
+            {
+                _pausedDuringText = false;
+                _state = states.statePlayingText;
+                float resumeTime = _audioSource.time;
+                _audioSource.Play();
+                _audioSource.time = resumeTime;
+                _voStartTime = Time.time - resumeTime;
+                return;
+            }
+
             if (_state != states.statePlayingText)
             {
                 _state = states.statePlayingText;
@@ -651,6 +690,11 @@ namespace Calmenia.BookEngine.ChalkBox
         /// </summary>
         public void Pause()
         {
+            if (_state == states.statePlayingText)
+            {
+                _audioSource.Pause();
+                _pausedDuringText = true;
+            }
             _state = states.statePaused;
         }
 
@@ -660,6 +704,7 @@ namespace Calmenia.BookEngine.ChalkBox
         /// <param name="stopAudio">whether need to stop audio file</param>
         public void Stop(bool stopAudio)
         {
+            _pausedDuringText = false;
             if (stopAudio)
             {
                 _audioSource.Stop();
