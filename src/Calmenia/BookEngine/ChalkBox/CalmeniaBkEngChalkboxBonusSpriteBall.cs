@@ -142,6 +142,7 @@ namespace Calmenia.BookEngine.ChalkBox
 			
 			m_scene_script.setSpriteTouched(true);
 			m_layer_touch_began = true;
+			m_to_animate = false;
 			AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, "pngs/Phase11_ballMask", delegate(Object val) 
 			{ 			   		
 					GameObject.Find ("Mask_Layer").renderer.material.mainTexture   = val as Texture2D;
