@@ -238,7 +238,9 @@ namespace Calmenia.BookEngine.ChalkBox
 
 						} else {
 
+								GetComponent<AULayer> ().anchor = AULayer.Anchor.TopLeft;
 								transform.localPosition = m_initial_pos;
+								transform.localScale = new Vector3 (1, 1, 1);
 
 								gameObject.GetComponent<AUSprite> ().SetImage (m_imagename);
 						}
