@@ -40,6 +40,7 @@ namespace Calmenia.BookEngine.ChalkBox
 		private GameObject mChalkButtonShadow;
         private GameObject mOKbutton;
         private GameObject CurrentAnimContainerInstance;
+        private int mChalkLoadRequestId;
         private CrayonPainter mCrayonPainter;
         //This is used to stop the blank phases from showing until the user has read the alert popup
         //they should only show it once in the class life cycle
@@ -574,7 +575,14 @@ namespace Calmenia.BookEngine.ChalkBox
 			mAuCurrentButton = button;
             CurrentChalkColor = chalkColor;
             string chalkColorName = ChalkColorNames[(int)chalkColor];
-            AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, chalkColorName + "ChalkAnim", OnChalkLoadingDone);
+            int requestId = ++mChalkLoadRequestId;
+            AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, chalkColorName + "ChalkAnim", (UnityEngine.Object val) => {
+                // Only the most recent selection is shown; earlier loads still in flight are dropped.
+                if (requestId == mChalkLoadRequestId)
+                {
+                    OnChalkLoadingDone(val);
+                }
+            });
 		}
 
 		public void OnAnimationEnded(AUAnimations anim)
