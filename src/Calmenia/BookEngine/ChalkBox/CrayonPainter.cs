@@ -463,6 +463,7 @@ namespace Calmenia.BookEngine.ChalkBox
 	    {
 	        // The drawing layer is hidden while its texture and shader inputs are half replaced.
 	        mCanvasShader.renderer.enabled = false;
+	        string requestedColor = mRequestedColor;
 
 	        Texture2D tex = (Texture2D)GameObject.Find(paintingObjectName).renderer.material.mainTexture;
 	        // A canvas with no texture ends the load early. mCurrentColor then stays on the old
@@ -492,7 +493,7 @@ namespace Calmenia.BookEngine.ChalkBox
 	        GL.Clear(true, true, new Color(1.0f, 1.0f, 1.0f, 0f));
 	        Graphics.Blit(tex, this._renderTexture);
 
-	        MyDebugLog("loading render texture. Current color is " + mRequestedColor);
+	        MyDebugLog("loading render texture. Current color is " + requestedColor);
 
 
 	        // Both textures are cleared first, so the wait loop below can tell when both new
@@ -501,15 +502,15 @@ namespace Calmenia.BookEngine.ChalkBox
 	        mCanvasShader.renderer.material.SetTexture("_ColoredImage", null);
 	        MyDebugLog("ColoredImage = " + mCanvasShader.renderer.material.GetTexture("_ColoredImage"));
 	        MyDebugLog("GrayScaleImage = " + mCanvasShader.renderer.material.GetTexture("_GrayScale"));
-	        String phase_number = color2phaseNumber(mRequestedColor);
+	        String phase_number = color2phaseNumber(requestedColor);
 
 	        // Asset path example: "sprites/red/Phase09_illustration_grey".
-	        AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, "sprites/" + mRequestedColor.ToLower() + "/Phase" + phase_number + "_illustration_grey", delegate(UnityEngine.Object val)
+	        AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, "sprites/" + requestedColor.ToLower() + "/Phase" + phase_number + "_illustration_grey", delegate(UnityEngine.Object val)
 	        {
 	            mCanvasShader.renderer.material.SetTexture("_GrayScale", (Texture2D)val);
 	        });
 
-	        AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, "sprites/" + mRequestedColor.ToLower() + "/Phase" + phase_number + "_illustration_color", delegate(UnityEngine.Object val)
+	        AUAssetLoader.LoadResources(new CoroutineManager(this), PageManager.Instance.ResourceAssetBundleURL, 1, "sprites/" + requestedColor.ToLower() + "/Phase" + phase_number + "_illustration_color", delegate(UnityEngine.Object val)
 	        {
 	            Texture2D t = (Texture2D)val;
 	            mCanvasShader.renderer.material.SetTexture("_ColoredImage", t);
@@ -531,8 +532,9 @@ namespace Calmenia.BookEngine.ChalkBox
 	        }
 	        // The colour switches only after both textures exist, so painting uses matching
 	        // assets.
-	        mCurrentColor = mRequestedColor;
-	        mRequestedColor = null;
+	        mCurrentColor = requestedColor;
+	        if (mRequestedColor == requestedColor)
+	            mRequestedColor = null;
 	        mCanvasShader.renderer.enabled = true;
 	    }
 	    #endregion
