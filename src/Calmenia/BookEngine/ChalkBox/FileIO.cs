@@ -34,7 +34,8 @@ namespace Calmenia.BookEngine.ChalkBox
 
             // Creates any missing parent folders first; WriteAllText would throw if the folder
             // were absent.
-            Directory.CreateDirectory(Path.GetDirectoryName(filename));
+            string directory = Path.GetDirectoryName(filename);
+            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
 
             File.WriteAllText(filename, text);
         }
@@ -50,7 +51,8 @@ namespace Calmenia.BookEngine.ChalkBox
         public void SaveTextureAsPng(Texture2D t, string filename)
         {
             byte[] bytes = t.EncodeToPNG();
-            Directory.CreateDirectory(Path.GetDirectoryName(filename));
+            string directory = Path.GetDirectoryName(filename);
+            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
             File.WriteAllBytes(filename, bytes);
         }
     }
