@@ -89,41 +89,49 @@ namespace Calmenia.BookEngine.ChalkBox
 
         public void EnableNextButton ()
         {
+            Init ();
             EnableButton (mGoHTNB_Next);
         }
 
         public void EnableHomeButton ()
         {
+            Init ();
             EnableButton (mGoHTNB_Home);
         }
 
         public void EnableTextButton ()
         {
+            Init ();
             EnableButton (mGoHTNB_Text);
         }
 
         public void EnableBonusButton ()
         {
+            Init ();
             EnableButton (mGoHTNB_Bonus);
         }
 
         public void DisableNextButton ()
         {
+            Init ();
             DisableButton (mGoHTNB_Next);
         }
 
         public void DisableHomeButton ()
         {
+            Init ();
             DisableButton (mGoHTNB_Home);
         }
 
         public void DisableTextButton ()
         {
+            Init ();
             DisableButton (mGoHTNB_Text);
         }
 
         public void DisableBonusButton ()
         {
+            Init ();
             DisableButton (mGoHTNB_Bonus);
         }
 
