@@ -222,6 +222,8 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 
 		private void PrepareForScale () {
 			if (!this.scaleXEnabled && !this.scaleYEnabled) {
+				this._shouldScaleX = false;
+				this._shouldScaleY = false;
 				return;
 			}
 			if (this._fingersScreenPos.Count < 2) {
