@@ -214,7 +214,7 @@ namespace Calmenia.BookEngine.CrazyHairDay{
 			set {
 				if (Camera.main) {
 					var v = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y, 0));
-					transform.position = new Vector3(v.x, v.y, transform.position.z);
+					worldCenter = new Vector2(v.x, v.y);
 				} else {
 					Debug.LogError("Access screenCenter when there is no main camera");
 				}
