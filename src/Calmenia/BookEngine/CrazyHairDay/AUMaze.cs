@@ -121,10 +121,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 						m_grids[z]=0;
                         if (c == start_color&&!bStart)
                         {
-                            // Both markers add (cell, -1). The order in m_exits follows the scan
-                            // order, and -1 lets set_exits choose which outer wall of the cell to
+                            // Both markers add (cell, -1). The start is always placed first in
+                            // m_exits, and -1 lets set_exits choose which outer wall of the cell to
                             // open.
-                            m_exits.Add(new Vector2(z, -1)); bStart = true;
+                            m_exits.Insert(0, new Vector2(z, -1)); bStart = true;
                             Debug.Log("start cell add");
                         }
                         else if (c == end_color&&!bEnd)
@@ -251,7 +251,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     create_random_exits();
                 }
                 // The first exit is always the start and the second the end. For a shape texture,
-                // the order is the scan order of the cells, not the marker colour.
+                // the red marker cell comes first and the blue marker cell second.
                 m_maze.set_start_maze_node(m_exits[0]);
                 m_maze.set_end_maze_node(m_exits[1]);
                 m_maze.create_maze();
