@@ -452,7 +452,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				m_init_pos = new Vector3(0,0,0);
 				m_init_rotation = new Vector3(0,0,0);
 				m_init_scale = new Vector3(0,0,0);
-				m_init_alpha = 1;
+				m_init_alpha = 0;
 			}
 			
 			m_current_time = 0;
@@ -477,7 +477,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			transform.localPosition = m_init_pos+m_cur_pos;
 			transform.eulerAngles = m_init_rotation+m_cur_rotation;
 			transform.localScale = m_init_scale+m_cur_scale;
-			// Initial alpha is always 1, so in delta mode a current alpha of 0 yields an opacity
+			// Initial alpha is 1 in delta mode, so there a current alpha of 0 yields an opacity
 			// of 1.
 			GetComponent<AULayer>().opacity = m_init_alpha+m_cur_alpha;
 	    }
