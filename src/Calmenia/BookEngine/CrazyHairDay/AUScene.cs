@@ -215,9 +215,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				}
 				
 				Resources.UnloadUnusedAssets ();
-				// With no transition the scene always loads asynchronously using sceneName, even
-				// if targetScene was set on the component.
-				scene.LoadScene (true, scene.CoroutineManager, sceneName, false);
+				// With no transition the scene loads targetScene directly, honouring keepAnimating.
+				_current_level_name = scene.targetScene;
+				scene.LoadScene (scene.keepAnimating, scene.CoroutineManager, scene.targetScene, false);
 			} else {
 				// A transition needs a target name, because PrepareTransition loads targetScene.
 				if (scene.targetScene == string.Empty) {
