@@ -170,10 +170,12 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				
 				if( max > 60)// moved at least this many units
 				{
-					// The dominant axis decides the direction; a tie goes to vertical, and the
-					// per-axis flags are not checked here.
+					// The dominant axis decides the direction; a tie goes to vertical, and a
+					// swipe along an axis whose flag is off is not reported.
 					if (absX > absY)
 					{
+						if (!_horizontalSwipeEnabled)
+							return;
 						if( deltaX > 0 )
 						foreach (MonoBehaviour l in listeners)
 						{
@@ -189,6 +191,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 						
 					} else
 					{
+						if (!_verticalSwipeEnabled)
+							return;
 						// A negative delta Y counts as down.
 						if ( deltaY < 0 )
 						foreach (MonoBehaviour l in listeners)
