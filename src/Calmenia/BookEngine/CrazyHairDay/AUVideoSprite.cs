@@ -66,6 +66,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		int _meshWidth;
 		int _meshHeight;
 		bool _meshUpdated = true;
+		Vector3 _centringOffset = Vector3.zero;							// offset added by the last aspect fit
 		public bool IsPlaying {
 			get {
 				return _isPlaying;
@@ -81,10 +82,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		bool _isFinishTransition;									// flag is scene is transition finished
 		bool _playAudio = true;
 		/// <summary>
-		/// This counter is static, so every video sprite shares it. Load sets it to 1, and the
+		/// This counter belongs to each video sprite. Load sets it to 1, and the
 		/// Update window counts it up to 21.
 		/// </summary>
-		static int _swapTextureCounter = 0;							// count for RenderEvent to force swap after change
+		int _swapTextureCounter = 0;							// count for RenderEvent to force swap after change
 		private int _videoLoadCount;			
 		
 		private void SwapTextures() {
@@ -173,8 +174,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			
 			}
 			_videoPlayer.SetFilename(filename);
-			// A NOT_READY state change here reaches the loop or completion handling, so a listener
-			// can get a completed report on every load.
+			// A NOT_READY state change here does not reach the loop or completion handling.
 			HandleStateChange(VideoPlayerHelper.MediaState.NOT_READY);
 			_currentState = VideoPlayerHelper.MediaState.NOT_READY;
 			_isVideoInited = false;
@@ -323,13 +323,16 @@ namespace Calmenia.BookEngine.CrazyHairDay
 							// Fits the video inside the mesh and centres it. With a 1920x1080
 							// video on a 1024x768 mesh, 1.875 > 1.406, so the height becomes 576
 							// and the quad moves up by (768-576)/2 = 96.
+							transform.localPosition -= _centringOffset;
 							if ((videoWidth/_meshWidth) > (videoHeight/_meshHeight)) {
 								videoHeight = videoHeight*_meshWidth/videoWidth;
 								videoWidth = _meshWidth;
+								_centringOffset = new Vector3(0f, (_meshHeight-videoHeight)/2.0f, 0f);
 								transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y+(_meshHeight-videoHeight)/2.0f, transform.localPosition.z);
 							} else {
 								videoWidth = videoWidth*_meshHeight/videoHeight;
 								videoHeight = _meshHeight;
+								_centringOffset = new Vector3((_meshWidth-videoWidth)/2.0f, 0f, 0f);
 								transform.localPosition = new Vector3(transform.localPosition.x+(_meshWidth-videoWidth)/2.0f, transform.localPosition.y, transform.localPosition.z);
 							}
 							
@@ -459,9 +462,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		}
 		
 		private void HandleStateChange(VideoPlayerHelper.MediaState newState) {
-		      // NOT_READY counts as the end of the video. Looping restarts it from 0, otherwise
+		      // REACHED_END counts as the end of the video. Looping restarts it from 0, otherwise
 		      // completion is reported.
-		      if (newState == VideoPlayerHelper.MediaState.NOT_READY) {
+		      if (newState == VideoPlayerHelper.MediaState.REACHED_END) {
 		          if (_isPlayLoop) {
 			          _videoPlayer.Play(false, 0.0f);
 					  //VIDEO CALLBACK
