@@ -75,8 +75,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				_audioLight.SetImage("recordlight_on");
 				
 				// Counts elapsed recording time, used both for the two-minute cut-off and for
-				// sizing the saved clip.
-				_recordDuration += Time.deltaTime;
+				// sizing the saved clip. Time is not counted until the microphone delivers samples.
+				if(!Microphone.IsRecording(null) || Microphone.GetPosition(null) > 0){
+					_recordDuration += Time.deltaTime;
+				}
 				
 				if(_recordDuration > _maxDuration)
 				{
@@ -136,9 +138,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			// The non-looping clip is _maxDuration seconds long, so the microphone itself stops
 			// capturing at that limit.
 			audio.clip = Microphone.Start(null, false, _maxDuration, AudioSettings.outputSampleRate);
-			// Blocks until the microphone delivers its first samples, so recording time is not
-			// counted before capture starts.
-			while (!(Microphone.GetPosition(null) > 0)){}
+			// Recording time is not counted before capture starts; Update checks the microphone position.
 		}
 		public void StopRecording(){
 			
@@ -153,8 +153,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			audio.clip.GetData(samples, 0);
 			// Length in samples per channel, e.g. 30.5 s at 44100 Hz gives 1345050.
 			int newsize = (int)(_recordDuration * audio.clip.frequency);
-			float[] samples2 = new float[samples.Length];
-			System.Array.Copy(samples, samples2, samples.Length);
+			float[] samples2 = new float[newsize * audio.clip.channels];
+			System.Array.Copy(samples, samples2, samples2.Length);
 			
 			AudioClip ac = AudioClip.Create("newclip", newsize, audio.clip.channels, audio.clip.frequency, false, false);
 			ac.SetData(samples2, 0);
