@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.CrazyHairDay {
@@ -11,7 +12,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 		/// <summary>
 		/// Parses text like "rgba(1, 0.5, 0, 1)". Values go to Color as given, so they must already
 		/// be in the 0–1 range. Fewer than four parts throws IndexOutOfRangeException; non-numbers
-		/// throw FormatException. Parsing uses the current culture.
+		/// throw FormatException. Parsing uses the invariant culture.
 		/// </summary>
 		public ColorRGBA(string color){
 				
@@ -23,10 +24,10 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 				rgba = new float[4];
 				
 				string[] strRGBA = color.Split(',');
-				rgba[0] = float.Parse (strRGBA[0].Trim());
-				rgba[1] = float.Parse (strRGBA[1].Trim());
-				rgba[2] = float.Parse (strRGBA[2].Trim());
-				rgba[3] = float.Parse (strRGBA[3].Trim());
+				rgba[0] = float.Parse (strRGBA[0].Trim(), CultureInfo.InvariantCulture);
+				rgba[1] = float.Parse (strRGBA[1].Trim(), CultureInfo.InvariantCulture);
+				rgba[2] = float.Parse (strRGBA[2].Trim(), CultureInfo.InvariantCulture);
+				rgba[3] = float.Parse (strRGBA[3].Trim(), CultureInfo.InvariantCulture);
 			
 
 				colorVector = new Color(rgba[0],rgba[1],rgba[2],rgba[3]);
