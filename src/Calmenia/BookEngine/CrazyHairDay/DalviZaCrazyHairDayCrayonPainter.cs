@@ -130,7 +130,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		// Use this for initialization
 		void Start () {
 			// Loads run asynchronously, so a slot stays null until its callback fires; drawing
-			// before then instantiates a null prefab.
+			// with that brush is skipped until then.
 			AUAssetLoader.LoadResources(
 				new CoroutineManager(this),
 				PageManager.Instance.ResourceAssetBundleURL,
@@ -283,6 +283,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			Vector3 n = Vector3.Normalize(_current_pt - _prev_pt);
 			// Example: a 20-unit move with the pencil gap of 3 gives ceil(6.67) = 7 stamps spaced
 			// about 2.86 apart.
+			if(_BRUSH_PREFABS[(int)_currentBrushMode] == null) {
+				_prev_pt = _current_pt;
+				return;
+			}
 			int numBrusherNeeded = (int)Mathf.Ceil(touchPointChange/_BRUSH_GAPS[(int)_currentBrushMode]);
 			float gap = touchPointChange/numBrusherNeeded;
 			for(int i=0;i<numBrusherNeeded;i++) {
@@ -513,7 +517,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			if(_is_debug_mode) Debug.Log("Scale tex with width is " + scale_tex.width + "," + scale_tex.height);
 			
 			
-			if(scale_tex.width != width) {
+			if(scale_tex.width - width > scale_tex.height - height) {
 				int start_x = (int) ((scale_tex.width-width)/2);
 				CropTexture(scale_tex, start_x, 0, (int)width, (int)height);
 			} else if (scale_tex.height != height) {
