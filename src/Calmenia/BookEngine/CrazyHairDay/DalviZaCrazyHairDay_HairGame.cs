@@ -563,14 +563,17 @@ namespace Calmenia.BookEngine.CrazyHairDay
             }
             else if(_cur_hair_style == "Drier")
             {
+                _dryerAudioStopLoop = false;
                 AUAssetLoader.LoadResources(_coroutine_manager, PageManager.Instance.ResourceAssetBundleURL, 1, "pg04_sfx_hair_dryer_start", delegate(Object val) {
-                    
-                    AudioClip clip = val as AudioClip;
-                    
-                    _dryerAudioSource.clip = clip;
-                    // Started by name so the coroutine runs under this MonoBehaviour after the
-                    // clip has finished loading.
-                    StartCoroutine("playDrierAudio");
+                    if(_dryerAudioStopLoop == false)
+                    {
+                        AudioClip clip = val as AudioClip;
+                        
+                        _dryerAudioSource.clip = clip;
+                        // Started by name so the coroutine runs under this MonoBehaviour after the
+                        // clip has finished loading.
+                        StartCoroutine("playDrierAudio");
+                    }
                 });
             }
             
@@ -757,11 +760,14 @@ namespace Calmenia.BookEngine.CrazyHairDay
                 yield return null;
             }
             
-            // The loop clip loads asynchronously. If the touch ends between this check and the
-            // callback, the loop can still start after the end clip.
+            // The loop clip loads asynchronously, so the callback checks the stop flag again.
             if(_dryerAudioStopLoop == false)
             {
                 AUAssetLoader.LoadResources(_coroutine_manager, PageManager.Instance.ResourceAssetBundleURL, 1, "pg04_sfx_hair_dryer_looping", delegate(Object val) {
+                    if(_dryerAudioStopLoop == true)
+                    {
+                        return;
+                    }
                     AudioClip clip = val as AudioClip;
                     _dryerAudioSource.clip = clip;
                     _dryerAudioSource.loop = true;
