@@ -335,6 +335,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		{
 			// Encodes the last generated morph. _outputTexture only exists after at least one
 			// morph has finished.
+			if (_outputTexture == null) {
+				return;
+			}
 			byte[] bytes = _outputTexture.EncodeToPNG();
 			var fileName = PageManager.Instance.userDataDir + "/morphed_image.png";
 			Debug.Log ("onExit:" + fileName);
