@@ -446,6 +446,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		{
 			string outputText 		= string.Empty;
 			bool wrapLengthCalc = false;
+			_numOfEndOfLines = 0;
 			float rendered		= 0.0f; 
 			for(int i=0; i<s.Length; i++) {
 				_temp_text_mesh.text = s[i].ToString ();
