@@ -1300,7 +1300,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		
 			
 			// Depending on whcih scale is smaller, we will crop a bit from another side.
-			if (scale_tex.width != required_width) 
+			if ((scale_tex.width - required_width) > (scale_tex.height - required_height)) 
 			{
 				int x = (int)((scale_tex.width - required_width)/2.0f);		
 				CropTexture(scale_tex, x, 0, (int)required_width, (int)required_height);
@@ -1433,7 +1433,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				else if (layer == GameObject.Find("_3_pg03_door_ol").GetComponent<AULayer>())
 				{
 					if(isStanleyCanPickingUpFinished)
+					{
+						layer.RemoveListener(this);
 						StartCoroutine(startWalkAwayAnim());	
+					}
 				}
 				else if (layer.name == "_24_pg03_frame_pic00"
 				         || layer.name == "_25_pg03_frame_pic01"
