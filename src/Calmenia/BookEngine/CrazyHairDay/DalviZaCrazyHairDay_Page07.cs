@@ -69,6 +69,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			if(PersonalizationData.Instance.IsHintsEnabled)
 			{//We are assigning the values serialized for duration , i.e. fade in and fade out duration. 
 				_hint1.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+				_hint1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
+				_hand1.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
 				_hand1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				//Now we enable the renderer and start the hints animation components.
 				_hint1.renderer.enabled = true; 
