@@ -283,9 +283,12 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		//AUAnimationsListener
 		public void OnAnimationEnded(AUAnimations anim)
 		{
-			// Every animation that ends here, including the mouths, is replayed after a random
-			// pause.
-			StartCoroutine(startEyeBlinkAtRandom(anim));
+			// Only the eye animations are replayed after a random pause; the mouths play once
+			// per tap.
+			if( anim == _stanleyEyeAnim || anim == _larryEyeAnim )
+			{
+				StartCoroutine(startEyeBlinkAtRandom(anim));
+			}
 		}
 		
 		private void OnDestroy()
