@@ -546,6 +546,11 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			
 				SetCharacterVolume(characterName, i*0.1f);
 				yield return new WaitForSeconds(0.05f);
+				// A character pressed again during the fade keeps the volume its fade-in sets.
+				if(IsCharacterHeld(characterName))
+				{
+					yield break;
+				}
 				if(i == 0)
 				{
 					// Tracks are stopped only when no character is held after the fade, so other
@@ -560,6 +565,16 @@ namespace Calmenia.BookEngine.CrazyHairDay
 					SetCharacterVolume(characterName, 0);
 				}
 			}
+		}
+		
+		bool IsCharacterHeld(string characterName)
+		{
+			GameObject go = null;
+			if(characterName == "MaskCharacter_Kid01") go = m_kid01;
+			else if(characterName == "MaskCharacter_Kid02") go = m_kid02;
+			else if(characterName == "MaskCharacter_Kid03") go = m_kid03;
+			else if(characterName == "MaskCharacter_Winger") go = m_winger;
+			return go != null && go.GetComponent<AUAnimations>().isPlayingAnim;
 		}
 		
 		void SetCharacterVolume(string characterName, float volume)
