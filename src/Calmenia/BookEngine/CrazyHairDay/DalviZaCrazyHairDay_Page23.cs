@@ -1321,12 +1321,13 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			
 		}
 		/// <summary>
-		/// Every animation that ends schedules another random blink, so each eye keeps blinking for
+		/// Every eye animation that ends schedules another random blink, so each eye keeps blinking for
 		/// the page's lifetime. The initial calls in Start begin the loop.
 		/// </summary>
 		public void OnAnimationEnded(AUAnimations anim)
 		{
-			StartCoroutine(startAnimAtRandom(anim));
+			if(anim != _stanleyAnim)
+				StartCoroutine(startAnimAtRandom(anim));
 		}
 		
 		/// <summary>
