@@ -164,7 +164,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
             }
             else
             {
-                // A typed date must be month/day/year with numeric parts; other input throws here.
+                // A typed date must be month/day/year with numeric parts; other input leaves the calendar as it is.
+                try
+                {
                 int mm = System.Convert.ToInt32(_date_string.Split('/')[0]);
                 int dd = System.Convert.ToInt32(_date_string.Split('/')[1]);
                 int yyyy = System.Convert.ToInt32(_date_string.Split('/')[2]);
@@ -174,6 +176,12 @@ namespace Calmenia.BookEngine.CrazyHairDay
                 Debug.Log("yyyy: " + yyyy);
 
                 date = new System.DateTime(yyyy, mm, dd);
+                }
+                catch (Exception e)
+                {
+                    Debug.Log("Invalid date: " + e.Message);
+                    return;
+                }
                 // The weekday comes from the typed text and must match a name in _daysOfWeek
                 // exactly, or the first-day index goes wrong.
                 day = _day_string;
@@ -294,7 +302,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		public IEnumerator loadImageToSprite(AUSprite sprite, string path)
 		{
             Debug.Log("Loading image");
-			WWW w = new WWW("file:// " + path);
+			WWW w = new WWW("file://" + path);
 			yield return w;
             Debug.Log("loading path: " + path);
             if (w.error == null)
