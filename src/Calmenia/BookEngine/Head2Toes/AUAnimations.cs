@@ -228,11 +228,11 @@ namespace Calmenia.BookEngine.Head2Toes
 			}
 			
 			// With no start frame, replaying the animation that was last stopped keeps the old
-			// timer, which is 0 after an auto stop but left as it was after StopImageAnim. Any
-			// other animation restarts from 0.
+			// timer, which is 0 after an auto stop but left as it was after StopImageAnim, unless
+			// another animation is playing now. Any other animation restarts from 0.
 			if ( startFrame != -1 )
 				_imageAnimTimer = startFrame;
-			else if (animIndex != _previousImageAnimIndex )
+			else if (animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex) )
 				_imageAnimTimer = 0.0f;
 				
 			// An end frame of -1 means the last frame.
@@ -273,7 +273,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			// continues from its old timer.
 			if ( startFrame != -1 )
 				_transformAnimTimer = startFrame;
-			else if (animIndex != _previousTransformAnimIndex )
+			else if (animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex) )
 				_transformAnimTimer = 0.0f;
 			
 			if (  endFrame == -1 )
