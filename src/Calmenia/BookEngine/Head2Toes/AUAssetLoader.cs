@@ -147,8 +147,8 @@ public static class AUAssetLoader
     static IEnumerator LoadResourcesCoroutine( CoroutineManager coroutine_manager, string url, int version, string resources_name, Action<UnityEngine.Object> callback )
     {
         LoadHelper helper = new LoadHelper( coroutine_manager );
-        // The version passed here is always 1, whatever version was given to LoadResources.
-        yield return coroutine_manager.StartCoroutine( helper.LoadBundle<GameObject>( url, 1, resources_name ) );
+        // The version passed here is the version given to LoadResources.
+        yield return coroutine_manager.StartCoroutine( helper.LoadBundle<GameObject>( url, version, resources_name ) );
         UnityEngine.Object val = helper.asset;
         
         if ( val == null )
@@ -246,6 +246,10 @@ public static class AUAssetLoader
             if ( ! m_asset_bundle )
             {
                 yield return m_coroutine_manager.StartCoroutine( DownloadAssetBundle( url, version ) );
+                if ( ! m_asset_bundle )
+                {
+                    yield break;
+                }
             }
         
             if ( resources_name == string.Empty || resources_name == null)
