@@ -65,9 +65,9 @@ public class AUBasicAnim<T> : AUBasicAnim {
                 _isPlaying = false;
             }
 
-            // With duration 0 the division gives infinity or NaN at the end; the easing functions
-            // clamp values at or above 1, so a finished zero-length animation reports toValue.
-            float p = easingFunc((_timer-delay)/duration);
+            // With duration 0 the division is skipped and progress is 1, so a finished zero-length
+            // animation reports toValue.
+            float p = easingFunc(duration > 0 ? (_timer-delay)/duration : 1f);
 
             if (typeof(T) == typeof(float)) {
                 float f = (float)(object)_fromValue;
