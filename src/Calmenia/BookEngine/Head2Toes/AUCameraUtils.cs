@@ -54,10 +54,8 @@ public static class AUCameraUtils
             vertices[i] = FromOrigCameraToTargetCameraPoint(orig_cam, target_cam, pt);
         }
         
-        // The vertices end up in world space for the target camera, and the transform is then
-        // moved to the anchor point.
-        layer.mesh.vertices = vertices;
-        layer.mesh.RecalculateBounds();
+        // The vertices are computed in world space for the target camera, the transform is then
+        // moved to the anchor point, and the vertices are stored relative to it.
 
         //Reset the sprite's position
         Vector3 new_pos;
@@ -84,6 +82,10 @@ public static class AUCameraUtils
         }
 
         layer.transform.position = new_pos;        
+        for ( int i=0; i < 4; ++i)
+            vertices[i] = layer.transform.InverseTransformPoint(vertices[i]);
+        layer.mesh.vertices = vertices;
+        layer.mesh.RecalculateBounds();
     }
     
     public static void FromOrigCameraToTargetCamera( Camera orig_cam, Camera target_cam, GameObject obj )
@@ -94,19 +96,20 @@ public static class AUCameraUtils
         
         for ( int i=0; i < vertices_org.Length; ++i)
         {
-            // The vertices are replaced with world-space positions, so obj's transform is applied
-            // again on top of them after this.
+            // The vertices are mapped through world space, and are stored back relative to obj's
+            // transform after this.
             Vector3 pt_local = obj.transform.localToWorldMatrix.MultiplyPoint(vertices_org[i]);
             vertices_dst[i] = FromOrigCameraToTargetCameraPoint(orig_cam, target_cam, pt_local);
         }
 
-        mesh.vertices = vertices_dst;
-        mesh.RecalculateBounds();
-        // This applies the transform to localPosition again, rather than using the object's world
-        // position directly.
-        Vector3 offset_pt = obj.transform.localToWorldMatrix.MultiplyPoint(obj.transform.localPosition);
+        // This uses the object's world position directly.
+        Vector3 offset_pt = obj.transform.position;
         offset_pt = FromOrigCameraToTargetCameraPoint(orig_cam, target_cam, offset_pt);
         obj.transform.position = offset_pt;      
+        for ( int i=0; i < vertices_dst.Length; ++i)
+            vertices_dst[i] = obj.transform.InverseTransformPoint(vertices_dst[i]);
+        mesh.vertices = vertices_dst;
+        mesh.RecalculateBounds();
     }
 }
 }
