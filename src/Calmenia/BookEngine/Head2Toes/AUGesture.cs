@@ -249,6 +249,8 @@ namespace Calmenia.BookEngine.Head2Toes {
 
         private void PrepareForScale() {
             if (!scaleXEnabled && !scaleYEnabled) {
+                _shouldScaleX = false;
+                _shouldScaleY = false;
                 return;
             }
 
