@@ -395,7 +395,7 @@ namespace Calmenia.BookEngine.Head2Toes {
                 if (Camera.main)
                 {
                     var worldPos = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y));
-                    transform.position = new Vector3(worldPos.x, worldPos.y, transform.position.z);
+                    worldCenter = new Vector2(worldPos.x, worldPos.y);
                 }
                 else
                 {
