@@ -24,7 +24,7 @@ namespace Calmenia.BookEngine.Head2Toes
         public Texture texture
         {
             get { return _tex; }
-            // Always builds a new material, so assigning null fails on tex.name.
+            // Always builds a new material, including when the texture is null.
             set { _tex = value; CreateMaterial(value); }
         }
 
@@ -259,7 +259,7 @@ namespace Calmenia.BookEngine.Head2Toes
         private void CreateMaterial(Texture tex)
         {
             Material mat = new Material(Shader.Find("ex2D/Alpha Blended"));
-            mat.name = tex.name;
+            mat.name = tex ? tex.name : string.Empty;
             mat.color = Color.white;
             mat.SetTexture("_MainTex", tex);
 
