@@ -466,9 +466,9 @@ namespace Calmenia.BookEngine.Head2Toes
             m_cur_scale = Vector3.Lerp(m_start_scale, m_end_scale, t);
             m_cur_alpha = Mathf.Lerp(m_start_alpha, m_end_alpha, t);
 
-            // Compares raw time with the duration, ignoring the delay, so with a delay the loop
-            // ends early; after a restart the delay runs again, since time resets to 0.
-            if (m_current_time > m_duration)
+            // Compares raw time with the delay plus the duration; after a restart the delay runs
+            // again, since time resets to 0.
+            if (m_current_time > m_delay + m_duration)
             {
                 m_cur_loop += 1;
                 if ((m_loop_num >= 0) && (m_cur_loop >= m_loop_num))
