@@ -155,6 +155,7 @@ namespace Calmenia.BookEngine.Head2Toes
 		private static List<AUScene> _sceneComponents = new List<AUScene>();
 		private static string _current_level_name = string.Empty;
 		private static Texture2D _pre_page_render_texture = null;
+		private static bool _is_preparing_transition = false;
 		#endregion
 
 		/// <summary>
@@ -212,7 +213,7 @@ namespace Calmenia.BookEngine.Head2Toes
 		{
 			// Only one transition can run at a time; a second request during a transition is
 			// dropped and not queued.
-			if (AUSceneTransition.isPlayingTransition)
+			if (AUSceneTransition.isPlayingTransition || _is_preparing_transition)
 			{
 				Debug.LogWarning ("Can not change scene since the scene is currently playing transition.");
 				return;
@@ -268,6 +269,7 @@ namespace Calmenia.BookEngine.Head2Toes
 					Debug.LogError ("The name of next scene was not specified.");
 					return;
 				}
+				_is_preparing_transition = true;
 				level_scene.StartCoroutine (level_scene.PrepareTransition ());
 			}
 		}
@@ -306,6 +308,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			// before.
 			transform.position += new Vector3 (0f, 0f, PREVIOUS_SCENE_Z_OFFSET);
 			AUSceneTransition.isPlayingTransition = true;
+			_is_preparing_transition = false;
 			// manualZ is set so that AULayer does not overwrite the Z offset just applied.
 			GetComponent<AULayer> ().manualZ = true;
 			// The old scene and camera survive the level load so the transition can blend from
@@ -362,6 +365,7 @@ namespace Calmenia.BookEngine.Head2Toes
 				// Without a complete hand-off this is a direct load, so the transition flag is
 				// cleared and listeners are told the change has already ended.
 				AUSceneTransition.isPlayingTransition = false;
+				_is_preparing_transition = false;
 				if (previous_scene)
 				{
 					Destroy (previous_scene);
