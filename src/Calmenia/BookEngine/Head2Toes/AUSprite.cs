@@ -225,12 +225,12 @@ namespace Calmenia.BookEngine.Head2Toes
 				return false;
 			}
 			
-			if (!mesh)
-				CreateMissingMesh();
-			
 			exAtlas.Element element = _atlas.elements[atlasIndex];
 	
 			_imageName = element.name;
+			
+			if (!mesh)
+				CreateMissingMesh();
 	
 			float xStart = element.coords.x;
 			float yStart = element.coords.y;
@@ -303,7 +303,7 @@ namespace Calmenia.BookEngine.Head2Toes
 				if (atlasIndex != -1)
 				{
 					Rect rect = _atlas.elements[atlasIndex].trimRect;
-					Vector2 textureSize = new Vector2(rect.width, rect.height);
+					Vector2 textureSize = _atlas.elements[atlasIndex].rotated ? new Vector2(rect.height, rect.width) : new Vector2(rect.width, rect.height);
 					CreateMesh(textureSize);
 				}
 				else
