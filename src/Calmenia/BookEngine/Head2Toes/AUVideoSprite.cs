@@ -65,13 +65,13 @@ namespace Calmenia.BookEngine.Head2Toes
             }
         }
 
-        private static int _swapTextureCounter = 0;
+        private int _swapTextureCounter = 0;
 
         private void SwapTextures()
         {
                 // The textures swap only when the previous clip has run past the load delay; a
-                // reload inside that window keeps the current pair. The counter is static, so
-                // every video sprite shares it.
+                // reload inside that window keeps the current pair. Each video sprite keeps its
+                // own counter.
                 if(_swapTextureCounter > _VIDEO_LOAD_DELAY)
                 {
                     Texture2D swapTexture = _texture;
