@@ -92,6 +92,11 @@ namespace Calmenia.BookEngine.Head2Toes
             _moveAnim.fromValue = layer.position;
             _moveAnim.toValue = new Vector2(layer.position.x, _showPos);
 
+            if (_fadeAnim.isPlaying)
+            {
+                _fadeAnim.Stop();
+            }
+
             // Opacity is set to 1 here because Hide may have faded the layer out.
             layer.opacity = 1;
             _moveAnim.Play(false);
