@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using UnityEngine;
 
@@ -20,10 +21,10 @@ namespace Calmenia.BookEngine.Head2Toes
 			string[] tokens = color.Split(new Char[] { ',' });
 			
 			// Values go straight into Color, so they are meant as 0-1, not 0-255.
-			rgba[0] = float.Parse(tokens[0].Trim());
-			rgba[1] = float.Parse(tokens[1].Trim());
-			rgba[2] = float.Parse(tokens[2].Trim());
-			rgba[3] = float.Parse(tokens[3].Trim());
+			rgba[0] = float.Parse(tokens[0].Trim(), CultureInfo.InvariantCulture);
+			rgba[1] = float.Parse(tokens[1].Trim(), CultureInfo.InvariantCulture);
+			rgba[2] = float.Parse(tokens[2].Trim(), CultureInfo.InvariantCulture);
+			rgba[3] = float.Parse(tokens[3].Trim(), CultureInfo.InvariantCulture);
 			colorVector = new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
 		}
 	}
