@@ -69,6 +69,7 @@ namespace Calmenia.BookEngine.Head2Toes
 		private MainPageState _state;
 		private bool _layerMoving;
 		private bool _loadingVideo;
+		private bool _recordingStarted;
 		
 	    public DalviZaHead2Toes_MainPage()
 	    {
@@ -496,6 +497,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			// Recording is not looped and stops at _MAX_RECORDING_DURATION seconds (20); the clip
 			// is written out in StopRecording, when the song ends or exit is pressed.
 			_songAudio.clip = Microphone.Start(null, false, _MAX_RECORDING_DURATION, AudioSettings.outputSampleRate);
+			_recordingStarted = true;
 		}
 
 		private void StopRecording()
@@ -503,9 +505,11 @@ namespace Calmenia.BookEngine.Head2Toes
 			Debug.Log("StopRecording()");
 
 			Microphone.End(null); //use this function to stop recording, since we only have one microphone
+			bool recordingStarted = _recordingStarted;
+			_recordingStarted = false;
 		
 			// Something wrong, don't go on
-			if (_songAudio.clip == null || _songAudio.clip.samples == 0)
+			if (!recordingStarted || _songAudio.clip == null || _songAudio.clip.samples == 0)
 			{
 				return;
 			}
