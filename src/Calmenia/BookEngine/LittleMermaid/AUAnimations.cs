@@ -308,13 +308,20 @@ namespace Calmenia.BookEngine.LittleMermaid
                 Debug.LogError("Try to play an animation with an out-of-range end frame");
                 return;
             }
+            int lastImageAnimIndex = this._curImageAnimIndex != -1 ? this._curImageAnimIndex : this._previousImageAnimIndex;
+            int effectiveStartFrame = startFrame != -1 ? startFrame : (animIndex == lastImageAnimIndex ? this._imageAnimStartFrame : 0);
+            if (endFrame != -1 && effectiveStartFrame > endFrame)
+            {
+                Debug.LogError("Try to play an animation with a start frame after its end frame");
+                return;
+            }
 
             // Start frame
             if (startFrame != -1)
             {
                 this._imageAnimStartFrame = startFrame;
             }
-            else if (animIndex != this._previousImageAnimIndex)
+            else if (animIndex != lastImageAnimIndex)
             {
                 this._imageAnimStartFrame = 0;
             }
@@ -365,13 +372,20 @@ namespace Calmenia.BookEngine.LittleMermaid
                 Debug.LogError("Try to play an animation with an out-of-range end frame");
                 return;
             }
+            int lastTransformAnimIndex = this._curTransformAnimIndex != -1 ? this._curTransformAnimIndex : this._previousTransformAnimIndex;
+            int effectiveStartFrame = startFrame != -1 ? startFrame : (animIndex == lastTransformAnimIndex ? this._transformAnimStartFrame : 0);
+            if (endFrame != -1 && effectiveStartFrame > endFrame)
+            {
+                Debug.LogError("Try to play an animation with a start frame after its end frame");
+                return;
+            }
 
             // Start frame
             if (startFrame != -1)
             {
                 this._transformAnimStartFrame = startFrame;
             }
-            else if (animIndex != this._previousTransformAnimIndex)
+            else if (animIndex != lastTransformAnimIndex)
             {
                 this._transformAnimStartFrame = 0;
             }
