@@ -122,9 +122,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 
         private static IEnumerator LoadResourcesCoroutine(CoroutineManager coroutine_manager, string url, int version, string resources_name, System.Action<UnityEngine.Object> callback) {
             LoadHelper helper = new LoadHelper(coroutine_manager);
-            // The version argument is not used here; the bundle is always requested with version
-            // 1.
-            yield return coroutine_manager.StartCoroutine(helper.LoadBundle<GameObject>(url, 1, resources_name));
+            // The bundle is requested with the caller's version.
+            yield return coroutine_manager.StartCoroutine(helper.LoadBundle<GameObject>(url, version, resources_name));
             UnityEngine.Object obj = helper.asset;
 			if(obj == null)
 				Debug.LogError("Asset not found at path: " + resources_name);
@@ -207,6 +206,10 @@ namespace Calmenia.BookEngine.LittleMermaid
                 m_asset_bundle = AUAssetBundleManager.getAssetBundle(url, version);
                 if (!m_asset_bundle) {
                     yield return m_coroutine_manager.StartCoroutine(DownloadAssetBundle(url, version));
+                }
+
+                if (!m_asset_bundle) {
+                    yield break;
                 }
 
                 if (resources_name == string.Empty || resources_name == null) {
