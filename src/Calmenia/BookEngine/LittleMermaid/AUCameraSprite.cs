@@ -166,7 +166,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 
 			if (pause) {
 				_cameraPlayer.Stop();
-			} else {
+			} else if (_isPlaying) {
 				_cameraPlayer.Start();
             }
         }
