@@ -250,7 +250,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 
 		private void PrepareForScale()
 		{
-			if (!scaleXEnabled && !scaleYEnabled) return;
+			if (!scaleXEnabled && !scaleYEnabled) { _shouldScaleX = false; _shouldScaleY = false; return; }
 			
 			if (_fingersScreenPos.Count < 2)
 				return;
