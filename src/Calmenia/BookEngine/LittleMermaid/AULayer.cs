@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Calmenia.BookEngine.LittleMermaid
 {
@@ -177,7 +178,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 			set {
 				if( Camera.main ){
 					Vector3 pos = Camera.main.ScreenToWorldPoint( new Vector3( value.x, value.y, 0 ) );
-					transform.position = new Vector3( pos.x, pos.y, transform.position.z );
+					worldCenter = new Vector2( pos.x, pos.y );
 				}else{
 					Debug.LogError( "Access screenCenter when there is no main camera" );
 				}
@@ -610,8 +611,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 			// This is done in late update so that changes to the hierarchy in Update will not
 			// cause the roots to be reordered mid update.
 			if( _rootLayers.Count > 0 && this == _rootLayers[0] ) {
-				_rootLayers.Sort();
-				_rootLayers.Reverse();
+				_rootLayers = _rootLayers.OrderByDescending( layer => layer.transform.position.z ).ToList();
 			}
 		}
 		
