@@ -174,7 +174,8 @@ namespace Calmenia.BookEngine.LittleMermaid
                     listener.OnSceneWillChange(scene);
                 
                 Resources.UnloadUnusedAssets();
-                scene.LoadScene (true, scene.CoroutineManager, sceneName, false);
+                _current_level_name = scene.targetScene;
+                scene.LoadScene (true, scene.CoroutineManager, scene.targetScene, false);
             }
             else
             {
