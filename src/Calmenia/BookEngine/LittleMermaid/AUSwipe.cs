@@ -164,6 +164,9 @@ namespace Calmenia.BookEngine.LittleMermaid {
 				if ( biggestDistanceMoved > 60.0f ) {
 					// Horizontal
 					if ( distanceX > distanceY ) {
+						if (!_horizontalSwipeEnabled) {
+							return;
+						}
 						if ( deltaX > 0 ) {	
 							foreach (MonoBehaviour obj in listeners) {
 								if (obj is AUSwipeListener) {
@@ -180,6 +183,9 @@ namespace Calmenia.BookEngine.LittleMermaid {
 					}
 					// Vertical
 					else {
+						if (!_verticalSwipeEnabled) {
+							return;
+						}
 						// A negative screen-space y change means the finger moved down.
 						if (deltaY < 0) {
 							foreach (MonoBehaviour obj in listeners) {
