@@ -473,7 +473,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 	      e = Mathf.Sqrt (1.0f - NSquared * c * c);
       						
 	      float tmpD = (e + bump_intensity * normal.z);
-	      refraction = new Vector2 (normal.x, normal.z) * tmpD;
+	      refraction = new Vector2 (normal.x, normal.y) * tmpD;
 	      refraction.Normalize();
 						
 	      // Displacement in grid cells grows with tilt and with depth plus local height. On flat
