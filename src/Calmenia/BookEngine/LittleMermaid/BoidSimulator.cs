@@ -311,9 +311,9 @@ public class BoidSimulator {
 			Vector2 diff = b.m_position - m_boids[i].m_position;
 			float dist = diff.magnitude;
 			
-			// Only the fish's own velocity is accumulated here, never its neighbours' velocities.
+			// The velocities of neighbours within the neighbourhood distance are accumulated here.
 			if (dist > 0.0f && dist < nb_dist) {
-				steer += b.m_velocity;
+				steer += m_boids[i].m_velocity;
 				count++;
 			}
 		}
