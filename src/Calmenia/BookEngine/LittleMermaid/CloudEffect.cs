@@ -67,7 +67,7 @@ public class CloudEffect : AUVisualEffect {
 
 	/// <summary>
 	/// Scatters particles onto pixels whose alpha is above about 10/255, and rejects any spot
-	/// within 7.68 pixels of a cloud already placed. index counts misses since the last opaque hit;
+	/// within 7.68 pixels of a cloud already placed. index counts misses since the last placed cloud;
 	/// after more than m_particle_count misses in a row, the loop stops and leaves the remaining
 	/// particles at the origin.
 	/// </summary>
@@ -93,7 +93,6 @@ public class CloudEffect : AUVisualEffect {
 			
 			if (pixels[y * width + x].a > 0.0392) {
 				place_cloud = true;
-				index = 0;
 			}	
 			
 			index++;
@@ -121,6 +120,7 @@ public class CloudEffect : AUVisualEffect {
 					m_cloud[i].m_groupID = 0;
 				}
 				i++;
+				index = 0;
 			}
 		}	
 	}	
@@ -207,9 +207,9 @@ public class CloudEffect : AUVisualEffect {
 		float scale_y = imageDim.y / (bbox_ur_ndc.y - bbox_ll_ndc.y);
 		
 		for (int i = 0;i < m_particle_count;i++) {
-			// The y offset is divided by scale_x rather than scale_y.
+			// Each offset is divided by the scale of its own axis.
 			float diff_x = bbox_ll_ndc.x + m_cloud[i].m_position.x/scale_x - m_touch_location.x;
-			float diff_y = bbox_ll_ndc.y + m_cloud[i].m_position.y/scale_x - m_touch_location.y;
+			float diff_y = bbox_ll_ndc.y + m_cloud[i].m_position.y/scale_y - m_touch_location.y;
 			
 			// This cheap box test skips particles more than 0.2 box units from the touch on either
 			// axis before the square root is taken.
