@@ -1,11 +1,12 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.LittleMermaid
 {
     /// <summary>
     /// Parses "rgba(r,g,b,a)" markup; fewer than four comma parts throws, and each part goes to
-    /// float.Parse with the current culture's number format.
+    /// float.Parse with the invariant culture's number format.
     /// </summary>
     public class ColorRGBA
     {
@@ -22,10 +23,10 @@ namespace Calmenia.BookEngine.LittleMermaid
 
             var split = color.Split(',');
 
-            rgba[0] = float.Parse(split[0].Trim());
-            rgba[1] = float.Parse(split[1].Trim());
-            rgba[2] = float.Parse(split[2].Trim());
-            rgba[3] = float.Parse(split[3].Trim());
+            rgba[0] = float.Parse(split[0].Trim(), CultureInfo.InvariantCulture);
+            rgba[1] = float.Parse(split[1].Trim(), CultureInfo.InvariantCulture);
+            rgba[2] = float.Parse(split[2].Trim(), CultureInfo.InvariantCulture);
+            rgba[3] = float.Parse(split[3].Trim(), CultureInfo.InvariantCulture);
 
             // Values pass to Color unscaled, so 126 stays 126 rather than 126/255.
             colorVector = new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
