@@ -57,9 +57,9 @@ namespace Calmenia.BookEngine.LittleMermaid
         	
 			
 			// WorldToScreenPoint measures y from the bottom while GUI rects measure from the top,
-			// so the Rect keeps that origin as computed here.
+			// so y is flipped against Screen.height here.
 			AgeArea.x = mmmin.x;
-			AgeArea.y = mmmin.y;
+			AgeArea.y = Screen.height - mmmax.y;
 			AgeArea.height = mmmax.y-mmmin.y;
 			AgeArea.width = mmmax.x-mmmin.x;
 			
@@ -153,14 +153,15 @@ namespace Calmenia.BookEngine.LittleMermaid
     
      	void sendEmail ()
     	{
-     		// Mail is only offered on iOS and Android; elsewhere the gate closes and nothing
-     		// follows.
+     		// Mail is only offered on iOS and Android; elsewhere the promo popup is shown again.
      		if(Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android){
     			Resources.UnloadUnusedAssets();
-      			// If mail cannot be sent the promo popup stays hidden, since
+      			// If mail cannot be sent the promo popup is restored here, since
       			// OnMailComposerFinished never runs to restore it.
-      			if (!MailComposer.CanSendMail())
+      			if (!MailComposer.CanSendMail()) {
+        		showPromoBG();
         		return;
+      			}
       
       			_mailComposer.CreateMailComposer("Scene");
       			_mailComposer.SetTo("promotions@talebox.example");
@@ -168,6 +169,9 @@ namespace Calmenia.BookEngine.LittleMermaid
       			
       			_mailComposer.SetSubject("FREE promo code request");
       			_mailComposer.ShowMailComposer();
+     		}
+     		else {
+     			showPromoBG();
      		}
     	}
 		
