@@ -111,8 +111,8 @@ public class DalviZaLittleMermaidLoadingPage : MonoBehaviour {
         while (true)
         {
           // Spins until the width/height ratio matches, then waits one more frame; with an unknown
-          // orientation string it never ends.
-          if ((bookOrientation == "landscape" && Screen.width > Screen.height) || (bookOrientation == "portrait" && Screen.width < Screen.height))
+          // orientation string it only waits the one frame.
+          if ((bookOrientation == "landscape" && Screen.width > Screen.height) || (bookOrientation == "portrait" && Screen.width < Screen.height) || (bookOrientation != "landscape" && bookOrientation != "portrait"))
           {
         int initial_frame_count = Time.frameCount;
 
