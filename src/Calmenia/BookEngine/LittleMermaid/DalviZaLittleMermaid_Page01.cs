@@ -325,7 +325,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		
 		/// <summary>
 		/// Touches are ignored during the slide. Only finger 0 steers the fish so other fingers
-		/// cannot fight it. On the right page this assumes the boid simulator has been built.
+		/// cannot fight it. On the right page the fish respond only once the boid simulator is built.
 		/// </summary>
 		private void DisturbWater(Vector2 pos, int finger_id, AUVisualEffect.TouchType type) {
 			if (_phase_animation.isPlaying) {
@@ -338,7 +338,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 			} else if (_phase_index==1) {
 				_water_effect_right_page.disturb(pos, type, null, 0, 0);
 				
-				if (finger_id==0) {
+				if (finger_id==0 && _boid_simulator!=null) {
 					if (type == AUVisualEffect.TouchType.TOUCH_START) {
 						_boid_simulator.gatherFishes(pos);	
 					} else if (type == AUVisualEffect.TouchType.TOUCH_MOTION) {
