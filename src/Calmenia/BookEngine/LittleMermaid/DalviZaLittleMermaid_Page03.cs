@@ -305,7 +305,7 @@ public class DalviZaLittleMermaid_Page03 : MonoBehaviour, AUBasicAnimListener, A
 				type);
 
 			// Only the first finger steers the school. Other fingers only ripple the water.
-			if (finger_id == 0) {
+			if (finger_id == 0 && _boid_simulator != null) {
 				if (type == AUVisualEffect.TouchType.TOUCH_START) {
 					_boid_simulator.gatherFishes(pos);
 				}
