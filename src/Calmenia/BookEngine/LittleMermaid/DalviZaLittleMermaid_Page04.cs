@@ -289,11 +289,11 @@ public class DalviZaLittleMermaid_Page04 : MonoBehaviour, AUAnimationsListener, 
             _water_effect_right_page.disturb(pos, type, null);
 
             // Only the first finger steers the school; any finger ripples the water.
-            if (finger_id == 0) {
+            if (finger_id == 0 && _boid_simulator != null) {
                 if (type == AUVisualEffect.TouchType.TOUCH_START) {
-                    // This assumes the boid simulator exists. It is built only after all five
-                    // prefabs have loaded, one frame later, so a touch on the right half before
-                    // that would reach a null simulator.
+                    // The boid simulator is built only after all five prefabs have loaded, one
+                    // frame later, so until then a touch on the right half only ripples the
+                    // water.
                     _boid_simulator.gatherFishes(pos);
                 } else if (type == AUVisualEffect.TouchType.TOUCH_MOTION) {
                     _boid_simulator.moveFishes(pos);
