@@ -302,10 +302,10 @@ namespace Calmenia.BookEngine.LittleMermaid {
 
                 // Only the first finger steers the school of fish. Other fingers only ripple the
                 // water.
-                if (finger_id == 0) {
+                if (finger_id == 0 && _boid_simulator != null) {
                     if (type == AUVisualEffect.TouchType.TOUCH_START) {
-                        // This assumes the simulator already exists. A touch on the right half
-                        // before all prefabs have loaded would reach a null simulator.
+                        // The simulator exists only after all prefabs have loaded. Until then,
+                        // touches on the right half only ripple the water.
                         _boid_simulator.gatherFishes(pos);
                     } else if (type == AUVisualEffect.TouchType.TOUCH_MOTION) {
                         _boid_simulator.moveFishes(pos);
