@@ -490,7 +490,7 @@ namespace Calmenia.BookEngine.QuickBook
             else
             {
                 // Start this image animation at the beginning only when select anim index is different from previous one
-                if (animIndex != _previousImageAnimIndex)
+                if ((animIndex != _previousImageAnimIndex) || ((_curImageAnimIndex != -1) && (_curImageAnimIndex != animIndex)))
                 {
                     _imageAnimTimer = 0;
                 }
@@ -660,6 +660,12 @@ namespace Calmenia.BookEngine.QuickBook
 		/// </summary>
 		private void Update()
         {
+            if (_curImageAnimIndex == -1)
+                _shouldUpdateImageAnim = false;
+
+            if (_curTransformAnimIndex == -1)
+                _shouldUpdateTransformAnim = false;
+
             if (_shouldUpdateImageAnim)
             {
                 // The crossing is only counted when the timer was below the end frame before this
@@ -774,8 +780,9 @@ namespace Calmenia.BookEngine.QuickBook
         
 		private void LateUpdate()
 		{
-			// The flags are copied only here, and in the auto-stop methods. A Stop call made
-			// during Update lets the rest of that Update finish first.
+			// The flags are copied here, and in the auto-stop methods; Update drops the flag of a
+			// stopped track. A Stop call made during Update lets the rest of that Update finish
+			// first.
 			_shouldUpdateImageAnim = _isPlayingImageAnim;
 			_shouldUpdateTransformAnim = _isPlayingTransformAnim;
 		}
