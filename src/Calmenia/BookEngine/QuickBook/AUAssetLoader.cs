@@ -42,10 +42,15 @@ public static class AUAssetLoader
 			m_asset_bundle = AUAssetBundleManager.getAssetBundle(url, version);
 			
 			// After a download, m_asset_bundle stays null if the bundle manager has no bundle, and
-			// the loads below throw.
+			// the asset is then left null.
 			if(!m_asset_bundle)
 			{
 				yield return m_coroutine_manager.StartCoroutine(DownloadAssetBundle(url, version));
+			}
+			
+			if(!m_asset_bundle)
+			{
+				yield break;
 			}
 			
 			
@@ -220,8 +225,8 @@ public static class AUAssetLoader
 	{
 		LoadHelper helper = new AUAssetLoader.LoadHelper(coroutine_manager);
 		
-		// The version passed in is ignored; the bundle is always fetched with version 1.
-		yield return coroutine_manager.StartCoroutine(helper.LoadBundle<UnityEngine.GameObject>(url, 1, resources_name));
+		// The bundle is fetched with the version passed in.
+		yield return coroutine_manager.StartCoroutine(helper.LoadBundle<UnityEngine.GameObject>(url, version, resources_name));
 
 		UnityEngine.Object val = helper.asset;
 		
