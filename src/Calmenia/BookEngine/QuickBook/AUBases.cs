@@ -316,7 +316,7 @@ namespace Calmenia.BookEngine.QuickBook
 					_timer = duration + delay;
 					_isPlaying = false;
 				}
-				float t = easingFunc( (_timer - delay)/duration );
+				float t = easingFunc( duration > 0 ? (_timer - delay)/duration : 1.0f );
 				
 				// Update targets
 				if( typeof(T) == typeof(float) )
