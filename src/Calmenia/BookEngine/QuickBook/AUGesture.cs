@@ -307,6 +307,8 @@ namespace Calmenia.BookEngine.QuickBook
         {
             if (!scaleXEnabled && !scaleYEnabled)
             {
+                _shouldScaleX = false;
+                _shouldScaleY = false;
                 return;
             }
 
