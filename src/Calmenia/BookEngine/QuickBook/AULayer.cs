@@ -196,7 +196,7 @@ namespace Calmenia.BookEngine.QuickBook {
 			set {
 				if (Camera.main) {
 					Vector3 worldPos = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y, 0f));
-					transform.position = new Vector3(worldPos.x, worldPos.y, transform.position.z);
+					worldCenter = new Vector2(worldPos.x, worldPos.y);
 				} else {
 					Debug.LogError("Access screenCenter when there is no main camera");
 				}
@@ -760,8 +760,8 @@ namespace Calmenia.BookEngine.QuickBook {
 
 		void PropagateTouchEvent(AUTouchEvent evt) {
 			// Check disabled or invisible.
-			if (_childrenTouchDisabled) return;
 			if (_disableTouchWhenInvisible && opacity == 0f) return;
+			if (_childrenTouchDisabled) { ProcessTouchEvent(evt); return; }
 
 			var copy = new List<AULayer>(_children);
 			// The last child is asked first, then this layer, so children are handled before their
