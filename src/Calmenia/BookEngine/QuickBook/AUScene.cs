@@ -191,8 +191,10 @@ namespace Calmenia.BookEngine.QuickBook
 					listener.OnSceneWillChange (sceneComponent);
 				}
 				Resources.UnloadUnusedAssets ();
-				UnityEngine.Debug.Log ("load scene 0: " + sceneName);
-				AUAssetLoader.LoadLevelAsync (sceneComponent.CoroutineManager, PageManager.LevelAssetBundleURL, 1, sceneName);
+				// This name is later written as the bookmark once the level has loaded.
+				_current_level_name = sceneComponent.targetScene;
+				UnityEngine.Debug.Log ("load scene 0: " + sceneComponent.targetScene);
+				AUAssetLoader.LoadLevelAsync (sceneComponent.CoroutineManager, PageManager.LevelAssetBundleURL, 1, sceneComponent.targetScene);
 			} else {
 				//we do not support transition to an anonymous scene
 				if (sceneComponent.targetScene == string.Empty) {
