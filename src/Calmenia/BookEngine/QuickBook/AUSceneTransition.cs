@@ -756,10 +756,10 @@ namespace Calmenia.BookEngine.QuickBook {
 								// UVs are cut in by the same amount on each side, and the position
 								// is shifted by half the lost size.
 								pl.Size = tile_dim * factor;
-								pl.UpdateUVs((i * tile_dim.x + tile_dim.x * factor / 2) / _transitionLayer.size.x,
-									(j * tile_dim.y + tile_dim.y * factor / 2) / _transitionLayer.size.y,
-									(i * tile_dim.x + tile_dim.x * (2-factor) / 2) / _transitionLayer.size.x,
-									(j * tile_dim.y + tile_dim.y * (2-factor) / 2) / _transitionLayer.size.y
+								pl.UpdateUVs((i * tile_dim.x + tile_dim.x * (1-factor) / 2) / _transitionLayer.size.x,
+									(j * tile_dim.y + tile_dim.y * (1-factor) / 2) / _transitionLayer.size.y,
+									(i * tile_dim.x + tile_dim.x * (1+factor) / 2) / _transitionLayer.size.x,
+									(j * tile_dim.y + tile_dim.y * (1+factor) / 2) / _transitionLayer.size.y
 									);
 								// With factor 0.5 and 64 unit tiles the plane is 32 units wide and
 								// sits 16 units in from the tile's corner.
