@@ -175,6 +175,7 @@ namespace Calmenia.BookEngine.QuickBook
 			// A missing mesh must be rebuilt first, since UpdateUVs and UpdateVertices only write
 			// into an existing mesh.
 			if (!mesh) {
+				_imageName = _atlas.elements[atlasIndex].name;
 				CreateMissingMesh();
 			}
 			
@@ -238,7 +239,9 @@ namespace Calmenia.BookEngine.QuickBook
 				int index = _atlas.GetIndexByName(_imageName);
 				if (index != -1) {
 					Rect trimRect = _atlas.elements[index].trimRect;
-					Vector2 textureSize = new Vector2(trimRect.width, trimRect.height);
+					Vector2 textureSize = _atlas.elements[index].rotated
+						? new Vector2(trimRect.height, trimRect.width)
+						: new Vector2(trimRect.width, trimRect.height);
 					CreateMesh(textureSize);
 				}
 				else {
