@@ -159,7 +159,7 @@ namespace Calmenia.BookEngine.QuickBook
 				float absVertical = Mathf.Abs(vertical);
 				
 				float maxDirection = Mathf.Max(absHorizontal, absVertical);
-				if (maxDirection > 60.0f) {
+				if (maxDirection > 60.0f && _listener != null) {
 					if (absHorizontal > absVertical) {
 						if (horizontal > 0.0f)
 							_listener.OnRightSwipe();
