@@ -366,7 +366,7 @@ public class CameraPicsManager : MonoBehaviour{
 				Destroy (child.gameObject);
 			}
 		}
-		mCameraImageList.Clear();
+		mCameraImageList = new List<CameraImage>();
 		// Back to -1 so the next photo starts again at pics0.
 		mNextPicIndex = -1;
 	}
@@ -403,8 +403,10 @@ public class CameraPicsManager : MonoBehaviour{
 		  // The 4x4 size is only a placeholder; loading the image resizes the texture.
 		  Texture2D tex = new Texture2D(4, 4, TextureFormat.ARGB32, false);
           WWW www = new WWW(urlstr);
+          List<CameraImage> imageList = mCameraImageList;
           yield return www;
-          if(www.error == null)
+          bool isCurrent = imageList == mCameraImageList && index < imageList.Count;
+          if(www.error == null && isCurrent)
           {
 			  www.LoadImageIntoTexture(tex);
 			  GameObject tempGO = Object.Instantiate(mPicsPrefab) as GameObject;
@@ -419,11 +421,11 @@ public class CameraPicsManager : MonoBehaviour{
 			  Position scale = new Position(mCameraImageList[index].mScale);
 			  tempGO.transform.localScale = new Vector3(scale.x, scale.y, 1);
 			  tempGO.transform.localEulerAngles = new Vector3 (0, 0, float.Parse(mCameraImageList[index].mRotation));
-			  mCoroutineManager.DecrementCoroutineStatus(Coroutines.CoroutinesType.CameraImages);
           }
+          mCoroutineManager.DecrementCoroutineStatus(Coroutines.CoroutinesType.CameraImages);
 		  // Camera mode is turned off once the last photo's load finishes, so the loaded photos
 		  // cannot be selected until the mode is set again.
-		  if(index == mCameraImageList.Count -1)
+		  if(isCurrent && index == mCameraImageList.Count -1)
 		  {
 			   SetCameraMode(false);
 		  }
