@@ -54,6 +54,9 @@ public class Coroutines : MonoBehaviour {
 		  
 		// The audio counter goes down only when the caller asked for tracking and the clip is
 		// ready to play.
+		while(src_audio.clip.isReadyToPlay != true){
+			yield return null;
+		}
 		if(src_audio.isPlaying != true && src_audio.clip.isReadyToPlay == true){  /* gets the Ready To Play state */  
 			if(updateHandler)
 			{
@@ -103,6 +106,10 @@ public class Coroutines : MonoBehaviour {
 			  {
 				  DecrementCoroutineStatus(CoroutinesType.BGImages);
 			  }
+          }
+          else if(updateHandler)
+          {
+			  DecrementCoroutineStatus(CoroutinesType.BGImages);
           }
 		  www.Dispose();
 		  www = null;
