@@ -126,7 +126,7 @@ namespace Calmenia.BookEngine.QuickBook
                 if (transform.position.y > gameObject.GetComponent<QBDictionaryManager>().mHeight / 2)
                     transform.position = new Vector3(transform.position.x, transform.position.y - (-gameObject.GetComponent<QBDictionaryManager>().mHeight / 2 + transform.position.y) * Time.deltaTime * 5, transform.position.z);
                 else if (transform.position.y < -gameObject.GetComponent<QBDictionaryManager>().mHeight / 2)
-                    transform.position = new Vector3(transform.position.x, transform.position.y + (gameObject.GetComponent<QBDictionaryManager>().mHeight / 2 - transform.position.y) * Time.deltaTime * 5, transform.position.z);
+                    transform.position = new Vector3(transform.position.x, transform.position.y + (-gameObject.GetComponent<QBDictionaryManager>().mHeight / 2 - transform.position.y) * Time.deltaTime * 5, transform.position.z);
             }
         }
     }
