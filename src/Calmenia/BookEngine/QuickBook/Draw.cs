@@ -620,7 +620,9 @@ namespace Calmenia.BookEngine.QuickBook
 			}
 			byte[] bytes = mSavedTexture.EncodeToPNG();
 
-			Directory.CreateDirectory(Path.GetDirectoryName(filename));
+			string directory = Path.GetDirectoryName(filename);
+			if (!string.IsNullOrEmpty(directory))
+				Directory.CreateDirectory(directory);
 			File.WriteAllBytes(filename, bytes);
 		}
 
