@@ -65,7 +65,7 @@ public static class EditModeUtility
 		{
 			UnityEngine.Object asset = null;
 #if UNITY_EDITOR
-			asset = UnityEditor.AssetDatabase.LoadAssetAtPath(filePath, typeof(Texture2D));
+			asset = UnityEditor.AssetDatabase.LoadAssetAtPath("Assets" + filePath.Substring(Application.dataPath.Length).Replace('\\', '/'), typeof(Texture2D));
 #endif
 			return asset as Texture2D;
 		}
