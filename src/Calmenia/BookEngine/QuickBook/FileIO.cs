@@ -31,7 +31,8 @@ namespace Calmenia.BookEngine.QuickBook {
       }
 
       // Create a folder if one doesn't already exist
-      System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filename));
+      string dir = System.IO.Path.GetDirectoryName(filename);
+      if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
       System.IO.File.WriteAllText(filename, text);
     }
 
