@@ -337,6 +337,11 @@ namespace Calmenia.BookEngine.QuickBook{
 			GameObject th = mThumbnailList[index];
 			mThumbnailList.RemoveAt(index);
 			
+			if(mThumbnailHighlight.transform.parent == th.transform)
+			{
+				UpdateThumbnailHighlight(null);
+			}
+			
 			Debug.Log("Deleted thumbnail  at index "+index);
 			
 			UpdateThumbnailLocations ();
@@ -368,6 +373,11 @@ namespace Calmenia.BookEngine.QuickBook{
 				// A null path counts as loaded and leaves the default background for that slot.
 				mThumbnailTexArray[atIndex] = null;
 				mTexturesLoaded++;
+				
+				if(mTexturesLoaded==mInitialCount)
+				{
+					AllocateThumbnails();
+				}
 
 			}else{ StartCoroutine(LoadTexture(texturePath,atIndex)); }
 		}
