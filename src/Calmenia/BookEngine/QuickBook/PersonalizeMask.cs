@@ -85,6 +85,7 @@ namespace Calmenia.BookEngine.QuickBook
 			{
 				Directory.Delete (UrlUtils.GetLocalPathFromLocalFileUrl(mMaskDataPathPrefix), true);
 			}			
+			CreateRequiredDirectories(UrlUtils.GetLocalPathFromLocalFileUrl(mMaskDataPathPrefix));
 		}
 
 		void IDraw.OnHotSpotDrawingDone()
@@ -168,7 +169,7 @@ namespace Calmenia.BookEngine.QuickBook
 		{			
 			// This has no range check. Callers should only use it after IsAudioAvaiable has
 			// returned true for the current edit index.
-			string audioPath = "file://" + mMaskDataPathPrefix + mMaskInfoList[mEditingHotspotWithIndex].mAudioPath;
+			string audioPath = mMaskDataPathPrefix + mMaskInfoList[mEditingHotspotWithIndex].mAudioPath;
 			return audioPath;
 		}
 
@@ -281,10 +282,10 @@ namespace Calmenia.BookEngine.QuickBook
 				UnityEngine.Debug.LogError(("Something wrong with the mask info index, could not save the data." + index));
 				return;
 			}
-			// The clip file is named after the hotspot index, so hotspot 2 records to "2.wav"
+			// A new clip file is named after the hotspot index, so hotspot 2 records to "2.wav"
 			// under the page's Mask folder. Removing an entry from the list does not rename the
 			// files of the entries after it.
-			string localMaskAudioPath = index.ToString() + ".wav";
+			string localMaskAudioPath = isNewColor ? index.ToString() + ".wav" : mMaskInfoList[index].mAudioPath;
 
 			if (isNewColor) 
 			{
