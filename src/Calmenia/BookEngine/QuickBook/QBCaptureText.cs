@@ -87,7 +87,11 @@ namespace Calmenia.BookEngine.QuickBook
 			}
 			else if (mKeyboard.wasCanceled)
 			{
-				Debug.LogError("Keyboard text is cancalled, what do to??");
+				mKeyboard = null;
+				if(mListener != null)
+				{
+					mListener.OnInputDone(mEnteredText);
+				}
 			}
 			else if(mKeyboard.active == false)
 			{
