@@ -102,9 +102,9 @@ namespace Calmenia.BookEngine.QuickBook
 			QBButton.ButtonState color_button;
 			for(int color_index=0; color_index <  mNumColorButtons;color_index++)
 			{
-				// Colour button 3 starts highlighted, but mStrHighlightedButton is not set to its
+				// Colour button 3 starts highlighted, and mStrHighlightedButton is set to its
 				// name here.
-				if(color_index==3) color_button = QBButton.ButtonState.HIGHLIGHTED;
+				if(color_index==3) { color_button = QBButton.ButtonState.HIGHLIGHTED; mStrHighlightedButton = "qbButtons" + color_index; }
 				else color_button = QBButton.ButtonState.NORMAL;
 				
 				// The modulo wraps the palette when more than 8 colour buttons are requested.
