@@ -391,7 +391,7 @@ namespace Calmenia.BookEngine.TeddyDay {
             // the timer where it was. Only a different animation restarts from frame 0.
             if (startFrame != -1) {
                 _imageAnimTimer = (float)startFrame;
-            } else if (animIndex != _previousImageAnimIndex) {
+            } else if (animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex)) {
                 _imageAnimTimer = 0.0f;
             }
 
@@ -467,8 +467,9 @@ namespace Calmenia.BookEngine.TeddyDay {
         //Stop image animation
         public void StopImageAnim() {
             // Unlike the automatic stop, this keeps the timer so that a later play of the same
-            // animation can resume from it. The update flag stays set until LateUpdate.
+            // animation can resume from it. The update flag is cleared at once.
             _isPlayingImageAnim = false;
+            _shouldUpdateImageAnim = false;
 
             _previousImageAnimIndex = _curImageAnimIndex;
             _curImageAnimIndex = -1;
@@ -477,6 +478,7 @@ namespace Calmenia.BookEngine.TeddyDay {
         //Stop transform animation
         public void StopTransformAnim() {
             _isPlayingTransformAnim = false;
+            _shouldUpdateTransformAnim = false;
 
             _previousTransformAnimIndex = _curTransformAnimIndex;
             _curTransformAnimIndex = -1;
