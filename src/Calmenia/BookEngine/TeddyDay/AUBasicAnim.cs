@@ -93,7 +93,7 @@ namespace Calmenia.BookEngine.TeddyDay
 				}
 
 				// Calculate the current lerp value using the easing function
-                float t = easingFunc((_timer - delay) / duration);
+                float t = easingFunc(duration > 0.0f ? (_timer - delay) / duration : 1.0f);
 				
 				// Check if T is a float
 				if (typeof(T) == typeof(float))
