@@ -143,7 +143,7 @@ namespace Calmenia.BookEngine.TeddyDay {
 
 		// Detects a two-finger edit and starts the process
 		private void PrepareForScale() {
-			if (!scaleXEnabled && !scaleYEnabled) return;
+			if (!scaleXEnabled && !scaleYEnabled) { _shouldScaleX = false; _shouldScaleY = false; return; }
 			if (_fingersScreenPos.Count < 2) return;
 			Vector2 screenPos1 = _fingersScreenPos[_fingersOrder[0]];
 			Vector2 screenPos2 = _fingersScreenPos[_fingersOrder[1]];
