@@ -988,10 +988,10 @@ namespace Calmenia.BookEngine.TeddyDay
 
         void Update()
         {
-            // only handle touch for the first root layer
-            if (Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers[0] && !AUScene.isPlayingTransition)
+            // only handle touch for the first active root layer
+            if (Application.isPlaying && this == FirstActiveRootLayer() && !AUScene.isPlayingTransition)
             {
-                // Only the first root dispatches, so each touch is read once per frame for all
+                // Only the first active root dispatches, so each touch is read once per frame for all
                 // layers. No touches are handled while a scene transition plays.
                 DetectTouch();
             }
@@ -1015,7 +1015,7 @@ namespace Calmenia.BookEngine.TeddyDay
 
             // One layer sorts the shared list each frame. The reverse turns ascending Z into
             // descending Z.
-            if (_rootLayers.Count > 0 && this == _rootLayers[0])
+            if (this == FirstActiveRootLayer())
             {
                 _rootLayers.Sort();
                 _rootLayers.Reverse();
@@ -1101,6 +1101,16 @@ namespace Calmenia.BookEngine.TeddyDay
         private void RemoveFromRootLayers()
         {
             _rootLayers.Remove(this);
+        }
+
+        private static AULayer FirstActiveRootLayer()
+        {
+            foreach (AULayer layer in _rootLayers)
+            {
+                if (layer && layer.isActiveAndEnabled)
+                    return layer;
+            }
+            return null;
         }
 
         #endregion // Z Orders
