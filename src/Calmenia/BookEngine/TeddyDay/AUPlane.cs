@@ -279,7 +279,7 @@ namespace Calmenia.BookEngine.TeddyDay
 				mesh.normals = normals;
 				mesh.colors = colors;
 				
-				// The old mesh is destroyed only after the new one is fully built.
+				// At play, the old mesh is destroyed only after the new one is fully built.
 				DestroyCurrentMesh();
 				
 				this.mesh = mesh;
@@ -303,7 +303,8 @@ namespace Calmenia.BookEngine.TeddyDay
 
 			private void DestroyCurrentMesh () 
 			{
-				if (mesh) 
+				// In edit mode the shared mesh may be used by another plane, so it is not destroyed.
+				if (Application.isPlaying && mesh) 
 				{
 					DestroyImmediate (mesh);
 				}
