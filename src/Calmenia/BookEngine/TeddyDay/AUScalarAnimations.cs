@@ -332,7 +332,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			m_cur_scale = Vector3.Lerp(m_start_scale,m_end_scale,delta);
 			m_cur_alpha = Mathf.Lerp(m_start_alpha,m_end_alpha,delta);
 			
-			if(m_current_time > m_duration)
+			if(m_current_time > m_delay + m_duration)
 			{
 				m_cur_loop ++;
 				if( m_loop_num >= 0 && m_cur_loop  >= m_loop_num)
