@@ -206,6 +206,7 @@ namespace Calmenia.BookEngine.TeddyDay
                     return;
                 }
                 
+                AUSceneTransition.isPlayingTransition = true;
                 scene.StartCoroutine(scene.PrepareTransition());
             }
         }
