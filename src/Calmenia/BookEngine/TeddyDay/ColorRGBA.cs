@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.TeddyDay
@@ -21,10 +22,10 @@ namespace Calmenia.BookEngine.TeddyDay
 			rgba = new float[4];
 			string[] rgbas = color.Split(',');
 			
-			rgba[0] = float.Parse(rgbas[0].Trim());
-			rgba[1] = float.Parse(rgbas[1].Trim());
-			rgba[2] = float.Parse(rgbas[2].Trim());
-			rgba[3] = float.Parse(rgbas[3].Trim());
+			rgba[0] = float.Parse(rgbas[0].Trim(), CultureInfo.InvariantCulture);
+			rgba[1] = float.Parse(rgbas[1].Trim(), CultureInfo.InvariantCulture);
+			rgba[2] = float.Parse(rgbas[2].Trim(), CultureInfo.InvariantCulture);
+			rgba[3] = float.Parse(rgbas[3].Trim(), CultureInfo.InvariantCulture);
 			
 			colorVector = new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
 		}
