@@ -98,12 +98,14 @@ namespace Calmenia.BookEngine.TeddyDay
 		}
 		
 		/// <summary>
-		/// Finishes only once the screen's aspect matches the requested orientation, then waits one
+		/// Finishes once the screen's aspect matches the requested orientation (or at once when no
+		/// landscape or portrait orientation was requested), then waits one
 		/// more frame so the new size has settled.
 		/// </summary>
 		public IEnumerator waitScreenOrientationChange(string bookOrientation){
 			while(true){
-				if((bookOrientation == "landscape" && Screen.width > Screen.height) || 
+				if((bookOrientation != "landscape" && bookOrientation != "portrait") ||
+					(bookOrientation == "landscape" && Screen.width > Screen.height) || 
 					(bookOrientation == "portrait" && Screen.width < Screen.height)){
 					int initial_frame_count = Time.frameCount;
 					while(true){
