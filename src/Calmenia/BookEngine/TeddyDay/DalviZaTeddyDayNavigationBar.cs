@@ -50,6 +50,7 @@ namespace Calmenia.BookEngine.TeddyDay
 		private GameObject _sample_thumbnail;
 		private float _min_x;
 		private bool _enabled;
+		private bool _languageButtonTargetAdded;
 
 		private void Start(){
 			// Toggles start hidden and appear only after the dock finishes sliding in.
@@ -326,6 +327,9 @@ namespace Calmenia.BookEngine.TeddyDay
 		}
 		
 		public void OnLayerTouchCanceled(AULayer layer, AUTouchEvent evt){
+			if(evt.fingerId == _fingerId){
+				_fingerId = -1;
+			}
 		}
 
 		public void OnButtonUp (AUButton button)
@@ -468,8 +472,9 @@ namespace Calmenia.BookEngine.TeddyDay
 				_languageButtonAnim.fromValue = 0.0f;
 				_languageButtonAnim.toValue = 1.0f;
 				_languageButtonAnim.easingFunc = AUBasicAnim.EaseOut;
-				// Each dock slide-in adds another target, so the number of toggle updates per
-				// frame grows each time the dock is shown.
+				// The toggle target is added only on the first dock slide-in and reused afterwards.
+				if(!_languageButtonTargetAdded){
+				_languageButtonTargetAdded = true;
 				_languageButtonAnim.AddTarget(delegate(float val) {
 					_chineseToggle.transform.localPosition = new Vector3(Mathf.Lerp(_toggleButtonOrigin.x, _chineseButtonPos.x, val), Mathf.Lerp(_toggleButtonOrigin.y, _chineseButtonPos.y, val), _chineseToggle.transform.localPosition.z);
 					_chineseToggle.transform.localScale = new Vector3(val, val, 1.0f);
@@ -483,6 +488,7 @@ namespace Calmenia.BookEngine.TeddyDay
 					_thaiToggle.transform.localPosition = new Vector3(Mathf.Lerp(_toggleButtonOrigin.x, _thaiButtonPos.x, val), Mathf.Lerp(_toggleButtonOrigin.y, _thaiButtonPos.y, val), _thaiToggle.transform.localPosition.z);
 					_thaiToggle.transform.localScale = new Vector3(val, val, 1.0f);
 				});
+				}
 				_languageButtonAnim.Play(true);
 			}
 			else if(anim == _languageButtonAnim){
