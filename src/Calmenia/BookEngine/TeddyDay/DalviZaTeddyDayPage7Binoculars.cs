@@ -353,6 +353,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			} else if (glow == _cameraGlow) {
 				if (_isBinocularModeOn)
 					return;
+				_binacularOperation = BinacularOperation.OperationZoomOut;
 				SetBinocularMode (true);
 				_scene.ResetDock (false);
 				// The camera is limited to a 4:3 (1024/768) pixel rect while the binocular view is
@@ -451,6 +452,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			_birdMoveAnim.duration = duration;
 			_birdMoveAnim.fromValue = _bird_go.transform.localPosition;
 			_birdMoveAnim.toValue = new Vector3 (pos.x, pos.y, _bird_go.transform.localPosition.z);
+			_birdMoveAnim.RemoveAllTargets ();
 			_birdMoveAnim.AddTarget (delegate(Vector3 val) {
 				_bird_go.transform.localPosition = val;
 			});
