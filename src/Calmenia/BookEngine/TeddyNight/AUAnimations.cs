@@ -523,12 +523,14 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
         _isPlayingImageAnim = false;
         _previousImageAnimIndex = _curImageAnimIndex;
         _curImageAnimIndex = -1;
+        _shouldUpdateImageAnim = false;
     }
 
     public void StopTransformAnim() {
         _isPlayingTransformAnim = false;
         _previousTransformAnimIndex = _curTransformAnimIndex;
         _curTransformAnimIndex = -1;
+        _shouldUpdateTransformAnim = false;
     }
 
     public AUImageAnim GetImageAnimAt(int animIndex) {
@@ -724,8 +726,8 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
     }
 
     /// <summary>
-    /// Unlike StopImageAnim this also zeroes the timer and clears the update flag at once, so a
-    /// finished animation restarts from frame 0 and is not advanced again this frame.
+    /// Unlike StopImageAnim this also zeroes the timer, so a finished animation restarts from
+    /// frame 0; like it, the update flag is cleared at once so it is not advanced again this frame.
     /// </summary>
     private void AutoStopImageAnimation() {
         _isPlayingImageAnim = false;
@@ -744,7 +746,8 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
     }
 
     /// <summary>
-    /// Latching here makes play and stop calls made during a frame take effect in the next Update.
+    /// Latching here makes play calls made during a frame take effect in the next Update; stop
+    /// calls clear the flag at once.
     /// </summary>
     private void LateUpdate() {
         _shouldUpdateImageAnim = _isPlayingImageAnim;
