@@ -309,6 +309,8 @@ namespace Calmenia.BookEngine.TeddyNight
 		{
 			if (!scaleXEnabled && !scaleYEnabled)
 			{
+				_shouldScaleX = false;
+				_shouldScaleY = false;
 				return;
 			}
 
