@@ -251,7 +251,7 @@ namespace Calmenia.BookEngine.TeddyNight
                 if(Camera.main)
                 {
                     Vector3 position = Camera.main.ScreenToWorldPoint(new Vector3(value.x, value.y, 0f));
-                    transform.position = new Vector3(position.x, position.y, transform.position.z);
+                    worldCenter = new Vector2(position.x, position.y);
                 }
                 else
                 {
