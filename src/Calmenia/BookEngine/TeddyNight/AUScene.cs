@@ -174,6 +174,7 @@ namespace Calmenia.BookEngine.TeddyNight {
 		}
 
 		private IEnumerator PrepareTransition() {
+			AUSceneTransition.isPlayingTransition = true;
 			if (_hasDock) {
 				// The wait before hiding the dock is fixed at 1.5 seconds and delays the whole
 				// transition, including the screenshot.
