@@ -648,8 +648,8 @@ namespace Calmenia.BookEngine.TeddyNight
 				}
 				else
 				{
-					// Opening the door hides the current star at once. ActivityOverlay does not
-					// restart itself once _IsDoorOpen is true.
+					// Opening the door stops the star cycle and hides the current star at once.
+					StopCoroutine("ActivityOverlay");
 					_starGlow[_currentStarGlowIndex].renderer.enabled = false;
 					_starGlow[_currentStarGlowIndex].StopAnimation();
 					_starGlow[_currentStarGlowIndex].enabled = false;
