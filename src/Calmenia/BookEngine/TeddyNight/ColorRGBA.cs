@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.TeddyNight
@@ -19,12 +20,12 @@ namespace Calmenia.BookEngine.TeddyNight
 			rgba = new float[4];
 			
 			// Needs at least four comma-separated numbers, or indexing throws; any extras are
-			// ignored. float.Parse follows the current culture.
+			// ignored. Numbers are parsed with the invariant culture.
 			string[] rgbaStr = color.Split(',');
-			rgba[0] = float.Parse(rgbaStr[0].Trim());
-			rgba[1] = float.Parse(rgbaStr[1].Trim());
-			rgba[2] = float.Parse(rgbaStr[2].Trim());
-			rgba[3] = float.Parse(rgbaStr[3].Trim());
+			rgba[0] = float.Parse(rgbaStr[0].Trim(), CultureInfo.InvariantCulture);
+			rgba[1] = float.Parse(rgbaStr[1].Trim(), CultureInfo.InvariantCulture);
+			rgba[2] = float.Parse(rgbaStr[2].Trim(), CultureInfo.InvariantCulture);
+			rgba[3] = float.Parse(rgbaStr[3].Trim(), CultureInfo.InvariantCulture);
 			
 			colorVector = new Color(rgba[0],rgba[1],rgba[2],rgba[3]);
 		}	
