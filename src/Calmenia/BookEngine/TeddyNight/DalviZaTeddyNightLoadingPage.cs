@@ -94,7 +94,8 @@ namespace Calmenia.BookEngine.TeddyNight {
 		public IEnumerator waitScreenOrientationChange(string bookOrientation) {
 			while(true) {
 				if ( (bookOrientation == "landscape" && Screen.width > Screen.height) ||
-				     (bookOrientation == "portrait" && Screen.width < Screen.height) ) {
+				     (bookOrientation == "portrait" && Screen.width < Screen.height) ||
+				     (bookOrientation != "landscape" && bookOrientation != "portrait") ) {
 					int initial_frame_count = Time.frameCount;
 					while(true) {
 						if (initial_frame_count != Time.frameCount)
