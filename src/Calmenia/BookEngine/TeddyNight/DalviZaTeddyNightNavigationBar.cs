@@ -390,7 +390,12 @@ namespace Calmenia.BookEngine.TeddyNight
 			}
 
 			public void OnLayerTouchCanceled(AULayer layer, AUTouchEvent evt)
-			{}
+			{
+				if (evt.fingerId == _fingerId)
+				{
+					_fingerId = -1;
+				}
+			}
 
 			public void SetListener(IDalviZaTeddyNightNavigationBar l)
 			{
