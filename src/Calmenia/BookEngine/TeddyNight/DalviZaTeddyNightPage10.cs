@@ -221,8 +221,9 @@ namespace Calmenia.BookEngine.TeddyNight
 			}
 			_teddyGlow.renderer.enabled = false;
 			_teddyGlow.StartAnimation();
-			// ActivityMonitor restarts itself, so every clip that finishes adds one more running
-			// chain of hints.
+			// ActivityMonitor restarts itself, so the running chain is stopped before a new one
+			// is started.
+			StopCoroutine("ActivityMonitor");
 			StartCoroutine("ActivityMonitor");
 		}
 		
