@@ -24,6 +24,7 @@ namespace Calmenia.BookEngine.TeddyNight
 		
 		private AULayer _tapLayer;
 		private bool _tapLayerTouched;
+		private int _tapHoldId;
 		/// <summary>
 		/// Static, so the bottle script can raise it. Update consumes it once and resets it to
 		/// false.
@@ -169,7 +170,12 @@ namespace Calmenia.BookEngine.TeddyNight
 		
 		IEnumerator stopTapAnim(float time)
 		{	
+			int holdId = _tapHoldId;
 			yield return new WaitForSeconds(time);
+			if (holdId != _tapHoldId)
+			{
+				yield break;
+			}
 			StartCoroutine (enableAuMovable());
 			_rippleAnim.renderer.enabled = false;
 			_tapAudio.Stop ();
@@ -290,6 +296,7 @@ namespace Calmenia.BookEngine.TeddyNight
 					_tapAudio.Play ();
 				});
 				
+				_tapHoldId++;
 				_tapLayerTouched = true;
 				_tapAnim.renderer.enabled = true;
 				_tapAnim.PlayDefault(AUAnimations.AnimationType.Once, -1, 2);
