@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Calmenia.BookEngine.TeddyNight
 {
@@ -26,8 +27,8 @@ namespace Calmenia.BookEngine.TeddyNight
 			}
 			else
 			{
-				x = float.Parse(posStr[0].Replace( "px", String.Empty ).Trim());
-				y = float.Parse(posStr[1].Replace( "px", String.Empty ).Trim());
+				x = float.Parse(posStr[0].Replace( "px", String.Empty ).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(posStr[1].Replace( "px", String.Empty ).Trim(), CultureInfo.InvariantCulture);
 			}
 		}	
 	}
