@@ -775,10 +775,14 @@ public class CustomizationBlock : MonoBehaviour
             if (System.IO.File.Exists(UrlUtils.GetLocalPathFromLocalFileUrl(filepath)))
             {
                 yield return StartCoroutine(manager.LoadAudioClip(filepath, false, text_Block_index));
+                // Copied only after this block's own default clip has loaded.
+                block_defaultaudios = manager.defaultaudios;
             }
-            // Copied even when no default file exists, so it may hold a clip left by another
-            // block.
-            block_defaultaudios = manager.defaultaudios;
+            else
+            {
+                block_defaultaudios = null;
+                manager.defaultaudios = null;
+            }
         }
         else
         {
@@ -838,7 +842,7 @@ public class CustomizationBlock : MonoBehaviour
 
     public void StopRecordingAndSaveFile()
     {
-        if (!Microphone.IsRecording(null))
+        if (!Microphone.IsRecording(null) && !(goAudioSource != null && GetGameObjectFromType(CBUI_TYPE.AUDIO_STOP_BUTTON).renderer.enabled))
             return;
 
         bool status = false;
