@@ -787,7 +787,7 @@ public class GUITouchScroll: MonoBehaviour {
           // 70, both kept. "again" would reach 105, so " hello world" is emitted and the count
           // resets. "again" is not consumed and is tried again on the fresh line.
           lineWidth += (currentWord.Length * VerticalScroll.fontWidth);
-          if(lineWidth < width) {
+          if(lineWidth < width || currentMultipleLine == string.Empty) {
             currentMultipleLine = currentMultipleLine + " " + currentWord.Trim();
             wordIndex++;
           }
@@ -1290,7 +1290,7 @@ public class GUITouchScroll: MonoBehaviour {
       labelStyle.font.material = MenuScript.fontObj.material;
 
       GreenBtnStyle.font = MenuScript.groupDes;
-      GreenBtnStyle.font.material = MenuScript.fontObj.material;
+      GreenBtnStyle.font.material = MenuScript.groupDes.material;
 
       BlueBtnStyle.font = MenuScript.fontObj;
       BlueBtnStyle.font.material = MenuScript.fontObj.material;
@@ -2366,7 +2366,7 @@ public class GUITouchScroll: MonoBehaviour {
     } else {
     }
 
-    if(GlobalVariables.librarySceneEnabled && !book.currentlyOwned) {
+    if(GlobalVariables.librarySceneEnabled && book != null && !book.currentlyOwned) {
       sampleStyle.normal.background = VerticalScroll.sampleLarge;
       GUI.Label(ScaleRect.scaledRect(res + 2, popUpImageY,
                            VerticalScroll.sampleLarge.width, VerticalScroll.sampleLarge.height), string.Empty,
@@ -3298,12 +3298,9 @@ public class GUITouchScroll: MonoBehaviour {
         }
       }
 
-      // index moves on only when all three files are on disk. A product whose download fails is
-      // tried again on the next pass, after the one-frame wait.
-      if(File.Exists(smallThumbnailPath + fileName) && File.Exists(largeThumbnailPath + fileName) &&
-         File.Exists(coverflowImageUrlPath + fileName)) {
-        index++;
-      }
+      // index moves on for every product. A product whose download fails is tried again on a
+      // later pass of this coroutine.
+      index++;
     }
     isImageDownloading = false;
   }
