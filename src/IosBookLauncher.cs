@@ -21,6 +21,7 @@ public class IosBookLauncher {
 	UnityEngine.Object[] activeObjects;
 
 	private Timer timer;
+	private volatile bool timedOut;
 	
 	public IosBookLauncher(BookEngineManager bookEngineManager)
 	{
@@ -78,10 +79,13 @@ public class IosBookLauncher {
 		
 			// One-shot 60000 ms timeout, started before LaunchBook, since an engine may report
 			// display during it. If onCanDisplay is not called first, the launch is cancelled.
+			timedOut = false;
 			timer = new Timer(60000);
-			timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+			timer.Elapsed += new ElapsedEventHandler(OnTimerElapsed);
    			timer.AutoReset = false;
 			timer.Start();
+			GameObject listenerObject = GameObject.Find("IosBookEngineSendMessageListener");
+			listenerObject.GetComponent<IosBookEngineSendMessageListener>().StartCoroutine(waitForTimedEvent());
 
 		try
 		{
@@ -151,12 +155,29 @@ public class IosBookLauncher {
 		}
 	}
 
+	// Raised on a worker thread; only records the timeout for the main thread.
+	private void OnTimerElapsed(System.Object source, ElapsedEventArgs e)
+	{
+		timedOut = true;
+	}
+
+	private IEnumerator waitForTimedEvent()
+	{
+		while (!timedOut && bookEngine != null) {
+			yield return null;
+		}
+		if (timedOut) {
+			timedOut = false;
+			OnTimedEvent(timer, null);
+		}
+	}
+
 	// Specify what you want to happen when the Elapsed event is raised.
 	private void OnTimedEvent(System.Object source, ElapsedEventArgs e)
 	{
 		GameObject gameObject = GameObject.Find("IosBookEngineSendMessageListener");
 		IosBookEngineSendMessageListener iosBookEngineSendMessageListener = gameObject.GetComponent<IosBookEngineSendMessageListener>();
-		// System.Timers raises Elapsed on a worker thread, while GameObject.Find and
+		// Called from a main-thread coroutine, since GameObject.Find and
 		// StartCoroutine are Unity main-thread APIs.
 		iosBookEngineSendMessageListener.StartCoroutine(forceCancelBusyEngine(new IosBookEngineEngineOperationFailedException("onCanDisplay not called before time out")));
 	}
