@@ -743,10 +743,10 @@ namespace Calmenia.BookEngine.CrazyHairDay
 								// Shrinks the UVs about the tile centre by the same factor as the
 								// plane, so the tile shows the middle of its own patch and does
 								// not squash the whole patch.
-								plane.UpdateUVs((i*tile_dim.x + tile_dim.x*scale/2)/_transitionLayer.size.x, 
-									            (j*tile_dim.y + tile_dim.y*scale/2)/_transitionLayer.size.y, 
-									            (i*tile_dim.x + tile_dim.x*(2-scale)/2)/_transitionLayer.size.x, 
-									            (j*tile_dim.y + tile_dim.y*(2-scale)/2)/_transitionLayer.size.y, false);
+								plane.UpdateUVs((i*tile_dim.x + tile_dim.x*(1-scale)/2)/_transitionLayer.size.x, 
+									            (j*tile_dim.y + tile_dim.y*(1-scale)/2)/_transitionLayer.size.y, 
+									            (i*tile_dim.x + tile_dim.x*(1+scale)/2)/_transitionLayer.size.x, 
+									            (j*tile_dim.y + tile_dim.y*(1+scale)/2)/_transitionLayer.size.y, false);
 
 								// The offset of (1 - scale) / 2 keeps the shrinking tile centred
 								// on its grid cell.
