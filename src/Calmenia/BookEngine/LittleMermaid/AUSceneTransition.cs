@@ -775,8 +775,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 									// its grid cell.
 									AUPlane plane                       = _tiles[index].GetComponent<AUPlane>();
 									plane.Size                          = tile_dim * dt;
-									plane.UpdateUVs((y*tile_dim.x + tile_dim.x*dt/2)/_transitionLayer.size.x, (x*tile_dim.y + tile_dim.y*dt/2)/_transitionLayer.size.y,
-										(y*tile_dim.x + tile_dim.x*(2-dt)/2)/_transitionLayer.size.x, (x*tile_dim.y + tile_dim.y*(2-dt)/2)/_transitionLayer.size.y, false);
+									plane.UpdateUVs((y*tile_dim.x + tile_dim.x*(1-dt)/2)/_transitionLayer.size.x, (x*tile_dim.y + tile_dim.y*(1-dt)/2)/_transitionLayer.size.y,
+										(y*tile_dim.x + tile_dim.x*(1+dt)/2)/_transitionLayer.size.x, (x*tile_dim.y + tile_dim.y*(1+dt)/2)/_transitionLayer.size.y, false);
 									_tiles[index].transform.localPosition = new Vector3(y*tile_dim.x - curCamWorldSize.x/2 + tile_dim.x*(1-dt)/2, 
 										x*tile_dim.y - curCamWorldSize.y/2 + tile_dim.y*(1-dt)/2, 
 										Camera.main.near + (Camera.main.far - Camera.main.near)/4 - 10);
