@@ -637,10 +637,10 @@ namespace Calmenia.BookEngine.TeddyNight
 								// plane, so the tile shows the middle of its own patch of the
 								// page. At scale 0.5 a 64 px tile shows its central 32 px.
 								plane.UpdateUVs(
-									(x * tile_dim.x + tile_dim.x * scale / 2) / _transitionLayer.size.x,
-									(y * tile_dim.y + tile_dim.y * scale / 2) / _transitionLayer.size.y,
-									(x * tile_dim.x + tile_dim.x * (2 - scale) / 2) / _transitionLayer.size.x,
-									(y * tile_dim.y + tile_dim.y * (2 - scale) / 2) / _transitionLayer.size.y, false);
+									(x * tile_dim.x + tile_dim.x * (1 - scale) / 2) / _transitionLayer.size.x,
+									(y * tile_dim.y + tile_dim.y * (1 - scale) / 2) / _transitionLayer.size.y,
+									(x * tile_dim.x + tile_dim.x * (1 + scale) / 2) / _transitionLayer.size.x,
+									(y * tile_dim.y + tile_dim.y * (1 + scale) / 2) / _transitionLayer.size.y, false);
 								// The position is offset by half the size lost, so the tile
 								// shrinks toward its own centre.
 								_tiles[index].transform.localPosition = new Vector3(x * tile_dim.x - cur_cam_world_size.x / 2 + tile_dim.x * (1 - scale) / 2, y * tile_dim.y - cur_cam_world_size.y / 2 + tile_dim.y * (1 - scale) / 2, Camera.main.near + (Camera.main.far - Camera.main.near) / 4 - 10);
