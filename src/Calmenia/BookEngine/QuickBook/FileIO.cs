@@ -55,7 +55,8 @@ namespace Calmenia.BookEngine.QuickBook {
 
       byte[] bytes = t.EncodeToPNG();       
       // The folder must exist before WriteAllBytes, which does not create missing directories.
-      System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filename));
+      string dir = System.IO.Path.GetDirectoryName(filename);
+      if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
       System.IO.File.WriteAllBytes(filename, bytes);
     }
 
