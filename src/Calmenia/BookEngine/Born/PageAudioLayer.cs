@@ -364,9 +364,9 @@ public class PageAudioLayer : MonoBehaviour, AUButtonListener, AUToggleButtonLis
 		// _maxDuration-long microphone clip.
 		int sampleBlock = (int)( _recordDuration * audio.clip.frequency);
 		
-		float[] test = new float[data.Length];
+		float[] test = new float[sampleBlock * audio.clip.channels];
 		
-		System.Array.Copy(data, test, data.Length);
+		System.Array.Copy(data, test, Mathf.Min(test.Length, data.Length));
 		AudioClip clip2 = null;
 		
 		clip2 = AudioClip.Create("newclip", sampleBlock, audio.clip.channels, audio.clip.frequency, false, false);
