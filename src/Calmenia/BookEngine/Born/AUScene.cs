@@ -377,8 +377,6 @@ public class AUScene : AUListenableMonoBehaviour<AUSceneListener>, AUBasicAnimLi
 			sceneLayer.transitionType = type;
 		}
 
-		// The None branch still loads sceneName even when a different targetScene was kept from
-		// the component.
 		if (sceneLayer.targetScene == string.Empty) {
 			sceneLayer.targetScene = sceneName;
 		}
@@ -398,7 +396,7 @@ public class AUScene : AUListenableMonoBehaviour<AUSceneListener>, AUBasicAnimLi
 			// Release unused assets like texture, materials, etc.
 			Resources.UnloadUnusedAssets();
 			
-			sceneLayer.LoadScene(true, sceneLayer.CoroutineManager, sceneName);
+			sceneLayer.LoadScene(true, sceneLayer.CoroutineManager, sceneLayer.targetScene);
 		}
 		// For other scene transition, take a snapshot beforehand.
 		else {
