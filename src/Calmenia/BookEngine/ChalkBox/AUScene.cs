@@ -224,7 +224,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 				sceneLayer.transitionType = type;
 			}
 			// Once set, targetScene stays on this component, so a later call with another
-			// sceneName still uses the old target for an animated transition.
+			// sceneName still uses the old target.
 			if (sceneLayer.targetScene == string.Empty) {
 				sceneLayer.targetScene = sceneName;
 			}
@@ -238,8 +238,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 					listener.OnSceneWillChange(sceneLayer);
 				}
 				Resources.UnloadUnusedAssets();
-				// The direct path loads sceneName, while the animated path loads targetScene.
-				sceneLayer.LoadScene(true, sceneLayer.CoroutineManager, sceneName);
+				sceneLayer.LoadScene(true, sceneLayer.CoroutineManager, sceneLayer.targetScene);
 			} else {
 				if (sceneLayer.targetScene == string.Empty) {
 					Debug.LogError("The name of next scene was not specified.");
