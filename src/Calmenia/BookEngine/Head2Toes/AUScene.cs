@@ -250,7 +250,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			level_scene.sceneTransition.transitionSpeed = level_scene.transitionSpeed;
 			level_scene.sceneTransition.keepAnimating = level_scene.keepAnimating;
 			// With TransitionType.None the screenshot and the kept-alive old scene are skipped and
-			// sceneName is loaded directly, even when an Inspector targetScene was set.
+			// targetScene is loaded directly.
 			if (level_scene.sceneTransition.transitionType == AUSceneTransition.TransitionType.None)
 			{
 				foreach (AUSceneListener listener in level_scene.listeners)
@@ -258,7 +258,7 @@ namespace Calmenia.BookEngine.Head2Toes
 					listener.OnSceneWillChange (level_scene);
 				}
 				Resources.UnloadUnusedAssets ();
-				level_scene.LoadScene(true, level_scene.CoroutineManager, sceneName, false);
+				level_scene.LoadScene(true, level_scene.CoroutineManager, level_scene.targetScene, false);
 			}
 			else
 			{
