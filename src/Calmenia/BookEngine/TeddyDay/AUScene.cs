@@ -192,9 +192,8 @@ namespace Calmenia.BookEngine.TeddyDay
                 }
                 
                 Resources.UnloadUnusedAssets();
-                // The None path loads sceneName directly, while the animated path loads
-                // targetScene.
-                scene.LoadScene(true, scene.CoroutineManager, sceneName);
+                _current_level_name = scene.targetScene;
+                scene.LoadScene(true, scene.CoroutineManager, scene.targetScene);
             }
             else
             {
@@ -258,7 +257,6 @@ namespace Calmenia.BookEngine.TeddyDay
             DontDestroyOnLoad(cam.gameObject);
 
             Resources.UnloadUnusedAssets();
-            // currentLevelName is updated only on the animated path.
             _current_level_name = targetScene;
             LoadScene(_keepAnimating, coroutineManager, targetScene);
         }
