@@ -140,8 +140,7 @@ namespace Calmenia.BookEngine.TeddyNight {
 				curr_scene.transitionType = type;
 			}
 
-			// The target scene is only filled in when empty, so the immediate path loads sceneName
-			// while the transition path loads targetScene; these can differ.
+			// The target scene is only filled in when empty, so a target set on the page wins.
 			if(curr_scene.targetScene == string.Empty) {
 				curr_scene.targetScene = sceneName;
 			}
@@ -157,7 +156,8 @@ namespace Calmenia.BookEngine.TeddyNight {
 				}
 				
 				Resources.UnloadUnusedAssets();
-				curr_scene.LoadScene(true, curr_scene.CoroutineManager, sceneName);
+				currentLevelName = curr_scene.targetScene;
+				curr_scene.LoadScene(true, curr_scene.CoroutineManager, curr_scene.targetScene);
 				return;
 			}
 			// TransitionType is not None -- change scene after transition is done.
