@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.Abc
@@ -1084,9 +1085,9 @@ namespace Calmenia.BookEngine.Abc
 
     private void Update()
     {
-      // Only the first root layer polls input, so each touch is dispatched once per frame instead
-      // of once per layer. Input is ignored while a scene transition plays.
-      if (Application.isPlaying && _rootLayers.Count > 0 && (this == _rootLayers[0]) && !AUScene.isPlayingTransition)
+      // Only the first active root layer polls input, so each touch is dispatched once per frame
+      // instead of once per layer. Input is ignored while a scene transition plays.
+      if (Application.isPlaying && _rootLayers.Count > 0 && (this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy)) && !AUScene.isPlayingTransition)
       {
         DetectTouch();
       }
@@ -1103,13 +1104,12 @@ namespace Calmenia.BookEngine.Abc
         _previousAnchor = _anchor;
       }
 
-      if (_rootLayers.Count > 0 && (this == _rootLayers[0]))
+      if (_rootLayers.Count > 0 && (this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy)))
       {
-        // CompareTo sorts by ascending z and the reverse makes it descending. StartTouchEvent
+        // The list is ordered by descending z, keeping roots of equal z in place. StartTouchEvent
         // walks this list from the end, so the root with the smallest z receives a touch first.
-        // Only the first root does this, so the sort runs once per frame.
-        _rootLayers.Sort();
-        _rootLayers.Reverse();
+        // Only the first active root does this, so the sort runs once per frame.
+        _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
       }
     }
 
