@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 
 namespace Calmenia.BookEngine.ChalkBox
@@ -867,9 +868,9 @@ namespace Calmenia.BookEngine.ChalkBox
 
         void Update()
         {
-            // Only the first root layer reads input, so each touch is dispatched once per frame to
-            // all trees. No input is read during scene transitions.
-            if (Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers[0] && !AUScene.isPlayingTransition)
+            // Only the first active root layer reads input, so each touch is dispatched once per
+            // frame to all trees. No input is read during scene transitions.
+            if (Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy) && !AUScene.isPlayingTransition)
             {
                 DetectTouch();
             } 
@@ -890,12 +891,11 @@ namespace Calmenia.BookEngine.ChalkBox
                 }
                 _previousAnchor = _anchor;
             }
-            // Only the first root layer re-sorts, so the shared list is sorted once per frame. It
-            // is sorted ascending by z and then reversed, leaving it in descending z.
-            if (_rootLayers.Count > 0 && this == _rootLayers[0])
+            // Only the first active root layer re-sorts, so the shared list is sorted once per
+            // frame. It is ordered by descending z, keeping roots of equal z in place.
+            if (_rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy))
             {
-                _rootLayers.Sort();
-                _rootLayers.Reverse();
+                _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
             }
             
         }
