@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.QuickBook {
@@ -662,9 +663,9 @@ namespace Calmenia.BookEngine.QuickBook {
 		}
 
 		void Update() {
-			// Exactly one root, the first in the list, reads input each frame. Otherwise every
-			// root would dispatch the same touches. Input is skipped during scene transitions.
-			if (Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers[0] && !AUScene.isPlayingTransition) {
+			// Exactly one root, the first active one in the list, reads input each frame. Otherwise
+			// every root would dispatch the same touches. Input is skipped during scene transitions.
+			if (Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy) && !AUScene.isPlayingTransition) {
 				DetectTouch();
 			}
 		}
@@ -678,10 +679,10 @@ namespace Calmenia.BookEngine.QuickBook {
 				_previousAnchor = _anchor;
 			}
 
-			// The first root does the sort, so it happens only once per frame.
-			if (_rootLayers.Count > 0 && this == _rootLayers[0]) {
-				_rootLayers.Sort();
-				_rootLayers.Reverse();
+			// The first active root does the sort, so it happens only once per frame. Roots of equal
+			// z keep their order.
+			if (_rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy)) {
+				_rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
 			}
 		}
 
