@@ -14,6 +14,7 @@
 
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Calmenia.BookEngine.TeddyNight
 {
@@ -848,9 +849,9 @@ namespace Calmenia.BookEngine.TeddyNight
 
         void Update()
         {
-            // Only root layer calls DetectTouch()
+            // Only the first active root layer calls DetectTouch()
             // This MonoBehaviour is executed in editor mode beside play mode
-            if(Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers[0])
+            if(Application.isPlaying && _rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy))
             {
                 // No events are dispatched while this is true. Held touches get no Moved or Ended
                 // for those frames.
@@ -875,15 +876,12 @@ namespace Calmenia.BookEngine.TeddyNight
             }
 
             // We use LateUpdate because it is executed after Update() which modifies transform.
-            if(_rootLayers.Count > 0 && this == _rootLayers[0])
+            if(_rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy))
             {
-                // After the reverse the list is in descending z. Index 0 has the largest z and
-                // drives input. StartTouchEvent walks from the end, which is the smallest z.
-                _rootLayers.Sort();
-
-                // In Sort() method, if the positions of two layer are the same, i.e.,
-                // CompareTo() returns 0, the order is undefined.
-                _rootLayers.Reverse();
+                // The list is in descending z, roots of equal z keeping their order. The first
+                // active root drives input. StartTouchEvent walks from the end, which is the
+                // smallest z.
+                _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
             }
         }
 
