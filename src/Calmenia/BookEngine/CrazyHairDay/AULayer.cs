@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.CrazyHairDay{
@@ -721,9 +722,8 @@ namespace Calmenia.BookEngine.CrazyHairDay{
 			}
 			
 			// Keep the root sorted, so that we don't have to sort layers when we receive touches.
-			if (_rootLayers.Count > 0 && (this == _rootLayers[0])) {
-				_rootLayers.Sort();
-				_rootLayers.Reverse();
+			if (_rootLayers.Count > 0 && (this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy))) {
+				_rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
 			}
 		}
 		
