@@ -834,15 +834,14 @@ namespace Calmenia.BookEngine.Head2Toes {
                 _previousAnchor = _anchor;
             }
 
-            // Only the first root layer sorts, so the static list is sorted once per frame however
-            // many roots exist.
-            if (_rootLayers.Count > 0 && this == _rootLayers[0])
+            // Only the first active root layer sorts, so the static list is sorted once per frame
+            // however many roots exist.
+            if (_rootLayers.Count > 0 && this == _rootLayers.Find(layer => layer.gameObject.activeInHierarchy))
             {
-                // Sorted by ascending world z, then reversed, so the list runs from the largest to
-                // the smallest z. The dispatch loop walks it from the end and so reaches the
-                // smallest z first, which UpdateZ gives to layers laid out last.
-                _rootLayers.Sort();
-                _rootLayers.Reverse();
+                // Ordered by descending world z, roots of equal z kept in place, so the list runs
+                // from the largest to the smallest z. The dispatch loop walks it from the end and so
+                // reaches the smallest z first, which UpdateZ gives to layers laid out last.
+                _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
             }
         }
 
