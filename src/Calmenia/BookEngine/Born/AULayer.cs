@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 
@@ -1022,9 +1023,9 @@ namespace Calmenia.BookEngine.Born
                 _previousAnchor = _anchor;
             }
 
-            // Only the first active layer in the list sorts. Sorting ascending by world z and
-            // then reversing leaves the largest z first. StartTouchEvent walks backward, so it
-            // reaches the smallest-z root first.
+            // Only the first active layer in the list sorts. Ordering by descending world z leaves
+            // the largest z first and keeps roots of equal z in place. StartTouchEvent walks
+            // backward, so it reaches the smallest-z root first.
             AULayer sortingLayer = null;
             for (int i = 0; i < _rootLayers.Count; i++)
             {
@@ -1037,8 +1038,7 @@ namespace Calmenia.BookEngine.Born
 
             if (_rootLayers.Count > 0 && this == sortingLayer)
             {
-                _rootLayers.Sort();
-                _rootLayers.Reverse();
+                _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
             }
         }
 
