@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Calmenia.BookEngine.TeddyDay
 {
@@ -1013,12 +1014,11 @@ namespace Calmenia.BookEngine.TeddyDay
                 _previousAnchor = _anchor;
             }
 
-            // One layer sorts the shared list each frame. The reverse turns ascending Z into
-            // descending Z.
+            // One layer sorts the shared list each frame, by descending Z. Roots of equal Z keep
+            // their order.
             if (this == FirstActiveRootLayer())
             {
-                _rootLayers.Sort();
-                _rootLayers.Reverse();
+                _rootLayers = _rootLayers.OrderByDescending(layer => layer.transform.position.z).ToList();
             }
         }
 
