@@ -610,7 +610,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 			// We sort the root layers so the top layer receives the events first.
 			// This is done in late update so that changes to the hierarchy in Update will not
 			// cause the roots to be reordered mid update.
-			if( _rootLayers.Count > 0 && this == _rootLayers[0] ) {
+			if( _rootLayers.Count > 0 && this == _rootLayers.Find( layer => layer.gameObject.activeInHierarchy ) ) {
 				_rootLayers = _rootLayers.OrderByDescending( layer => layer.transform.position.z ).ToList();
 			}
 		}
