@@ -259,11 +259,11 @@ namespace Calmenia.BookEngine.Born {
 
 
     /// <summary>
-    /// Throws if tex is null because its name is read.
+    /// A null tex gives an unnamed material without a texture.
     /// </summary>
     void CreateMaterial(Texture tex) {
       Material mat = new Material( Shader.Find("ex2D/Alpha Blended") );
-      mat.name  = tex.name;
+      mat.name  = tex ? tex.name : string.Empty;
       mat.color = Color.white;
       mat.SetTexture("_MainTex", tex);
 
@@ -276,7 +276,7 @@ namespace Calmenia.BookEngine.Born {
 
 
     void DestroyCurrentMesh() {
-      if ( mesh ) {
+      if ( Application.isPlaying && mesh ) {
         DestroyImmediate(mesh);
       }
     }
