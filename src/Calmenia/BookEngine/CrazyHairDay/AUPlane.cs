@@ -284,7 +284,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 	        // Requires the ex2D Alpha Blended shader to be in the build; Shader.Find only locates
 	        // shaders that are included.
 	        Material m = new Material( Shader.Find( "ex2D/Alpha Blended" ) );
-		    m.name = tex.name;
+		    m.name = tex ? tex.name : string.Empty;
 		    m.color = Color.white;
 		    m.SetTexture( "_MainTex", tex );
 		    
@@ -295,7 +295,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 	    
 	    void DestroyCurrentMesh()
 	    {
-	        if(mesh){
+	        if(Application.isPlaying && mesh){
 	        	DestroyImmediate(mesh);
 	    	}
 	    }
