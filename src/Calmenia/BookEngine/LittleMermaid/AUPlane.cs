@@ -253,8 +253,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		private void CreateMaterial (Texture tex)
 		{
 			Material mat = new Material (Shader.Find ("ex2D/Alpha Blended"));
-			// tex must be non-null here, since its name is read.
-			mat.name = tex.name;
+			mat.name = tex ? tex.name : string.Empty;
 			mat.color = Color.white;
 			mat.SetTexture ("_MainTex", tex);
 			
@@ -265,7 +264,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		
 		private void DestroyCurrentMesh()
 		{
-			if (mesh != null) {
+			if (Application.isPlaying && mesh != null) {
 				DestroyImmediate (mesh);
 			}
 		}
