@@ -223,7 +223,7 @@ namespace Calmenia.BookEngine.QuickBook {
 		private void CreateMaterial(Texture tex) {
 			// Every texture assignment creates a new material and destroys the previous one first.
 			Material m = new Material(Shader.Find("ex2D/Alpha Blended"));
-			m.name = tex.name;
+			m.name = tex ? tex.name : string.Empty;
 			m.color = Color.white;
 			m.SetTexture("_MainTex", tex);
 				
@@ -233,7 +233,7 @@ namespace Calmenia.BookEngine.QuickBook {
 		}
 		
 		private void DestroyCurrentMesh() {
-			if(mesh) DestroyImmediate(mesh);
+			if(Application.isPlaying && mesh) DestroyImmediate(mesh);
 		}
 		
 		private void DestroyCurrentMaterial() {
