@@ -312,8 +312,7 @@ namespace Calmenia.BookEngine.TeddyNight
 		{
 			// setup shader
 			Material mat = new Material(Shader.Find("ex2D/Alpha Blended"));
-			// Throws if tex is null, because the texture setter always passes its value here.
-			mat.name = tex.name;
+			mat.name = tex ? tex.name : string.Empty;
 			mat.color = Color.white;
 			mat.SetTexture("_MainTex", tex);
 			
@@ -326,7 +325,7 @@ namespace Calmenia.BookEngine.TeddyNight
 		
 		private void DestroyCurrentMesh()
 		{
-			if(this.mesh)
+			if(Application.isPlaying && this.mesh)
 				DestroyImmediate(this.mesh);
 		}
 		
