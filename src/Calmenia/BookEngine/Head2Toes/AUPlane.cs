@@ -272,7 +272,7 @@ namespace Calmenia.BookEngine.Head2Toes
         
         private void DestroyCurrentMesh()
         {
-            if (mesh)
+            if (Application.isPlaying && mesh)
                 DestroyImmediate(mesh);
         }
 
