@@ -251,7 +251,7 @@ namespace Calmenia.BookEngine.ChalkBox {
             // A new material is made on every texture change, and the previous one is destroyed
             // first.
             Material material = new Material(Shader.Find("ex2D/Alpha Blended"));
-            material.name = tex.name;
+            material.name = tex ? tex.name : string.Empty;
             material.color = Color.white;
             material.SetTexture("_MainTex", tex);
             DestroyCurrentMaterial();
