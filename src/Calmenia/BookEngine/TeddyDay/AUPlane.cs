@@ -289,9 +289,9 @@ namespace Calmenia.BookEngine.TeddyDay
 
 			private void CreateMaterial (Texture tex) 
 			{
-				// The material takes the texture's name, so a null texture throws here.
+				// The material takes the texture's name, or none for a null texture.
 				Material mat = new Material(Shader.Find("ex2D/Alpha Blended"));
-				mat.name = tex.name;
+				mat.name = tex ? tex.name : string.Empty;
 				mat.color = Color.white;
 				mat.SetTexture("_MainTex", tex);
 				
