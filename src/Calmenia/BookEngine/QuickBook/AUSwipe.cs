@@ -161,12 +161,16 @@ namespace Calmenia.BookEngine.QuickBook
 				float maxDirection = Mathf.Max(absHorizontal, absVertical);
 				if (maxDirection > 60.0f && _listener != null) {
 					if (absHorizontal > absVertical) {
+						if (!_horizontalSwipeEnabled)
+							return;
 						if (horizontal > 0.0f)
 							_listener.OnRightSwipe();
 						else
 							_listener.OnLeftSwipe();
 					}
 					else {
+						if (!_verticalSwipeEnabled)
+							return;
 						if (vertical < 0.0f)
 							_listener.OnDownSwipe();
 						else
