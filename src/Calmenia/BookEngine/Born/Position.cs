@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 // Import/Export classes - Begin
 namespace Calmenia.BookEngine.Born
@@ -20,11 +21,11 @@ namespace Calmenia.BookEngine.Born
 			String[] ps = position.Split(',');
 			if(coordspase=="object")
 			{
-				x = float.Parse(ps[0].Replace("%", String.Empty).Trim());
-				y = float.Parse(ps[1].Replace("%", String.Empty).Trim());
+				x = float.Parse(ps[0].Replace("%", String.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(ps[1].Replace("%", String.Empty).Trim(), CultureInfo.InvariantCulture);
 			}else{
-				x = float.Parse(ps[0].Replace("px", String.Empty).Trim());
-				y = float.Parse(ps[1].Replace("px", String.Empty).Trim());
+				x = float.Parse(ps[0].Replace("px", String.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(ps[1].Replace("px", String.Empty).Trim(), CultureInfo.InvariantCulture);
 			}
 			
 		}
