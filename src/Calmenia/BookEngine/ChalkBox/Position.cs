@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace Calmenia.BookEngine.ChalkBox
@@ -25,14 +26,14 @@ namespace Calmenia.BookEngine.ChalkBox
 			// written, with 50% stored as 50.
 			if (coordspase == "object")
 			{
-				x = float.Parse (pos [0].Replace ("%", string.Empty).Trim ());
-				y = float.Parse (pos [1].Replace ("%", string.Empty).Trim ());
+				x = float.Parse (pos [0].Replace ("%", string.Empty).Trim (), CultureInfo.InvariantCulture);
+				y = float.Parse (pos [1].Replace ("%", string.Empty).Trim (), CultureInfo.InvariantCulture);
 			}
 			else
 			{
-				// float.Parse follows the current culture's decimal separator.
-				x = float.Parse (pos [0].Replace ("px", string.Empty).Trim ());
-				y = float.Parse (pos [1].Replace ("px", string.Empty).Trim ());
+				// float.Parse uses the invariant culture, so decimals are written with a dot.
+				x = float.Parse (pos [0].Replace ("px", string.Empty).Trim (), CultureInfo.InvariantCulture);
+				y = float.Parse (pos [1].Replace ("px", string.Empty).Trim (), CultureInfo.InvariantCulture);
 			}
 		}
 	}
