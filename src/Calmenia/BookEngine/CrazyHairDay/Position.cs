@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Calmenia.BookEngine.CrazyHairDay {
 	
 	/// <summary>
@@ -27,12 +29,12 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 			if(coordspase == "object"){
 				// Object space values carry a percent sign, which must go before float.Parse, e.g.
 				// "50%" gives 50.
-				x = float.Parse(xy_array[0].Replace("%", string.Empty).Trim());
-				y = float.Parse(xy_array[1].Replace("%", string.Empty).Trim());
+				x = float.Parse(xy_array[0].Replace("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(xy_array[1].Replace("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
 			}
 			else{
-				x = float.Parse(xy_array[0].Replace("px", string.Empty).Trim());
-				y = float.Parse(xy_array[1].Replace("px", string.Empty).Trim());
+				x = float.Parse(xy_array[0].Replace("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(xy_array[1].Replace("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
 			}
 		}
 	}
