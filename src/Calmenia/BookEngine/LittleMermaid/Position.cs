@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Calmenia.BookEngine.LittleMermaid
 {
     /// <summary>
@@ -20,14 +22,14 @@ namespace Calmenia.BookEngine.LittleMermaid
 
             // Only the exact prefix "object" strips '%'. Any other prefix strips "px" instead.
             if (coordspase == "object") {
-                // float.Parse uses the current culture's decimal separator.
-                x = float.Parse(pos_arr[0].Replace("%", string.Empty).Trim());
-                y = float.Parse(pos_arr[1].Replace("%", string.Empty).Trim());
+                // float.Parse uses the invariant culture, so decimals are written with a dot.
+                x = float.Parse(pos_arr[0].Replace("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
+                y = float.Parse(pos_arr[1].Replace("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
             }
             else
             {
-                x = float.Parse(pos_arr[0].Replace("px", string.Empty).Trim());
-                y = float.Parse(pos_arr[1].Replace("px", string.Empty).Trim());
+                x = float.Parse(pos_arr[0].Replace("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
+                y = float.Parse(pos_arr[1].Replace("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
             }
         }
     }
