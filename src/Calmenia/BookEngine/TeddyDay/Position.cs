@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Calmenia.BookEngine.TeddyDay
 {
@@ -20,11 +21,11 @@ namespace Calmenia.BookEngine.TeddyDay
 			position = position.Substring (position.IndexOf ('(') + 1, position.IndexOf (')') - position.IndexOf ('(') - 1);
 			string[] temp = position.Split (new char[]{','});
 			if( coordspase == "object") {
-				x = float.Parse (temp[0].Replace ("%", string.Empty).Trim());
-				y = float.Parse (temp[1].Replace ("%", string.Empty).Trim());
+				x = float.Parse (temp[0].Replace ("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse (temp[1].Replace ("%", string.Empty).Trim(), CultureInfo.InvariantCulture);
 			} else {
-				x = float.Parse (temp[0].Replace ("px", string.Empty).Trim());
-				y = float.Parse (temp[1].Replace ("px", string.Empty).Trim());
+				x = float.Parse (temp[0].Replace ("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse (temp[1].Replace ("px", string.Empty).Trim(), CultureInfo.InvariantCulture);
 			}
 		}
 	}
