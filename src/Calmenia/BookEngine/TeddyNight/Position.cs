@@ -22,8 +22,8 @@ namespace Calmenia.BookEngine.TeddyNight
 			// Only "object" strips "%"; other spaces strip "px".
 			if(coordspase == "object")
 			{
-				x = float.Parse(posStr[0].Replace( "%", String.Empty ).Trim());
-				y = float.Parse(posStr[1].Replace( "%", String.Empty ).Trim());
+				x = float.Parse(posStr[0].Replace( "%", String.Empty ).Trim(), CultureInfo.InvariantCulture);
+				y = float.Parse(posStr[1].Replace( "%", String.Empty ).Trim(), CultureInfo.InvariantCulture);
 			}
 			else
 			{
