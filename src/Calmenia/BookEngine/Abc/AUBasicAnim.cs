@@ -84,7 +84,7 @@ namespace Calmenia.BookEngine.Abc
           // Calculate current value t
           float fromFloat = (float)(object)_fromValue;
           float toFloat = (float)(object)_toValue;
-          float t = fromFloat + (toFloat-fromFloat) * easingFunc(_timer/duration);
+          float t = fromFloat + (toFloat-fromFloat) * easingFunc(duration > 0.0f ? _timer/duration : 1.0f);
 
           // Set current value t
           foreach (System.Action<T> target in _targets)
@@ -97,7 +97,7 @@ namespace Calmenia.BookEngine.Abc
           // Calculate current value t
           Vector2 fromVector2 = (Vector2)(object)_fromValue;
           Vector2 toVector2 = (Vector2)(object)_toValue;
-          Vector2 t = fromVector2 + (toVector2-fromVector2) * easingFunc(_timer/duration);
+          Vector2 t = fromVector2 + (toVector2-fromVector2) * easingFunc(duration > 0.0f ? _timer/duration : 1.0f);
 
           // Set current value t
           foreach (System.Action<T> target in _targets)
@@ -110,7 +110,7 @@ namespace Calmenia.BookEngine.Abc
           // Calculate current value t
           Vector3 fromVector3 = (Vector3)(object)_fromValue;
           Vector3 toVector3 = (Vector3)(object)_toValue;
-          Vector3 t = fromVector3 + (toVector3-fromVector3) * easingFunc(_timer/duration);
+          Vector3 t = fromVector3 + (toVector3-fromVector3) * easingFunc(duration > 0.0f ? _timer/duration : 1.0f);
 
           // Set current value t
           foreach (System.Action<T> target in _targets)
