@@ -78,9 +78,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 					_isPlaying = false;
 				}
 				
-				// Progress runs 0..1; duration 0 divides by zero, which the easing clamps turn
-				// into 0 or 1.
-				float x = easingFunc( (_timer - delay) / duration );
+				// Progress runs 0..1; duration 0 counts as already finished, so progress is 1.
+				float x = easingFunc( duration > 0.0f ? (_timer - delay) / duration : 1.0f );
 				// Only float, Vector2 and Vector3 are interpolated; other types log an error every
 				// tick and notify no targets.
 				if( typeof( T ) == typeof( float ) )
