@@ -446,7 +446,7 @@ namespace Calmenia.BookEngine.Abc
             {
                 _imageAnimTimer = startFrame;
             }
-            else if (animIndex != _previousImageAnimIndex)
+            else if (animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex))
             {
                 _imageAnimTimer = 0;
             }
@@ -503,7 +503,7 @@ namespace Calmenia.BookEngine.Abc
             {
                 _transformAnimTimer = startFrame;
             }
-            else if (animIndex != _previousTransformAnimIndex)
+            else if (animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex))
             {
                 _transformAnimTimer = 0;
             }
