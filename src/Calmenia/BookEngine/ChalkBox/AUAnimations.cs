@@ -558,7 +558,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 			// starts from frame 0.
 			if (startFrame != -1) {
 				_imageAnimTimer = startFrame;
-			} else if (animIndex != _previousImageAnimIndex) {
+			} else if (animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex)) {
 				_imageAnimTimer = 0;
 			}
 			// The start frame recorded here becomes the lower bound that looping wraps back
@@ -614,7 +614,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 			// frame 0.
 			if (startFrame != -1) {
 				_transformAnimTimer = startFrame;
-			} else if (animIndex != _previousTransformAnimIndex) {
+			} else if (animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex)) {
 				_transformAnimTimer = 0;
 			}
 			_transformAnimStartFrame = _transformAnimTimer;
