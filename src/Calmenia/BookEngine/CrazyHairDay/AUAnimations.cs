@@ -714,7 +714,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			} else {
 				// Without a start frame, replaying the animation that was last stopped resumes
 				// from where the timer stood; any other animation starts at frame 0.
-				if(animIndex != _previousImageAnimIndex)
+				if(animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex))
 					_imageAnimTimer = 0;
 			}
 				
@@ -771,7 +771,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			if(startFrame != -1) {
 				_transformAnimTimer = startFrame;
 			} else {
-				if(animIndex != _previousTransformAnimIndex)
+				if(animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex))
 					_transformAnimTimer = 0;
 			}
 				
