@@ -453,7 +453,7 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
         if (startFrame != -1) {
             _imageAnimTimer = startFrame;
         }
-        else if (animIndex != _previousImageAnimIndex) {
+        else if (animIndex != _previousImageAnimIndex || (_curImageAnimIndex != -1 && _curImageAnimIndex != animIndex)) {
             _imageAnimTimer = 0.0f;
         }
         if (endFrame == -1) {
@@ -495,7 +495,7 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
         if (startFrame != -1) {
             _transformAnimTimer = startFrame;
         }
-        else if (animIndex != _previousTransformAnimIndex) {
+        else if (animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex)) {
             _transformAnimTimer = 0.0f;
         }  
         if (endFrame == -1) {
