@@ -549,7 +549,7 @@ namespace Calmenia.BookEngine.QuickBook
             else
             {
                 // Start this transform animation at the beginning only when select anim index is different from previous one
-                if (animIndex != _previousTransformAnimIndex)
+                if ((animIndex != _previousTransformAnimIndex) || ((_curTransformAnimIndex != -1) && (_curTransformAnimIndex != animIndex)))
                 {
                     _transformAnimTimer = 0;
                 }
