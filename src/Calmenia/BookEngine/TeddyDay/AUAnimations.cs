@@ -441,7 +441,7 @@ namespace Calmenia.BookEngine.TeddyDay {
             // as the last stopped one keeps its timer.
             if (startFrame != -1) {
                 _transformAnimTimer = (float)startFrame;
-            } else if (animIndex != _previousTransformAnimIndex) {
+            } else if (animIndex != _previousTransformAnimIndex || (_curTransformAnimIndex != -1 && _curTransformAnimIndex != animIndex)) {
                 _transformAnimTimer = 0.0f;
             }
 
