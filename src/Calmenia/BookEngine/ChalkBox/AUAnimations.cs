@@ -709,7 +709,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 			}
 		}
 		private void Update () {
-			if (_shouldUpdateImageAnim) {
+			if (_shouldUpdateImageAnim && currentImageAnim != null) {
 				// timer stops at end, will wrap around when resumes because of <while> condition
 				_imageAnimTimer += frameRate * Time.deltaTime;
 				float imageAnimSpan = _imageAnimEndFrame - _imageAnimStartFrame + 1;
@@ -752,7 +752,7 @@ namespace Calmenia.BookEngine.ChalkBox {
 					SetImageAtFrame(_imageAnimTimer);
 				}
 			}
-			if (_shouldUpdateTransformAnim) {
+			if (_shouldUpdateTransformAnim && currentTransformAnim != null) {
 				// The transform timer wraps as soon as it passes the end frame, and counts loops
 				// like the image timer above.
 				_transformAnimTimer += frameRate * Time.deltaTime;
