@@ -42,7 +42,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
         private int m_effect_index;
         private EffectManager m_current_active_effect; //cached for faster processing on set text opacity
         private bool m_is_textfx_hide = false;
-        private float m_opacity;
+        private float m_opacity = 1f;
 
         /// <summary>
         /// Plays the effect.
