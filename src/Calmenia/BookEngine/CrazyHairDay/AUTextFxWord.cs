@@ -373,14 +373,14 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			for(int i=0; i<sync_words.Length; i++)
 			{
 				// Each entry is "word begin end" in seconds, space separated; fewer than three
-				// fields throws, and float.Parse follows the current culture.
+				// fields throws, and float.Parse uses the invariant culture.
 				string[] word_and_time = sync_words[i].Split(new char[]{' '}, StringSplitOptions.RemoveEmptyEntries);
 				
 				textChunk new_chunk = new textChunk();
 				new_chunk.index = i;
 				new_chunk.word = word_and_time[0];
-				new_chunk.t_begin = float.Parse(word_and_time[1]);
-				new_chunk.t_end = float.Parse(word_and_time[2]);
+				new_chunk.t_begin = float.Parse(word_and_time[1], System.Globalization.CultureInfo.InvariantCulture);
+				new_chunk.t_end = float.Parse(word_and_time[2], System.Globalization.CultureInfo.InvariantCulture);
 				
 				m_text_chunks.Add(new_chunk);
 			}
@@ -504,6 +504,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		
 		public void Pause ()
 		{
+			m_audioSource.Stop();
 			m_state = states.statePaused;
 		}
 		
