@@ -349,7 +349,9 @@ namespace Calmenia.BookEngine.Abc
 					exAtlas.Element buffer = _atlas.elements[atlasObjectIndex];
 					Rect rect = buffer.trimRect;
 					// The quad uses the trimmed size, not the original untrimmed image size.
-					CreateMesh(new Vector2(rect.width, rect.height));		// Buffer is trimmed size
+					if(buffer.rotated)
+						CreateMesh(new Vector2(rect.height, rect.width));
+					else CreateMesh(new Vector2(rect.width, rect.height));		// Buffer is trimmed size
 				}
 				// Else image set was not found
 				else
