@@ -199,7 +199,8 @@ namespace Calmenia.BookEngine.Born {
             }
 
             // UVs and vertices can only be written to an existing mesh, so a missing one is built
-            // first from the current image name.
+            // first from the new image name.
+            _imageName = _atlas.elements[atlasIndex].name;
             if (!mesh) {
                 CreateMissingMesh();
             }
@@ -277,7 +278,7 @@ namespace Calmenia.BookEngine.Born {
                 int imgIndex = _atlas.GetIndexByName(_imageName);
                 if (imgIndex != -1) {
                     Rect trimRect = _atlas.elements[imgIndex].trimRect;
-                    CreateMesh(new Vector2(trimRect.width, trimRect.height));
+                    CreateMesh(_atlas.elements[imgIndex].rotated ? new Vector2(trimRect.height, trimRect.width) : new Vector2(trimRect.width, trimRect.height));
                 } else {
                     Debug.LogError("AUSprite " + name + " don't work properly because "
                         + imageName + " was not found on atlas " + _atlas.name);
