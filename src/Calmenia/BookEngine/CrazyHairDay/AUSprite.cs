@@ -194,6 +194,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				return false;
 			}
 			
+			_imageName = _atlas.elements[atlasIndex].name;
 			if (!mesh)
 			{
 				CreateMissingMesh();
@@ -259,7 +260,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				if (atlasIndex != -1)
 				{
 					Rect rect = _atlas.elements [atlasIndex].trimRect;
-					CreateMesh( new Vector2(rect.width, rect.height ) );
+					CreateMesh( _atlas.elements [atlasIndex].rotated ? new Vector2(rect.height, rect.width ) : new Vector2(rect.width, rect.height ) );
 				}
 				else
 				{
