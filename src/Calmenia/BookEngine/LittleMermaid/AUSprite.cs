@@ -192,6 +192,7 @@ namespace Calmenia.BookEngine.LittleMermaid {
 			}
 			
 			// Check if have mesh
+			_imageName = _atlas.elements [atlasIndex].name;
 			if (!mesh) {
 				CreateMissingMesh ();
 			}
@@ -258,7 +259,7 @@ namespace Calmenia.BookEngine.LittleMermaid {
 				if (index !=-1) {
 					Rect r = _atlas.elements [index].trimRect;
 					
-					CreateMesh (new Vector2 (r.width, r.height));
+					CreateMesh (_atlas.elements [index].rotated ? new Vector2 (r.height, r.width) : new Vector2 (r.width, r.height));
 				} else {
 					Debug.LogError ("AUSprite " + name + " don't work properly because " + imageName + " was not found on atlas " + _atlas.name);
 				}
