@@ -142,6 +142,7 @@ namespace Calmenia.BookEngine.TeddyDay {
       }
 
       // Create new mesh if it's missing
+      _imageName = _atlas.elements[atlasIndex].name;
       if (!mesh) CreateMissingMesh();
 
       var elem = _atlas.elements[atlasIndex];
@@ -197,7 +198,8 @@ namespace Calmenia.BookEngine.TeddyDay {
         var atlasIndex = _atlas.GetIndexByName(_imageName);
         if (atlasIndex != -1) {
           var r = _atlas.elements[atlasIndex].trimRect;
-          CreateMesh(new Vector2(r.width, r.height));
+          if (_atlas.elements[atlasIndex].rotated) CreateMesh(new Vector2(r.height, r.width));
+          else CreateMesh(new Vector2(r.width, r.height));
         } else {
           Debug.LogError("AUSprite " + name + " don't work properly because " + imageName + " was not found on atlas " + _atlas.name);
         }
