@@ -112,9 +112,9 @@ namespace Calmenia.BookEngine.TeddyNight
 				Debug.LogError("Can not set image at atlas index " + atlasIndex);
 				return false;
 			}
-			if (!mesh) CreateMissingMesh();
 			exAtlas.Element elem = _atlas.elements[atlasIndex];
 			_imageName = elem.name;
+			if (!mesh) CreateMissingMesh();
 			UpdateUVs(elem.coords.x, elem.coords.y, elem.coords.xMax, elem.coords.yMax, elem.rotated);
 			if (elem.rotated) {
 				UpdateVertices(new Vector2(elem.trimRect.height, elem.trimRect.width));
@@ -152,7 +152,7 @@ namespace Calmenia.BookEngine.TeddyNight
 				int atlasIndex = _atlas.GetIndexByName(_imageName);
 				if (atlasIndex != -1) {
 					Rect r = _atlas.elements[atlasIndex].trimRect;
-					CreateMesh(new Vector2(r.width, r.height));
+					CreateMesh(_atlas.elements[atlasIndex].rotated ? new Vector2(r.height, r.width) : new Vector2(r.width, r.height));
 				} else {
 					Debug.LogError("AUSprite " + name + " don't work properly because " + _imageName + " was not found on the atlas");
 				}
