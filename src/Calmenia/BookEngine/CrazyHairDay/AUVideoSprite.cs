@@ -270,9 +270,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 					if (!_videoPlayer.Init()) {
 						Debug.Log("Could not initialize video player");
 						enabled = false;
-						// Disabling stops further Updates. The catch still reloads and requests
-						// play, but nothing drives the player until the component is enabled
-						// again.
+						// Disabling stops further Updates until the catch enables the component
+						// again, reloads and requests play.
 						throw new System.Exception(string.Format("Could not initialize video player"));
 					}
 					if (!_videoPlayer.Load(_filename, _mediaType, false, 0.0f, _playAudio)) {
@@ -435,6 +434,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				// Recovery reloads the same file at the same mesh size and asks to play again with
 				// the previous loop setting.
 				_currentState = VideoPlayerHelper.MediaState.NOT_READY;
+				enabled = true;
 				Load(_filename, _meshWidth, _meshHeight);
 				Play(_isPlayLoop);
 			}
