@@ -236,8 +236,8 @@ namespace Calmenia.BookEngine.Head2Toes
                     if(!_videoPlayer.Init())
                     {
                         Debug.Log("Could not initialize video player");
-                        // The component is disabled before the throw, so the retry in the catch
-                        // block runs Load and Play on a disabled component.
+                        // The component is disabled before the throw; the catch block enables it
+                        // again and retries Load and Play.
                         enabled = false;
                         throw new Exception(string.Format("Could not initialize video player"));
                     }
@@ -393,7 +393,7 @@ namespace Calmenia.BookEngine.Head2Toes
                 Debug.LogError("AUVideoSprite Error: " + e.ToString());
 
                 _currentState = VideoPlayerHelper.MediaState.NOT_READY;
-                
+                enabled = true;
                 Load(_filename, _meshWidth, _meshHeight);
                 
                 Play(_isPlayLoop);
