@@ -65,13 +65,13 @@ namespace Calmenia.BookEngine.TeddyDay
             }
         }
 
-        private static int _swapTextureCounter = 0;
+        private int _swapTextureCounter = 0;
 
         private void SwapTextures()
         {
                 // The textures swap only when the previous clip has run past the load delay; a
-                // reload inside that window keeps the current pair. The counter is static, so
-                // every video sprite shares it.
+                // reload inside that window keeps the current pair. Each video sprite keeps its
+                // own counter.
                 if(_swapTextureCounter > _VIDEO_LOAD_DELAY)
                 {
                     Texture2D swapTexture = _texture;
@@ -236,8 +236,8 @@ namespace Calmenia.BookEngine.TeddyDay
                     if(!_videoPlayer.Init())
                     {
                         Debug.Log("Could not initialize video player");
-                        // The component is disabled before the throw, so the retry in the catch
-                        // block runs Load and Play on a disabled component.
+                        // The component is disabled before the throw; the catch block enables it
+                        // again and retries Load and Play.
                         enabled = false;
                         throw new Exception(string.Format("Could not initialize video player"));
                     }
@@ -393,7 +393,7 @@ namespace Calmenia.BookEngine.TeddyDay
                 Debug.LogError("AUVideoSprite Error: " + e.ToString());
 
                 _currentState = VideoPlayerHelper.MediaState.NOT_READY;
-                
+                enabled = true;
                 Load(_filename, _meshWidth, _meshHeight);
                 
                 Play(_isPlayLoop);
