@@ -196,7 +196,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 		
 		/// <summary>
 		/// Stops the camera when the app is paused and restarts it on resume, but only if a session
-		/// is open.
+		/// is open and the reader had not stopped it.
 		/// </summary>
 		private void OnApplicationPause(bool pause)	{
 			if (!_hasObject) return;
@@ -206,7 +206,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 				// pause
 				_cameraPlayer.Stop();
 			}
-			else	{	
+			else if (_isPlaying)	{	
 				// resume
 				_cameraPlayer.Start();
 			}
