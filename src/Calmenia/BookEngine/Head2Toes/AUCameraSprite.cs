@@ -140,7 +140,7 @@ namespace Calmenia.BookEngine.Head2Toes
 
 		/// <summary>
 		/// Pausing the app stops the camera and resuming starts it again, but only while the helper
-		/// reports it open.
+		/// reports it open and the reader has not stopped it.
 		/// </summary>
 		private void OnApplicationPause(bool pause)
 		{
@@ -152,7 +152,7 @@ namespace Calmenia.BookEngine.Head2Toes
 
 			if (pause) {
 				_cameraPlayer.Stop();
-			} else {
+			} else if (_isPlaying) {
 				_cameraPlayer.Start();
 			}
 		}
