@@ -88,7 +88,7 @@ public static class EditModeUtility
 		{
 			UnityEngine.Object asset = null;
 #if UNITY_EDITOR
-			asset = UnityEditor.AssetDatabase.LoadAssetAtPath(filePath, typeof(Material));
+			asset = UnityEditor.AssetDatabase.LoadAssetAtPath("Assets" + filePath.Substring(Application.dataPath.Length).Replace('\\', '/'), typeof(Material));
 #endif
 			return asset as Material;
 		}
