@@ -154,7 +154,7 @@ namespace Calmenia.BookEngine.Born
 
 				m_particles[i].size = m_pack_shapes[i].m_width * m_scale_factor;
 
-				m_particles[i].lifetime = Random.Range(4.0f, m_duration);
+				m_particles[i].lifetime = Random.Range(4.0f, 4.0f + m_duration);
 
 				m_control_pts[i] = new CatmullRomControlPoints();
 				m_control_pts[i].m_p0 = m_particles[i].position;
