@@ -113,7 +113,7 @@ namespace Calmenia.BookEngine.Born
 			Vector3 _down_left_point   = Camera.mainCamera.WorldToScreenPoint (new Vector3 (525f, 370f, 0.0f));
 			Vector2 _top_right_point   = Camera.mainCamera.WorldToScreenPoint (new Vector3 (815f, 425f, 0.0f));
 			_enter_name_rect.x       = _down_left_point.x;
-			_enter_name_rect.y       = _down_left_point.y;
+			_enter_name_rect.y       = Screen.height - _top_right_point.y;
 			_enter_name_rect.width   = _top_right_point.x - _down_left_point.x;
 			_enter_name_rect.height  = _top_right_point.y - _down_left_point.y;
 			_name_exist_popup        = GameObject.Find ("Popup Name Exist").GetComponent <AULayer> ();
