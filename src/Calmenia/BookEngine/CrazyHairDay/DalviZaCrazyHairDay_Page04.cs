@@ -137,15 +137,19 @@ namespace Calmenia.BookEngine.CrazyHairDay {
             // When hints are disabled the loop ends here and no further hint cycle is scheduled.
             if (PersonalizationData.Instance.IsHintsEnabled) {
 
-                // Fade-in durations go on the hints and fade-out durations on the hands; the halt
+                // Both durations go on the hints and fade-out durations on the hands; the halt
                 // delay below reads both from _hint1 only.
                 _hint1.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+                _hint1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hand1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hint2.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+                _hint2.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hand2.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hint3.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+                _hint3.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hand3.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hint4.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+                _hint4.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 _hand4.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
                 
                 System.Collections.Generic.List<GameObject> hands = new System.Collections.Generic.List<GameObject>();
