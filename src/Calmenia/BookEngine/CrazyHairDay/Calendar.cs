@@ -103,9 +103,8 @@ public class Calendar : MonoBehaviour, AUButtonListener {
 			
 		} else {
 			
-			// Input must be "mm/dd/yyyy". Non-numeric parts make Convert throw, fewer than three
-			// parts make Split indexing throw, and an impossible date makes the DateTime
-			// constructor throw.
+			// Input must be "mm/dd/yyyy"; other input leaves the calendar as it is.
+			try {
 			int mm = System.Convert.ToInt32( _date_string.Split('/')[0] );
 			int dd = System.Convert.ToInt32( _date_string.Split('/')[1] );
 			int yyyy = System.Convert.ToInt32( _date_string.Split('/')[2] );
@@ -114,6 +113,10 @@ public class Calendar : MonoBehaviour, AUButtonListener {
 			Debug.Log("yyyy: " + yyyy);
 			
 			date = new DateTime(yyyy, mm, dd);
+			} catch(Exception e) {
+				Debug.Log("Invalid date: " + e.Message);
+				return;
+			}
 			// The weekday comes from what the user typed, not from the date, and it must match a
 			// name in _daysOfWeek exactly.
 			day_of_week = _day_string;
