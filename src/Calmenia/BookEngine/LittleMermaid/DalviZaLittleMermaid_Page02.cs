@@ -318,7 +318,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 				_water_effect_right_page.disturb(pos, type);
 				
 				// Only the first finger steers the school; other fingers just ripple the water.
-				if(finger_id == 0)
+				if(finger_id == 0 && _boid_simulator != null)
 				{
 					if(type == AUVisualEffect.TouchType.TOUCH_START)
 						_boid_simulator.gatherFishes(pos);
