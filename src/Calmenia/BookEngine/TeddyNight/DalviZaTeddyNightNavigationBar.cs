@@ -31,6 +31,7 @@ namespace Calmenia.BookEngine.TeddyNight
 		Vector3 _thaiButtonPos 	  = new Vector3(84,228,-4);
 		
 		int _fingerId = -1;
+		bool _languageButtonTargetAdded;
 		
 		IDalviZaTeddyNightNavigationBar mListener;
 		float _posy;
@@ -615,6 +616,9 @@ namespace Calmenia.BookEngine.TeddyNight
 				
 				// Scale and position go from the shared origin to each button's spot as val runs
 				// from 0 to 1; hide plays the same target in reverse.
+				if (!_languageButtonTargetAdded)
+				{
+				_languageButtonTargetAdded = true;
 				_languageButtonAnim.AddTarget((float val) =>
 				{
 					_englishToggle.transform.localPosition = new Vector3( Mathf.Lerp(_toggleButtonOrigin.x, _englishButtonPos.x, val), Mathf.Lerp(_toggleButtonOrigin.y, _englishButtonPos.y, val), _englishToggle.transform.localPosition.z);
@@ -626,6 +630,7 @@ namespace Calmenia.BookEngine.TeddyNight
 					_thaiToggle.transform.localPosition = new Vector3( Mathf.Lerp(_toggleButtonOrigin.x, _thaiButtonPos.x, val), Mathf.Lerp(_toggleButtonOrigin.y, _thaiButtonPos.y, val), _thaiToggle.transform.localPosition.z);
 					_thaiToggle.transform.localScale = new Vector3(val, val, 1);
 				});
+				}
 				
 				_languageButtonAnim.Play(true);
 			}
