@@ -12,12 +12,12 @@ namespace Reader.Tests
 	/// </summary>
 	static class BookCreatorFixture
 	{
-		public static PageEditor Launch(RecordingClient client, string userDir)
+		public static PageEditor Launch(RecordingClient client, string userDir, string bookDir = null)
 		{
 			Host.Reset();
 			Phone.Register();
 			Host.RegisterLevel(3, "BookCreator", typeof(BookCreatorScene));
-			new BookCreatorEngine().LaunchBook("file://" + BookTests.SampleBookDir("creator_sample"), "file://" + userDir, client);
+			new BookCreatorEngine().LaunchBook("file://" + (bookDir ?? BookTests.SampleBookDir("creator_sample")), "file://" + userDir, client);
 			BookTests.FramesUntil(() => client.calls.Contains("OnLaunched"));
 			return UnityEngine.Object.FindObjectOfType<PageEditor>();
 		}
@@ -153,6 +153,22 @@ namespace Reader.Tests
 			BookCreatorFixture.Click("EditButton");
 			GameObject paint = GameObject.Find("PaintGO");
 			Assert.True(BookTests.FramesUntil(() => paint.renderer.enabled && paint.renderer.material.mainTexture is Texture2D t && t.width == 1024));
+		}
+
+		[Fact]
+		public void The_loading_animation_stops_in_the_editor_when_a_page_background_cannot_be_read()
+		{
+			string bookDir = BookTests.NewTempDir("creator-book") + "/";
+			Directory.CreateDirectory(bookDir);
+			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("creator_sample")))
+				File.Copy(file, bookDir + Path.GetFileName(file));
+			string config = bookDir + "book_config.json";
+			File.WriteAllText(config, File.ReadAllText(config).Replace("\"id\": \"_bc_page1\",", "\"id\": \"_bc_page1\", \"background_image\": \"missing.png\","));
+			PageEditor editor = BookCreatorFixture.Launch(new RecordingClient(), BookTests.NewTempDir("creator-user") + "/", bookDir);
+
+			BookCreatorFixture.EditWithoutHints();
+
+			Assert.True(BookTests.FramesUntil(() => !editor.mPlayTexLoadingAnimation, 3000));
 		}
 
 		[Fact]

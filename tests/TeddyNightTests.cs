@@ -118,6 +118,27 @@ namespace Reader.Tests
 			Assert.Null(GameObject.Find("TRANSITION_LAYER"));
 		}
 
+		[Fact]
+		public void A_second_tap_on_a_page_button_during_the_dock_wait_is_refused_and_the_old_page_moves_back_once()
+		{
+			Host.Reset();
+			Camera oldCamera = NewPage();
+			AUScene oldPage = GameObject.Find("Scene").GetComponent<AUScene>();
+			oldPage.hasDock = true;
+			Host.Frame();
+			float pageZ = oldPage.transform.position.z, cameraZ = oldCamera.transform.position.z;
+
+			AUScene.ChangeScene("DalviZaTeddyNightPage1", AUSceneTransition.TransitionType.MoveLeft);
+			Host.Frames(10);
+			AUScene.ChangeScene("DalviZaTeddyNightPage1", AUSceneTransition.TransitionType.MoveLeft);
+			Host.Frames(150);
+
+			Assert.Equal(pageZ - 100000f, oldPage.transform.position.z);
+			Assert.Equal(cameraZ - 100000f, oldCamera.transform.position.z);
+			NewPage();
+			Assert.True(BookTests.FramesUntil(() => !AUScene.isPlayingTransition, 3000));
+		}
+
 		/// <summary>A page's 1024x768 camera and its scene layer, without the navigation bar.</summary>
 		static Camera NewPage()
 		{
