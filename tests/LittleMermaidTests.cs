@@ -45,6 +45,28 @@ namespace Reader.Tests
 	public class LittleMermaidTests
 	{
 		[Fact]
+		public void Root_layers_at_the_same_depth_keep_their_touch_order_from_frame_to_frame()
+		{
+			Host.Reset();
+			new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+			new GameObject("Page").AddComponent<AULayer>();
+			// Two overlays placed by hand at the same depth, in front of the page.
+			foreach (string name in new[] { "Navigation Bar", "Popup" })
+			{
+				AULayer overlay = new GameObject(name).AddComponent<AULayer>();
+				overlay.manualZ = true;
+				overlay.transform.position = new Vector3(0f, 0f, 500f);
+			}
+			Host.Frame();
+			string[] order = AULayer.rootLayerNames;
+
+			Host.Frame();
+
+			// Touches go to the roots from the end of this list backward.
+			Assert.Equal(order, AULayer.rootLayerNames);
+		}
+
+		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{
 			string userDir = BookTests.NewTempDir("mermaid-user");

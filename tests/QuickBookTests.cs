@@ -170,6 +170,20 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void An_animation_of_zero_duration_sends_its_end_value()
+		{
+			var anim = new AUBasicAnim<float> { fromValue = 2f, toValue = 5f, duration = 0f };
+			float sent = 0f;
+			anim.AddTarget(value => sent = value);
+
+			anim.Play();
+			anim.Update();
+
+			Assert.Equal(5f, sent);
+			Assert.False(anim.isPlaying);
+		}
+
+		[Fact]
 		public void Book_positions_read_both_numbers_of_the_text()
 		{
 			Position position = new Position("page(-12.5px, 40px)");

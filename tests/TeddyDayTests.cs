@@ -30,6 +30,16 @@ namespace Reader.Tests
 		}
 	}
 
+	/// <summary>Counts the touches that begin on its layer.</summary>
+	public class TeddyDayTouchCounter : MonoBehaviour, AUTouchListener
+	{
+		public int began;
+		public bool OnLayerTouchBegan(AULayer layer, AUTouchEvent evt) { began++; return false; }
+		public bool OnLayerTouchMoved(AULayer layer, AUTouchEvent evt) { return false; }
+		public bool OnLayerTouchEnded(AULayer layer, AUTouchEvent evt) { return false; }
+		public void OnLayerTouchCanceled(AULayer layer, AUTouchEvent evt) { }
+	}
+
 	[Collection("UnityEngine.Host")]
 	public class TeddyDayTests
 	{
@@ -85,6 +95,27 @@ namespace Reader.Tests
 
 			Assert.Equal(next, PageManager.Instance.nextPage);
 			Assert.Equal(previous, PageManager.Instance.previousPage);
+		}
+
+		[Fact]
+		public void A_touch_reaches_a_page_layer_while_the_first_root_layer_is_deactivated()
+		{
+			Host.Reset();
+			new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+			GameObject splash = new GameObject("LoadingPage");
+			splash.AddComponent<AULayer>();
+			AULayer page = new GameObject("Page").AddComponent<AULayer>();
+			page.anchor = AULayer.Anchor.Center;
+			page.size = new Vector2(4000f, 4000f);
+			TeddyDayTouchCounter counter = page.gameObject.AddComponent<TeddyDayTouchCounter>();
+			page.AddListener(counter);
+			splash.SetActive(false);
+
+			Input.FeedTouch(TouchPhase.Began, new Vector2(Screen.width / 2f, Screen.height / 2f), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(Screen.width / 2f, Screen.height / 2f), 0);
+			Host.Frames(3);
+
+			Assert.Equal(1, counter.began);
 		}
 
 		[Theory]
