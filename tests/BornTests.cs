@@ -126,5 +126,25 @@ namespace Reader.Tests
 			Assert.Equal(shapes, pack.PackShapes.Count);
 			Assert.All(pack.PackShapes, s => Assert.InRange(s.m_position.y, 0f, pack.m_letter_height));
 		}
+
+		[Fact]
+		public void A_fade_of_zero_length_sends_its_end_value_at_once_and_ends()
+		{
+			Host.Reset();
+			// The duration is left at its default of zero, an instant change.
+			AUBasicAnim<float> fade = new AUBasicAnim<float>();
+			fade.fromValue = 1f;
+			fade.toValue = 0.25f;
+			float opacity = -1f;
+			fade.AddTarget(value => opacity = value);
+			fade.Play();
+			Assert.Equal(1f, opacity);
+
+			Host.Frame();
+			fade.Update();
+
+			Assert.Equal(0.25f, opacity);
+			Assert.False(fade.isPlaying);
+		}
 	}
 }

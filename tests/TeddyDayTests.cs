@@ -133,5 +133,26 @@ namespace Reader.Tests
 
 			Assert.Equal(done, block.IsDone());
 		}
+
+		[Fact]
+		public void A_delayed_scalar_animation_waits_its_delay_then_runs_its_whole_duration_to_the_end_values()
+		{
+			Host.Reset();
+			GameObject cloud = new GameObject("cloud");
+			AUScalarAnimations anim = cloud.AddComponent<AUScalarAnimations>();
+			anim.delay = 1f;
+			anim.duration = 1f;
+			anim.set_start(Vector3.zero, Vector3.zero, Vector3.one, 1f);
+			anim.set_end(new Vector3(300f, 0f, 0f), Vector3.zero, Vector3.one, 1f);
+			anim.play_at_begin = true;
+
+			Host.Frames(45);
+			Assert.True(anim.playing);
+			Assert.InRange(cloud.transform.localPosition.x, 140f, 160f);
+
+			Host.Frames(30);
+			Assert.False(anim.playing);
+			Assert.Equal(new Vector3(300f, 0f, 0f), cloud.transform.localPosition);
+		}
 	}
 }

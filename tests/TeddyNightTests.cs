@@ -199,5 +199,45 @@ namespace Reader.Tests
 			Assert.Equal(samePair, first.isDone());
 			Assert.False(first.m_isFaceUp != second.m_isFaceUp);
 		}
+
+		[Fact]
+		public void Opening_and_closing_the_door_again_on_page_7_keeps_one_star_cycle_lit()
+		{
+			TeddyNightFixture.Launch(BookTests.SampleBookDir("teddynight_sample"), BookTests.NewTempDir("teddynight-user") + "/");
+			new GameObject("pg7_text_gameobject").AddComponent<TextMesh>();
+			new GameObject("pg7_text_read").AddComponent<AudioSource>();
+			new GameObject("starAudio_pg7").AddComponent<AudioSource>();
+			new GameObject("3_pg7_doorAudio").AddComponent<AudioSource>();
+			new GameObject("DalviZaTeddyNightParticle_pg7");
+			AUVideoSprite video = new GameObject("1_pg7_video_background").AddComponent<AUVideoSprite>();
+			GlowSprite door = new GameObject("2_pg7_door_glow").AddComponent<GlowSprite>();
+			// The page's scene holds the stars hidden until the cycle lights them one by one.
+			GlowSprite[] stars = Enumerable.Range(1, 14).Select(i => new GameObject("star" + i + "_pg7").AddComponent<GlowSprite>()).ToArray();
+			foreach (GlowSprite star in stars) star.renderer.enabled = false;
+			GameObject page = new GameObject("page7");
+			page.SetActive(false);
+			page.AddComponent<TeddyNightScene>().hasDock = false;
+			DalviZaTeddyNightPage7 page7 = page.AddComponent<DalviZaTeddyNightPage7>();
+			page.SetActive(true);
+			string doorClosed = PageManager.Instance.videoFileDir + "DalviZaTeddyNight_page7_doorclose.m4v";
+			page7.OnGlowSpriteTouched(door, 0f);
+			page7.OnVideoSpriteCompleted(video, doorClosed);
+			// 4.5 s: the first star has been lit for 4 s and put out; the next one waits 1 s.
+			Host.Frames(135);
+
+			page7.OnGlowSpriteTouched(door, 0f);
+			page7.OnGlowSpriteTouched(door, 0f);
+			page7.OnVideoSpriteCompleted(video, doorClosed);
+			// The cycle goes on from the second star: lit 4 s, then 1 s dark before the next.
+			int mostLit = 0, litAfter8s = -1;
+			for (int i = 1; i <= 360; i++) {
+				Host.Frame();
+				mostLit = Math.Max(mostLit, stars.Count(star => star.renderer.enabled));
+				if (i == 240) litAfter8s = Array.FindIndex(stars, star => star.renderer.enabled);
+			}
+
+			Assert.Equal(2, litAfter8s);
+			Assert.Equal(1, mostLit);
+		}
 	}
 }
