@@ -110,6 +110,24 @@ namespace Reader.Tests
 			Assert.Equal(length, source.clip.length, 2);
 		}
 
+		[Fact]
+		public void Text_played_before_any_opacity_is_set_fades_in_fully()
+		{
+			Host.Reset();
+			GameObject text = new GameObject("BrimeNiaTextFxWord");
+			text.SetActive(false);
+			EffectManager effect = text.AddComponent<EffectManager>();
+			effect.m_text = "Hello moon";
+			text.SetActive(true);
+			AUTextFxManager manager = new GameObject("BrimeNiaTextFxWord_Manager").AddComponent<AUTextFxManager>();
+			manager.m_effects = new[] { new TextFxData { m_effect_sync = effect } };
+
+			manager.PlayEffect(0, 0.5f, 1f);
+			Host.Frames(60);
+
+			Assert.All(effect.m_mesh.colors, c => Assert.Equal(1f, c.a, 3));
+		}
+
 		[Theory]
 		[InlineData("IL", 22)]
 		[InlineData("il", 22)]

@@ -27,6 +27,33 @@ namespace Reader.Tests
 	[Collection("UnityEngine.Host")]
 	public class CrazyHairDayTests
 	{
+		class VideoEnd : MonoBehaviour, AUVideoSpriteListener
+		{
+			public int completed;
+			public void OnVideoSpriteCompleted(AUVideoSprite videoSprite, string videoName) { completed++; }
+		}
+
+		[Fact]
+		public void A_fitted_video_reports_completion_once_at_its_end_and_stays_centred_when_played_again()
+		{
+			Host.Reset();
+			AUVideoSprite video = new GameObject("Video Sprite").AddComponent<AUVideoSprite>();
+			VideoEnd end = video.gameObject.AddComponent<VideoEnd>();
+			video.AddListener(end);
+
+			// As the first page plays its intro video, twice.
+			for (int play = 1; play <= 2; play++) {
+				video.Load("intro_video.m4v", 1369, 768, false, true);
+				Assert.Equal(play - 1, end.completed);
+				video.Play(false);
+
+				Assert.True(BookTests.FramesUntil(() => end.completed == play, 2000));
+				Assert.False(video.IsPlaying);
+				// The stand-in's 1024x768 frame is fitted into 1369x768 and centred across.
+				Assert.Equal((1369f - 1024f) / 2, video.transform.localPosition.x);
+			}
+		}
+
 		[Fact]
 		public void LaunchBook_reads_the_sample_config_and_opens_its_first_page()
 		{

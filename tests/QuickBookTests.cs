@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Calmenia.BookEngine.QuickBook;
 using UnityEngine;
 using Xunit;
@@ -181,6 +182,31 @@ namespace Reader.Tests
 
 			Assert.Equal(5f, sent);
 			Assert.False(anim.isPlaying);
+		}
+
+		[Fact]
+		public void A_sprite_without_a_mesh_builds_one_for_its_atlas_image_turning_a_rotated_image_upright()
+		{
+			Host.Reset();
+			exAtlas atlas = new exAtlas { elements = new[] {
+				new exAtlas.Element { name = "cat", coords = new Rect(0f, 0f, 0.5f, 0.5f), trimRect = new Rect(0f, 0f, 100f, 50f) },
+				new exAtlas.Element { name = "dog", coords = new Rect(0.5f, 0f, 0.5f, 1f), trimRect = new Rect(0f, 0f, 40f, 100f), rotated = true } } };
+			FieldInfo atlasField = typeof(AUSprite).GetField("_atlas", BindingFlags.NonPublic | BindingFlags.Instance);
+
+			// A new sprite has no image and no mesh yet.
+			AUSprite fresh = new GameObject("fresh").AddComponent<AUSprite>();
+			atlasField.SetValue(fresh, atlas);
+			Assert.True(fresh.SetImage("cat"));
+			Assert.Equal(new Vector3(100f, 50f, 0f), fresh.GetComponent<MeshFilter>().mesh.vertices[1]);
+
+			// A sprite whose serialized image is packed rotated gets its mesh back in Awake, upright.
+			GameObject loaded = new GameObject("loaded");
+			loaded.SetActive(false);
+			AUSprite sprite = loaded.AddComponent<AUSprite>();
+			atlasField.SetValue(sprite, atlas);
+			typeof(AUSprite).GetField("_imageName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sprite, "dog");
+			loaded.SetActive(true);
+			Assert.Equal(new Vector3(100f, 40f, 0f), loaded.GetComponent<MeshFilter>().mesh.vertices[1]);
 		}
 
 		[Fact]
