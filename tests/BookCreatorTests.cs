@@ -136,6 +136,23 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_saved_photo_whose_file_is_gone_does_not_keep_the_loading_animation_on()
+		{
+			string userDir = BookCreatorFixture.LaunchAndEdit();
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("CameraButton");
+			BookCreatorFixture.Click("TakeFromLibraryButton");
+			BookCreatorFixture.Click("AcceptPic");
+			BookCreatorFixture.SaveBook(userDir);
+			File.Delete(userDir + "_bc_page1/Camera/pg1pics0.png");
+
+			PageEditor editor = BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("EditButton");
+			Assert.True(BookTests.FramesUntil(() => !editor.mPlayTexLoadingAnimation));
+		}
+
+		[Fact]
 		public void A_painting_in_the_colour_module_is_saved_with_its_page_and_shown_again_on_the_next_launch()
 		{
 			string userDir = BookCreatorFixture.LaunchAndEdit();
@@ -169,6 +186,14 @@ namespace Reader.Tests
 			BookCreatorFixture.EditWithoutHints();
 
 			Assert.True(BookTests.FramesUntil(() => !editor.mPlayTexLoadingAnimation, 3000));
+		}
+
+		[Fact]
+		public void The_navigation_bar_has_a_thumbnail_for_each_page_of_a_book_whose_pages_have_no_thumbnail_image()
+		{
+			BookCreatorFixture.LaunchAndEdit();
+			Transform content = GameObject.Find("NavigationBar").transform.Find("Content Layer");
+			Assert.True(BookTests.FramesUntil(() => content.Find("0") != null && content.Find("1") != null));
 		}
 
 		[Fact]

@@ -96,6 +96,20 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_description_word_wider_than_a_line_gets_a_line_of_its_own()
+		{
+			Host.Reset();
+			GameObject holder = new GameObject("Store");
+			holder.SetActive(false);
+			GUITouchScroll scroll = holder.AddComponent<GUITouchScroll>();
+			string[] lines = null;
+
+			Assert.True(System.Threading.Tasks.Task.Run(() => lines = scroll.singleLineToMultipleLines("Visit www.example.com/books today", 100)).Wait(5000),
+				"the description is wrapped");
+			Assert.Equal(new[] { " Visit", " www.example.com/books", " today" }, lines);
+		}
+
+		[Fact]
 		public void Tabs_switch_and_a_book_opens_its_detail_popup()
 		{
 			StoreScreenFixture.Start();
