@@ -128,6 +128,38 @@ namespace Reader.Tests
 			Assert.All(effect.m_mesh.colors, c => Assert.Equal(1f, c.a, 3));
 		}
 
+		[Fact]
+		public void The_book_starts_on_a_square_screen()
+		{
+			int width = Screen.width, height = Screen.height;
+			Screen.SetResolution(800, 800, true);
+			try {
+				BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
+
+				Assert.Equal("BrimeNiaPage00_Cover", Application.loadedLevelName);
+			} finally {
+				Screen.SetResolution(width, height, true);
+			}
+		}
+
+		[Fact]
+		public void Deleting_another_reader_set_keeps_the_current_one_and_turning_with_none_left_changes_nothing()
+		{
+			BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
+			CustomReaderView view = new GameObject("Custom Reader View").AddComponent<CustomReaderView>();
+			view.AddReaderSet("Mum");
+			view.AddReaderSet("Dad");
+
+			view.DeleteReaderSet("Mum");
+			Assert.Equal("Dad", view.CurrentReader.ReaderName);
+
+			view.DeleteReaderSet("Dad");
+			view.transition_to_next_reader();
+			view.transition_to_prev_reader();
+			Assert.Null(view.CurrentReader);
+			Assert.Equal(0, view.ReaderSetsCount());
+		}
+
 		[Theory]
 		[InlineData("IL", 22)]
 		[InlineData("il", 22)]
