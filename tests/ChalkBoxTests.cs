@@ -198,4 +198,31 @@ namespace Reader.Tests
 			Assert.Equal(drawPhase + 3, PlayerPrefs.GetInt(ChalkBoxFixture.EventManagerPrefsKey));
 		}
 	}
+
+	[Collection("UnityEngine.Host")]
+	public class ChalkBoxNavigationBarTests
+	{
+		[Fact]
+		public void Buttons_shown_or_hidden_before_the_bar_has_started_keep_that_state()
+		{
+			ChalkBoxFixture.Reset();
+			GameObject bar = new GameObject("HomeTextNextBonus");
+			foreach (string name in new[] { "HTNB_Home", "HTNB_Text", "HTNB_Next", "HTNB_Bonus" }) {
+				GameObject button = new GameObject(name);
+				button.AddComponent<AUButton>();
+				button.transform.parent = bar.transform;
+			}
+			HomeTextNextBonusButton htnb = bar.AddComponent<HomeTextNextBonusButton>();
+
+			// A phase's Start can run before the bar's own Start in the same scene load.
+			htnb.DisableBonusButton();
+			htnb.EnableNextButton();
+			Host.Frame();
+
+			Assert.True(GameObject.Find("HTNB_Next").renderer.enabled);
+			Assert.True(GameObject.Find("HTNB_Next").GetComponent<AUButton>().enabled);
+			Assert.False(GameObject.Find("HTNB_Bonus").renderer.enabled);
+			Assert.False(GameObject.Find("HTNB_Home").renderer.enabled);
+		}
+	}
 }

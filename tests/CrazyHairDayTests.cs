@@ -94,5 +94,22 @@ namespace Reader.Tests
 			Assert.Equal(expectCustom, usedCustom);
 			Assert.Equal(recorded, data.GetCustomVoiceoverAudio(3) != null);
 		}
+
+		[Fact]
+		public void Calendar_set_with_the_date_placeholder_still_typed_leaves_the_calendar_as_it_is()
+		{
+			CrazyHairDayFixture.Launch(BookTests.NewTempDir("crazyhairday-user") + "/");
+			foreach (string name in new[] { "Date Indicator Current", "Date Indicator Select" }) new GameObject(name).AddComponent<AULayer>();
+			AUButton set = new GameObject("Set Button").AddComponent<AUButton>();
+			AUButton anyDate = new GameObject("Any Date Button").AddComponent<AUButton>();
+			Page02_Calendar calendar = new GameObject("Calendar").AddComponent<Page02_Calendar>();
+
+			// Any Date puts "mm/dd/yyyy" in the date field; Set is pressed before a date is typed.
+			calendar.OnButtonUp(anyDate);
+			calendar.OnButtonUp(set);
+
+			Assert.Equal(1f, GameObject.Find("Date Indicator Select").GetComponent<AULayer>().opacity);
+			Assert.Equal(1f, set.GetComponent<AULayer>().opacity);
+		}
 	}
 }
