@@ -138,5 +138,37 @@ namespace Reader.Tests
 			Assert.Equal(recorded ? "DalviZaHead2Toes_Eng_Song.m4v" : "DalviZaHead2Toes_Eng_MovingHold.m4v",
 			             Path.GetFileName(Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite").videoFileName));
 		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void Exit_saves_the_recording_of_the_current_language_only_once_recording_has_started(bool flashingEnded)
+		{
+			string userDir = BookTests.NewTempDir("head2toes-user");
+			Head2ToesFixture.Launch(userDir);
+			DalviZaHead2Toes_MainPage page = Head2ToesFixture.BuildMainPage(new Texture2D(8, 8));
+			Assert.True(DalviZaHead2ToesSaveWav.Save(userDir + "/Eng.wav", AudioClip.Create("Eng", 22050, 1, 11025, false, false)));
+			AudioSource song = Head2ToesFixture.Find<AudioSource>("Song Audio");
+			AUVideoSprite video = Head2ToesFixture.Find<AUVideoSprite>("01_Video Sprite");
+			AUButton exit = Head2ToesFixture.Find<AUButton>("07_Button Exit");
+			AUFlashButton record = Head2ToesFixture.Find<AUFlashButton>("06_Button Record");
+			// The English recording is played and left, then French is chosen.
+			page.OnButtonUp(Head2ToesFixture.Find<AUButton>("05_Button Play"));
+			Assert.True(BookTests.FramesUntil(() => song.isPlaying, 2000));
+			page.OnButtonUp(exit);
+			Host.Frames(60);
+			page.OnButtonUp(Head2ToesFixture.Find<AUGrayButton>("Button French"));
+			for (int i = 0; i < 30 && video.videoFileName.EndsWith("Eng_Exit.m4v"); i++) Host.Frame();
+			page.OnVideoSpriteCompleted(video, video.videoFileName);
+			Host.Frames(60);
+
+			// The record button flashes; exit is pressed before or after the flashing ends.
+			page.OnFlashingBegan(record);
+			Host.Frames(60);
+			if (flashingEnded) page.OnFlashingEnded(record);
+			page.OnButtonUp(exit);
+
+			Assert.Equal(flashingEnded, File.Exists(userDir + "/Fre.wav"));
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Calmenia.BookEngine.LittleMermaid;
 using UnityEngine;
 using Xunit;
@@ -112,6 +113,28 @@ namespace Reader.Tests
 
 			Assert.Equal(PageManager.LanguageVersion.CHINESE, PageManager.Instance.languageVersion);
 			Assert.False(PageManager.Instance.isAudioOn);
+		}
+
+		[Fact]
+		public void Clouds_fill_an_opaque_area_too_small_for_all_of_them_and_placing_them_ends()
+		{
+			Host.Reset();
+			// A 100x100 opaque square on a clear 768x1024 image holds far fewer than the 1000 clouds
+			// spaced 7.68 pixels apart.
+			Texture2D image = new Texture2D(768, 1024);
+			Color[] pixels = new Color[768 * 1024];
+			for (int y = 400; y < 500; y++)
+				for (int x = 300; x < 400; x++) pixels[y * 768 + x] = Color.white;
+			image.SetPixels(pixels);
+			CloudEffect clouds = new CloudEffect();
+			clouds.effectMaterial = new Material(Shader.Find("Diffuse"));
+
+			Task placing = Task.Run(() => clouds.initParameters(new Vector2(768, 1024), 0.75f, image, -1));
+
+			Assert.True(placing.Wait(20000));
+			Vector3 corner = clouds.effectGameObject.GetComponent<MeshFilter>().mesh.vertices[0];
+			Assert.InRange(corner.x + 48, 300f, 400f);
+			Assert.InRange(corner.y + 48, 400f, 500f);
 		}
 
 		[Theory]

@@ -69,6 +69,23 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_book_whose_config_names_no_screen_orientation_still_opens_its_first_page()
+		{
+			string bookDir = BookTests.NewTempDir("teddynight-book") + "/";
+			Directory.CreateDirectory(bookDir);
+			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddynight_sample")))
+				File.Copy(file, bookDir + Path.GetFileName(file));
+			string config = bookDir + "DalviZaTeddyNight_book_config.json";
+			File.WriteAllText(config, File.ReadAllText(config).Replace("\"screen_orientation\": \"landscape\",", string.Empty));
+
+			RecordingClient client = TeddyNightFixture.Launch(bookDir, BookTests.NewTempDir("teddynight-user") + "/");
+
+			Assert.Null(PageManager.Instance.bookConfig.book.screen_orientation);
+			Assert.Equal("DalviZaTeddyNightCover", Application.loadedLevelName);
+			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
+		}
+
+		[Fact]
 		public void A_sprite_shows_the_atlas_image_SetImage_names()
 		{
 			Host.Reset();
