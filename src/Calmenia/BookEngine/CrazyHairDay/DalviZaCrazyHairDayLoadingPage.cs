@@ -72,15 +72,16 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		}
 
 		/// <summary>
-		/// Waits until the width/height relation matches, then one more frame; any other
-		/// orientation string makes it wait forever.
+		/// Waits until the width/height relation matches (a square screen matches either; any other
+		/// orientation string matches at once), then one more frame.
 		/// </summary>
 		public IEnumerator waitScreenOrientationChange(string bookOrientation)
 		{
 			while(true) 
 			{
-				if ((bookOrientation == "landscape" && Screen.width > Screen.height) || 
-				    (bookOrientation == "portrait" && Screen.width < Screen.height)) {
+				if ((bookOrientation == "landscape" && Screen.width >= Screen.height) || 
+				    (bookOrientation == "portrait" && Screen.width <= Screen.height) ||
+				    (bookOrientation != "landscape" && bookOrientation != "portrait")) {
 					int initial_frame_count = Time.frameCount;
 					while(true) {
 						if(initial_frame_count != Time.frameCount) break;
