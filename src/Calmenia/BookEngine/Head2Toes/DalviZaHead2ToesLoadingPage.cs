@@ -100,7 +100,7 @@ namespace Calmenia.BookEngine.Head2Toes
             {
                 Debug.Log("waitScreenOrientationChange: while loop: " + Screen.width + ", " + Screen.height);
                 if ((bookOrientation == "landscape" && Screen.width > Screen.height) ||
-                   (bookOrientation == "portrait" && Screen.width < Screen.height))
+                   (bookOrientation == "portrait" && Screen.width <= Screen.height))
                 {
                     Debug.Log("waiting");
                     int initial_frame_count = Time.frameCount;
