@@ -135,11 +135,11 @@ namespace Calmenia.BookEngine.TeddyNight {
 			}
 			
 			// The segment is stamped about every 8 units. For example, mag 20 gives count 3 and
-			// delta 6.67, so stamps land at 0, 6.67 and 13.33. When mag is 0, count is 0 and no
-			// stamps are made.
+			// delta 6.67, so stamps land at 0, 6.67 and 13.33. When mag is 0, or the prefab in use
+			// has not loaded yet, count is 0 and no stamps are made.
 			float mag = Vector3.Magnitude(_current_pt - _prev_pt);
 			Vector3 dir = Vector3.Normalize(_current_pt - _prev_pt);
-			count = (int)Mathf.Ceil(mag/8.0f);
+			count = (this._is_brush_selection_mode ? _brush_prefab : _erase_prefab) == null ? 0 : (int)Mathf.Ceil(mag/8.0f);
 			float delta = mag / count;
 			for(int i = 0; i < count; i++) {
 				GameObject crayon;
