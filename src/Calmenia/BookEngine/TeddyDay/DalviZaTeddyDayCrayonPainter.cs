@@ -102,7 +102,7 @@ namespace Calmenia.BookEngine.TeddyDay
         void Start()
         {
             // Both prefabs load asynchronously; Update instantiates whichever one the mode needs,
-            // so strokes drawn before its callback runs have no prefab.
+            // so no stamps are made until its callback runs.
             AUAssetLoader.LoadResources(
                 new CoroutineManager(this),
                 PageManager.Instance.ResourceAssetBundleURL,
@@ -201,7 +201,7 @@ namespace Calmenia.BookEngine.TeddyDay
             // mag is 0, amount is 0 and the loop is skipped.
             float mag = Vector3.Magnitude(_current_pt - _prev_pt);
             Vector3 normal = Vector3.Normalize(_current_pt - _prev_pt);
-            int amount = (int)Mathf.Ceil(mag / 8.0f);
+            int amount = (_is_brush_selection_mode ? _brush_prefab : _erase_prefab) == null ? 0 : (int)Mathf.Ceil(mag / 8.0f);
             float unit = mag / amount;
 
             for (int a = 0; a < amount; a++)
