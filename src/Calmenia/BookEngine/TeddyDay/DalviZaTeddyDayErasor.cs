@@ -106,8 +106,8 @@ namespace Calmenia.BookEngine.TeddyDay
             float mag = Vector3.Magnitude(_current_pt - _prev_pt);
             Vector3 normal = Vector3.Normalize(_current_pt - _prev_pt);
             // Stamps are 16 units apart, half as dense as the crayon page, and there is no Ended
-            // handling here.
-            int amount = (int)Mathf.Ceil(mag / 16.0f);
+            // handling here. No stamps are made until the brush prefab has loaded.
+            int amount = _brush_prefab == null ? 0 : (int)Mathf.Ceil(mag / 16.0f);
             float unit = mag / amount;
 
             for (int a = 0; a < amount; a++)
