@@ -305,8 +305,8 @@ namespace  Calmenia.BookEngine.Born
 			// Example: 4.5 seconds at 48000 Hz gives 216000 sample frames per channel.
 			int samples_final = (int)(_record_duration * audio.clip.frequency);
 			
-			float[] buffer = new float[samples.Length];//Our buffer array that will ensure safe data usages
-			System.Array.Copy (samples, buffer, samples.Length);
+			float[] buffer = new float[samples_final * audio.clip.channels];//Our buffer array that will ensure safe data usages
+			System.Array.Copy (samples, buffer, Mathf.Min (buffer.Length, samples.Length));
 			AudioClip audioClip = AudioClip.Create ("newclip", samples_final, audio.clip.channels, audio.clip.frequency, false, false);
 			// data: we assign our buffer array to the audio.clip(audioClip)
 			audioClip.SetData (buffer, 0);
