@@ -767,10 +767,10 @@ namespace Calmenia.BookEngine.Head2Toes {
                             // The UVs are inset evenly on all sides, so a shrunken tile still
                             // shows the centre of its own square of the image. At scale 0.5 a 64
                             // px tile shows only its middle 32 px.
-                            plane.UpdateUVs((i * tile_dim.x + tile_dim.x * scale / 2) / _transitionLayer.size.x,
-                                            (j * tile_dim.y + tile_dim.y * scale / 2) / _transitionLayer.size.y,
-                                            (i * tile_dim.x + tile_dim.x * (2.0f - scale) / 2) / _transitionLayer.size.x,
-                                            (j * tile_dim.y + tile_dim.y * (2.0f - scale) / 2) / _transitionLayer.size.y,
+                            plane.UpdateUVs((i * tile_dim.x + tile_dim.x * (1.0f - scale) / 2) / _transitionLayer.size.x,
+                                            (j * tile_dim.y + tile_dim.y * (1.0f - scale) / 2) / _transitionLayer.size.y,
+                                            (i * tile_dim.x + tile_dim.x * (1.0f + scale) / 2) / _transitionLayer.size.x,
+                                            (j * tile_dim.y + tile_dim.y * (1.0f + scale) / 2) / _transitionLayer.size.y,
                                             false);
                             // The tile is offset by half the lost size so that it shrinks around
                             // its centre. It sits 10 units nearer than the quarter-depth layers so
