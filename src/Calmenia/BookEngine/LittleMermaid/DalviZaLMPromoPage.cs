@@ -153,8 +153,8 @@ namespace Calmenia.BookEngine.LittleMermaid
     
      	void sendEmail ()
     	{
-     		// Mail is only offered on iOS and Android; elsewhere the promo popup is shown again.
-     		if(Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android){
+     		// Mail is only offered on Android; elsewhere the promo popup is shown again.
+     		if(Application.platform == RuntimePlatform.Android){
     			Resources.UnloadUnusedAssets();
       			// If mail cannot be sent the promo popup is restored here, since
       			// OnMailComposerFinished never runs to restore it.
