@@ -89,26 +89,22 @@ namespace Calmenia.BookEngine.ChalkBox
 
         public void EnableNextButton ()
         {
-            Init ();
-            EnableButton (mGoHTNB_Next);
+            EnableButton (HTNBType.Next);
         }
 
         public void EnableHomeButton ()
         {
-            Init ();
-            EnableButton (mGoHTNB_Home);
+            EnableButton (HTNBType.Home);
         }
 
         public void EnableTextButton ()
         {
-            Init ();
-            EnableButton (mGoHTNB_Text);
+            EnableButton (HTNBType.Text);
         }
 
         public void EnableBonusButton ()
         {
-            Init ();
-            EnableButton (mGoHTNB_Bonus);
+            EnableButton (HTNBType.Bonus);
         }
 
         public void DisableNextButton ()
