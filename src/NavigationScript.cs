@@ -247,6 +247,8 @@ public class NavigationScript : MonoBehaviour {
 				return;
 
 			GameObject go = hit.collider.gameObject;
+			if(go == highlight_go)
+				go = highlight_go.transform.parent.gameObject;
 
 			// The jump is deferred: isThumbHit makes Update call selectpageIndex once the
 			// slide-down finishes.
