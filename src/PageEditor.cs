@@ -1558,8 +1558,6 @@ Calmenia.BookEngine.QuickBook.INavigationBar
     {
         hidePagesMenu();
         
-        SaveCurrentPage();
-
         //create new page with phase one
         Phase phaseOne = new Phase();
         phaseOne.id = "phase01";
