@@ -2056,13 +2056,17 @@ public class PageFlipScript : MonoBehaviour, IPersonalizeMask {
         buybuttonobj.GetComponent<BoxCollider>().enabled = false;
         if (index - currPageIndex == 1)
         {
-            PhaseMonitorNext();
+            textScriptObject.stopAutoPlaySound();
+            hideButtons();
+            AllowforNextpage();
             return;
         }
         else if (index - currPageIndex == -1)
         {
 
-            PhaseMonitorBack();
+            textScriptObject.stopAutoPlaySound();
+            hideButtons();
+            AllowforBackPage();
             return;
         }
         hideButtons();
