@@ -111,6 +111,7 @@ public class PopupManager: MonoBehaviour
 		// The directory is kept as a URL for WWW loads and turned into a local path only for File
 		// checks.
 		string config_json_file_path = UrlUtils.GetLocalPathFromLocalFileUrl(mCurrentDirPath) + "config.json";
+		image_objects = new MaskCustomizationObject[0];
 	
 		if(System.IO.File.Exists(config_json_file_path))  
 		{
