@@ -148,10 +148,18 @@ public class ReadStatisticsManager
                         string encryptedJsonStr;
                         while ( null != ( encryptedJsonStr = fileStreamReader.ReadLine() ) )
                         {
-                            string decryptedJsonStr = Crypto.Decrypt( encryptedJsonStr );
-                            ReadStatisticsRecord readStatisticsRecordObj
-                                = JsonMapper.ToObject<ReadStatisticsRecord>( decryptedJsonStr );
-                            readStatisticsRecordList.Add( readStatisticsRecordObj );
+                            try
+                            {
+                                string decryptedJsonStr = Crypto.Decrypt( encryptedJsonStr );
+                                ReadStatisticsRecord readStatisticsRecordObj
+                                    = JsonMapper.ToObject<ReadStatisticsRecord>( decryptedJsonStr );
+                                readStatisticsRecordList.Add( readStatisticsRecordObj );
+                            }
+                            catch ( Exception e )
+                            {
+                                Debug.LogError( "ReadStatisticsManager::SendToServer() skipping unreadable record in "
+                                                + filePath + ": " + e.Message );
+                            }
                         }
 
                         bool shouldDeleteReadStatisticsRecord = uploadBookReadStatistics( readStatisticsRecordList );
