@@ -40,7 +40,7 @@ public class ReaderMain : MonoBehaviour
         JsonMapper.RegisterExporter<System.DateTime>( ( System.DateTime dateTime, JsonWriter writer ) => { string dateTimeStr = ReaderServerApiCallSerializationHelpers.GenerateTimestampString( dateTime ); writer.Write( dateTimeStr ); } );
 
         // Register Importer and Exporter functions with jsoparser for serializing/deserializing C# decimal objects.
-        JsonMapper.RegisterImporter<string, decimal>( ( string decimalStr ) => { return decimal.Parse( decimalStr ); } );
+        JsonMapper.RegisterImporter<string, decimal>( ( string decimalStr ) => { return decimal.Parse( decimalStr, System.Globalization.CultureInfo.InvariantCulture ); } );
         JsonMapper.RegisterExporter<decimal>( ( decimal decimalVal, JsonWriter writer ) => { writer.Write( decimalVal.ToString( System.Globalization.CultureInfo.InvariantCulture ) ); } );
 
         // Register functions will allow us to translate native interop exceptions
@@ -333,35 +333,41 @@ public class ReaderMain : MonoBehaviour
     {
         if ( !pause )
         {
-            if ( this.startCompleted )
+            try
             {
-                // Validate session with server and update data:
-                ImprovedCoroutineWithReturn<bool> validateUserSessionCoroutine = readerUserManager.validateUserSession();
-                yield return validateUserSessionCoroutine.UnityCoroutine;
-                validateUserSessionCoroutine.GetReturnValue();
+                if ( this.startCompleted )
+                {
+                    // Validate session with server and update data:
+                    ImprovedCoroutineWithReturn<bool> validateUserSessionCoroutine = readerUserManager.validateUserSession();
+                    yield return validateUserSessionCoroutine.UnityCoroutine;
+                    validateUserSessionCoroutine.GetReturnValue();
 
-                ImprovedCoroutine syncAndUpdateDataCoroutine = readerData.synchronizeAndUpdateData();
-                yield return syncAndUpdateDataCoroutine.UnityCoroutine;
-                syncAndUpdateDataCoroutine.CheckForException();
+                    ImprovedCoroutine syncAndUpdateDataCoroutine = readerData.synchronizeAndUpdateData();
+                    yield return syncAndUpdateDataCoroutine.UnityCoroutine;
+                    syncAndUpdateDataCoroutine.CheckForException();
 
-                this.readerDownloadManager.cleanUpDownload();
-                this.readerDownloadManager.startAutoUpdate();
+                    this.readerDownloadManager.cleanUpDownload();
+                    this.readerDownloadManager.startAutoUpdate();
 
-                // Start up Android purchase watcher thread.
-                purchaseManager.WatchVerifyingPurchases();
+                    // Start up Android purchase watcher thread.
+                    purchaseManager.WatchVerifyingPurchases();
 
-                // Check for expired subscriptions.
-                ImprovedCoroutine updateAndCheckSubscriptionExpirationsCoroutine
-                    = purchaseManager.UpdateAndCheckSubscriptionExpirations( () => new AppState() );
+                    // Check for expired subscriptions.
+                    ImprovedCoroutine updateAndCheckSubscriptionExpirationsCoroutine
+                        = purchaseManager.UpdateAndCheckSubscriptionExpirations( () => new AppState() );
 
-                yield return updateAndCheckSubscriptionExpirationsCoroutine.UnityCoroutine;
-                updateAndCheckSubscriptionExpirationsCoroutine.CheckForException();
+                    yield return updateAndCheckSubscriptionExpirationsCoroutine.UnityCoroutine;
+                    updateAndCheckSubscriptionExpirationsCoroutine.CheckForException();
 
-                // Fine to detatch here while we switch apps to fetch data
-                this.readStatisticsManager.sendToServer().Detach();
+                    // Fine to detatch here while we switch apps to fetch data
+                    this.readStatisticsManager.sendToServer().Detach();
+                }
             }
-            // Regardless of start being complete, we still want to resume download
-            this.readerDownloadManager.attachDownload();
+            finally
+            {
+                // Regardless of start being complete, we still want to resume download
+                this.readerDownloadManager.attachDownload();
+            }
         }
         else
         {
