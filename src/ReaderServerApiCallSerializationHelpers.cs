@@ -135,11 +135,11 @@ internal class ReaderServerApiCallSerializationHelpers {
 	}
 
 	/// <summary>
-	/// Returns null only when the member is absent; a member that is present but not an array still
-	/// throws.
+	/// Returns null only when the member is absent or null; a member that is present but not an array
+	/// still throws.
 	/// </summary>
 	public static JsonData GetOptionalArrayMember(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName) {
-		if (!((IDictionary)jsonObject).Contains(memberName)) {
+		if (!((IDictionary)jsonObject).Contains(memberName) || jsonObject[memberName] == null) {
 			return null;
 		}
 
@@ -196,11 +196,11 @@ internal class ReaderServerApiCallSerializationHelpers {
 	}
 
 	/// <summary>
-	/// Returns null only when the member is absent; a member that is present but not an object
-	/// still throws.
+	/// Returns null only when the member is absent or null; a member that is present but not an
+	/// object still throws.
 	/// </summary>
 	public static JsonData GetOptionalObjectMember(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName) {
-		if (!((IDictionary)jsonObject).Contains(memberName)) {
+		if (!((IDictionary)jsonObject).Contains(memberName) || jsonObject[memberName] == null) {
 			return null;
 		}
 
@@ -301,11 +301,11 @@ internal class ReaderServerApiCallSerializationHelpers {
 	}
 
 	/// <summary>
-	/// A missing member gives default(TReturn): null for the nullable and string results, so
+	/// A missing or null member gives default(TReturn): null for the nullable and string results, so
 	/// callers can tell "absent" apart from false, 0 or an empty string.
 	/// </summary>
 	public static TReturn GetOptionalMember<TIntermediate, TReturn>(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName, string typeDesc, ValueConverterDelegate<TIntermediate, TReturn> valConverter) {
-		if (!((IDictionary)jsonObject).Contains(memberName)) {
+		if (!((IDictionary)jsonObject).Contains(memberName) || jsonObject[memberName] == null) {
 			return default(TReturn);
 		}
 
