@@ -94,9 +94,8 @@ public class textScript : MonoBehaviour {
 		foreach (Transform gtemp in g.transform) {
 			gtemp.position = new Vector3 (gtemp.position.x - tb_pivot.x, gtemp.position.y - tb_pivot.y, gtemp.position.z);		
 		};			
-		// The z value of rot is put straight into a quaternion with w = 1. Unity normalises it, so
-		// the angle that results is not rot in radians.
-		g.transform.rotation = new Quaternion (0, 0, rot, 1);
+		// rot is in radians and is turned into degrees for a rotation about the z axis.
+		g.transform.rotation = Quaternion.Euler (0, 0, rot * Mathf.Rad2Deg);
 		g.transform.position = new Vector3 (tb_pivot.x, tb_pivot.y, g.transform.position.z);
 	}
 	
@@ -169,14 +168,14 @@ public class textScript : MonoBehaviour {
 
 			List<string> tempStringList = new List<string> ();
 			int tempctr = 0;
-			// Nothing is grouped when text_word_groups is null. In that case temp_list is never
-			// copied, and the line falls through to the single-space placeholder below.
-			while (textblock.text_word_groups != null && tempctr < temp_list.Count)
+			// Nothing is grouped when text_word_groups is null. In that case each element of
+			// temp_list is copied as it is.
+			while (tempctr < temp_list.Count)
 			{
 				// nctr counts word elements across all lines of the block. A count above 1 at that
 				// position merges that many words, with the spaces and punctuation between them,
 				// into one element.
-				if (Regex.Replace(temp_list[tempctr], "[^a-zA-Z]", String.Empty) != String.Empty && nctr < textblock.text_word_groups.Count && textblock.text_word_groups[nctr] > 1)
+				if (Regex.Replace(temp_list[tempctr], "[^a-zA-Z]", String.Empty) != String.Empty && textblock.text_word_groups != null && nctr < textblock.text_word_groups.Count && textblock.text_word_groups[nctr] > 1)
 				{ 
 					int grp_cnt = 0;
 					String grp_wrd = null;
