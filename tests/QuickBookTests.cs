@@ -135,6 +135,52 @@ namespace Reader.Tests
 			Assert.Contains("AddAnalyticsEvent quickBookPersonalizationEditorOpen", client.calls);
 			Assert.Equal(new[] { "OnCanAttach", "OnLaunched" }, client.Lifecycle);
 		}
+
+		[Fact]
+		public void Choosing_the_next_or_previous_page_in_the_navigation_bar_opens_it_from_any_phase()
+		{
+			var client = new RecordingClient();
+			PageFlipScript reader = QuickBookFixture.Launch(client);
+			NavigationScript nav = reader.GetComponent<NavigationScript>();
+			reader.bookConfig.book.pages[1].phases.Add(new Phase { position = "page(0px, 0px)" });
+			reader.bookConfig.book.pages[2].phases.Add(new Phase { position = "page(0px, 0px)" });
+			QuickBookFixture.Tap("RTM_Plane");
+			BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));
+
+			QuickBookFixture.Drag(new Vector2(500, 200), new Vector2(500, 400));
+			BookTests.FramesUntil(() => nav.isNavVisible && nav.m_anim_state == NavigationScript.AnimState.stopAnim);
+			QuickBookFixture.Tap("2");
+			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("night")));
+			Assert.Equal(2, reader.currPageIndex);
+
+			QuickBookFixture.Drag(new Vector2(900, 400), new Vector2(300, 400));
+			BookTests.FramesUntil(() => reader.currentPhaseIndex == 1 && !QuickBookFixture.ShownText().Contains("night"));
+			QuickBookFixture.Drag(new Vector2(500, 200), new Vector2(500, 400));
+			BookTests.FramesUntil(() => nav.isNavVisible && nav.m_anim_state == NavigationScript.AnimState.stopAnim);
+			QuickBookFixture.Tap("1");
+			Assert.True(BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox")));
+			Assert.Equal(1, reader.currPageIndex);
+		}
+
+		[Fact]
+		public void Tapping_the_current_page_highlight_in_the_navigation_bar_closes_the_bar()
+		{
+			var client = new RecordingClient();
+			PageFlipScript reader = QuickBookFixture.Launch(client);
+			NavigationScript nav = reader.GetComponent<NavigationScript>();
+			QuickBookFixture.Tap("RTM_Plane");
+			BookTests.FramesUntil(() => QuickBookFixture.ShownText().Contains("fox"));
+			QuickBookFixture.Drag(new Vector2(500, 200), new Vector2(500, 400));
+			BookTests.FramesUntil(() => nav.isNavVisible && nav.m_anim_state == NavigationScript.AnimState.stopAnim);
+
+			// The highlight is 1.1 times its thumbnail: tap its edge just below the thumbnail.
+			Bounds thumb = nav.PageArray[0].renderer.bounds, highlight = nav.PageArray[0].transform.GetChild(0).renderer.bounds;
+			Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(thumb.center.x, (thumb.min.y + highlight.min.y) / 2, thumb.center.z));
+			QuickBookFixture.Drag(new Vector2(p.x, p.y), new Vector2(p.x, p.y));
+
+			Assert.True(BookTests.FramesUntil(() => !nav.isNavVisible));
+			Assert.Equal(1, reader.currPageIndex);
+		}
 	}
 
 	[Collection("UnityEngine.Host")]
