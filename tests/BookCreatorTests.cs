@@ -100,6 +100,20 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_text_block_on_a_page_is_kept_when_a_page_is_added_after_it()
+		{
+			string userDir = BookCreatorFixture.LaunchAndEdit();
+			BookCreatorFixture.Click("TextButton");
+			Input.FeedText("Hello");
+			Host.Frames(2);
+			BookCreatorFixture.Click("Add_Delete_Button");
+			BookCreatorFixture.Click("AddPageButton");
+			BookCreatorFixture.SaveBook(userDir);
+
+			Assert.Contains("\"Hello\"", File.ReadAllText(userDir + "new_book_config.json"));
+		}
+
+		[Fact]
 		public void A_recording_made_in_the_audio_panel_is_saved_with_its_page_and_loaded_with_it_on_the_next_launch()
 		{
 			string userDir = BookCreatorFixture.LaunchAndEdit();
