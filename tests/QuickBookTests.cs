@@ -273,4 +273,29 @@ namespace Reader.Tests
 			Assert.Equal(expected, new QuickbookEngine().IsBookDataFormatVersionSupported(version));
 		}
 	}
+
+	[Collection("UnityEngine.Host")]
+	public class QuickBookTextBlockRuleTests
+	{
+		[Fact]
+		public void A_text_block_without_word_groups_keeps_its_words()
+		{
+			textScript text = new GameObject("text").AddComponent<textScript>();
+			var block = new TextBlock { text_lines = new List<string> { "Hi, Sam." } };
+
+			Assert.Equal(new[] { "Hi", ",", " ", "Sam", "." }, text.getTextLineToStringArray(block));
+		}
+
+		[Fact]
+		public void A_text_block_rotation_of_30_degrees_turns_the_block_by_30_degrees()
+		{
+			textScript text = new GameObject("text").AddComponent<textScript>();
+			GameObject block = new GameObject("block");
+
+			// createText passes the configured whole degrees as radians.
+			text.rotateTextBlock(30 * 3.14f / 180, block);
+
+			Assert.InRange(block.transform.eulerAngles.z, 29.5f, 30.5f);
+		}
+	}
 }
