@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -200,6 +202,25 @@ namespace Reader.Tests
 			JsonData user = Ok(Call("getUserInfo"));
 			Assert.NotEqual(userId, (string)user["userId"]);
 			Assert.Null(user["userName"]);
+		}
+
+		[Fact]
+		public void APriceReadsBackUnchangedOnRestartWhereTheDecimalSeparatorIsAComma()
+		{
+			CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture, threadCulture = Thread.CurrentThread.CurrentCulture;
+			Host.Pause(true); // saves the reader data
+			CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Host.Reset();
+				StartUp();
+				Assert.Equal("4.99", (string)Ok(Call("getProductById", new { productId = Subscription }))["price"]);
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = culture;
+				Thread.CurrentThread.CurrentCulture = threadCulture;
+			}
 		}
 	}
 }
