@@ -222,5 +222,25 @@ namespace Reader.Tests
 				Thread.CurrentThread.CurrentCulture = threadCulture;
 			}
 		}
+
+		[Fact]
+		public void DownloadsAreReattachedOnResumeEvenWhenTheServerCannotBeReached()
+		{
+			int notified = nextId++;
+			Ok(Call("registerDetachDownloadCompleteNotification", new { notificationCallbackId = notified }));
+			Ok(Call("initiatePurchase", new { productId = FreeProduct }));
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			ReaderData readerData = GameObject.Find("ReaderMain").GetComponent<ReaderMain>().readerData;
+			readerData.ServerApiCallManager.setServerHost("localhost:" + port);
+			Host.Pause(true);
+			Host.Pause(false);
+			BookTests.FramesUntil(() => false, 2000); // the resume's synchronization fails
+			readerData.ServerApiCallManager.setServerHost(readerData.serverHost);
+			Download();
+			Assert.False(answers.ContainsKey(notified), "a download finished in the foreground is notified as one finished while away");
+		}
 	}
 }
