@@ -242,5 +242,16 @@ namespace Reader.Tests
 			Download();
 			Assert.False(answers.ContainsKey(notified), "a download finished in the foreground is notified as one finished while away");
 		}
+
+		[Fact]
+		public void ReadStatisticsAreSentAndTheirFileDeletedPastAnUnreadableRecord()
+		{
+			string record = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(JsonMapper.ToJson(
+				new ReadStatisticsRecord(1, "device", Book, BookRevisionType.FULL_REVISION, true, null, 3600, 1))));
+			string file = Path.Combine(dataPath, ReadStatisticsManager.ReadStatisticsDirectoryName, Book + "-1.sta");
+			File.WriteAllText(file, "not a record\n" + record + "\n");
+			Host.Pause(true);
+			Assert.True(BookTests.FramesUntil(() => !File.Exists(file)), "the statistics file is never sent");
+		}
 	}
 }
