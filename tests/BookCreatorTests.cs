@@ -189,10 +189,7 @@ namespace Reader.Tests
 		[Fact]
 		public void The_loading_animation_stops_in_the_editor_when_a_page_background_cannot_be_read()
 		{
-			string bookDir = BookTests.NewTempDir("creator-book") + "/";
-			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("creator_sample")))
-				File.Copy(file, bookDir + Path.GetFileName(file));
+			string bookDir = BookTests.SampleBookCopy("creator_sample");
 			string config = bookDir + "book_config.json";
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"id\": \"_bc_page1\",", "\"id\": \"_bc_page1\", \"background_image\": \"missing.png\","));
 			PageEditor editor = BookCreatorFixture.Launch(new RecordingClient(), BookTests.NewTempDir("creator-user") + "/", bookDir);

@@ -48,6 +48,16 @@ namespace Reader.Tests
 			return done();
 		}
 
+		/// <summary>A copy of the sample book folder's files in a fresh temp folder; its path ends in "/".</summary>
+		public static string SampleBookCopy(string folder)
+		{
+			string copy = NewTempDir(folder) + "/";
+			Directory.CreateDirectory(copy);
+			foreach (string file in Directory.GetFiles(SampleBookDir(folder)))
+				File.Copy(file, copy + Path.GetFileName(file));
+			return copy;
+		}
+
 		/// <summary>A fresh path under the temp folder, named after its kind; not created, no trailing "/".</summary>
 		public static string NewTempDir(string kind)
 		{

@@ -66,10 +66,7 @@ namespace Reader.Tests
 		[InlineData(false, PageManager.LanguageVersion.ENGLISH)]
 		public void The_language_chosen_is_back_at_the_next_launch_only_when_the_book_offers_the_choice(bool languageOption, PageManager.LanguageVersion expected)
 		{
-			string bookDir = BookTests.NewTempDir("teddyday-book") + "/";
-			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddyday_sample")))
-				File.Copy(file, bookDir + Path.GetFileName(file));
+			string bookDir = BookTests.SampleBookCopy("teddyday_sample");
 			File.WriteAllText(bookDir + TeddyDayFixture.CONFIG, File.ReadAllText(bookDir + TeddyDayFixture.CONFIG)
 				.Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
 			string userDir = BookTests.NewTempDir("teddyday-user");

@@ -51,10 +51,7 @@ namespace Reader.Tests
 		[InlineData(false, PageManager.LanguageVersion.ENGLISH)]
 		public void The_language_chosen_comes_back_at_the_next_launch_unless_the_book_disables_the_option(bool languageOption, PageManager.LanguageVersion expected)
 		{
-			string bookDir = BookTests.NewTempDir("teddynight-book") + "/";
-			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddynight_sample")))
-				File.Copy(file, bookDir + Path.GetFileName(file));
+			string bookDir = BookTests.SampleBookCopy("teddynight_sample");
 			string config = bookDir + "DalviZaTeddyNight_book_config.json";
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"enable_language_option\": true", "\"enable_language_option\": " + (languageOption ? "true" : "false")));
 			string userDir = BookTests.NewTempDir("teddynight-user") + "/";
@@ -71,10 +68,7 @@ namespace Reader.Tests
 		[Fact]
 		public void A_book_whose_config_names_no_screen_orientation_still_opens_its_first_page()
 		{
-			string bookDir = BookTests.NewTempDir("teddynight-book") + "/";
-			Directory.CreateDirectory(bookDir);
-			foreach (string file in Directory.GetFiles(BookTests.SampleBookDir("teddynight_sample")))
-				File.Copy(file, bookDir + Path.GetFileName(file));
+			string bookDir = BookTests.SampleBookCopy("teddynight_sample");
 			string config = bookDir + "DalviZaTeddyNight_book_config.json";
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"screen_orientation\": \"landscape\",", string.Empty));
 
