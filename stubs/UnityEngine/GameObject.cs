@@ -16,16 +16,15 @@ namespace UnityEngine
 		internal bool m_keepOnLoad;
 
 		public GameObject() : this("New Game Object") { }
-		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-		GameObject(string name, bool register)
+		public GameObject(string name)
 		{
 			this.name = name;
 			m_transform = (Transform)Attach(typeof(Transform));
 			Host.Register(this);
+		}
+		public GameObject(string name, params Type[] components) : this(name)
+		{
+			foreach (Type t in components) AddComponent(t);
 		}
 
 		public Transform transform { get { return m_transform; } }
@@ -285,7 +284,7 @@ namespace UnityEngine
 
 		GameObject CopyTree(Dictionary<Object, Object> map, Transform parent)
 		{
-			var copy = new GameObject(name, false) { tag = tag, layer = layer };
+			var copy = new GameObject(name) { tag = tag, layer = layer };
 			copy.m_activeSelf = m_activeSelf;
 			map[this] = copy;
 			map[m_transform] = copy.m_transform;
