@@ -295,11 +295,11 @@ namespace Calmenia.BookEngine.QuickBook {
 					break;
 				case EasingType.EaseInOutCirc :  
 					retValue = a*2.0f;
-					if (retValue < (float)1.0f) {
-						retValue = ((float)-0.5f * (Mathf.Sqrt( 1.0f - ( retValue * retValue )) - 1.0f));
+					if (retValue < 1.0f) {
+						retValue = (-0.5f * (Mathf.Sqrt( 1.0f - ( retValue * retValue )) - 1.0f));
 					} else  {
 						retValue = (retValue - 2.0f);
-						retValue = ((float)0.5f * (Mathf.Sqrt( 1.0f - ( retValue * retValue )) + 1.0f));
+						retValue = (0.5f * (Mathf.Sqrt( 1.0f - ( retValue * retValue )) + 1.0f));
 					}						
 					break;
 				default: break;

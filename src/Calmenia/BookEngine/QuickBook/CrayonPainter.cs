@@ -88,7 +88,7 @@ namespace Calmenia.BookEngine.QuickBook
 		
 		_ui_gameobject.collider.name = "UI";
 
-		_design_dim = (Vector2)(layer.GetComponent<AULayer>().size);
+		_design_dim = layer.GetComponent<AULayer>().size;
 		
 		// Render target sized to the BrushCameraLayer design size so one canvas unit maps to one
 		// pixel; the canvas material samples it as _MainTex.
@@ -107,7 +107,7 @@ namespace Calmenia.BookEngine.QuickBook
 		
 		// Aspect taken from the design size rather than the screen, so brush stamps land
 		// undistorted on the texture.
-		_brushcamera.aspect = (float)(_design_dim.x/_design_dim.y);
+		_brushcamera.aspect = _design_dim.x/_design_dim.y;
 		
 		_brushlist = new List<GameObject>();
 		

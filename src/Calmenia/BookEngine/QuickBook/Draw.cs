@@ -698,7 +698,7 @@ namespace Calmenia.BookEngine.QuickBook
 
 				if (x0 == x1 && y0 == y1) break;
 
-				float incx2 = (float)(2 * incxy);
+				float incx2 = 2 * incxy;
 
 				if (incx2 > -dy)
 				{
@@ -712,7 +712,7 @@ namespace Calmenia.BookEngine.QuickBook
 					break;
 				}
 
-				if (incx2 < (float)(dx))
+				if (incx2 < dx)
 				{
 					incxy += dx;
 					y0 = (int)(y0 + incy);

@@ -70,7 +70,7 @@ namespace Calmenia.BookEngine.QuickBook
 			
 			y_factor = index /2;
 						
-			return new Vector3((float)x_factor,(float)1.1*y_factor,0);
+			return new Vector3(x_factor,(float)1.1*y_factor,0);
 		}
 		void InitButton(string name, int index,Color color,QBButton.ButtonState buttonState)
 		{
