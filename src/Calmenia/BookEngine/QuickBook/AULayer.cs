@@ -881,13 +881,11 @@ namespace Calmenia.BookEngine.QuickBook {
 			Vector2 mouseWorldPos = Camera.main.ScreenToWorldPoint(mousePosInOpenGL);
 			int mouseId = 0;
 			if (Input.GetMouseButtonDown(0)) {
-				AUTouchEvent evt = new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Began);
-				StartTouchEvent(evt);
+				StartTouchEvent(new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Began));
 				_previousMouseWorldPos = mouseWorldPos;
 			}
 			else if (Input.GetMouseButtonUp(0)) {
-				AUTouchEvent evt = new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Ended);
-				StartTouchEvent(evt);
+				StartTouchEvent(new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Ended));
 				_previousMouseWorldPos = mouseWorldPos;
 			}
 			else if (Input.GetMouseButton(0)) {
@@ -895,8 +893,7 @@ namespace Calmenia.BookEngine.QuickBook {
 				// A drag is reported only after the pointer moves more than 0.5 world units from
 				// the last reported position.
 				if (distance > MOUSE_MOVE_THRESHOLD) {
-					AUTouchEvent evt = new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Moved);
-					StartTouchEvent(evt);
+					StartTouchEvent(new AUTouchEvent(mouseId, mouseWorldPos, TouchPhase.Moved));
 					_previousMouseWorldPos = mouseWorldPos;
 				}
 			}
@@ -909,8 +906,7 @@ namespace Calmenia.BookEngine.QuickBook {
 			}
 			foreach (Touch touch in Input.touches) {
 				Vector2 worldPos = Camera.main.ScreenToWorldPoint(touch.position);
-				AUTouchEvent evt = new AUTouchEvent(touch.fingerId, worldPos, touch.phase);
-				StartTouchEvent(evt);
+				StartTouchEvent(new AUTouchEvent(touch.fingerId, worldPos, touch.phase));
 			}
 		}
 

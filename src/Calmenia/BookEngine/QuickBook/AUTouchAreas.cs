@@ -152,8 +152,7 @@ public class AUTouchAreas : AUListenableMonoBehaviour<AUTouchAreasListener>, AUT
 			if(curAreaInfo.name == areaName && curAreaInfo.fingerId == fingerId) return false;
 		}
 		
-		AreaNameFingerIdPair areaNameFingerAreaPair = new AreaNameFingerIdPair(areaName, fingerId);
-		_curTouchInfo.Add(areaNameFingerAreaPair);
+		_curTouchInfo.Add(new AreaNameFingerIdPair(areaName, fingerId));
 
 		return true;
 

@@ -204,8 +204,7 @@ namespace Calmenia.BookEngine.QuickBook
 	public Texture GetBackGroundAsTexture()
 	{
 		GameObject canvas= GameObject.Find("canvas");
-		Texture texture = canvas.renderer.material.GetTexture("_Background");
-		return texture;
+		return canvas.renderer.material.GetTexture("_Background");
 	}
 	
 	Texture mBackgroundTex;

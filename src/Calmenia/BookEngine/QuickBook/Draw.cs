@@ -573,8 +573,7 @@ namespace Calmenia.BookEngine.QuickBook
 
 		private Texture2D CreateTexture(Texture2D t)
 		{
-			Texture2D tex = Instantiate(t) as Texture2D;
-			return tex;
+			return Instantiate(t) as Texture2D;
 		}
 
 		private void DestroyTexture(Texture2D t)

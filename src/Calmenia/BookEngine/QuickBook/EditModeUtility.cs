@@ -117,9 +117,7 @@ public static class EditModeUtility
 			return null;
 		}
 
-		StreamReader streamReader = new StreamReader(filePath);
-
-		return streamReader;
+		return new StreamReader(filePath);
 	}
 		
 	static string GetAbsoluteFilePath(string fileName, string[] extensions)

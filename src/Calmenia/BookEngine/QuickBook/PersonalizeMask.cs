@@ -169,8 +169,7 @@ namespace Calmenia.BookEngine.QuickBook
 		{			
 			// This has no range check. Callers should only use it after IsAudioAvaiable has
 			// returned true for the current edit index.
-			string audioPath = mMaskDataPathPrefix + mMaskInfoList[mEditingHotspotWithIndex].mAudioPath;
-			return audioPath;
+			return mMaskDataPathPrefix + mMaskInfoList[mEditingHotspotWithIndex].mAudioPath;
 		}
 
 		private void MyDebug(string s)
