@@ -3162,16 +3162,14 @@ public class GUITouchScroll: MonoBehaviour {
 
   //function to get y touch
   public float gety(Vector2 pos) {
-    float returnTouchEvent = Screen.height - pos.y;
-    return returnTouchEvent;
+    return Screen.height - pos.y;
   }
 
   /// <summary>
   /// Returns the distance from the right edge of the screen, not a GUI x coordinate.
   /// </summary>
   public static float getx(Vector2 pos) {
-    float returnTouchEventX = Screen.width - pos.x;
-    return returnTouchEventX;
+    return Screen.width - pos.x;
   }
 
   /// <summary>
@@ -3313,8 +3311,7 @@ public class GUITouchScroll: MonoBehaviour {
   //use the Json variable and go through all the parts of the json code and seperate the variables into
   //the indivual varibles of this class
   public void DisplayUI(string jsonString) {
-    AppState tempAppState = JsonMapper.ToObject<AppState>(jsonString);
-    DisplayUI(tempAppState);
+    DisplayUI(JsonMapper.ToObject<AppState>(jsonString));
   }
 
   /// <summary>

@@ -1014,8 +1014,7 @@ public class HomePage : MonoBehaviour
 					personalizationSelectorPosition = new Vector2(position.x,position.y);
 					fPersonalizationSelectorWidth = -GameObject.Find(Gameobjecttoberendered).renderer.bounds.min.x + GameObject.Find(Gameobjecttoberendered).renderer.bounds.max.x;
 					//place all the objects from the Inner contet of the selector
-					CustomizationSelectorUiSettings CustomizationSetting = bookConfig.book.customization_ui.customization_selector_ui;
-					LoadTexturetoPersonalizationObject(CustomizationSetting);
+					LoadTexturetoPersonalizationObject(bookConfig.book.customization_ui.customization_selector_ui);
 				}
 				else
 				{

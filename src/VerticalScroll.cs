@@ -287,8 +287,7 @@ public class VerticalScroll : MonoBehaviour
 		{
 						// The upper bound is exclusive, giving 0 to noOfIcons-1. With no icons it
 						// returns 0.
-						int randIconNumber = UnityEngine.Random.Range (0, noOfIcons);
-						return randIconNumber;
+						return UnityEngine.Random.Range (0, noOfIcons);
 		}
 		#endregion
 
