@@ -97,7 +97,7 @@ public class ModalUserResetPassword
                             this.isConnectingToServer = true;
                             // Starts the reset request. Errors it does not handle go to
                             // readerUiExceptionHandler.
-                            this.readerMain.readerUiExceptionHandler.HandleExceptions(this.userLoginrEnumerator(), "logging in to the user account").Detach();
+                            this.readerMain.readerUiExceptionHandler.HandleExceptions(this.userResetPasswordEnumerator(), "logging in to the user account").Detach();
                         }
                     }
                     if (GUILayout.Button("Cancel")) {
@@ -117,10 +117,9 @@ public class ModalUserResetPassword
     }
 
     /// <summary>
-    /// Despite its name, this calls ResetUserPassword, not a login. No session or user data is
-    /// changed.
+    /// Calls ResetUserPassword. No session or user data is changed.
     /// </summary>
-    IEnumerator userLoginrEnumerator()
+    IEnumerator userResetPasswordEnumerator()
     {
         ReaderServerApiCallManager.TypedReaderServerApiCall<ReaderServerApiResetUserPasswordReturnValue> apiCall = this.readerData.ServerApiCallManager.ResetUserPassword(this.emailAddress);
         yield return apiCall.LaunchAsCoroutine();
