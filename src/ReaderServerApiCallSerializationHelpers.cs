@@ -147,30 +147,30 @@ internal class ReaderServerApiCallSerializationHelpers {
 	}
 
 	public static JsonData GetExistingArrayMember(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName) {
-		JsonData jsonData1 = jsonObject[memberName];
+		JsonData memberValue = jsonObject[memberName];
 
-		if (!(jsonData1.IsArray)) {
-			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an array, found a {1})", memberName, jsonData1.GetJsonType()));
+		if (!(memberValue.IsArray)) {
+			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an array, found a {1})", memberName, memberValue.GetJsonType()));
 		}
 
-		return jsonData1;
+		return memberValue;
 	}
 
 	public static List<string> GetRequiredStringArrayMember(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName) {
-		JsonData jsonData1 = GetRequiredArrayMember(apiCall, jsonObject, memberName);
-		List<string> strList1 = new List<string>(jsonData1.Count);
+		JsonData jsonArray = GetRequiredArrayMember(apiCall, jsonObject, memberName);
+		List<string> strList = new List<string>(jsonArray.Count);
 
 		// The first element that is not a string aborts the whole list; there is no partial
 		// result.
-		foreach (JsonData jsonData2 in jsonData1) {
-			if (!(jsonData2.IsString)) {
-				throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an array of strings, found an array containing at least one element of type {1})", memberName, jsonData2.GetJsonType()));
+		foreach (JsonData arrayElem in jsonArray) {
+			if (!(arrayElem.IsString)) {
+				throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an array of strings, found an array containing at least one element of type {1})", memberName, arrayElem.GetJsonType()));
 			}
 
-			strList1.Add((string)jsonData2);
+			strList.Add((string)arrayElem);
 		}
 
-		return strList1;
+		return strList;
 	}
 
 	/// <summary>
@@ -208,13 +208,13 @@ internal class ReaderServerApiCallSerializationHelpers {
 	}
 
 	public static JsonData GetExistingObjectMember(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName) {
-		JsonData jsonData1 = jsonObject[memberName];
+		JsonData memberValue = jsonObject[memberName];
 
-		if (!(jsonData1.IsObject)) {
-			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an object, found a {1})", memberName, jsonData1.GetJsonType()));
+		if (!(memberValue.IsObject)) {
+			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected an object, found a {1})", memberName, memberValue.GetJsonType()));
 		}
 
-		return jsonData1;
+		return memberValue;
 	}
 
 	/// <summary>
@@ -319,20 +319,20 @@ internal class ReaderServerApiCallSerializationHelpers {
 	/// type actually found.
 	/// </summary>
 	public static TReturn GetExistingMember<TIntermediate, TReturn>(ReaderServerApiCall apiCall, JsonData jsonObject, string memberName, string typeDesc, ValueConverterDelegate<TIntermediate, TReturn> valConverter) {
-		JsonData jsonData1 = jsonObject[memberName];
+		JsonData memberValue = jsonObject[memberName];
 		TIntermediate tIntermediate;
 
 		try {
 			Type intermediateType = typeof(TIntermediate);
 
 			if (intermediateType == typeof(bool)) {
-				tIntermediate = (TIntermediate)(object)(bool)jsonData1;
+				tIntermediate = (TIntermediate)(object)(bool)memberValue;
 			}
 			else if (intermediateType == typeof(int)) {
-				tIntermediate = (TIntermediate)(object)(int)jsonData1;
+				tIntermediate = (TIntermediate)(object)(int)memberValue;
 			}
 			else if (intermediateType == typeof(string)) {
-				tIntermediate = (TIntermediate)(object)(string)jsonData1;
+				tIntermediate = (TIntermediate)(object)(string)memberValue;
 			}
 			else {
 				// Only bool, int and string can be read directly; every timestamp, enum and
@@ -343,7 +343,7 @@ internal class ReaderServerApiCallSerializationHelpers {
 			}
 		}
 		catch (InvalidCastException x) {
-			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected a {1}, found a {2})", memberName, typeDesc, jsonData1.GetJsonType()), x);
+			throw new LowLevelReaderServerApiException(apiCall, string.Format("Return value member \"{0}\" is not of the correct type (expected a {1}, found a {2})", memberName, typeDesc, memberValue.GetJsonType()), x);
 		}
 
 		// Converter exceptions are not wrapped here; each converter reports its own
