@@ -68,24 +68,24 @@ public class BookEngineManager {
 	{
 		int num_of_engines = 0; 
 		IntPtr book_engines_unmanaged;
-		String[] item1;
-		IntPtr[] item2;
+		String[] engine_names;
+		IntPtr[] engine_name_pointers;
 
 		// The native side fills an array of num_of_engines ANSI string pointers that must be
 		// released by FreeUnManagedMemoryNative.
 		GetAvailableTelrotecBookEnginesNative(out book_engines_unmanaged, out num_of_engines);
-		item2= new IntPtr[num_of_engines];
+		engine_name_pointers= new IntPtr[num_of_engines];
 		// Copy the array.
-		item1 = new string[num_of_engines];
-		Marshal.Copy(book_engines_unmanaged, item2, 0, num_of_engines);
+		engine_names = new string[num_of_engines];
+		Marshal.Copy(book_engines_unmanaged, engine_name_pointers, 0, num_of_engines);
 		
 		// Copy pointers to strings into the array.
 		for(int i=0; i < num_of_engines; i++)
 		{
-			item1[i] = Marshal.PtrToStringAnsi(item2[i]);
-			TelrotecBookEngine book_engine = new TelrotecBookEngine(item1[i]);
+			engine_names[i] = Marshal.PtrToStringAnsi(engine_name_pointers[i]);
+			TelrotecBookEngine book_engine = new TelrotecBookEngine(engine_names[i]);
 			bookEngines[book_engine.BookEngineId] = (IBookEngine)book_engine;
-			Debug.Log("add new telrotec book engine:"+item1[i]);
+			Debug.Log("add new telrotec book engine:"+engine_names[i]);
 		}
 		
 		// Frees the native array only after every string has been copied into managed memory. The
