@@ -318,11 +318,10 @@ public class UnitySendMessageMethod : MonoBehaviour {
 	public void	waitForStartupCompletion(string message) {
 
 		WaitForStartupCompletionParameter					para					= LitJson.JsonMapper.ToObject<WaitForStartupCompletionParameter>(message);
-		// The variable name does not reflect what it holds. This is the startup wait coroutine,
-		// detached so that the call returns at once and replies later on
-		// onStartupCompletionCallbackId.
-		ImprovedCoroutine									updateDrmKeyCoroutine	= coroutineManager.StartImprovedCoroutine(waitForStartupCompletionEnumerator(para.onStartupCompletionCallbackId));
-		updateDrmKeyCoroutine.Detach();
+		// The startup wait coroutine is detached so that the call returns at once and replies
+		// later on onStartupCompletionCallbackId.
+		ImprovedCoroutine									waitForStartupCompletionCoroutine	= coroutineManager.StartImprovedCoroutine(waitForStartupCompletionEnumerator(para.onStartupCompletionCallbackId));
+		waitForStartupCompletionCoroutine.Detach();
 	}
 
 	// ===============================================================================
