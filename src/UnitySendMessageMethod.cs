@@ -163,11 +163,11 @@ public class UnitySendMessageMethod : MonoBehaviour {
 		using(NativeInteropCallbackManager.ICallback resultCallback = NativeInteropCallbackManager.GetCallbackById(para.resultCallbackId)) {
 
 			NativeInteropCallbackResult									result					= new NativeInteropCallbackResult(1, null);
-			NativeInteropCallbackManager.ICallback						downloadCompleteCallback	= null;
-			ReaderDownloadManager.BookDownloadTransferStartCallbackDelegate	downloadCompleteCallbackDelegate = null;
+			NativeInteropCallbackManager.ICallback						startDownloadCallback	= null;
+			ReaderDownloadManager.BookDownloadTransferStartCallbackDelegate	startDownloadCallbackDelegate = null;
 
 			try {
-				downloadCompleteCallback	= NativeInteropCallbackManager.GetCallbackById(para.startDownloadCallbackId);
+				startDownloadCallback	= NativeInteropCallbackManager.GetCallbackById(para.startDownloadCallbackId);
 			} catch(System.Exception e) {
 				result.s	= 0;
 				result.v	= NativeInteropExceptionTranslator.TranslateException(e);
@@ -176,11 +176,11 @@ public class UnitySendMessageMethod : MonoBehaviour {
 			if(result.s == 1) {
 				// Replaces any earlier start-download delegate. The event detail is forwarded
 				// unchanged as the payload.
-				downloadCompleteCallbackDelegate = delegate(bookDownloadTransferStartCallbackResult eventDetail) {
+				startDownloadCallbackDelegate = delegate(bookDownloadTransferStartCallbackResult eventDetail) {
 					NativeInteropCallbackResult	response	= new NativeInteropCallbackResult(1, eventDetail);
-					downloadCompleteCallback.Call(LitJson.JsonMapper.ToJson(response));
+					startDownloadCallback.Call(LitJson.JsonMapper.ToJson(response));
 				};
-				readerDownloadManager.bookDownloadTransferStartCallbackDelegate = downloadCompleteCallbackDelegate;
+				readerDownloadManager.bookDownloadTransferStartCallbackDelegate = startDownloadCallbackDelegate;
 			}
 
 			resultCallback.Call(LitJson.JsonMapper.ToJson(result));
