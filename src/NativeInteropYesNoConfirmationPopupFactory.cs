@@ -212,13 +212,9 @@ public class NativeInteropYesNoConfirmationPopupFactory : IYesNoConfirmationPopu
 
     private NativeInteropCallbackManager.ICallback createPopupCallback;
 
-    /// <summary>
-    /// The parameter name does not match this popup type; the id is just looked up as the create
-    /// callback.
-    /// </summary>
-    public NativeInteropYesNoConfirmationPopupFactory(int createIndeterminateProgressPopupCallbackId)
+    public NativeInteropYesNoConfirmationPopupFactory(int createYesNoConfirmationPopupCallbackId)
     {
-        createPopupCallback = NativeInteropCallbackManager.GetCallbackById(createIndeterminateProgressPopupCallbackId);
+        createPopupCallback = NativeInteropCallbackManager.GetCallbackById(createYesNoConfirmationPopupCallbackId);
     }
 
     public ImprovedCoroutineWithReturn<IYesNoConfirmationPopup> CreatePopup(CoroutineManager coroutineManager, string questionString)
