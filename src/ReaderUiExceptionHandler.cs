@@ -50,8 +50,7 @@ public class ReaderUiExceptionHandler {
       coroutine.CheckForException();
     }
     catch (Exception e) {
-      Exception exception = e;
-      thrownException = exception;
+      thrownException = e;
     }
     if (thrownException != null) {
       if (this.exceptionCallbackDelegate != null) {
