@@ -37,7 +37,7 @@ public class ReaderMain : MonoBehaviour
     {
         // Register importer and exporter functions with jsonparser for serializing/deserializing C# DateTime objects.
         JsonMapper.RegisterImporter<string, System.DateTime>( ( string dateTimeStr ) => { return ReaderServerApiCallSerializationHelpers.ParseTimestampString( dateTimeStr ); } );
-        JsonMapper.RegisterExporter<System.DateTime>( ( System.DateTime dateTime, JsonWriter writer ) => { string dateTimeStr = ReaderServerApiCallSerializationHelpers.GenerateTimestampString( dateTime ); writer.Write( dateTimeStr ); } );
+        JsonMapper.RegisterExporter<System.DateTime>( ( System.DateTime dateTime, JsonWriter writer ) => { writer.Write( ReaderServerApiCallSerializationHelpers.GenerateTimestampString( dateTime ) ); } );
 
         // Register Importer and Exporter functions with jsoparser for serializing/deserializing C# decimal objects.
         JsonMapper.RegisterImporter<string, decimal>( ( string decimalStr ) => { return decimal.Parse( decimalStr, System.Globalization.CultureInfo.InvariantCulture ); } );
