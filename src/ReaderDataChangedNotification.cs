@@ -12,7 +12,7 @@ public class ReaderDataChangedNotification
 {
 	public delegate void DisplayCollectionCallbackDelegate(List<string> list);
 	public delegate void ProductListCallbackDelegate(RDProductList productList);
-	public delegate void LibraryListCallbackDelegate(RDLibraryList productList);
+	public delegate void LibraryListCallbackDelegate(RDLibraryList libraryList);
 	public delegate void ProductCallbackDelegate(RDProduct product);
 	public delegate void BookCallbackDelegate(RDBook book);
 	public delegate void BookRevisionDownloadProgressCallbackDelegate(int progress);
