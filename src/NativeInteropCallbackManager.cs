@@ -38,11 +38,11 @@ public static class NativeInteropCallbackManager
 
 			try
 			{
-				using ( AndroidJavaClass globalDataTypeClass = new AndroidJavaClass( "com.calmenia.reader.storeui.common.UnityInteropCallbackManagerSingleton" ) )
+				using ( AndroidJavaClass callbackManagerSingletonClass = new AndroidJavaClass( "com.calmenia.reader.storeui.common.UnityInteropCallbackManagerSingleton" ) )
 				{
 					// The singleton is kept in a static field for the life of the process; every
 					// GetCallbackById call goes through it.
-					androidCallbackManager = globalDataTypeClass.CallStatic<AndroidJavaObject>( "getInstance" );
+					androidCallbackManager = callbackManagerSingletonClass.CallStatic<AndroidJavaObject>( "getInstance" );
 				}
 			}
 			finally
