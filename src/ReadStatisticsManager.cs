@@ -35,12 +35,12 @@ public class ReadStatisticsManager
 
         using ( var callScopeGuard = new AndroidJniLocalFrameScopeGuard( 1 ) )
         {
-            using ( var unityInteropReadStatisticsRecorderClass
+            using ( var readerBookPlayerClass
                         = new AndroidJavaClass( "com.calmenia.reader.storeui.common.SVReaderBookPlayer" ) )
             {
-                unityInteropReadStatisticsRecorderClass.CallStatic( "setReaderStatisticsInfo",
-                                                                    this.deviceId,
-                                                                    this.readStatisticsDirectoryPath );
+                readerBookPlayerClass.CallStatic( "setReaderStatisticsInfo",
+                                                  this.deviceId,
+                                                  this.readStatisticsDirectoryPath );
             }
         }
     }
@@ -61,12 +61,12 @@ public class ReadStatisticsManager
 
         using ( var callScopeGuard = new AndroidJniLocalFrameScopeGuard( 1 ) )
         {
-            using ( var unityInteropReadStatisticsRecorderClass
+            using ( var readerBookPlayerClass
                         = new AndroidJavaClass( "com.calmenia.reader.storeui.common.SVReaderBookPlayer" ) )
             {
-                unityInteropReadStatisticsRecorderClass.CallStatic( "setReaderStatisticsInfo",
-                                                                    this.deviceId,
-                                                                    this.readStatisticsDirectoryPath );
+                readerBookPlayerClass.CallStatic( "setReaderStatisticsInfo",
+                                                  this.deviceId,
+                                                  this.readStatisticsDirectoryPath );
             }
         }
     }
