@@ -2343,22 +2343,22 @@ public class UnitySendMessageMethod : MonoBehaviour {
 	public void	getServerDetailList(string message) {
 
 		getServerDetailListParameter	para	= LitJson.JsonMapper.ToObject<getServerDetailListParameter>(message);
-		getServerDetailListResult		listPara = new getServerDetailListResult();
+		getServerDetailListResult		listResult = new getServerDetailListResult();
 
 		using(NativeInteropCallbackManager.ICallback resultCallback = NativeInteropCallbackManager.GetCallbackById(para.resultCallbackId)) {
 			NativeInteropCallbackResult	result			= new NativeInteropCallbackResult(1, null);
 
 			// The full list is sent, along with the index of the active host in that list.
-			listPara.serverDetailList = readerData.serverDetailList.ToArray();
+			listResult.serverDetailList = readerData.serverDetailList.ToArray();
 			// Picks the first entry whose host matches. If none matches, currentServerHost keeps
 			// the value getServerDetailListResult starts with.
 			for(int i=0; i<readerData.serverDetailList.Count; i++) {
 				if(readerData.serverHost == readerData.serverDetailList[i].serverHost) {
-					listPara.currentServerHost = i;
+					listResult.currentServerHost = i;
 					break;
 				}
 			}
-			result.v = listPara;
+			result.v = listResult;
 
 			resultCallback.Call(LitJson.JsonMapper.ToJson(result));
 		}
