@@ -494,10 +494,10 @@ namespace Calmenia.BookEngine.ChalkBox
             {
                 // A run of symbols other than apostrophes and spaces becomes one entry, for
                 // example ", " splits into "," and " ".
-                if (!System.Char.IsLetterOrDigit(line[i]) &&  line[i] != (char)'\u2019' && line[i] != (char)'\'' && line[i] != (char) ' ')
+                if (!System.Char.IsLetterOrDigit(line[i]) &&  line[i] != '\u2019' && line[i] != '\'' && line[i] != ' ')
                 {
                     start = i;
-                    while (i < line.Length && (!System.Char.IsLetterOrDigit(line[i]) && line[i] != (char)'\u2019' && line[i] != (char)'\'' && line[i] != (char)' '))
+                    while (i < line.Length && (!System.Char.IsLetterOrDigit(line[i]) && line[i] != '\u2019' && line[i] != '\'' && line[i] != ' '))
                     {
                         ++i;
                     }
@@ -521,7 +521,7 @@ namespace Calmenia.BookEngine.ChalkBox
                 else
                 {
                     start = i;
-                    while (i < line.Length && (System.Char.IsLetterOrDigit(line[i]) || line[i] == (char)'\u2019' || line[i] == (char)'\''))
+                    while (i < line.Length && (System.Char.IsLetterOrDigit(line[i]) || line[i] == '\u2019' || line[i] == '\''))
                     {
                         ++i;
                     }

@@ -24,7 +24,7 @@ namespace Calmenia.BookEngine.ChalkBox
 		void Start () {
 			m_initial_pos = transform.localPosition;
 			m_imagename = GetComponent<AUSprite>().imageName;
-			AUAnimations.AUImageAnim anim = (AUAnimations.AUImageAnim)gameObject.GetComponent<AUAnimations>().GetImageAnimAt(0);
+			AUAnimations.AUImageAnim anim = gameObject.GetComponent<AUAnimations>().GetImageAnimAt(0);
 			int anim_atlas_idx = anim.GetAtlasIndexAt(0);
 			exAtlas.Element element = GetComponent<AUSprite>().GetAtlas().elements[anim_atlas_idx];
 			m_first_imagename = element.name;

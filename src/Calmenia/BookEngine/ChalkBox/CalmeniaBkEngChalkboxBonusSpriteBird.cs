@@ -30,12 +30,12 @@ namespace Calmenia.BookEngine.ChalkBox
 			m_initial_pos = transform.localPosition;
 			m_imagename = GetComponent<AUSprite>().imageName;
 			
-			AUAnimations.AUImageAnim anim = (AUAnimations.AUImageAnim)gameObject.GetComponent<AUAnimations>().GetImageAnimAt(0);
+			AUAnimations.AUImageAnim anim = gameObject.GetComponent<AUAnimations>().GetImageAnimAt(0);
 			int anim_atlas_idx = anim.GetAtlasIndexAt(0);
 			exAtlas.Element element = GetComponent<AUSprite>().GetAtlas().elements[anim_atlas_idx];
 			m_right_imagename = element.name;
 			
-			anim = (AUAnimations.AUImageAnim)gameObject.GetComponent<AUAnimations>().GetImageAnimAt(1);
+			anim = gameObject.GetComponent<AUAnimations>().GetImageAnimAt(1);
 			anim_atlas_idx = anim.GetAtlasIndexAt(0);
 			element = GetComponent<AUSprite>().GetAtlas().elements[anim_atlas_idx];
 			m_left_imagename = element.name;

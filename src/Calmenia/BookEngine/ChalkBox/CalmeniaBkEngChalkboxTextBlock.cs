@@ -50,11 +50,11 @@ namespace Calmenia.BookEngine.ChalkBox
 		{
 			set
 			{
-				_auTextBlock = (AUTextBlock)value;
+				_auTextBlock = value;
 			}
 			get
 			{
-				return (AUTextBlock)_auTextBlock;
+				return _auTextBlock;
 			}
 		}
 		
@@ -64,11 +64,11 @@ namespace Calmenia.BookEngine.ChalkBox
 		{
 			set
 			{
-				_attachTo = (GameObject)value;
+				_attachTo = value;
 			}
 			get
 			{
-				return (GameObject)_attachTo;
+				return _attachTo;
 			}
 		}
 		
@@ -135,7 +135,7 @@ namespace Calmenia.BookEngine.ChalkBox
 		{
 			this._isWordColoringRequested = true;
 			this._highlightWordColor = color;
-			this._highlightWordIndex = (int)index;
+			this._highlightWordIndex = index;
 		}
 
 		// Use this for initialization
