@@ -1207,11 +1207,11 @@ namespace Calmenia.BookEngine.Abc
       {
         // Children get their own copy of the event, so a swallow mark set by a child lands on the
         // copy and never on evt.
-        AUTouchEvent childType = new AUTouchEvent(evt.fingerId, evt.pos, evt.phase);
+        AUTouchEvent childEvt = new AUTouchEvent(evt.fingerId, evt.pos, evt.phase);
         for (int i = copy.Count - 1; i >= 0; i--)
         {
           AULayer child = copy[i];
-          child.PropagateTouchEvent(childType);
+          child.PropagateTouchEvent(childEvt);
         }
       }
       else
@@ -1243,9 +1243,9 @@ namespace Calmenia.BookEngine.Abc
             foreach (AUTouchListener listener in listeners)
             {
               Vector2 localPoint = WorldToLocal(evt.pos);
-              AUTouchEvent childType = new AUTouchEvent(
+              AUTouchEvent localEvt = new AUTouchEvent(
                   evt.fingerId, localPoint, TouchPhase.Began);
-              if (listener.OnLayerTouchBegan(this, childType))
+              if (listener.OnLayerTouchBegan(this, localEvt))
                 evt.MakeSwallowed();
             }
           }
@@ -1272,9 +1272,9 @@ namespace Calmenia.BookEngine.Abc
           foreach (AUTouchListener listener in listeners)
           {
             Vector2 localPoint = WorldToLocal(evt.pos);
-            AUTouchEvent childType = new AUTouchEvent(
+            AUTouchEvent localEvt = new AUTouchEvent(
                 evt.fingerId, localPoint, TouchPhase.Moved);
-            if (listener.OnLayerTouchMoved(this, childType))
+            if (listener.OnLayerTouchMoved(this, localEvt))
               evt.MakeSwallowed();
           }
         }
@@ -1296,9 +1296,9 @@ namespace Calmenia.BookEngine.Abc
             if (listener is AUTouchListener)
             {
               Vector2 localPoint = WorldToLocal(evt.pos);
-              AUTouchEvent childType = new AUTouchEvent(
+              AUTouchEvent localEvt = new AUTouchEvent(
                   evt.fingerId, localPoint, TouchPhase.Ended);
-              if (((AUTouchListener)listener).OnLayerTouchEnded(this, childType))
+              if (((AUTouchListener)listener).OnLayerTouchEnded(this, localEvt))
                 evt.MakeSwallowed();
             }
           }
@@ -1319,9 +1319,9 @@ namespace Calmenia.BookEngine.Abc
             if (listener is AUTouchListener)
             {
               Vector2 localPoint = WorldToLocal(evt.pos);
-              AUTouchEvent childType = new AUTouchEvent(
+              AUTouchEvent localEvt = new AUTouchEvent(
                   evt.fingerId, localPoint, TouchPhase.Canceled);
-              ((AUTouchListener)listener).OnLayerTouchCanceled(this, childType);
+              ((AUTouchListener)listener).OnLayerTouchCanceled(this, localEvt);
             }
           }
         }
@@ -1354,9 +1354,9 @@ namespace Calmenia.BookEngine.Abc
           if (listener is AUTouchListener)
           {
             Vector2 localPoint = WorldToLocal(fingerPos);
-            AUTouchEvent childType = new AUTouchEvent(
+            AUTouchEvent localEvt = new AUTouchEvent(
                 fingerId, localPoint, TouchPhase.Canceled);
-            ((AUTouchListener)listener).OnLayerTouchCanceled(this, childType);
+            ((AUTouchListener)listener).OnLayerTouchCanceled(this, localEvt);
           }
         }
       }
