@@ -652,8 +652,8 @@ namespace Calmenia.BookEngine.ChalkBox
             {
                 var worldPoint = LocalToWorld(point);
                 var worldPoint_3d = new Vector3(worldPoint.x, worldPoint.y, 0);
-                var soundpoint =  Camera.main.WorldToScreenPoint(worldPoint_3d);
-                return new Vector2(soundpoint.x, soundpoint.y);
+                var screenPoint_3d =  Camera.main.WorldToScreenPoint(worldPoint_3d);
+                return new Vector2(screenPoint_3d.x, screenPoint_3d.y);
             }
             else
             {
