@@ -949,10 +949,10 @@ namespace Calmenia.BookEngine.ChalkBox
 			String name = "GlowHint";
 
 			if (glow.name == name) {
-				GameObject newName = GameObject.Find(name);
+				GameObject goGlowHint = GameObject.Find(name);
 				// Touching GlowHint while it is still visible restarts the same hint rather than
 				// advancing; only HintGlowSprite advances the sequence.
-				if (newName != null && GameObject.Find(name).renderer.enabled == true) {
+				if (goGlowHint != null && GameObject.Find(name).renderer.enabled == true) {
 					InitGlowHint(mCurrentHintGlowSprite.name);
 				}	
 			}
