@@ -230,7 +230,7 @@ public class AUSmokeEffect : AUVisualEffect{
 
         // Sigma is a sixth of the kernel width, so ±3 sigma spans the kernel. Radius 2 gives sigma
         // 5/6.
-        m_gaussian_weight = computeGaussianWeight( m_smoke_radius, (float)( 2.0f * m_smoke_radius + 1.0f)/6.0f, (float)( 2.0f * m_smoke_radius + 1.0f)/6.0f );
+        m_gaussian_weight = computeGaussianWeight( m_smoke_radius, ( 2.0f * m_smoke_radius + 1.0f)/6.0f, ( 2.0f * m_smoke_radius + 1.0f)/6.0f );
     }
 
     void lineBresenham( int x0, int y0, int x1, int y1, int smoke_radius, float dir_x, float dir_y, float velocity_scale, 
@@ -1054,7 +1054,7 @@ public class AUSmokeEffect : AUVisualEffect{
 
         m_color_vertex_data = new Color[ grid_width*grid_height];
 
-        var ctr = (int)0;
+        var ctr = 0;
         for( var j = 0; j < grid_height; j++)
         {
             for( var i = 0; i < grid_width; i++)
@@ -1063,7 +1063,7 @@ public class AUSmokeEffect : AUVisualEffect{
                 var x_fraction = ((float)i)/(grid_width-1);
                 var y_fraction = ((float)j)/(grid_height-1);
 
-                m_static_vertex_data[ctr] = new Vector3((float)imageDim.x*x_fraction, (float)imageDim.y*y_fraction, 0.0f);
+                m_static_vertex_data[ctr] = new Vector3(imageDim.x*x_fraction, imageDim.y*y_fraction, 0.0f);
                 var dynamic_uv = new Vector2( mxy.x*x_fraction, mxy.y*y_fraction);
                 m_dynamic_vertex_data[ctr] = dynamic_uv;
                 // Stays fully transparent until the first drawDens.

@@ -295,8 +295,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 	  m_ripples [i].life = m_ripple_life;
 	  // Integer Random.Range excludes its upper bound, so x is 0..m_grid_width-1 and y is
 	  // 0..m_grid_height-1.
-	  m_ripples [i].x = Random.Range ((int)0, (int)m_grid_width);
-	  m_ripples [i].y = Random.Range ((int)0, (int)m_grid_height);
+	  m_ripples [i].x = Random.Range (0, m_grid_width);
+	  m_ripples [i].y = Random.Range (0, m_grid_height);
 	  break;
 	}
     }
@@ -761,7 +761,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		         - 4 * prev_height_field [j]);   // Laplacian term
 	      // Each step keeps 1 - damp of the height: 63/64 for waves and 15/16 for ripples. Over 64
 	      // steps, damping alone leaves about 0.37 of a wave and about 0.016 of a ripple.
-	      new_height -= new_height * (float)ripple_damp_frac; // Damping
+	      new_height -= new_height * ripple_damp_frac; // Damping
 	      cur_height_field [j] = new_height;
 	      j++;
 	    }
@@ -1139,9 +1139,9 @@ namespace Calmenia.BookEngine.LittleMermaid
 	  // Actually the highest ripple, the lowest the speed. because the force does not vary
 	  float impulse = m_ripple_dropping_force * m_effect_input_intensity;
 	  int height_field_width_plus_2 = m_height_field_width + 2;
-	  for (vLoc = (int) pivots_y - m_ripple_radius; vLoc <= pivots_y + m_ripple_radius; ++vLoc)
+	  for (vLoc = pivots_y - m_ripple_radius; vLoc <= pivots_y + m_ripple_radius; ++vLoc)
 	    {
-	      for (uLoc = (int) pivots_x - m_ripple_radius; uLoc <= pivots_x + m_ripple_radius; ++uLoc)
+	      for (uLoc = pivots_x - m_ripple_radius; uLoc <= pivots_x + m_ripple_radius; ++uLoc)
 		{
 		  // Same interior and strict-radius test as addRipple.
 		  if (uLoc >= 1 && uLoc < m_height_field_width + 1 && vLoc >= 1 && vLoc < m_height_field_height + 1 && ((uLoc - pivots_x) * (uLoc - pivots_x) + (vLoc - pivots_y) * (vLoc - pivots_y)) < ripple_radius_square)

@@ -167,10 +167,10 @@ public class CloudEffect : AUVisualEffect {
 			m_alpha_texcoords[v+2] = new Vector2(1.0f, 1.0f);
 			m_alpha_texcoords[v+3] = new Vector2(0.0f, 1.0f);
 
-			m_cloud_texcoords[v] = new Vector2((float)(m_cloud[n].m_originalPosition.x - radius) / imageDim.x, (float)(m_cloud[n].m_originalPosition.y - radius) / imageDim.y);
-			m_cloud_texcoords[v + 1] = new Vector2((float)(m_cloud[n].m_originalPosition.x + radius) / imageDim.x, (float)(m_cloud[n].m_originalPosition.y - radius) / imageDim.y);
-			m_cloud_texcoords[v + 2] = new Vector2((float)(m_cloud[n].m_originalPosition.x + radius) / imageDim.x, (float)(m_cloud[n].m_originalPosition.y + radius) / imageDim.y);
-			m_cloud_texcoords[v + 3] = new Vector2((float)(m_cloud[n].m_originalPosition.x - radius) / imageDim.x, (float)(m_cloud[n].m_originalPosition.y + radius) / imageDim.y);
+			m_cloud_texcoords[v] = new Vector2((m_cloud[n].m_originalPosition.x - radius) / imageDim.x, (m_cloud[n].m_originalPosition.y - radius) / imageDim.y);
+			m_cloud_texcoords[v + 1] = new Vector2((m_cloud[n].m_originalPosition.x + radius) / imageDim.x, (m_cloud[n].m_originalPosition.y - radius) / imageDim.y);
+			m_cloud_texcoords[v + 2] = new Vector2((m_cloud[n].m_originalPosition.x + radius) / imageDim.x, (m_cloud[n].m_originalPosition.y + radius) / imageDim.y);
+			m_cloud_texcoords[v + 3] = new Vector2((m_cloud[n].m_originalPosition.x - radius) / imageDim.x, (m_cloud[n].m_originalPosition.y + radius) / imageDim.y);
 
 			m_cloud_vertices[v] = new Vector3(Mathf.Clamp(-m_sprite_width + m_cloud[n].m_position.x, 0, imageDim.x), Mathf.Clamp(-m_sprite_width + m_cloud[n].m_position.y, 0, imageDim.y), 0);
 			m_cloud_vertices[v + 1] = new Vector3(Mathf.Clamp(m_sprite_width + m_cloud[n].m_position.x, 0, imageDim.x), Mathf.Clamp(-m_sprite_width + m_cloud[n].m_position.y, 0, imageDim.y), 0);

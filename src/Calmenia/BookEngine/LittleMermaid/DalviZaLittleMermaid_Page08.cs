@@ -46,7 +46,7 @@ namespace Calmenia.BookEngine.LittleMermaid
             _co_anim.PlayImageAnimAt(0, AUAnimations.AnimationType.Loop, 0, 44);
             _co_root = GameObject.Find("_02_pg08_co_root");//this is to process co root in right page
 
-            LittleMermaidScene scene = (LittleMermaidScene)this.GetComponent<LittleMermaidScene>();
+            LittleMermaidScene scene = this.GetComponent<LittleMermaidScene>();
             scene.languageChangeFunc = OnLanguageChanged;
             this.OnLanguageChanged(PageManager.Instance.languageVersion, false);
 
