@@ -807,7 +807,7 @@ namespace Calmenia.BookEngine.TeddyNight
             // The loop works on a copy because cancel listeners may reparent layers and change
             // _rootLayers.
             List<AULayer> rootLayers = new List<AULayer>(_rootLayers);
-            for(int i = (int)rootLayers.Count - 1; i >= 0; --i)
+            for(int i = rootLayers.Count - 1; i >= 0; --i)
             {
                 rootLayers[i].CancelChildrenTouches();
             }
@@ -965,7 +965,7 @@ namespace Calmenia.BookEngine.TeddyNight
             // The loop copies the list because listeners may alter it. It walks from the end, so
             // the smallest-z root goes first.
             List<AULayer> rootLayers = new List<AULayer>(_rootLayers);
-            for (int i = (int)rootLayers.Count - 1; i >= 0; --i)
+            for (int i = rootLayers.Count - 1; i >= 0; --i)
             {
                 rootLayers[i].PropagateTouchEvent(evt);
             }
@@ -990,7 +990,7 @@ namespace Calmenia.BookEngine.TeddyNight
             List<AULayer> children = new List<AULayer>(_children);
             // Higher-index children sit in front, so they are offered the touch first. Each
             // subtree finishes before the parent sees the touch.
-            for (int i = (int)children.Count - 1; i >= 0; --i)
+            for (int i = children.Count - 1; i >= 0; --i)
             {
                 AULayer child = children[i];
                 child.PropagateTouchEvent(evt);
@@ -1120,7 +1120,7 @@ namespace Calmenia.BookEngine.TeddyNight
             // Despite the name, this layer's own touches are cancelled too, after all descendants,
             // deepest first.
             List<AULayer> children = new List<AULayer>(_children);
-            for (int i = (int)children.Count - 1; i >= 0; --i)
+            for (int i = children.Count - 1; i >= 0; --i)
             {
                 AULayer child = children[i];
                 child.CancelChildrenTouches();
