@@ -224,8 +224,7 @@ namespace Calmenia.BookEngine.LittleMermaid
             float x = delta_pos.x * t;
             // The arc is subtracted from start_pos.y, so with a positive height the hop moves
             // toward lower y.
-            Vector2 res = new Vector2(start_pos.x + x, start_pos.y - parabolicT);
-            return res;
+            return new Vector2(start_pos.x + x, start_pos.y - parabolicT);
         }
 		private IEnumerator ConfigScreenShotTranstionTypes()
 		{
