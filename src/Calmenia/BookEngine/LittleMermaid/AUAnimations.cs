@@ -505,14 +505,14 @@ namespace Calmenia.BookEngine.LittleMermaid
             {
                 // Taken before advancing so that a pass counts only once, when the timer crosses
                 // the end frame during this update.
-                bool eval10001 = (this._imageAnimTimer < this._imageAnimEndFrame);
+                bool wasBeforeEndFrame = (this._imageAnimTimer < this._imageAnimEndFrame);
 
                 // Update animation's timer
                 this._imageAnimTimer += frameRate * Time.deltaTime;
                 // Nếu ban đầu thời gian hiện tại của animation chưa đến frame cuối
                 // hoặc bằng frame cuối
                 // và sau đó số lượng thời gian đã trôi vượt quá frame cuối thì tính là loop
-                if (eval10001 && this._imageAnimTimer >= this._imageAnimEndFrame)
+                if (wasBeforeEndFrame && this._imageAnimTimer >= this._imageAnimEndFrame)
                 {
                     // Increase the loop count
                     this._imageAnimLoopCount++;
@@ -567,10 +567,10 @@ namespace Calmenia.BookEngine.LittleMermaid
             if (this._shouldUpdateTransformAnim && this.currentTransformAnim != null)
             {
                 // Same pass counting and wrapping as the image timer above.
-                bool eval10002 = (this._transformAnimTimer < this._transformAnimEndFrame);
+                bool wasBeforeEndFrame = (this._transformAnimTimer < this._transformAnimEndFrame);
 
                 this._transformAnimTimer += frameRate * Time.deltaTime;
-                if (eval10002 && this._transformAnimTimer >= this._transformAnimEndFrame)
+                if (wasBeforeEndFrame && this._transformAnimTimer >= this._transformAnimEndFrame)
                 {
                     this._transformAnimLoopCount++;
                 }
@@ -658,13 +658,13 @@ namespace Calmenia.BookEngine.LittleMermaid
                 // Blend weight. Example: timer 2.25 gives 75% of frame 2 plus 25% of frame 3.
                 float dt = frameIndex - prevFrame;
 
-                AUTransformAnim.AUTransformFrame prevFrm1 = this.currentTransformAnim.GetTransformFrameAt((int)prevFrame);
-                AUTransformAnim.AUTransformFrame nextFrm1 = this.currentTransformAnim.GetTransformFrameAt((int)nextFrame);
-                x = prevFrm1.x * (1.0f - dt) + nextFrm1.x * dt;
-                y = prevFrm1.y * (1.0f - dt) + nextFrm1.y * dt;
-                rotation = prevFrm1.rotation * (1.0f - dt) + nextFrm1.rotation * dt;
-                scaleX = prevFrm1.scaleX * (1.0f - dt) + nextFrm1.scaleX * dt;
-                scaleY = prevFrm1.scaleY * (1.0f - dt) + nextFrm1.scaleY * dt;
+                AUTransformAnim.AUTransformFrame prevTransformFrame = this.currentTransformAnim.GetTransformFrameAt((int)prevFrame);
+                AUTransformAnim.AUTransformFrame nextTransformFrame = this.currentTransformAnim.GetTransformFrameAt((int)nextFrame);
+                x = prevTransformFrame.x * (1.0f - dt) + nextTransformFrame.x * dt;
+                y = prevTransformFrame.y * (1.0f - dt) + nextTransformFrame.y * dt;
+                rotation = prevTransformFrame.rotation * (1.0f - dt) + nextTransformFrame.rotation * dt;
+                scaleX = prevTransformFrame.scaleX * (1.0f - dt) + nextTransformFrame.scaleX * dt;
+                scaleY = prevTransformFrame.scaleY * (1.0f - dt) + nextTransformFrame.scaleY * dt;
             }
             else
             {

@@ -656,13 +656,13 @@ namespace Calmenia.BookEngine.LittleMermaid
 			Vector3 position = transform.localPosition;
 			transform.localPosition = new Vector3( position.x, position.y, currentZ );
 			
-			float maxChildZ1 = increment;
+			float childZ = increment;
 			foreach( AULayer child in _children ){
-				maxChildZ1 = child.RecursivelyUpdateZ( maxChildZ1, increment );
+				childZ = child.RecursivelyUpdateZ( childZ, increment );
 			}
 			
 			//update start pos
-			return currentZ + maxChildZ1;
+			return currentZ + childZ;
 		}
 		
 		//Root node must be visible by itself
@@ -734,8 +734,8 @@ namespace Calmenia.BookEngine.LittleMermaid
                         //The touch started on me, record the event start location.
                         _fingersLocalPos[evt.fingerId] = evt.pos;
                         foreach( AUTouchListener listener in listeners ) {
-                            AUTouchEvent event2 = new AUTouchEvent(evt.fingerId, evt.pos);
-                            bool swallowTouch = listener.OnLayerTouchBegan(this, event2);
+                            AUTouchEvent touchEvent = new AUTouchEvent(evt.fingerId, evt.pos);
+                            bool swallowTouch = listener.OnLayerTouchBegan(this, touchEvent);
                             //if this layer swallow the event that should be sent to other layers.
                             if (swallowTouch) {
                                 evt.MakeSwallowed();
@@ -755,8 +755,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 				if (_fingersLocalPos.ContainsKey(evt.fingerId)) {
 					_fingersLocalPos[evt.fingerId] = evt.pos;
 					foreach( AUTouchListener listener in listeners ) {
-						AUTouchEvent event2 = new AUTouchEvent( evt.fingerId, evt.pos );
-						bool swallowTouch = listener.OnLayerTouchMoved( this, event2 );
+						AUTouchEvent touchEvent = new AUTouchEvent( evt.fingerId, evt.pos );
+						bool swallowTouch = listener.OnLayerTouchMoved( this, touchEvent );
 						if( swallowTouch ){
 							evt.MakeSwallowed();
 						}
@@ -774,8 +774,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 					_fingersLocalPos.Remove(evt.fingerId);
 					foreach( MonoBehaviour listener in listeners ) {
 						if( listener is AUTouchListener ) {
-							AUTouchEvent event2 = new AUTouchEvent( evt.fingerId, evt.pos );
-							bool swallowTouch = ((AUTouchListener)(object)listener).OnLayerTouchEnded( this, event2 );
+							AUTouchEvent touchEvent = new AUTouchEvent( evt.fingerId, evt.pos );
+							bool swallowTouch = ((AUTouchListener)(object)listener).OnLayerTouchEnded( this, touchEvent );
 	                        if( swallowTouch ){
 	                            evt.MakeSwallowed();
 	                        }
@@ -788,8 +788,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 					_fingersLocalPos.Remove (evt.fingerId);
 					foreach( MonoBehaviour listener in listeners ) {
 						if( listener is AUTouchListener ) {
-							AUTouchEvent event2 = new AUTouchEvent( evt.fingerId, evt.pos );
-							((AUTouchListener)(object)listener).OnLayerTouchCanceled( this, event2 );
+							AUTouchEvent touchEvent = new AUTouchEvent( evt.fingerId, evt.pos );
+							((AUTouchListener)(object)listener).OnLayerTouchCanceled( this, touchEvent );
 						}
 					}
 				}
@@ -812,8 +812,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 				_fingersLocalPos.Remove( key );
 				foreach( MonoBehaviour listener in listeners ) {
 					if( listener is AUTouchListener ) {
-						AUTouchEvent event2 = new AUTouchEvent( key, pos );
-						((AUTouchListener)(object)listener).OnLayerTouchCanceled( this, event2 );
+						AUTouchEvent touchEvent = new AUTouchEvent( key, pos );
+						((AUTouchListener)(object)listener).OnLayerTouchCanceled( this, touchEvent );
 					}
 				}
 			}
