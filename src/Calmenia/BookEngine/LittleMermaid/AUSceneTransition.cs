@@ -215,10 +215,10 @@ namespace Calmenia.BookEngine.LittleMermaid
         {
             // Phase within the current hop. With jumps = 2, t = 0.25 gives 0.5 and t = 0.5 wraps
             // back to 0, so the path makes two equal arcs.
-            float cosAngle = t * jumps % 1;
+            float frac = t * jumps % 1;
             // 4·p·(1−p) is 0 at both ends of a hop and 1 at p = 0.5, so the arc peaks at exactly
             // height. For example, height 256 at p = 0.5 gives 256.
-            float parabolicT = height * 4 * cosAngle * (1 - cosAngle);
+            float parabolicT = height * 4 * frac * (1 - frac);
             parabolicT += delta_pos.y*t;
 
             float x = delta_pos.x * t;
