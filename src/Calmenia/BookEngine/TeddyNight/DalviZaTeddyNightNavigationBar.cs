@@ -80,7 +80,7 @@ namespace Calmenia.BookEngine.TeddyNight
 				_posy = val;
 			});
 			
-		    for (int i = 1; i <= 13; i++)
+		    for (int i = 1; i <= TOTAL_NUMBER_OF_PAGES; i++)
 			{
 				string add_on = "";
 				if (i < 10) 
