@@ -215,10 +215,10 @@ namespace Calmenia.BookEngine.TeddyNight {
 		#region Accelerometer
 		private void handleAcceleration()
 		{
-			// Tilt angle in degrees, because 57.29578 is 180/π. Holding the device upright with no
+			// Tilt angle in degrees, because Mathf.Rad2Deg is 180/π. Holding the device upright with no
 			// sideways tilt gives 0.
 			float forceThreshold = Mathf.Atan2(Input.acceleration.x, -1f * Input.acceleration.y);
-			float acc = forceThreshold * 57.29578f;
+			float acc = forceThreshold * Mathf.Rad2Deg;
 
 			if(_teddyPosition == TeddyPosition.LEFT) {
 				if(acc <= 90 && acc >= 20) {
