@@ -217,8 +217,8 @@ namespace Calmenia.BookEngine.TeddyNight {
 		{
 			// Tilt angle in degrees, because Mathf.Rad2Deg is 180/π. Holding the device upright with no
 			// sideways tilt gives 0.
-			float forceThreshold = Mathf.Atan2(Input.acceleration.x, -1f * Input.acceleration.y);
-			float acc = forceThreshold * Mathf.Rad2Deg;
+			float tiltRadians = Mathf.Atan2(Input.acceleration.x, -1f * Input.acceleration.y);
+			float acc = tiltRadians * Mathf.Rad2Deg;
 
 			if(_teddyPosition == TeddyPosition.LEFT) {
 				if(acc <= 90 && acc >= 20) {
