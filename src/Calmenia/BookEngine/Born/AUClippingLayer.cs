@@ -124,7 +124,7 @@ namespace Calmenia.BookEngine.Born
 			var layers = new AULayer[_layerList.Count];
 			for(int i = 0 ; i < _layerList.Count ; i++)
 			{
-				layers[i] = _layerList[i] as AULayer;
+				layers[i] = _layerList[i];
 			}
 			
 			return layers;

@@ -700,7 +700,7 @@ namespace Calmenia.BookEngine.Born
 								if (x + y == 0) {
 									r = 1;
 								} else {
-									r = Mathf.Pow (((float)(dist.x + dist.y)) / (x + y), 6);
+									r = Mathf.Pow ((dist.x + dist.y) / (x + y), 6);
 								}
 							}
 						

@@ -67,13 +67,13 @@ namespace Calmenia.BookEngine.Born
 				float random_rotate = Random.Range(0.0f, 360.0f);
 				GameObject t_star_layer = GameObject.Find("_15_pg01_star" + i);
 				t_star_layer.transform.localEulerAngles = new Vector3(0f, 0f, random_rotate);
-				_bigstar_layers.Add(t_star_layer.GetComponent<AULayer>() as AULayer);
+				_bigstar_layers.Add(t_star_layer.GetComponent<AULayer>());
 				
 				GameObject t_star_particle = GameObject.Find("15_pg01_star" + i + "_particle");
 				// The particle emitter is rotated the opposite way, which cancels the star's
 				// random spin for its child emitter.
 				t_star_particle.transform.localEulerAngles = new Vector3(0f, 0f, -random_rotate);
-				_bigstar_particle_systems.Add(t_star_particle.GetComponent<ParticleSystem>() as ParticleSystem);
+				_bigstar_particle_systems.Add(t_star_particle.GetComponent<ParticleSystem>());
 
 				m_is_star_playing.Add(false);
 				_starFadeInAnim.Add(new AUBasicAnim<float>());
@@ -105,7 +105,7 @@ namespace Calmenia.BookEngine.Born
                 _text_fx_manager.PlayEffect(0, 0.5f, 1f);
             });
 
-			whisperer_audio_source = GameObject.Find("BrimeNiaMoonWhispererAudioSource").GetComponent<AudioSource>() as AudioSource;
+			whisperer_audio_source = GameObject.Find("BrimeNiaMoonWhispererAudioSource").GetComponent<AudioSource>();
 			
 			PersonalizationData.Instance.LoadNameAudio(name_audio_source, "duck");
 			PersonalizationData.Instance.LoadWhispererAudio(1, whisperer_audio_source);

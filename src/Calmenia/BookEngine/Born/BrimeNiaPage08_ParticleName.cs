@@ -73,7 +73,7 @@ public class BrimeNiaPage08_ParticleName : MonoBehaviour
 
         m_perspectiveCam = GameObject.Find("Main Camera_Perspective_name");
         // 1366 / 768 = 1.7786..., matching the render texture's aspect.
-        m_perspectiveCam.camera.aspect = (float)1.77864583333333333333f;
+        m_perspectiveCam.camera.aspect = 1.77864583333333333333f;
         m_perspectiveCam.camera.targetTexture = m_perspCamRenderTexture;
 
         m_perspectiveLayer = GameObject.Find("_pg08_display_name");

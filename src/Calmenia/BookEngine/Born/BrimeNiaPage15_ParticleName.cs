@@ -174,7 +174,7 @@ namespace Calmenia.BookEngine.Born
             {
                 m_particles[i].position = m_pack_shapes[i].m_init_position;				
                 m_particles[i].size = m_pack_shapes[i].m_width;                
-                m_particles[i].startLifetime = m_particles[i].lifetime = (float)Random.Range(8, m_duration);                
+                m_particles[i].startLifetime = m_particles[i].lifetime = Random.Range(8, m_duration);                
             }
 
             particleSystem.SetParticles(m_particles, m_particles.Length);

@@ -166,7 +166,7 @@ namespace  Calmenia.BookEngine.Born
 									_record_duration += Time.deltaTime;
 							          // Example: 12 seconds into a 30-second limit gives a bar
 							          // scale of 0.4.
-							          float width_factor = (float)_record_duration / (float)_max_duration;
+							          float width_factor = _record_duration / (float)_max_duration;
 							          _progress_layer.GetComponent<Transform>().transform.localScale = new Vector3 (width_factor, 1, 1);
 						
 							          Debug.Log("duration: " + _record_duration);
@@ -190,7 +190,7 @@ namespace  Calmenia.BookEngine.Born
 							_play_duration += Time.deltaTime;
 							          // Elapsed time over clip length; a clip that is 0 seconds
 							          // long gives a non-finite value here.
-							          float progress = (float) _play_duration / (float) audio.clip.length;
+							          float progress = _play_duration / audio.clip.length;
 							
 							          Debug.Log ("progress: " + progress);
 							
