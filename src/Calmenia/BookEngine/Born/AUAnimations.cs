@@ -839,8 +839,7 @@ namespace Calmenia.BookEngine.Born {
 						// parallel animations give one end event.
 						if(_shouldUpdateTransformAnim == false)
 						{
-							var listenableListeners = listeners;
-							foreach(var listener in listenableListeners)
+							foreach(var listener in listeners)
 							{
 								listener.OnAnimationEnded(this);
 							}
@@ -888,8 +887,7 @@ namespace Calmenia.BookEngine.Born {
 						// Same single-notification rule as the image branch.
 						if(_shouldUpdateImageAnim == false)
 						{
-							var listenableListeners = listeners;
-							foreach(var listener in listenableListeners)
+							foreach(var listener in listeners)
 							{
 								listener.OnAnimationEnded(this);
 							}

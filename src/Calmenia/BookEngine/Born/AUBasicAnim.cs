@@ -282,8 +282,7 @@ namespace Calmenia.BookEngine.Born {
 					// Resets the timer so Play(false) after the end starts from the beginning.
 					_timer = 0;
 					// Takes a copy so listeners can add or remove listeners while being notified.
-					var listenableListeners = listeners;
-					foreach(var listener in listenableListeners)
+					foreach(var listener in listeners)
 					{
 						listener.OnBasicAnimEnded(this);
 					}

@@ -87,8 +87,7 @@ namespace Calmenia.BookEngine.Born
 			// nothing.
 			if(!_hasObj)
 				return null;
-			var path = _captureObject.Call<string>("GetImagePath");
-			return path;
+			return _captureObject.Call<string>("GetImagePath");
 		}
 		
 		public void SetPickerType(ImagePickerType image_picker_type)
