@@ -803,12 +803,12 @@ namespace Calmenia.BookEngine.Born {
 			{
 				// True when the timer had not yet reached the end frame, so crossing it this frame
 				// counts as one pass.
-				var wasEnded = _imageAnimTimer < _imageAnimEndFrame;
+				var wasBeforeEndFrame = _imageAnimTimer < _imageAnimEndFrame;
 
 				// Example: 24 fps and deltaTime 0.05 advance 1.2 frames.
 				_imageAnimTimer += frameRate*Time.deltaTime;
 
-				if(wasEnded == true && _imageAnimTimer >= _imageAnimEndFrame)
+				if(wasBeforeEndFrame == true && _imageAnimTimer >= _imageAnimEndFrame)
 				{
 					_imageAnimLoopCount++;
 				}
@@ -858,11 +858,11 @@ namespace Calmenia.BookEngine.Born {
 
 			if(_shouldUpdateTransformAnim && currentTransformAnim != null)
 			{
-				var wasEnded = _transformAnimTimer < _transformAnimEndFrame;
+				var wasBeforeEndFrame = _transformAnimTimer < _transformAnimEndFrame;
 
 				_transformAnimTimer += frameRate*Time.deltaTime;
 
-				if(wasEnded == true && _transformAnimTimer >= _transformAnimEndFrame)
+				if(wasBeforeEndFrame == true && _transformAnimTimer >= _transformAnimEndFrame)
 				{
 					_transformAnimLoopCount++;
 				}

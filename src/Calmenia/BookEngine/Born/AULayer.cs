@@ -813,46 +813,46 @@ namespace Calmenia.BookEngine.Born
         /// </summary>
         public bool ContainsLocalPoint(Vector2 point)
         {
-            var worldSize = size;
+            var layerSize = size;
 
             switch (anchor)
             {
                 case Anchor.Center:
-                    if (point.x >= -worldSize.x / 2f &&
-                        point.x <= worldSize.x / 2f &&
-                        point.y >= -worldSize.y / 2f && point.y <= worldSize.y / 2f)
+                    if (point.x >= -layerSize.x / 2f &&
+                        point.x <= layerSize.x / 2f &&
+                        point.y >= -layerSize.y / 2f && point.y <= layerSize.y / 2f)
                     {
                         return true;
                     }
                     break;
                 case Anchor.BottomLeft:
                     if (point.x >= 0 &&
-                        point.x <= worldSize.x &&
-                        point.y >= 0 && point.y <= worldSize.y)
+                        point.x <= layerSize.x &&
+                        point.y >= 0 && point.y <= layerSize.y)
                     {
                         return true;
                     }
                     break;
                 case Anchor.TopLeft:
                     if (point.x >= 0 &&
-                        point.x <= worldSize.x &&
-                        point.y <= 0 && point.y >= -worldSize.y)
+                        point.x <= layerSize.x &&
+                        point.y <= 0 && point.y >= -layerSize.y)
                     {
                         return true;
                     }
                     break;
                 case Anchor.BottomCenter:
-                    if (point.x >= -worldSize.x / 2f &&
-                        point.x <= worldSize.x / 2f &&
-                        point.y >= 0 && point.y <= worldSize.y)
+                    if (point.x >= -layerSize.x / 2f &&
+                        point.x <= layerSize.x / 2f &&
+                        point.y >= 0 && point.y <= layerSize.y)
                     {
                         return true;
                     }
                     break;
                 case Anchor.TopCenter:
-                    if (point.x >= -worldSize.x / 2f &&
-                        point.x <= worldSize.x / 2f &&
-                        point.y <= 0 && point.y >= -worldSize.y)
+                    if (point.x >= -layerSize.x / 2f &&
+                        point.x <= layerSize.x / 2f &&
+                        point.y <= 0 && point.y >= -layerSize.y)
                     {
                         return true;
                     }

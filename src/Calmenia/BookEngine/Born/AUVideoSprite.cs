@@ -76,9 +76,9 @@ namespace Calmenia.BookEngine.Born {
 		/// </summary>
 		void SwapTextures(){
 			if(_swapTextureCounter > _VIDEO_LOAD_DELAY){
-				var __TEMP = _texture;
+				var swapTexture = _texture;
 				_texture = _texture2;
-				_texture2 = __TEMP;
+				_texture2 = swapTexture;
 			}
 			_swapTextureCounter = 0;
 		}
