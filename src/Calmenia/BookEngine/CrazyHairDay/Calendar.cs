@@ -124,7 +124,7 @@ public class Calendar : MonoBehaviour, AUButtonListener {
 		}
 		
 		// Load the calendar top and the month sprite for the month of the date.
-		AUSprite calendar_top = (AUSprite)GameObject.Find("Calendar Top").GetComponent<AUSprite>();
+		AUSprite calendar_top = GameObject.Find("Calendar Top").GetComponent<AUSprite>();
 		string topRoot = Application.persistentDataPath + "/Crazy/DevRes/calendar_tops/top_" + date.Month + ".jpg";
 		calendar_top.texture = (Texture)Resources.Load("top_" + date.Month);
 		GameObject.Find("Month Sprite").GetComponent<AUSprite>().SetImage("month_" + date.Month);
@@ -169,12 +169,12 @@ public class Calendar : MonoBehaviour, AUButtonListener {
         
 		
 		
-		AULayer calendar_layer = (AULayer) GameObject.Find("Calendar").GetComponent<AULayer>();
+		AULayer calendar_layer = GameObject.Find("Calendar").GetComponent<AULayer>();
 		
 			// Removes up to 31 date objects from an earlier build, so rebuilding never stacks
 			// sprites.
 			for (int i=1; i<32; i++) {  	// Clear all the days
-                GameObject d = (GameObject)GameObject.Find("date_" + (Convert.ToString(i)));
+                GameObject d = GameObject.Find("date_" + (Convert.ToString(i)));
 	
                 if (d != null) {
                     Destroy(d); 
@@ -192,11 +192,11 @@ public class Calendar : MonoBehaviour, AUButtonListener {
 	            o.name = "date_" + Convert.ToString(i+1);
 				
 	            // Change the date sprite e.g. 1
-	            AUSprite s = (AUSprite) o.GetComponent<AUSprite>();
+	            AUSprite s = o.GetComponent<AUSprite>();
 	            s.SetImage(Convert.ToString(i+1));
 				
 				
-	            AULayer l = (AULayer) o.GetComponent<AULayer>();
+	            AULayer l = o.GetComponent<AULayer>();
 	            l.position = new Vector2(x_pos, y_pos);
 				
 				if((i+1) == date.Day) {

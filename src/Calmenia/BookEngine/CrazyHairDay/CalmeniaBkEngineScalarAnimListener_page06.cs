@@ -36,7 +36,7 @@ public class CalmeniaBkEngineScalarAnimListener_page06 : MonoBehaviour, AUScalar
 	// Use this for initialization
 	void Start () {
 		// Obtain the page 6 script on the 'Scene' GameObject.
-		m_Pg06 = (DalviZaCrazyHairDay_Page06) GameObject.Find("Scene").GetComponent<DalviZaCrazyHairDay_Page06>();
+		m_Pg06 = GameObject.Find("Scene").GetComponent<DalviZaCrazyHairDay_Page06>();
 	}
 	
 	// Update is called once per frame

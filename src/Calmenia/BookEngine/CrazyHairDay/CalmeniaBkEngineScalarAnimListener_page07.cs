@@ -32,7 +32,7 @@ public class CalmeniaBkEngineScalarAnimListener_page07 : MonoBehaviour, AUScalar
 	
 	// Use this for initialization
 	void Start () {
-		m_Pg07 = (DalviZaCrazyHairDay_Page07) GameObject.Find("Scene").GetComponent<DalviZaCrazyHairDay_Page07>();
+		m_Pg07 = GameObject.Find("Scene").GetComponent<DalviZaCrazyHairDay_Page07>();
 	}
 	
 	// Update is called once per frame

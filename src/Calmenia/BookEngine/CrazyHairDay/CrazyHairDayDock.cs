@@ -77,8 +77,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			// to 0.
 			_MIN_POS = clipLayer.size.x - _contentLayer.size.x;
 			
-			_nextButton = (CrazyHairDayDockButton)GameObject.Find("_02_ButtonNext").GetComponent<CrazyHairDayDockButton>();
-			_previousButton = (CrazyHairDayDockButton)GameObject.Find("_03_ButtonPrevious").GetComponent<CrazyHairDayDockButton>();
+			_nextButton = GameObject.Find("_02_ButtonNext").GetComponent<CrazyHairDayDockButton>();
+			_previousButton = GameObject.Find("_03_ButtonPrevious").GetComponent<CrazyHairDayDockButton>();
 
 			_slideAnim = new AUBasicAnim<Vector2>();
 			_slideAnim.AddTarget((Vector2 val) => {_contentLayer.position = val;});
@@ -104,7 +104,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		{
 			if (anim == _slideAnim)
 			{
-				CrazyHairDayDockScroll scroll = (CrazyHairDayDockScroll)_contentLayer.GetComponent<CrazyHairDayDockScroll>();
+				CrazyHairDayDockScroll scroll = _contentLayer.GetComponent<CrazyHairDayDockScroll>();
 				// Scrolling by hand is turned back on only after the slide animation ends, so a
 				// drag cannot fight the slide.
 				scroll.enabled = true;
@@ -217,7 +217,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				float targetPos = _CENTER_X - targetLayer.center.x;
 				targetPos = Mathf.Clamp(targetPos, _MIN_POS, _MAX_POS);
 				
-				CrazyHairDayDockScroll scroll = (CrazyHairDayDockScroll)_contentLayer.GetComponent<CrazyHairDayDockScroll>();
+				CrazyHairDayDockScroll scroll = _contentLayer.GetComponent<CrazyHairDayDockScroll>();
 				// Stops drag and momentum from moving the layer during the slide; OnBasicAnimEnded
 				// turns it back on.
 				scroll.enabled = false;

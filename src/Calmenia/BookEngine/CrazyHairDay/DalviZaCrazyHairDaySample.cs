@@ -12,7 +12,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 
 		void Awake ()
 		{	
-			_subscribeButton = GameObject.Find("_2_sample_page_subscribe_button").GetComponent<AUButton>() as AUButton;
+			_subscribeButton = GameObject.Find("_2_sample_page_subscribe_button").GetComponent<AUButton>();
 		}
 
 		#region AUButtonListener implementation

@@ -1305,7 +1305,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
             // previous one is put back afterwards.
             RenderTexture m_oldRT = RenderTexture.active;
             RenderTexture.active = render_texture;
-            Texture2D out_texture = new Texture2D((int)render_texture.width,(int)render_texture.height,TextureFormat.RGB24,false);
+            Texture2D out_texture = new Texture2D(render_texture.width,render_texture.height,TextureFormat.RGB24,false);
             out_texture.ReadPixels(new Rect(0f,0f,render_texture.width, render_texture.height),0,0);
             out_texture.Apply();
             RenderTexture.active = m_oldRT;

@@ -352,9 +352,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
       _larryEyeAnim.GetComponent<AUAnimations>().StopAndResetAllAnims();
       _larryFace.GetComponent<AUAnimations>().StopAndResetAllAnims();
 
-      (_larryMouth.gameObject.GetComponent<AUSprite>() as AUSprite).SetImage("pg15_larry_mouth_01");
-      (_larryFace.gameObject.GetComponent<AUSprite>() as AUSprite).SetImage("pg15_larry_face_00");
-      (_larryEyeAnim.gameObject.GetComponent<AUSprite>() as AUSprite).SetImage("pg15_larry_eyeb_01");
+      _larryMouth.gameObject.GetComponent<AUSprite>().SetImage("pg15_larry_mouth_01");
+      _larryFace.gameObject.GetComponent<AUSprite>().SetImage("pg15_larry_face_00");
+      _larryEyeAnim.gameObject.GetComponent<AUSprite>().SetImage("pg15_larry_eyeb_01");
 
       StartCoroutine(startAnimAtRandom(_larryEyeAnim));
     }

@@ -59,7 +59,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			for ( int i = 0; i < m_num_of_characters; ++i )
 			{
 				m_character_gos.Add( GameObject.Find( "3_pajamagame_character" + ( i + 1 ).ToString() ) );
-				m_character_layers.Add( (AULayer)m_character_gos[ i ].GetComponent<AULayer>() );
+				m_character_layers.Add( m_character_gos[ i ].GetComponent<AULayer>() );
 			}
 
 			// load the pajama material first
@@ -152,7 +152,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		{
 			for ( int i = 0; i < m_num_of_characters; ++i )
 			{
-				MeshRenderer meshRenderer = ( MeshRenderer )m_character_gos[ i ].GetComponent<MeshRenderer>();
+				MeshRenderer meshRenderer = m_character_gos[ i ].GetComponent<MeshRenderer>();
 
 					// Each kid gets its own copy of the material, so changing one kid's pattern
 					// leaves the others alone.
@@ -317,7 +317,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				// Wraps around, so with 9 patterns index 8 goes back to 0.
 				m_character_pattern_index[ i ] = ( m_character_pattern_index[ i ] + 1 ) % m_num_of_patterns;
 	
-				MeshRenderer meshRenderer = ( MeshRenderer )m_character_gos[ i ].GetComponent<MeshRenderer>();
+				MeshRenderer meshRenderer = m_character_gos[ i ].GetComponent<MeshRenderer>();
 				meshRenderer.material.SetTexture( "_PatternTex", m_pajama_textures[ m_character_pattern_index[ i ] ] );
 					
 				float multiply_x = ( float )m_character_textures[ i ].width / m_pajama_textures[ m_character_pattern_index[ i ] ].width;
