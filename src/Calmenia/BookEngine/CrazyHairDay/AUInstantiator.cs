@@ -35,8 +35,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
             go.GetComponent<MeshRenderer>().castShadows = false;
             go.GetComponent<MeshRenderer>().receiveShadows = false;
             go.name = "Sprite";
-            AULayer l = go.GetComponent<AULayer>();
-            return l;
+            return go.GetComponent<AULayer>();
         }
 
         /// <summary>
@@ -50,8 +49,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
             go.GetComponent<MeshRenderer>().castShadows = false;
             go.GetComponent<MeshRenderer>().receiveShadows = false;
             go.name = "Plane";
-            AULayer l = go.GetComponent<AULayer>();
-            return l;
+            return go.GetComponent<AULayer>();
         }
         
         public static AULayer CreateAnimationSpriteLayer() {

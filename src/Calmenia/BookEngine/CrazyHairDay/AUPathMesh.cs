@@ -670,8 +670,7 @@ public class AUPathMesh
             repeat_uv = (v[v.Count - 1]._length * material_selected.mainTexture.width) / (material_selected.mainTexture.height * v[v.Count - 1]._half_width * 2.0f);
         }
 
-        GameObject new_go = CreateMeshFromPath(v, repeat_uv, material_selected, null, 0, 0);
-        return new_go;
+        return CreateMeshFromPath(v, repeat_uv, material_selected, null, 0, 0);
     } 
 
     // create mesh from vertex points

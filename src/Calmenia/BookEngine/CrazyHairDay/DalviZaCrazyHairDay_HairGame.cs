@@ -1197,8 +1197,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     // Can k is button 8 + k and takes its colour from Sprite_k. This only works
                     // while the cans are appended in order from index 8.
                     GameObject color_go = GameObject.Find("Sprite_0");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
                 else if(_current_select_tool == _hair_tool_buttons[9])
                 {
@@ -1206,8 +1205,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     AUPathMesh.AddMeshCollider(ref _hair_gos);
                     
                     GameObject color_go = GameObject.Find("Sprite_1");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
                 else if(_current_select_tool == _hair_tool_buttons[10])
                 {
@@ -1215,8 +1213,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     AUPathMesh.AddMeshCollider(ref _hair_gos);
                     
                     GameObject color_go = GameObject.Find("Sprite_2");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
                 else if(_current_select_tool == _hair_tool_buttons[11])
                 {
@@ -1224,8 +1221,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     AUPathMesh.AddMeshCollider(ref _hair_gos);
                     
                     GameObject color_go = GameObject.Find("Sprite_3");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
                 else if(_current_select_tool == _hair_tool_buttons[12])
                 {
@@ -1233,8 +1229,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     AUPathMesh.AddMeshCollider(ref _hair_gos);
                     
                     GameObject color_go = GameObject.Find("Sprite_4");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
                 else if(_current_select_tool == _hair_tool_buttons[13])
                 {
@@ -1242,8 +1237,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
                     AUPathMesh.AddMeshCollider(ref _hair_gos);
                     
                     GameObject color_go = GameObject.Find("Sprite_5");
-                    Color tmp_color = color_go.renderer.material.GetColor("_CanColor");
-                    _hair_color = tmp_color;
+                    _hair_color = color_go.renderer.material.GetColor("_CanColor");
                 }
             }
         }

@@ -388,8 +388,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 
         bool IsNotPlayingAnim(string name) {
             // Throws if no GameObject with this name exists or it lacks AUAnimations.
-            bool isNotPlaying = !GameObject.Find(name).GetComponent<AUAnimations>().isPlayingAnim;
-            return isNotPlaying;
+            return !GameObject.Find(name).GetComponent<AUAnimations>().isPlayingAnim;
         }
 
         void PlayDefaultAnimOnce(string name) {

@@ -427,8 +427,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
         /// </summary>
         Vector2 CurveInterpolation(Vector2 p0, Vector2 p1, Vector2 p2, Vector2 p3, float t)
         {
-            Vector2 retval = 0.5f * (2f * p1 + (-p0 + p2) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t * t + (-p0 + 3f * p1 - 3f * p2 + p3) * t * t * t);
-            return retval;
+            return 0.5f * (2f * p1 + (-p0 + p2) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t * t + (-p0 + 3f * p1 - 3f * p2 + p3) * t * t * t);
         }
 		
         public void OnBasicAnimEnded(AUBasicAnim anim)

@@ -99,8 +99,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
 					// material comes from the strand's first vertex.
 					out_mesh[i] = AUPathMesh.CorrectInputData(out_mesh[i], 1, 1, 2, 625f);
 					AUPathMesh.ComputeLengthRatio(out_mesh[i]);
-					GameObject rslt = AUPathMesh.CreateMeshFromPath(out_mesh[i], 1, material[out_mesh[i][0]._material_index], null);
-					out_gos.Add (rslt);
+					out_gos.Add (AUPathMesh.CreateMeshFromPath(out_mesh[i], 1, material[out_mesh[i][0]._material_index], null));
 				}
 
 				for(int i = 0; i < out_gos.Count; i++)
