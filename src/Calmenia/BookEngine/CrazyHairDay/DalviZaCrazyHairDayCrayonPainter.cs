@@ -92,9 +92,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 		private float _crop_width = 270;
 		private float _crop_height = 160;
 
-		private AUToggleButton[] _brushModeToggleButtons = new AUToggleButton[5];
-		private AUToggleButton[] _colorToggleButtons = new AUToggleButton[12];
-		private AUToggleButton[] _thicknessToggleButtons = new AUToggleButton[3];
+		private AUToggleButton[] _brushModeToggleButtons = new AUToggleButton[_NUM_BRUSH_MODES];
+		private AUToggleButton[] _colorToggleButtons = new AUToggleButton[_NUM_COLORS];
+		private AUToggleButton[] _thicknessToggleButtons = new AUToggleButton[_NUM_SIZES];
 
 		public static string _sourceScene = null;
 
