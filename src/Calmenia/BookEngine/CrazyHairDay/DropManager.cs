@@ -505,9 +505,9 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			// and pivot match that factor.
 			_lineColliderLayer.scale = new Vector2((_lineRightV-_lineLeftV).magnitude/2.0f, 1.0f);
 			
-			// Converts the slope to degrees (180/pi is about 57.29578). A slope of 1 gives 45
+			// Converts the slope to degrees (Mathf.Rad2Deg is 180/pi). A slope of 1 gives 45
 			// degrees.
-			float lineAngle = Mathf.Atan(lineSlope) * 57.29578f;
+			float lineAngle = Mathf.Atan(lineSlope) * Mathf.Rad2Deg;
 			_lineColliderLayer.transform.localRotation = Quaternion.Euler(0,0,lineAngle);
 		}
 
