@@ -78,7 +78,7 @@ namespace Calmenia.BookEngine.Head2Toes
 				_cameraPlayer.Deinit();
 			}
 
-			int textureID = (int)_texture.GetNativeTextureID();
+			int textureID = _texture.GetNativeTextureID();
 				_cameraPlayer.Init(type, width, height, textureID);
 			
 

@@ -41,7 +41,7 @@ public static class AUCameraUtils
 
     public static void FromOrigCameraToTargetCamera( Camera orig_cam, Camera target_cam, AUSprite sprite )
     {
-        AULayer layer = sprite.GetComponent<AULayer>() as AULayer;
+        AULayer layer = sprite.GetComponent<AULayer>();
         Vector3 [] vertices = new Vector3[4];
         for ( int i=0; i < 4; ++i)
         {
@@ -90,7 +90,7 @@ public static class AUCameraUtils
     
     public static void FromOrigCameraToTargetCamera( Camera orig_cam, Camera target_cam, GameObject obj )
     {
-        Mesh mesh = obj.GetComponent<MeshFilter>().mesh as Mesh;
+        Mesh mesh = obj.GetComponent<MeshFilter>().mesh;
         Vector3 [] vertices_org = mesh.vertices;
         Vector3 [] vertices_dst = new Vector3[vertices_org.Length];
         

@@ -25,7 +25,7 @@ public static class AUInstantiator
 		GO.AddComponent(typeof(AULayer));
 		GO.AddComponent(typeof(AUScene));
 		GO.name = "Scene";
-		AULayer ret = GO.GetComponent<AULayer>() as AULayer;
+		AULayer ret = GO.GetComponent<AULayer>();
 		// The scene layer covers the whole page. Sprite and plane layers keep their default size.
 		ret.size = new Vector2(SCREEN_WIDTH, SCREEN_HEIGHT);
 		return ret;
@@ -47,7 +47,7 @@ public static class AUInstantiator
         GO.GetComponent<MeshRenderer>().castShadows = false;
         GO.GetComponent<MeshRenderer>().receiveShadows = false;
 		GO.name = "Sprite";
-		AULayer ret = GO.GetComponent<AULayer>() as AULayer;
+		AULayer ret = GO.GetComponent<AULayer>();
 		return ret;
 	}
 
@@ -65,7 +65,7 @@ public static class AUInstantiator
         GO.GetComponent<MeshRenderer>().castShadows = false;
         GO.GetComponent<MeshRenderer>().receiveShadows = false;
 		GO.name = "Plane";
-		AULayer ret = GO.GetComponent<AULayer>() as AULayer;
+		AULayer ret = GO.GetComponent<AULayer>();
 		return ret;
 	}
 
@@ -106,7 +106,7 @@ public static class AUInstantiator
 		GameObject GO = new GameObject();
 		GO.name = "Main Camera";
 		GO.AddComponent(typeof(Camera));
-		Camera cam = GO.GetComponent<Camera>() as Camera;
+		Camera cam = GO.GetComponent<Camera>();
 		cam.tag = "MainCamera";
 		cam.orthographic = true;
 		// With an orthographic size of half the height (512), one world unit maps to one page
@@ -123,7 +123,7 @@ public static class AUInstantiator
 		GameObject camLayer = new GameObject();
 		camLayer.name = "Camera Layer";
 		camLayer.AddComponent(typeof(AULayer));
-		AULayer camLayerComponent = camLayer.GetComponent<AULayer>() as AULayer;
+		AULayer camLayerComponent = camLayer.GetComponent<AULayer>();
 		camLayerComponent.size = new Vector2(SCREEN_WIDTH, SCREEN_HEIGHT);
 		// The overlay layer lets touches pass through to the layers under it.
 		camLayerComponent.swallowsTouches = false;

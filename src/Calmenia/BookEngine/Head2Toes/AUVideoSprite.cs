@@ -273,7 +273,7 @@ namespace Calmenia.BookEngine.Head2Toes
                             // is bound again.
                             if(_videoSeekPosition > 0.0f)
                             {
-                                _videoPlayer.SeekTo((Single)_videoSeekPosition);
+                                _videoPlayer.SeekTo(_videoSeekPosition);
                             }
                         }
                         else
