@@ -161,8 +161,7 @@ namespace Calmenia.BookEngine.TeddyDay
 		//we calibrate the angle corresponding to the current calibration.
 		private float CalibratedAngleFromAngle( float rawAngle )
 		{
-			float toPerspective = _calibrationOffset + rawAngle;
-			return toPerspective;
+			return _calibrationOffset + rawAngle;
 		}
 		
 		//check the acceleromete values and see determine with the threshold
