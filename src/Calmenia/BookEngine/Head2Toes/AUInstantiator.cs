@@ -47,8 +47,7 @@ public static class AUInstantiator
         GO.GetComponent<MeshRenderer>().castShadows = false;
         GO.GetComponent<MeshRenderer>().receiveShadows = false;
 		GO.name = "Sprite";
-		AULayer ret = GO.GetComponent<AULayer>();
-		return ret;
+		return GO.GetComponent<AULayer>();
 	}
 
 	/// <summary>
@@ -65,8 +64,7 @@ public static class AUInstantiator
         GO.GetComponent<MeshRenderer>().castShadows = false;
         GO.GetComponent<MeshRenderer>().receiveShadows = false;
 		GO.name = "Plane";
-		AULayer ret = GO.GetComponent<AULayer>();
-		return ret;
+		return GO.GetComponent<AULayer>();
 	}
 
 	public static AULayer CreateAnimationSpriteLayer()
