@@ -16,7 +16,7 @@ namespace Calmenia.BookEngine.TeddyDay
 		
 		[SerializeField] private string _targetScene = string.Empty;
 		[SerializeField] private AUSceneTransition.TransitionType _transitionType;
-		[SerializeField] private float _transitionSpeed = 0.8f;
+		[SerializeField] private float _transitionSpeed = DEFAULT_TRANSITION_SPEED;
 		[SerializeField] private bool _keepAnimating = true;
 		[SerializeField] private bool _hasDock = true;
 		[SerializeField] private bool _hasOptionMenu = true;

@@ -240,7 +240,7 @@ namespace Calmenia.BookEngine.TeddyDay
 		private void UpdateToInclinationInRadians ( float rads ) 
 		{
 			//check for left or right rotation
-			float rotatedAngle = -57.29578f * rads;
+			float rotatedAngle = -Mathf.Rad2Deg * rads;
 			rotatedAngle = rotatedAngle - 90.0f;
 			if(!_isVideoPlaying)
 			{	
