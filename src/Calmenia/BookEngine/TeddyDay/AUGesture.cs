@@ -185,8 +185,8 @@ namespace Calmenia.BookEngine.TeddyDay {
 			Vector2 screenPos1 = _fingersScreenPos[_fingersOrder[0]];
 			Vector2 screenPos2 = _fingersScreenPos[_fingersOrder[1]];
 
-	        float diff = GetAngleTwoPoints(screenPos1, screenPos2);
-			_layer.screenRotation = _initialLayerScreenRotation + (diff - _initialTwoFingersScreenAngle);
+	        float currentAngle = GetAngleTwoPoints(screenPos1, screenPos2);
+			_layer.screenRotation = _initialLayerScreenRotation + (currentAngle - _initialTwoFingersScreenAngle);
 		}
 
 		private void ProcessScale() {

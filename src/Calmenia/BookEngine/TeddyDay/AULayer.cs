@@ -1068,11 +1068,11 @@ namespace Calmenia.BookEngine.TeddyDay
             {
                 // A manual layer keeps its own z. Its children start one step nearer than it, on a
                 // local counter, so the shared counter does not move for this subtree.
-                float preU = transform.position.z + increment;
+                float childZ = transform.position.z + increment;
 
                 foreach (AULayer child in _children)
                 {
-                    child.RecursivelyUpdateZ(ref preU, increment);
+                    child.RecursivelyUpdateZ(ref childZ, increment);
                 }
             }
             else
@@ -1363,9 +1363,9 @@ namespace Calmenia.BookEngine.TeddyDay
             {
                 // The screen position has z 0 when it becomes a Vector3, and the z of the world
                 // point is dropped.
-                Vector2 threeDimensionalTouchPos = Camera.main.ScreenToWorldPoint(touch.position);
+                Vector2 touchWorldPoint = Camera.main.ScreenToWorldPoint(touch.position);
 
-                AUTouchEvent evt = new AUTouchEvent(touch.fingerId, threeDimensionalTouchPos, touch.phase);
+                AUTouchEvent evt = new AUTouchEvent(touch.fingerId, touchWorldPoint, touch.phase);
 
                 StartTouchEvent(evt);
             }

@@ -142,10 +142,10 @@ namespace Calmenia.BookEngine.TeddyDay
 				
 					// dist is the touch position's distance from the origin of the event's
 					// coordinates.
-					float pos = Mathf.Sqrt(evt.pos.x*evt.pos.x + evt.pos.y*evt.pos.y);
+					float dist = Mathf.Sqrt(evt.pos.x*evt.pos.x + evt.pos.y*evt.pos.y);
 				
 					foreach (var listener in listeners) {
-						listener.OnGlowSpriteTouched(this, pos);
+						listener.OnGlowSpriteTouched(this, dist);
 				}
 				}
 			}
