@@ -356,13 +356,13 @@ namespace Calmenia.BookEngine.Head2Toes
 				// The loop count goes up when the timer crosses the end frame. A timer already
 				// past the end frame, for example after a start frame beyond it, does not count
 				// again until it wraps.
-				bool oldFrameSenior = _imageAnimTimer >= _imageAnimEndFrame;	
+				bool lastFrameGTEndFrame = _imageAnimTimer >= _imageAnimEndFrame;	
 				
 				// The timer is in frames, not seconds. At 24 fps and a 0.05 s frame, it advances
 				// by 1.2 frames.
 				_imageAnimTimer += frameRate * Time.deltaTime;
 				
-				if ( oldFrameSenior == false && _imageAnimTimer >= _imageAnimEndFrame )
+				if ( lastFrameGTEndFrame == false && _imageAnimTimer >= _imageAnimEndFrame )
 					_imageAnimLoopCount++;
 								
 				// Wraps the timer into 0..frameCount-1 and counts one more loop for each wrap that
@@ -400,11 +400,11 @@ namespace Calmenia.BookEngine.Head2Toes
 			}
 			
 			if ( _shouldUpdateTransformAnim &&  currentTransformAnim != null) {
-				bool oldFrameSenior = _transformAnimTimer >= _transformAnimEndFrame;	
+				bool lastFrameGTEndFrame = _transformAnimTimer >= _transformAnimEndFrame;	
 				
 				_transformAnimTimer += frameRate * Time.deltaTime;
 				
-				if ( oldFrameSenior == false && _transformAnimTimer >= _transformAnimEndFrame )
+				if ( lastFrameGTEndFrame == false && _transformAnimTimer >= _transformAnimEndFrame )
 					_transformAnimLoopCount++;
 				
 				while ( _transformAnimTimer >= currentTransformAnim.frameCount ) {
@@ -460,7 +460,7 @@ namespace Calmenia.BookEngine.Head2Toes
 		}
 		
 		private void Interpolation ( float frameIndex ) {
-			float x, y, radianAngle, scaleX, scaleY;
+			float x, y, rotation, scaleX, scaleY;
 			
 			int minFrameIndex = Mathf.FloorToInt(frameIndex);
 			int maxFrameIndex = Mathf.CeilToInt(frameIndex);
@@ -470,7 +470,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			if ( !currentTransformAnim.interpolationEnabled || maxFrameIndex == currentTransformAnim.frameCount) {
 				AUTransformAnim.AUTransformFrame frame = currentTransformAnim.GetTransformFrameAt(minFrameIndex);
 				x = frame.x; 			y = frame.y;
-				radianAngle = frame.rotation;
+				rotation = frame.rotation;
 				scaleX = frame.scaleX;	scaleY = frame.scaleY;
 			} else {
 				// Linear blend of each channel. A timer of 3.25 gives 75% of frame 3 and 25% of
@@ -483,13 +483,13 @@ namespace Calmenia.BookEngine.Head2Toes
 				
 				x = minFrame.x  * (1 - percent) + maxFrame.x * percent;
 				y = minFrame.y  * (1 - percent) + maxFrame.y * percent;
-				radianAngle = minFrame.rotation  * (1 - percent) + maxFrame.rotation * percent;
+				rotation = minFrame.rotation  * (1 - percent) + maxFrame.rotation * percent;
 				scaleX = minFrame.scaleX  * (1 - percent) + maxFrame.scaleX * percent;
 				scaleY = minFrame.scaleY  * (1 - percent) + maxFrame.scaleY * percent;
 			}
 			
 			// Frame rotation is stored with the opposite sign to the layer rotation.
-			layer.rotation = -radianAngle;
+			layer.rotation = -rotation;
 			layer.scale = new Vector2(scaleX, scaleY);
 			SetPosUsingPhotoshopCoord(new Vector2(x, y));
 		}

@@ -902,10 +902,10 @@ namespace Calmenia.BookEngine.Head2Toes {
                 // A manual-Z layer keeps its own z but still lays out its children starting from
                 // one increment. It returns currentZ unchanged, so its subtree uses no slot in the
                 // parent's sequence and the next sibling gets the same value.
-                var increment2 = increment;
+                var childZ = increment;
                 foreach (var child in _children)
                 {
-                    increment2 = child.RecursivelyUpdateZ(increment2, increment);
+                    childZ = child.RecursivelyUpdateZ(childZ, increment);
                 }
                 return currentZ;
             }
@@ -1273,8 +1273,8 @@ namespace Calmenia.BookEngine.Head2Toes {
             }
             foreach (var touch in Input.touches)
             {
-                var backwardsRay = Camera.main.ScreenPointToRay(touch.position);
-                var evt = new AUInternalTouchEvent(touch.fingerId, backwardsRay, Vector2.zero, touch.phase);
+                var screenRay = Camera.main.ScreenPointToRay(touch.position);
+                var evt = new AUInternalTouchEvent(touch.fingerId, screenRay, Vector2.zero, touch.phase);
                 StartTouchEvent(evt);
             }
         }
@@ -1412,8 +1412,8 @@ namespace Calmenia.BookEngine.Head2Toes {
             if (Camera.main)
             {
                 var worldPosV2 = LocalToWorld(point);
-                var localPos = new Vector3(worldPosV2.x, worldPosV2.y, 0);
-                var screenPos = Camera.main.WorldToScreenPoint(localPos);
+                var worldPosV3 = new Vector3(worldPosV2.x, worldPosV2.y, 0);
+                var screenPos = Camera.main.WorldToScreenPoint(worldPosV3);
                 return new Vector2(screenPos.x, screenPos.y);
             }
             Debug.LogError("Calling LocalToScreen when there is no main camera");

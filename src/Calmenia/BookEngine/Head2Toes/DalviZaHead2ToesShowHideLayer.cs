@@ -139,9 +139,9 @@ namespace Calmenia.BookEngine.Head2Toes
         {
             // Example: an orthographic size of 512 gives a visible height of 1024, so topBorder is
             // (1366 - 1024) / 2 = 171 and bottomBorder is 1195.
-            float addop = Camera.main.orthographicSize * 2;
-            float topBorder = (_DESIGNED_HEIGHT - addop) / 2;
-            float bottomBorder = topBorder + addop;
+            float visibleHeight = Camera.main.orthographicSize * 2;
+            float topBorder = (_DESIGNED_HEIGHT - visibleHeight) / 2;
+            float bottomBorder = topBorder + visibleHeight;
 
             // A Top alignment measures from bottomBorder; the Y axis points opposite to the naming
             // here.

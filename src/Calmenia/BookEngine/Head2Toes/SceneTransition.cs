@@ -219,10 +219,10 @@ namespace Calmenia.BookEngine.Head2Toes {
         CreateNextSceenShot();
 
         // set scene layer position far away for a while
-        AULayer pre_layer = _scene.GetComponent<AULayer>();
+        AULayer scene_layer = _scene.GetComponent<AULayer>();
         // The live scene is pushed out of view so that only the two captured layers show. The
         // slide branches below put it back and push the next layer away instead.
-        pre_layer.transform.position = new Vector3(pre_layer.transform.position.x, pre_layer.transform.position.y, FAR_Z_VALUE);
+        scene_layer.transform.position = new Vector3(scene_layer.transform.position.x, scene_layer.transform.position.y, FAR_Z_VALUE);
 
         // assign a shader to render the back of the transition layer
         _transitionLayer.GetComponent<MeshRenderer>().material.shader = Shader.Find("AUProjectManager/Alpha Blended CullBack");
@@ -239,9 +239,9 @@ namespace Calmenia.BookEngine.Head2Toes {
             // In the slide branches the live new scene is animated directly, so its captured copy
             // is not needed and is moved out of view.
             _nextLayer.transform.position = new Vector3(_nextLayer.transform.position.x, _nextLayer.transform.position.y, FAR_Z_VALUE);
-            pre_layer.transform.position = _scene_layer_orig_position;
+            scene_layer.transform.position = _scene_layer_orig_position;
             // Returning Z control to the layer lets the scene sit at its normal depth again.
-            pre_layer.manualZ = false;
+            scene_layer.manualZ = false;
 
             _transitionLayerAnim.fromValue = _transitionLayer.transform.localPosition;
             // The outgoing page slides one full layer width to the left.
@@ -252,8 +252,8 @@ namespace Calmenia.BookEngine.Head2Toes {
             // its zero from/to values.
             if (_preSceneTransitionType == TransitionType.BothMoveLeft)
             {
-                pre_layer.worldPosition = new Vector2(cur_camera_world_size.x, 0);
-                _curSceneAnim.fromValue = new Vector3(pre_layer.worldPosition.x, pre_layer.worldPosition.y, 0);
+                scene_layer.worldPosition = new Vector2(cur_camera_world_size.x, 0);
+                _curSceneAnim.fromValue = new Vector3(scene_layer.worldPosition.x, scene_layer.worldPosition.y, 0);
                 _curSceneAnim.toValue = new Vector3(0, 0, 0);
             }
 
@@ -264,7 +264,7 @@ namespace Calmenia.BookEngine.Head2Toes {
 
             _curSceneAnim.AddTarget((val) =>
             {
-                pre_layer.worldPosition = new Vector2(val.x, val.y);
+                scene_layer.worldPosition = new Vector2(val.x, val.y);
             });
 
 
@@ -273,16 +273,16 @@ namespace Calmenia.BookEngine.Head2Toes {
             || _preSceneTransitionType == TransitionType.BothMoveRight)
         {
             _nextLayer.transform.position = new Vector3(_nextLayer.transform.position.x, _nextLayer.transform.position.y, FAR_Z_VALUE);
-            pre_layer.transform.position = _scene_layer_orig_position;
-            pre_layer.manualZ = false;
+            scene_layer.transform.position = _scene_layer_orig_position;
+            scene_layer.manualZ = false;
 
             _transitionLayerAnim.fromValue = _transitionLayer.transform.localPosition;
             _transitionLayerAnim.toValue = _transitionLayer.transform.localPosition + new Vector3(_transitionLayer.size.x, 0, 0);
 
             if (_preSceneTransitionType == TransitionType.BothMoveRight)
             {
-                pre_layer.worldPosition = new Vector2(-cur_camera_world_size.x, 0);
-                _curSceneAnim.fromValue = new Vector3(pre_layer.worldPosition.x, pre_layer.worldPosition.y, 0);
+                scene_layer.worldPosition = new Vector2(-cur_camera_world_size.x, 0);
+                _curSceneAnim.fromValue = new Vector3(scene_layer.worldPosition.x, scene_layer.worldPosition.y, 0);
                 _curSceneAnim.toValue = new Vector3(0, 0, 0);
             }
 
@@ -294,7 +294,7 @@ namespace Calmenia.BookEngine.Head2Toes {
 
             _curSceneAnim.AddTarget((val) =>
             {
-                pre_layer.worldPosition = new Vector2(val.x, val.y);
+                scene_layer.worldPosition = new Vector2(val.x, val.y);
             });
 
         }
@@ -302,16 +302,16 @@ namespace Calmenia.BookEngine.Head2Toes {
             || _preSceneTransitionType == TransitionType.BothMoveUp)
         {
             _nextLayer.transform.position = new Vector3(_nextLayer.transform.position.x, _nextLayer.transform.position.y, FAR_Z_VALUE);
-            pre_layer.transform.position = _scene_layer_orig_position;
-            pre_layer.manualZ = false;
+            scene_layer.transform.position = _scene_layer_orig_position;
+            scene_layer.manualZ = false;
 
             _transitionLayerAnim.fromValue = _transitionLayer.transform.localPosition;
             _transitionLayerAnim.toValue = _transitionLayer.transform.localPosition + new Vector3(0, _transitionLayer.size.y, 0);
 
             if (_preSceneTransitionType == TransitionType.BothMoveUp)
             {
-                pre_layer.worldPosition = new Vector2(0, -cur_camera_world_size.y);
-                _curSceneAnim.fromValue = new Vector3(pre_layer.worldPosition.x, pre_layer.worldPosition.y, 0);
+                scene_layer.worldPosition = new Vector2(0, -cur_camera_world_size.y);
+                _curSceneAnim.fromValue = new Vector3(scene_layer.worldPosition.x, scene_layer.worldPosition.y, 0);
                 _curSceneAnim.toValue = new Vector3(0, 0, 0);
             }
 
@@ -323,7 +323,7 @@ namespace Calmenia.BookEngine.Head2Toes {
 
             _curSceneAnim.AddTarget((val) =>
             {
-                pre_layer.worldPosition = new Vector2(val.x, val.y);
+                scene_layer.worldPosition = new Vector2(val.x, val.y);
             });
 
         }
@@ -331,16 +331,16 @@ namespace Calmenia.BookEngine.Head2Toes {
             || _preSceneTransitionType == TransitionType.BothMoveDown)
         {
             _nextLayer.transform.position = new Vector3(_nextLayer.transform.position.x, _nextLayer.transform.position.y, FAR_Z_VALUE);
-            pre_layer.transform.position = _scene_layer_orig_position;
-            pre_layer.manualZ = false;
+            scene_layer.transform.position = _scene_layer_orig_position;
+            scene_layer.manualZ = false;
 
             _transitionLayerAnim.fromValue = _transitionLayer.transform.localPosition;
             _transitionLayerAnim.toValue = _transitionLayer.transform.localPosition + new Vector3(0, -_transitionLayer.size.y, 0);
 
             if (_preSceneTransitionType == TransitionType.BothMoveDown)
             {
-                pre_layer.worldPosition = new Vector2(0, cur_camera_world_size.y);
-                _curSceneAnim.fromValue = new Vector3(pre_layer.worldPosition.x, pre_layer.worldPosition.y, 0);
+                scene_layer.worldPosition = new Vector2(0, cur_camera_world_size.y);
+                _curSceneAnim.fromValue = new Vector3(scene_layer.worldPosition.x, scene_layer.worldPosition.y, 0);
                 _curSceneAnim.toValue = new Vector3(0, 0, 0);
             }
 
@@ -352,7 +352,7 @@ namespace Calmenia.BookEngine.Head2Toes {
 
             _curSceneAnim.AddTarget((val) =>
             {
-                pre_layer.worldPosition = new Vector2(val.x, val.y);
+                scene_layer.worldPosition = new Vector2(val.x, val.y);
             });
         }
         else if (_preSceneTransitionType == TransitionType.UpOver
@@ -1050,18 +1050,18 @@ namespace Calmenia.BookEngine.Head2Toes {
             foreach (AULayer tile in _tiles)
             {
                 Object.Destroy(tile.gameObject);
-                Material material2 = tile.GetComponent<MeshRenderer>().sharedMaterial;
-                Texture tex2 = material2.mainTexture;
-                Object.Destroy(material2);
-                Object.Destroy(tex2);
+                Material tileMaterial = tile.GetComponent<MeshRenderer>().sharedMaterial;
+                Texture tileTex = tileMaterial.mainTexture;
+                Object.Destroy(tileMaterial);
+                Object.Destroy(tileTex);
             }
             _tiles.Clear();
 
             Object.Destroy(_nextLayer.gameObject);
-            Material material3 = _nextLayer.GetComponent<MeshRenderer>().sharedMaterial;
-            Texture tex3 = material3.mainTexture;
-            Object.Destroy(material3);
-            Object.Destroy(tex3);            
+            Material nextMaterial = _nextLayer.GetComponent<MeshRenderer>().sharedMaterial;
+            Texture nextTex = nextMaterial.mainTexture;
+            Object.Destroy(nextMaterial);
+            Object.Destroy(nextTex);            
 
             RestoreScene();
 
