@@ -41,8 +41,8 @@ namespace Calmenia.BookEngine.Abc {
 				_flipPage = flipPageObj.GetComponent<AbcFlipPage>();
 			}
 
-			_pullCardHint = GameObject.Find("_8_hint_pull_card").GetComponent<AbcBookHint>() as AbcBookHint;
-			_letterSoundHint = GameObject.Find("_10_hint_letter_sound").GetComponent<AbcBookHint>() as AbcBookHint;
+			_pullCardHint = GameObject.Find("_8_hint_pull_card").GetComponent<AbcBookHint>();
+			_letterSoundHint = GameObject.Find("_10_hint_letter_sound").GetComponent<AbcBookHint>();
 		}
 
 		public bool OnLayerTouchBegan(AULayer layer, AUTouchEvent evt) {

@@ -64,7 +64,7 @@ namespace Calmenia.BookEngine.QuickBook
 		
 	// Use this for initialization
 	void Awake () {
-		_color_select_sprite = GameObject.Find("0_Color_button_select").GetComponent<AUSprite>() as AUSprite;
+		_color_select_sprite = GameObject.Find("0_Color_button_select").GetComponent<AUSprite>();
 		_brushcamera = GameObject.Find("BrushCamera").camera;
 	}
 	
@@ -402,22 +402,22 @@ namespace Calmenia.BookEngine.QuickBook
 		
 		////////////////// Thickness of the brush /////////////////////
 
-		if(button == GameObject.Find("Brush_thickness_button_1").GetComponent<AUButton>() as AUButton)
+		if(button == GameObject.Find("Brush_thickness_button_1").GetComponent<AUButton>())
 		{
 			_brush_thickness_index = 0;
 			UpdatePanelGUI();
 		}
-		else if(button == GameObject.Find("Brush_thickness_button_2").GetComponent<AUButton>() as AUButton)
+		else if(button == GameObject.Find("Brush_thickness_button_2").GetComponent<AUButton>())
 		{
 			_brush_thickness_index = 1;
 			UpdatePanelGUI();
 		}
-		else if(button == GameObject.Find("Brush_thickness_button_3").GetComponent<AUButton>() as AUButton)
+		else if(button == GameObject.Find("Brush_thickness_button_3").GetComponent<AUButton>())
 		{
 			_brush_thickness_index = 2;
 			UpdatePanelGUI();
 		}
-		else if(button == GameObject.Find("Brush_thickness_button_4").GetComponent<AUButton>() as AUButton)
+		else if(button == GameObject.Find("Brush_thickness_button_4").GetComponent<AUButton>())
 		{
 			_brush_thickness_index = 3;
 			UpdatePanelGUI();
@@ -425,69 +425,69 @@ namespace Calmenia.BookEngine.QuickBook
 
 /////////////////////Color of the brush /////////////////////////
 		
-		else	if(button == GameObject.Find("Color_button_lightblue").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_lightblue").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(28.0f/255.0f, 227.0f/255.0f, 206.0f/255.0f, 1.0f); // LightBlue
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_green").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_green").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(109.0f/255.0f, 203.0f/255.0f, 47.0f/255.0f, 1.0f); // Green
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_purpel").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_purpel").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(100.0f/255.0f, 25.0f/255.0f, 203.0f/255.0f, 1.0f); // Purple
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_grey").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_grey").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(128.0f/255.0f, 149.0f/255.0f, 155.0f/255.0f, 1.0f); // grey
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_blue").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_blue").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(44.0f/255.0f, 114.0f/255.0f, 196.0f/255.0f, 1.0f); // Blue
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_pink").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_pink").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(226.0f/255.0f, 116.0f/255.0f, 178.0f/255.0f, 1.0f); // Pink
 			UpdateActiveColor(button);
 		}
-		 else	if(button == GameObject.Find("Color_button_brown").GetComponent<AUButton>() as AUButton)
+		 else	if(button == GameObject.Find("Color_button_brown").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(86.0f/255.0f, 37.0f/255.0f, 15.0f/255.0f, 1.0f); // Brown
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_black").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_black").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(15.0f/255.0f, 13.0f/255.0f, 13.0f/255.0f, 1.0f); // Black
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_red").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_red").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(230.0f/255.0f, 3.0f/255.0f, 3.0f/255.0f, 1.0f); // Red
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_yellow").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_yellow").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(255.0f/255.0f, 230.0f/255.0f, 0.0f/255.0f, 1.0f); // yellow
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_orange").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_orange").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(255.0f/255.0f, 121.0f/255.0f, 24.0f/255.0f, 1.0f); // orange
 			UpdateActiveColor(button);
 		}
-		else	if(button == GameObject.Find("Color_button_white").GetComponent<AUButton>() as AUButton)
+		else	if(button == GameObject.Find("Color_button_white").GetComponent<AUButton>())
 		{
 			_brush_color = new Color(248.0f/255.0f, 240.0f/255.0f, 225.0f/255.0f, 1.0f); // white
 			UpdateActiveColor(button);
 		}
 
 		///////// Mode of the painting /////////////
-		else if(button == GameObject.Find("Mode_brush_button").GetComponent<AUButton>() as AUButton)
+		else if(button == GameObject.Find("Mode_brush_button").GetComponent<AUButton>())
 		{
 			if(_is_brush_selection_mode==false)
 			{
@@ -496,7 +496,7 @@ namespace Calmenia.BookEngine.QuickBook
 			    UpdatePanelGUI();
 			}
 		}
-		else if(button == GameObject.Find("Mode_erase_button").GetComponent<AUButton>() as AUButton)
+		else if(button == GameObject.Find("Mode_erase_button").GetComponent<AUButton>())
 		{
 			if(_is_eraser_selection_mode==false)
 			{
@@ -526,7 +526,7 @@ namespace Calmenia.BookEngine.QuickBook
 	void UpdateBrushThinkness(int index, bool active)
 	{
 		string name = "Brush_thickness_button_"+index.ToString();
-		AUButton brushbutton = GameObject.Find(name).GetComponent<AUButton>() as AUButton;
+		AUButton brushbutton = GameObject.Find(name).GetComponent<AUButton>();
 
 		if(active == true)
 		{
