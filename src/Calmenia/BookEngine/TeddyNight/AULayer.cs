@@ -906,17 +906,16 @@ namespace Calmenia.BookEngine.TeddyNight
         {
             // Camera position may not be (0, 0, 0)
             float cameraZ = Camera.main.transform.position.z;
-            // Despite the names, nearZ is the far clip depth and farZ the near one. For example,
-            // with camera z -10, near 0.3 and far 1000, numbering starts at 990 and steps by about
-            // -1.
-            float farZ = cameraZ + Camera.main.near;
-            float nearZ = cameraZ + Camera.main.far;
+            // For example, with camera z -10, near 0.3 and far 1000, numbering starts at the far
+            // plane, 990, and steps by about -1.
+            float nearPlaneZValue = cameraZ + Camera.main.near;
+            float farPlaneZValue = cameraZ + Camera.main.far;
 
             // Minus means that layer is added behind
-            float increment = -(nearZ - farZ) / 2f / MAX_LAYER_COUNT;
+            float increment = -(farPlaneZValue - nearPlaneZValue) / 2f / MAX_LAYER_COUNT;
 
             // Call recursively because root layer has no fixed z position
-            float currentZ = nearZ;
+            float currentZ = farPlaneZValue;
             RecursivelyUpdateZ(ref currentZ, increment);
         }
 
