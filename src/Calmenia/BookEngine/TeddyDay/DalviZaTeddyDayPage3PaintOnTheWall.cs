@@ -41,10 +41,10 @@ namespace Calmenia.BookEngine.TeddyDay
 		private GameObject[] _text_go = new GameObject[1];	
 		
 		/// <summary>
-		/// Despite the name, this is set when the dance video starts, not when it ends. It makes
-		/// the first drum or clarinet tap play the dance and every later tap play a sound.
+		/// Set when the dance video starts. It makes the first drum or clarinet tap play the dance
+		/// and every later tap play a sound.
 		/// </summary>
-		bool _isDanceVideoOver = false;
+		bool _isDanceVideoStarted = false;
 		private bool _textAudioIsPlayed;
 						
         void Awake()
@@ -90,7 +90,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			// Every reveal starts hidden. The painting video's completion turns on exactly one.
 			foreach(GameObject reveal in _reveals) reveal.SetActive(false);
 			
-			_isDanceVideoOver = false;
+			_isDanceVideoStarted = false;
 			
 			// The glows stay hidden until OnSceneTransitionEnded enables them.
 			DisableTouchOverlays();
@@ -151,7 +151,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			// the drum glow stands for "overlays active".
 			if(glow == _drumGlow && _drumGlow.renderer.enabled)
 			{
-				if(!_isDanceVideoOver)
+				if(!_isDanceVideoStarted)
 				{
 					// Overlays are hidden while a video plays. OnVideoSpriteCompleted shows them
 					// again.
@@ -161,7 +161,7 @@ namespace Calmenia.BookEngine.TeddyDay
 					
 					_danceAudioSource.Play();
 					
-					_isDanceVideoOver = true;
+					_isDanceVideoStarted = true;
 				}
 				else
 				{			
@@ -177,7 +177,7 @@ namespace Calmenia.BookEngine.TeddyDay
 			}
 			else if(glow == _clarinetGlow && _drumGlow.renderer.enabled)
 			{
-				if(!_isDanceVideoOver)
+				if(!_isDanceVideoStarted)
 				{
 					DisableTouchOverlays();	
 					_videoBackground.Load(PageManager.Instance.videoFileDir + "DalviZaTeddyDay_page3_dancing_anim.m4v", 1024, 768);
@@ -185,7 +185,7 @@ namespace Calmenia.BookEngine.TeddyDay
 					
 					_danceAudioSource.Play();
 					
-					_isDanceVideoOver = true;
+					_isDanceVideoStarted = true;
 				}
 				else
 				{
