@@ -8,12 +8,12 @@ namespace Calmenia.BookEngine.Born
 	public class BrimeNiaGooseObjAnim : MonoBehaviour
 	{
 		/// <summary>
-		/// 6 frames per second, so _FRAME_RATE is 1/6, about 0.167 s per frame.
+		/// 6 frames per second, so _FRAME_DURATION is 1/6, about 0.167 s per frame.
 		/// </summary>
 		private const float
 			_FPS = 6.0F;
 		private const float
-			_FRAME_RATE = 1.0f / _FPS; // time per frame
+			_FRAME_DURATION = 1.0f / _FPS; // time per frame
 		/// <summary>
 		/// Child index layout: 0–5 are the flying loop, 6–11 the head turn, 12–16 the talk loop. At
 		/// least 17 children are needed.
@@ -85,7 +85,7 @@ namespace Calmenia.BookEngine.Born
 		{
 			/// time based
 			_timer += Time.deltaTime;
-			if (_timer < _FRAME_RATE) return;
+			if (_timer < _FRAME_DURATION) return;
 			// The timer is reset rather than reduced, so leftover time is dropped and a slow frame
 			// moves on only one step.
 			_timer = 0.0f;
