@@ -682,11 +682,11 @@ namespace Calmenia.BookEngine.Abc
                 // Records whether the timer was still before the end frame before this step, so
                 // the end frame is counted as reached only once when the timer crosses it, not on
                 // every later update.
-                bool oldAnimEnded = _imageAnimTimer < _imageAnimEndFrame;
+                bool wasBeforeEndFrame = _imageAnimTimer < _imageAnimEndFrame;
 
                 _imageAnimTimer += frameRate * Time.deltaTime;
 
-                if (oldAnimEnded == true && _imageAnimTimer >= _imageAnimEndFrame)
+                if (wasBeforeEndFrame == true && _imageAnimTimer >= _imageAnimEndFrame)
                 {
                     ++_imageAnimLoopCount;
                 }
@@ -736,11 +736,11 @@ namespace Calmenia.BookEngine.Abc
             // timer and end frame.
             if (_shouldUpdateTransformAnim == true && currentTransformAnim != null)
             {
-                bool oldAnimEnded = _transformAnimTimer < _transformAnimEndFrame;
+                bool wasBeforeEndFrame = _transformAnimTimer < _transformAnimEndFrame;
 
                 _transformAnimTimer += frameRate * Time.deltaTime;
 
-                if (oldAnimEnded == true && _transformAnimTimer >= _transformAnimEndFrame)
+                if (wasBeforeEndFrame == true && _transformAnimTimer >= _transformAnimEndFrame)
                 {
                     _transformAnimLoopCount++;
                 }

@@ -586,9 +586,9 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
     private void Update() {
         if (_shouldUpdateImageAnim) {
             // update loop count
-            bool preOutOfRange = _imageAnimTimer < _imageAnimEndFrame;
+            bool wasBeforeEndFrame = _imageAnimTimer < _imageAnimEndFrame;
             _imageAnimTimer += frameRate * Time.deltaTime;
-            if (preOutOfRange == true && _imageAnimTimer >= _imageAnimEndFrame) {
+            if (wasBeforeEndFrame == true && _imageAnimTimer >= _imageAnimEndFrame) {
                 ++_imageAnimLoopCount;
             }
             // Wraps the timer into the animation length; a wrap that lands at or past the end
@@ -624,9 +624,9 @@ public class AUAnimations : AUListenableMonoBehaviour<AUAnimationsListener> {
         }
         if (_shouldUpdateTransformAnim) {
             // update loop count
-            bool preOutOfRange = _transformAnimTimer < _transformAnimEndFrame;
+            bool wasBeforeEndFrame = _transformAnimTimer < _transformAnimEndFrame;
             _transformAnimTimer += frameRate * Time.deltaTime;
-            if (preOutOfRange == true && _transformAnimTimer >= _transformAnimEndFrame) {
+            if (wasBeforeEndFrame == true && _transformAnimTimer >= _transformAnimEndFrame) {
                 ++_transformAnimLoopCount;
             }
             // Same loop counting and wrap as the image timer, using the transform animation's own
