@@ -137,6 +137,17 @@ namespace Reader.Tests
 			Assert.InRange(corner.y + 48, 400f, 500f);
 		}
 
+		[Fact]
+		public void An_rgba_colour_has_red_green_and_blue_out_of_255_and_alpha_out_of_1()
+		{
+			Color color = new ColorRGBA("rgba(126,0,255,0.1)").colorVector;
+
+			Assert.Equal(126f / 255f, color.r, 4);
+			Assert.Equal(0f, color.g, 4);
+			Assert.Equal(1f, color.b, 4);
+			Assert.Equal(0.1f, color.a, 4);
+		}
+
 		[Theory]
 		[InlineData(16, true)]
 		[InlineData(15, false)]

@@ -28,8 +28,8 @@ namespace Calmenia.BookEngine.LittleMermaid
             rgba[2] = float.Parse(split[2].Trim(), CultureInfo.InvariantCulture);
             rgba[3] = float.Parse(split[3].Trim(), CultureInfo.InvariantCulture);
 
-            // Values pass to Color unscaled, so 126 stays 126 rather than 126/255.
-            colorVector = new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
+            // Red, green and blue are given on the 0 to 255 scale, alpha on the 0 to 1 scale.
+            colorVector = new Color(rgba[0] / 255f, rgba[1] / 255f, rgba[2] / 255f, rgba[3]);
         }
     }
 }
