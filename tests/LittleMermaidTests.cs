@@ -148,6 +148,29 @@ namespace Reader.Tests
 			Assert.Equal(0.1f, color.a, 4);
 		}
 
+		[Fact]
+		public void A_layer_taken_off_a_clipping_layer_gets_its_own_material_back_while_another_keeps_the_clip_material()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Sea").AddComponent<AUClippingLayer>();
+			Texture2D image = new Texture2D(4, 4);
+			AULayer[] fishes = new AULayer[2];
+			Material[] ownMaterials = new Material[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject fish = new GameObject("Fish" + i);
+				fish.AddComponent<MeshRenderer>().material = ownMaterials[i] = new Material(Shader.Find("ex2D/Alpha Blended")) { mainTexture = image };
+				fishes[i] = fish.AddComponent<AULayer>();
+				clip.AddLayer(fishes[i]);
+			}
+			Assert.Same(fishes[0].renderer.sharedMaterial, fishes[1].renderer.sharedMaterial);
+
+			Assert.True(clip.RemoveLayer(fishes[1]));
+
+			Assert.Same(ownMaterials[1], fishes[1].renderer.sharedMaterial);
+			Assert.Equal("ex2D/Alpha Blended (Clipping)", fishes[0].renderer.sharedMaterial.shader.name);
+		}
+
 		[Theory]
 		[InlineData(16, true)]
 		[InlineData(15, false)]

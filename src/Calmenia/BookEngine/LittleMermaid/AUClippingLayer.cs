@@ -22,6 +22,10 @@ namespace Calmenia.BookEngine.LittleMermaid
 		// The textures and materials that will received clipped produces
 		private Dictionary<Texture2D, Material> _textureToClipMaterialTable = new Dictionary<Texture2D, Material>();
 
+		[System.NonSerialized]
+		// The materials the listed layers had before they were given clipping materials
+		private Dictionary<AULayer, Material> _layerToOriginalMaterialTable = new Dictionary<AULayer, Material>();
+
 		private void Start()
 		{
 			// Runs only when the table is empty, that is, after a load, where the list was
@@ -101,8 +105,8 @@ namespace Calmenia.BookEngine.LittleMermaid
 			if (layer.renderer != null)
 			{
 				// The flag ends up true when no other listed layer shares this material. Only then
-				// is the texture's table entry dropped; otherwise the removed layer's material is
-				// cleared.
+				// is the texture's table entry dropped; otherwise the removed layer gets back the
+				// material it had before it was added.
 				bool foundSameSharedMaterial = true;
 				// Find the same shared materials. Reset the changed if found.
 				for (int i = 0; i < _layerList.Count; i++)
@@ -110,7 +114,9 @@ namespace Calmenia.BookEngine.LittleMermaid
 					if (_layerList[i].renderer != null && _layerList[i].renderer.sharedMaterial == layer.renderer.sharedMaterial)
 					{
 						foundSameSharedMaterial = false;
-						layer.renderer.material = null;
+						Material originalMaterial;
+						_layerToOriginalMaterialTable.TryGetValue(layer, out originalMaterial);
+						layer.renderer.material = originalMaterial;
 						break;
 					}
 				}
@@ -164,6 +170,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 		{
 			_layerList.Clear();
 			_textureToClipMaterialTable.Clear();
+			_layerToOriginalMaterialTable.Clear();
 		}
 
 		public bool HasLayer(AULayer layer)
@@ -181,6 +188,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 			Renderer renderer = layer.renderer;
 			if (renderer != null && renderer.sharedMaterial != null)
 			{
+				_layerToOriginalMaterialTable[layer] = renderer.sharedMaterial;
 				// Reading renderer.material makes an instance copy before the texture is read. For
 				// a texture seen for the first time, that copy is replaced by a new clipping
 				// material.
