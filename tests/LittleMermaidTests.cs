@@ -171,6 +171,20 @@ namespace Reader.Tests
 			Assert.Equal("ex2D/Alpha Blended (Clipping)", fishes[0].renderer.sharedMaterial.shader.name);
 		}
 
+		[Fact]
+		public void A_plain_coloured_layer_with_no_texture_can_be_taken_off_a_clipping_layer()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Sea").AddComponent<AUClippingLayer>();
+			GameObject rock = new GameObject("Rock");
+			rock.AddComponent<MeshRenderer>().material = new Material(Shader.Find("ex2D/Alpha Blended"));
+			AULayer layer = rock.AddComponent<AULayer>();
+			clip.AddLayer(layer);
+
+			Assert.True(clip.RemoveLayer(layer));
+			Assert.Equal(0, clip.ClipLayerCount());
+		}
+
 		[Theory]
 		[InlineData(16, true)]
 		[InlineData(15, false)]

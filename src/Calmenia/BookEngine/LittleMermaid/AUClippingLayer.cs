@@ -124,7 +124,7 @@ namespace Calmenia.BookEngine.LittleMermaid
 				if (foundSameSharedMaterial && layer.renderer.sharedMaterial != null)
 				{
 					Texture2D mainTexture = layer.renderer.sharedMaterial.mainTexture as Texture2D;
-					if (_textureToClipMaterialTable.ContainsKey(mainTexture))
+					if (mainTexture != null && _textureToClipMaterialTable.ContainsKey(mainTexture))
 					{
 						_textureToClipMaterialTable.Remove(mainTexture);
                     }
