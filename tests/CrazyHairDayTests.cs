@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Calmenia.BookEngine.CrazyHairDay;
 using UnityEngine;
 using Xunit;
@@ -110,6 +111,36 @@ namespace Reader.Tests
 
 			Assert.Equal(1f, GameObject.Find("Date Indicator Select").GetComponent<AULayer>().opacity);
 			Assert.Equal(1f, set.GetComponent<AULayer>().opacity);
+		}
+
+		[Theory]
+		[InlineData(typeof(DalviZaCrazyHairDay_Page06), 1)]
+		[InlineData(typeof(DalviZaCrazyHairDay_Page14), 2)]
+		[InlineData(typeof(DalviZaCrazyHairDay_Page19), 4)]
+		[InlineData(typeof(DalviZaCrazyHairDay_Page22), 4)]
+		public void A_pages_hints_fade_out_for_the_configured_time_and_hide_once_faded_in_and_out(Type pageType, int count)
+		{
+			CrazyHairDayFixture.Launch(BookTests.NewTempDir("crazyhairday-user") + "/");
+			MonoBehaviour page = (MonoBehaviour)new GameObject("Page").AddComponent(pageType);
+			// Its Start needs the whole page scene: the hints are given to it here, and their cycle runs as a coroutine.
+			page.enabled = false;
+			GlowSprite[] hints = new GlowSprite[count];
+			for (int i = 1; i <= count; i++)
+				foreach (string kind in new[] { "_hint", "_hand" }) {
+					GlowSprite glow = new GameObject(kind + i).AddComponent<GlowSprite>();
+					glow.GetComponent<AULayer>().opacity = 0f;
+					pageType.GetField(kind + i, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, glow.gameObject);
+					if (kind == "_hint") hints[i - 1] = glow;
+				}
+			Host.Frame();
+
+			float shownAt = Time.time, inAndOut = PageManager.Instance.HintsFadeInTime + PageManager.Instance.HintsFadeOutTime;
+			page.StartCoroutine("StartHintsAnimation", 0f);
+			BookTests.FramesUntil(() => Time.time >= shownAt + inAndOut - 0.2f);
+			Assert.All(hints, hint => Assert.Equal(PageManager.Instance.HintsFadeOutTime, hint.fadeoutDuration));
+			Assert.All(hints, hint => Assert.True(hint.renderer.enabled));
+			BookTests.FramesUntil(() => Time.time >= shownAt + inAndOut + 0.2f);
+			Assert.All(hints, hint => Assert.False(hint.renderer.enabled));
 		}
 	}
 }

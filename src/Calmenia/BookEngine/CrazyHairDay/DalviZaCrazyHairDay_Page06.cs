@@ -149,6 +149,7 @@ namespace Calmenia.BookEngine.CrazyHairDay
             if (PersonalizationData.Instance.IsHintsEnabled)
             {
                 _hint1.GetComponent<GlowSprite>().fadeinDuration =	PageManager.Instance.HintsFadeInTime;
+                _hint1.GetComponent<GlowSprite>().fadeoutDuration =	PageManager.Instance.HintsFadeOutTime;
                 _hand1.GetComponent<GlowSprite>().fadeoutDuration =	PageManager.Instance.HintsFadeOutTime;
 
                 _hint1.renderer.enabled = true;

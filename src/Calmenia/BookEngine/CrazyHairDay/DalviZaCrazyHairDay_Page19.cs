@@ -201,15 +201,19 @@ namespace Calmenia.BookEngine.CrazyHairDay
 			if(PersonalizationData.Instance.IsHintsEnabled)
 			{
 				_hint1.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+				_hint1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				_hand1.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				
 				_hint2.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+				_hint2.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				_hand2.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				
 				_hint3.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+				_hint3.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				_hand3.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				
 				_hint4.GetComponent<GlowSprite>().fadeinDuration = PageManager.Instance.HintsFadeInTime;
+				_hint4.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				_hand4.GetComponent<GlowSprite>().fadeoutDuration = PageManager.Instance.HintsFadeOutTime;
 				
 				
@@ -238,8 +242,8 @@ namespace Calmenia.BookEngine.CrazyHairDay
 				hands[index].GetComponent<GlowSprite>().StartAnimation();
 				
 				// The display time comes from hint1's fade in plus fade out. All hints get the
-				// same fade-in value from PageManager, so this covers them all. For example, 1 s
-				// in plus 0.5 s out hides them after 1.5 s.
+				// same fade-in and fade-out values from PageManager, so this covers them all. For
+				// example, 1 s in plus 1 s out hides them after 2 s.
 				StartCoroutine("HaltHintsAnimation", _hint1.GetComponent<GlowSprite>().fadeinDuration + _hint1.GetComponent<GlowSprite>().fadeoutDuration);
 
 				hands.Clear();
