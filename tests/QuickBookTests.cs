@@ -297,5 +297,63 @@ namespace Reader.Tests
 
 			Assert.InRange(block.transform.eulerAngles.z, 29.5f, 30.5f);
 		}
+
+		[Fact]
+		public void A_hotspot_outline_whose_release_adds_its_201st_point_is_finished_once()
+		{
+			HotspotListener listener = StartHotspotDrawing();
+
+			// The press and 199 moves 100 pixels apart make 200 points; the release adds the 201st.
+			Input.FeedTouch(TouchPhase.Began, new Vector2(400, 300), 0);
+			for (int i = 0; i < 199; i++)
+				Input.FeedTouch(TouchPhase.Moved, new Vector2(i % 2 == 0 ? 500 : 400, i % 4 < 2 ? 300 : 350), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(450, 320), 0);
+			string log = LoggedWhile(() => Host.Frames(201));
+
+			Assert.Equal(1, listener.done);
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		/// <summary>Finishes a hotspot as PersonalizeMask does: fills the outline, then turns drawing off.</summary>
+		class HotspotListener : IDraw
+		{
+			public Draw draw;
+			public int done;
+			public void OnTotalReset() { }
+			public void OnHotSpotDrawingDone()
+			{
+				done++;
+				draw.FillPolygon();
+				draw.SetDrawingMode(false);
+			}
+		}
+
+		/// <summary>The book creator in hotspot mode, its canvas 1024 by 768 pixels at (100, 16) on screen.</summary>
+		static HotspotListener StartHotspotDrawing()
+		{
+			BookCreatorFixture.LaunchAndEdit();
+			BookCreatorFixture.Click("HotSpotButton");
+			Draw draw = UnityEngine.Object.FindObjectOfType<Draw>();
+			// The stand-in canvas plane has no mesh, so its size on screen is given here.
+			draw.SetTextureSizeInPixel(new Vector3(1024f, 768f, 0f));
+			draw.mOffsetX = 100f;
+			draw.mOffsetY = 16f;
+			HotspotListener listener = new HotspotListener { draw = draw };
+			draw.SetListener(listener);
+			return listener;
+		}
+
+		static string LoggedWhile(Action run)
+		{
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			try {
+				run();
+			} finally {
+				Console.SetOut(console);
+			}
+			return log.ToString();
+		}
 	}
 }

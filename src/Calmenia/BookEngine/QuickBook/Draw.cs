@@ -383,7 +383,9 @@ namespace Calmenia.BookEngine.QuickBook
 				return;
 			}
 
-			AddPointToPolygon(GetCanvasPointFromScreenPoint(mouse));
+			// The release point is added without the 200-point check, since the release itself
+			// finishes the drawing below.
+			mPolygonList.Add(GetCanvasPointFromScreenPoint(mouse));
 			endVertex = GetGLPointFromScreenPoint(mouse);
 
 			// Fewer than five points counts as an accidental click; the unsaved texture is
