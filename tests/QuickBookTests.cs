@@ -314,6 +314,21 @@ namespace Reader.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 
+		[Fact]
+		public void A_press_beside_the_hotspot_canvas_dragged_onto_it_draws_nothing()
+		{
+			HotspotListener listener = StartHotspotDrawing();
+
+			Input.FeedTouch(TouchPhase.Began, new Vector2(1200, 500), 0);
+			Input.FeedTouch(TouchPhase.Moved, new Vector2(1100, 500), 0);
+			Input.FeedTouch(TouchPhase.Moved, new Vector2(1000, 520), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(1000, 520), 0);
+			string log = LoggedWhile(() => Host.Frames(4));
+
+			Assert.Equal(0, listener.done);
+			Assert.DoesNotContain("Exception", log);
+		}
+
 		/// <summary>Finishes a hotspot as PersonalizeMask does: fills the outline, then turns drawing off.</summary>
 		class HotspotListener : IDraw
 		{

@@ -346,7 +346,8 @@ namespace Calmenia.BookEngine.QuickBook
 
 		private void MouseIsDraggedWhilePressed(Vector2 mouse)
 		{
-			if (IsMouseClickedInsidedCanvas(mouse) == false)
+			// A press that began outside the canvas has no outline to extend.
+			if (IsMouseClickedInsidedCanvas(mouse) == false || mPolygonList == null)
 				return;
 
 			// Distance is compared in canvas pixels, so a point is kept only when more than 10
