@@ -329,6 +329,38 @@ namespace Reader.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 
+		[Fact]
+		public void A_dictionary_drag_released_over_a_button_ends_and_glides_on()
+		{
+			Host.Reset();
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			Camera main = camera.AddComponent<Camera>();
+			main.orthographic = true;
+			main.orthographicSize = Screen.height / 2f;
+			camera.transform.position = new Vector3(0f, 0f, -10f);
+			GameObject manager = new GameObject("DictionaryManager");
+			manager.AddComponent<QBDictionaryManager>().mHeight = 1000f;
+			manager.AddComponent<DictionaryScroll>().m_to_scroll = true;
+			// A button 100 pixels square, 300 below the middle of the screen.
+			GameObject button = new GameObject("Button");
+			button.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 1f);
+			button.transform.position = new Vector3(0f, -300f, 0f);
+
+			// Dragged 200 pixels down from above the button, released on it.
+			Input.FeedTouch(TouchPhase.Began, new Vector2(640, 600), 0);
+			Input.FeedTouch(TouchPhase.Moved, new Vector2(640, 500), 0);
+			Input.FeedTouch(TouchPhase.Moved, new Vector2(640, 400), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(640, 100), 0);
+			Host.Frames(4);
+			float released = manager.transform.position.y;
+			Host.Frames(3);
+
+			Assert.False(DictionaryScroll.m_is_Scrolling);
+			Assert.True(released < -200f, "glided on release to " + released);
+			Assert.True(manager.transform.position.y < released, "glided on to " + manager.transform.position.y);
+		}
+
 		/// <summary>Finishes a hotspot as PersonalizeMask does: fills the outline, then turns drawing off.</summary>
 		class HotspotListener : IDraw
 		{

@@ -33,9 +33,11 @@ namespace Calmenia.BookEngine.QuickBook
 
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hitInfo;
-            // If the pointer ray hits any collider other than DictionaryBG, the whole frame is
-            // skipped, glide and spring-back included. Hitting nothing lets it run.
-            if (Physics.Raycast(ray, out hitInfo))
+            // While the button is down, or on a release that ends no drag, a pointer over any
+            // collider other than DictionaryBG skips the frame. A drag released over a button still
+            // ends with its glide, and frames without the button always run the glide and
+            // spring-back. Hitting nothing lets it run.
+            if ((Input.GetMouseButton(0) || (Input.GetMouseButtonUp(0) && !m_is_Scrolling)) && Physics.Raycast(ray, out hitInfo))
             {
                 if (hitInfo.collider.gameObject.name != "DictionaryBG")
                 {
