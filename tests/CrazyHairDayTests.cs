@@ -142,5 +142,28 @@ namespace Reader.Tests
 			BookTests.FramesUntil(() => Time.time >= shownAt + inAndOut + 0.2f);
 			Assert.All(hints, hint => Assert.False(hint.renderer.enabled));
 		}
+
+		[Fact]
+		public void A_layer_taken_off_a_clipping_layer_gets_its_own_material_back_while_another_keeps_the_clip_material()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Mirror").AddComponent<AUClippingLayer>();
+			Texture2D image = new Texture2D(4, 4);
+			AULayer[] hairs = new AULayer[2];
+			Material[] ownMaterials = new Material[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject hair = new GameObject("Hair" + i);
+				hair.AddComponent<MeshRenderer>().material = ownMaterials[i] = new Material(Shader.Find("ex2D/Alpha Blended")) { mainTexture = image };
+				hairs[i] = hair.AddComponent<AULayer>();
+				clip.AddLayer(hairs[i]);
+			}
+			Assert.Same(hairs[0].renderer.sharedMaterial, hairs[1].renderer.sharedMaterial);
+
+			Assert.True(clip.RemoveLayer(hairs[1]));
+
+			Assert.Same(ownMaterials[1], hairs[1].renderer.sharedMaterial);
+			Assert.Equal("ex2D/Alpha Blended (Clipping layer)", hairs[0].renderer.sharedMaterial.shader.name);
+		}
 	}
 }

@@ -15,6 +15,10 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 		/// serialized, so it is rebuilt in Start.
 		/// </summary>
 		[System.NonSerialized] private Dictionary<Texture2D, Material> _textureToClipMaterialTable = new Dictionary<Texture2D, Material>();
+		/// <summary>
+		/// The materials the listed layers had before they were given clip materials.
+		/// </summary>
+		[System.NonSerialized] private Dictionary<AULayer, Material> _layerToOriginalMaterialTable = new Dictionary<AULayer, Material>();
 		
 		void Start () {
 			this.touchInRectOnly = true;
@@ -114,12 +118,14 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 			if(layer.renderer != null) {
 				// 同じマテリアルをもつ他のレイヤーが無いかどうかを調べる
 				bool isUniqueMaterial = true;
-				// If another layer still shares the material, this layer's renderer material is
-				// cleared and the table entry is kept.
+				// If another layer still shares the material, this layer gets back the material it
+				// had before it was added and the table entry is kept.
 				for(int index = 0; index < this._layerList.Count; index++) {
 					if(this._layerList[index].renderer != null && this._layerList[index].renderer.sharedMaterial == layer.renderer.sharedMaterial) {
 						isUniqueMaterial = false;
-						layer.renderer.material = null;
+						Material originalMaterial;
+						this._layerToOriginalMaterialTable.TryGetValue(layer, out originalMaterial);
+						layer.renderer.material = originalMaterial;
 						break;
 					}
 				} //for index
@@ -164,6 +170,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 		public void Clear () {
 			this._layerList.Clear();
 			this._textureToClipMaterialTable.Clear();
+			this._layerToOriginalMaterialTable.Clear();
 		}
 		
 		//------------------
@@ -182,6 +189,7 @@ namespace Calmenia.BookEngine.CrazyHairDay {
 				// テクスチャ状況の調査
 				Renderer render = layer.renderer;
 				if(render != null && render.sharedMaterial != null) {
+					this._layerToOriginalMaterialTable[layer] = render.sharedMaterial;
 					Texture2D texture = render.material.mainTexture as Texture2D;
 					if(texture != null) {
 						if(!this._textureToClipMaterialTable.ContainsKey(texture)) {
