@@ -170,5 +170,28 @@ namespace Reader.Tests
 
 			Assert.Equal(flashingEnded, File.Exists(userDir + "/Fre.wav"));
 		}
+
+		[Fact]
+		public void A_layer_taken_off_a_clipping_layer_gets_its_own_material_back_while_another_keeps_the_clip_material()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Body").AddComponent<AUClippingLayer>();
+			Texture2D image = new Texture2D(4, 4);
+			AULayer[] parts = new AULayer[2];
+			Material[] ownMaterials = new Material[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject part = new GameObject("Part" + i);
+				part.AddComponent<MeshRenderer>().material = ownMaterials[i] = new Material(Shader.Find("ex2D/Alpha Blended")) { mainTexture = image };
+				parts[i] = part.AddComponent<AULayer>();
+				clip.AddLayer(parts[i]);
+			}
+			Assert.Same(parts[0].renderer.sharedMaterial, parts[1].renderer.sharedMaterial);
+
+			Assert.True(clip.RemoveLayer(parts[1]));
+
+			Assert.Same(ownMaterials[1], parts[1].renderer.sharedMaterial);
+			Assert.Equal("ex2D/Alpha Blended (Clipping)", parts[0].renderer.sharedMaterial.shader.name);
+		}
 	}
 }

@@ -17,6 +17,8 @@ namespace Calmenia.BookEngine.Head2Toes
 
 		[System.NonSerialized]
 		private Dictionary<Texture2D, Material>	_textureToClipMaterialTable = new Dictionary<Texture2D, Material>();
+		[System.NonSerialized]
+		private Dictionary<AULayer, Material>	_layerToOriginalMaterialTable = new Dictionary<AULayer, Material>();
 
 		void Start ()
 		{
@@ -91,12 +93,14 @@ namespace Calmenia.BookEngine.Head2Toes
 			
 			if	(layer.renderer != null) {
 				// The texture entry is dropped only when no remaining layer still uses the same
-				// material.
+				// material; otherwise the layer gets back the material it had before it was added.
 				bool needToRemoveMaterial = true;
 				for (int i = 0; i < _layerList.Count; i++) {
 					if (_layerList [i].renderer != null && _layerList [i].renderer.sharedMaterial == layer.renderer.sharedMaterial) {
 						needToRemoveMaterial	= false;
-						layer.renderer.material	= null;	// dereference
+						Material originalMaterial;
+						_layerToOriginalMaterialTable.TryGetValue (layer, out originalMaterial);
+						layer.renderer.material	= originalMaterial;
 						break;
 					}
 				}
@@ -145,6 +149,7 @@ namespace Calmenia.BookEngine.Head2Toes
 		{
 			_layerList.Clear();
 			_textureToClipMaterialTable.Clear();
+			_layerToOriginalMaterialTable.Clear();
 		}
 
 		public bool HasLayer (AULayer layer)
@@ -162,6 +167,7 @@ namespace Calmenia.BookEngine.Head2Toes
 			Renderer	renderer = layer.renderer;
 			
 			if (renderer != null && renderer.sharedMaterial != null) {
+				_layerToOriginalMaterialTable [layer] = renderer.sharedMaterial;
 				// Layers that share a texture share one clipping material, so the clip properties
 				// are set once per texture.
 				Texture2D tex	= renderer.material.mainTexture as Texture2D;
