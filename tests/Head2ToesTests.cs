@@ -193,5 +193,19 @@ namespace Reader.Tests
 			Assert.Same(ownMaterials[1], parts[1].renderer.sharedMaterial);
 			Assert.Equal("ex2D/Alpha Blended (Clipping)", parts[0].renderer.sharedMaterial.shader.name);
 		}
+
+		[Fact]
+		public void A_plain_coloured_layer_with_no_texture_can_be_taken_off_a_clipping_layer()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Body").AddComponent<AUClippingLayer>();
+			GameObject shirt = new GameObject("Shirt");
+			shirt.AddComponent<MeshRenderer>().material = new Material(Shader.Find("ex2D/Alpha Blended"));
+			AULayer layer = shirt.AddComponent<AULayer>();
+			clip.AddLayer(layer);
+
+			Assert.True(clip.RemoveLayer(layer));
+			Assert.Equal(0, clip.ClipLayerCount());
+		}
 	}
 }

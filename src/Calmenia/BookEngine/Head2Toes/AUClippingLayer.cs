@@ -107,7 +107,7 @@ namespace Calmenia.BookEngine.Head2Toes
 				
 				if	(needToRemoveMaterial && layer.renderer.sharedMaterial != null) {
 					Texture2D tex = layer.renderer.sharedMaterial.mainTexture as Texture2D;
-					if (_textureToClipMaterialTable.ContainsKey(tex)) {
+					if (tex != null && _textureToClipMaterialTable.ContainsKey(tex)) {
 						_textureToClipMaterialTable.Remove (tex);
 					}
 				}
