@@ -178,6 +178,23 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_fitted_video_stays_centred_when_loaded_again()
+		{
+			Host.Reset();
+			AUVideoSprite video = new GameObject("video").AddComponent<AUVideoSprite>();
+
+			// As the scrapbook loads its videos, one after another.
+			for (int load = 1; load <= 2; load++) {
+				video.Load("scrapbook_video.m4v", 1366, 768, false, true);
+				video.Play(false);
+				Host.Frames(30);
+
+				// The stand-in's 1024x768 frame is fitted into 1366x768 and centred across.
+				Assert.Equal((1366f - 1024f) / 2, video.transform.localPosition.x);
+			}
+		}
+
+		[Fact]
 		public void A_fade_of_zero_length_sends_its_end_value_at_once_and_ends()
 		{
 			Host.Reset();

@@ -30,6 +30,7 @@ namespace Calmenia.BookEngine.Born {
 		private Texture2D _texture;
 	
 		private bool _meshUpdated = true;
+		private Vector3 _centringOffset = Vector3.zero; // offset added by the last aspect fit
 		private MeshFilter _meshFilter;
 		private MeshRenderer _meshRenderer;
 		private AULayer _layer;
@@ -279,13 +280,16 @@ namespace Calmenia.BookEngine.Born {
 							// Aspect-fit example: mesh 400x300 and video 1920x1080 give 4.8 > 3.6.
 							// Height becomes 1080*400/1920 = 225, width stays 400, and y moves up
 							// by (300-225)/2 = 37.5.
+							transform.localPosition -= _centringOffset;
 							if(width/_meshWidth > height/_meshHeight) {
 								height = height*_meshWidth/width;
 								width = _meshWidth;
+								_centringOffset = new Vector3(0f, (_meshHeight - height)/2, 0f);
 								transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + (_meshHeight - height)/2, transform.localPosition.z);
 							} else {
 								width = width*_meshHeight/height;
 								height = _meshHeight;
+								_centringOffset = new Vector3((_meshWidth - width)/2, 0f, 0f);
 								transform.localPosition = new Vector3(transform.localPosition.x + (_meshWidth - width)/2, transform.localPosition.y, transform.localPosition.z);
 							}
 
