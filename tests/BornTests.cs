@@ -31,6 +31,41 @@ namespace Reader.Tests
 			clip.SetData(Enumerable.Range(0, 44100).Select(i => Mathf.Sin(i * 0.05f) * 0.5f).ToArray(), 0);
 			Assert.True(SavWav.Save(path, clip));
 		}
+
+		/// <summary>
+		/// Runs at most the given number of frames until the condition holds; game time only, so
+		/// what waits on the wall clock does not catch up meanwhile.
+		/// </summary>
+		public static bool FramesUntil(Func<bool> done, int frames)
+		{
+			for (int i = 0; i < frames && !done(); i++) Host.Frame();
+			return done();
+		}
+
+		/// <summary>
+		/// A goose as the pages hold it: its fly-across animation, and a body with its fly-away
+		/// animation and 17 frames (0-5 fly, 6-11 turn the head, 12-16 talk); it talks for a 2 s clip.
+		/// </summary>
+		public static BrimeNiaGoose Goose(out Animation flyAway, out GameObject[] frames)
+		{
+			Host.Reset();
+			GameObject goose = new GameObject("goose");
+			goose.SetActive(false);
+			goose.AddComponent<Animation>().clip = new AnimationClip { length = 16f };
+			GameObject body = new GameObject("body");
+			body.transform.parent = goose.transform;
+			flyAway = body.AddComponent<Animation>();
+			flyAway.clip = new AnimationClip { length = 2f };
+			frames = Enumerable.Range(0, 17).Select(i => new GameObject("frame" + i)).ToArray();
+			foreach (GameObject frame in frames) frame.transform.parent = body.transform;
+			body.AddComponent<BrimeNiaGooseObjAnim>();
+			BrimeNiaGoose bird = goose.AddComponent<BrimeNiaGoose>();
+			AudioSource voice = goose.AddComponent<AudioSource>();
+			voice.clip = AudioClip.Create("name", 2 * 44100, 1, 44100, false, false);
+			bird.SetAudioSource(voice);
+			goose.SetActive(true);
+			return bird;
+		}
 	}
 
 	[Collection("UnityEngine.Host")]
@@ -192,6 +227,19 @@ namespace Reader.Tests
 				// The stand-in's 1024x768 frame is fitted into 1366x768 and centred across.
 				Assert.Equal((1366f - 1024f) / 2, video.transform.localPosition.x);
 			}
+		}
+
+		[Fact]
+		public void The_goose_stops_talking_when_its_clip_has_played_and_flies_away()
+		{
+			BrimeNiaGoose goose = BornFixture.Goose(out Animation flyAway, out GameObject[] frames);
+			Host.Frames(100);
+
+			goose.StartTalking();
+
+			// It turns its head, talks for the 2 s clip, turns back and flies away: 7 s at most.
+			Assert.True(BornFixture.FramesUntil(() => flyAway.isPlaying, 210));
+			Assert.True(frames.Take(6).Count(f => f.activeSelf) == 1 && frames.Skip(6).All(f => !f.activeSelf));
 		}
 
 		[Fact]

@@ -11,7 +11,6 @@ namespace Calmenia.BookEngine.Born {
 public class BrimeNiaGoose : MonoBehaviour, BrimeNiaGooseObjAnimListener {
 	private BrimeNiaGooseObjAnim _objAnim;
 	private AudioSource _gooseAudioSource;
-	private System.Timers.Timer _gooseAudioTimer;
 	private System.Timers.Timer _animTimer;
 
 	private enum GooseState {
@@ -79,14 +78,11 @@ public class BrimeNiaGoose : MonoBehaviour, BrimeNiaGooseObjAnimListener {
 			_gooseAudioSource.Play();
 		
 			// Init audio timer
-			_gooseAudioTimer = new System.Timers.Timer(_gooseAudioSource.clip.length*1000);
+			StartCoroutine(OnGooseAudioFinished(_gooseAudioSource.clip.length));
 		}
 		else {
-			_gooseAudioTimer = new System.Timers.Timer(5000);
+			StartCoroutine(OnGooseAudioFinished(5.0f));
 		}	
-		_gooseAudioTimer.Elapsed += new ElapsedEventHandler(OnGooseAudioFinished);
-		_gooseAudioTimer.AutoReset = false;
-		_gooseAudioTimer.Enabled = true;
 	}
 
 	public void OnTalkingStopped() {
@@ -99,9 +95,10 @@ public class BrimeNiaGoose : MonoBehaviour, BrimeNiaGooseObjAnimListener {
 	}
 	
 	/// <summary>
-	/// Raised by System.Timers.Timer on a thread-pool thread, not Unity's main thread.
+	/// Runs as a coroutine on Unity's main thread, as the 2D goose's AudioTimer does.
 	/// </summary>
-	private void OnGooseAudioFinished(object sender, ElapsedEventArgs e) {
+	private IEnumerator OnGooseAudioFinished(float seconds) {
+		yield return new WaitForSeconds(seconds);
 		_objAnim.StopTalking();
 	}
 	
