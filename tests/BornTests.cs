@@ -243,6 +243,25 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_tap_while_the_goose_flies_away_is_ignored_and_taken_again_on_its_next_pass()
+		{
+			BrimeNiaGoose goose = BornFixture.Goose(out Animation flyAway, out GameObject[] frames);
+			Func<bool> turnsItsHead = () => frames.Skip(6).Any(f => f.activeSelf);
+			Host.Frames(100);
+			goose.StartTalking();
+			Assert.True(BornFixture.FramesUntil(() => flyAway.isPlaying, 210));
+
+			goose.StartTalking();
+
+			// The head turn would show within six of its frames, 1.2 s.
+			Assert.False(BornFixture.FramesUntil(turnsItsHead, 45));
+			// The 2 s fly-away and 1 s later the goose is back for its next pass.
+			Host.Frames(60);
+			goose.StartTalking();
+			Assert.True(BornFixture.FramesUntil(turnsItsHead, 45));
+		}
+
+		[Fact]
 		public void A_fade_of_zero_length_sends_its_end_value_at_once_and_ends()
 		{
 			Host.Reset();

@@ -86,9 +86,9 @@ public class BrimeNiaGoose : MonoBehaviour, BrimeNiaGooseObjAnimListener {
 	}
 
 	public void OnTalkingStopped() {
-		// The state returns to flying-across, so the character can be made to talk again during
-		// the next pass.
-		_gooseState = GooseState.GooseStateFlyingAcross;
+		// Taps are ignored while flying away; OnAnimFinished returns the state to flying-across,
+		// so the character can be made to talk again during the next pass.
+		_gooseState = GooseState.GooseStateFlyingAway;
 		_flyAwayAnim.Play();
 		// Waits for the fly-away clip plus 1 s before resetting position and flying in again.
 		StartCoroutine(OnAnimFinished(_flyAwayAnim.clip.length + 1));
@@ -106,6 +106,7 @@ public class BrimeNiaGoose : MonoBehaviour, BrimeNiaGooseObjAnimListener {
 		yield return new WaitForSeconds(seconds);
 	
 		Debug.Log("OnAnimFinished()");
+		_gooseState = GooseState.GooseStateFlyingAcross;
 		_flyAcrossAnim.Play();
 		GameObject gooseBody = gameObject.transform.GetChild(0).gameObject;
 		gooseBody.transform.localRotation = _startingRotation;
