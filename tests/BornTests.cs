@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Calmenia.BookEngine.Born;
 using UnityEngine;
 using Xunit;
@@ -65,6 +67,106 @@ namespace Reader.Tests
 			bird.SetAudioSource(voice);
 			goose.SetActive(true);
 			return bird;
+		}
+	}
+
+	/// <summary>
+	/// A Born page as its scene holds it (the scenes are not written): the objects every page
+	/// looks up by name, the page's layers under the background layer, and the page object with its
+	/// page transition.
+	/// </summary>
+	static class BornPage
+	{
+		const BindingFlags Field = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		/// <summary>
+		/// Launches the book and makes the camera and the objects every page looks up by name.
+		/// </summary>
+		public static void Scene()
+		{
+			BornFixture.Launch(BookTests.NewTempDir("born-user") + "/");
+			// The cover's scene is not written either: its script goes, the page takes its place.
+			UnityEngine.Object.Destroy(GameObject.Find("BrimeNiaPage00_Cover"));
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			new GameObject("Background").AddComponent<AULayer>();
+			new GameObject("Scene");
+			new GameObject("BrimeNiaMoonWhispererAudioSource").AddComponent<AudioSource>();
+			TextManager("BrimeNiaTextFxWord_Manager");
+		}
+
+		/// <summary>
+		/// A page's text, read with its narration.
+		/// </summary>
+		public static void TextManager(string name)
+		{
+			EffectManager text = new GameObject("BrimeNiaTextFxWord").AddComponent<EffectManager>();
+			new GameObject(name).AddComponent<AUTextFxManager>().m_effects = new[] { new TextFxData { m_effect_sync = text } };
+		}
+
+		/// <summary>
+		/// The page script on its page object, with each of its sounds a 2 s clip.
+		/// </summary>
+		public static T Make<T>() where T : MonoBehaviour
+		{
+			GameObject page = new GameObject("page");
+			page.SetActive(false);
+			page.AddComponent<BrimeNiaPageTransition>();
+			T script = page.AddComponent<T>();
+			foreach (FieldInfo sound in typeof(T).GetFields().Where(f => f.FieldType == typeof(AudioSource))) {
+				AudioSource source = page.AddComponent<AudioSource>();
+				source.clip = AudioClip.Create(sound.Name, 2 * 44100, 1, 44100, false, false);
+				sound.SetValue(script, source);
+			}
+			page.SetActive(true);
+			Host.Frame();
+			return script;
+		}
+
+		/// <summary>
+		/// The particles that spell the name on a page.
+		/// </summary>
+		public static T ParticleName<T>(string name) where T : MonoBehaviour
+		{
+			GameObject particles = new GameObject(name);
+			particles.SetActive(false);
+			particles.AddComponent<ParticleSystem>();
+			particles.AddComponent<ParticlePack>();
+			T script = particles.AddComponent<T>();
+			particles.SetActive(true);
+			return script;
+		}
+
+		/// <summary>
+		/// A layer under the background with its animations: an image and a transform clip of each
+		/// length given, in frames at 24 a second, on a one-image atlas; the first are the default.
+		/// </summary>
+		public static AUAnimations Animated(string name, params int[] clipFrames)
+		{
+			GameObject layer = new GameObject(name);
+			layer.SetActive(false);
+			layer.transform.parent = GameObject.Find("Background").transform;
+			AUAnimations anim = layer.AddComponent<AUAnimations>();
+			anim.playDefaultAtBegin = false;
+			AUSprite sprite = layer.GetComponent<AUSprite>();
+			typeof(AUSprite).GetField("_atlas", Field).SetValue(sprite, new exAtlas { elements = new[] {
+				new exAtlas.Element { name = "image", coords = new Rect(0f, 0f, 1f, 1f), trimRect = new Rect(0f, 0f, 10f, 10f) } } });
+			typeof(AUSprite).GetField("_imageName", Field).SetValue(sprite, "image");
+			var images = (List<AUAnimations.AUImageAnim>)typeof(AUAnimations).GetField("_imageAnims", Field).GetValue(anim);
+			var moves = (List<AUAnimations.AUTransformAnim>)typeof(AUAnimations).GetField("_transformAnims", Field).GetValue(anim);
+			foreach (int frames in clipFrames) {
+				var image = new AUAnimations.AUImageAnim();
+				((List<int>)typeof(AUAnimations.AUImageAnim).GetField("_imageAtlasIndexes", Field).GetValue(image)).AddRange(new int[frames]);
+				images.Add(image);
+				var move = new AUAnimations.AUTransformAnim();
+				((List<AUAnimations.AUTransformAnim.AUTransformFrame>)typeof(AUAnimations.AUTransformAnim).GetField("_transformFrames", Field).GetValue(move))
+					.AddRange(Enumerable.Repeat(new AUAnimations.AUTransformAnim.AUTransformFrame(0f, 0f, 0f, 1f, 1f), frames));
+				moves.Add(move);
+			}
+			anim.defaultImageAnimIndex = anim.defaultTransformAnimIndex = 0;
+			layer.SetActive(true);
+			return anim;
 		}
 	}
 
@@ -259,6 +361,139 @@ namespace Reader.Tests
 			Host.Frames(60);
 			goose.StartTalking();
 			Assert.True(BornFixture.FramesUntil(turnsItsHead, 45));
+		}
+
+		[Fact]
+		public void The_landed_owl_stops_its_tap_reaction_when_its_clip_has_played()
+		{
+			BornPage.Scene();
+			BornPage.Animated("_3_pg03_moon", 24);
+			BornPage.Animated("_2_pg03_moon_glow", 24);
+			// The owl flies in for 1 s, its idle pass lasts a quarter second and its tap reaction 10 s.
+			AUAnimations body = BornPage.Animated("_7_pg03_owl_body01", 24, 6, 240);
+			AUAnimations owl = BornPage.Animated("_8_pg03_owl_01", 24);
+			AUAnimations head = BornPage.Animated("_10_pg03_owl_head_01", 6, 240);
+			AUAnimations beak = BornPage.Animated("_13_pg03_owl_beak_01", 240);
+			AUAnimations eye = BornPage.Animated("_14_pg03_owl_eye_01", 240);
+			BrimeNiaPage03 page = BornPage.Make<BrimeNiaPage03>();
+			owl.AddListener(page);
+			// The owl comes in 3 s after the page starts.
+			Assert.True(BornFixture.FramesUntil(() => head.renderer.enabled, 150));
+			Host.Frames(30);
+
+			page.OnLayerTouchBegan(body.GetComponent<AULayer>(), null);
+			Assert.True(eye.isPlayingAnim);
+
+			// The owl's voice or name clip lasts 2 s.
+			Host.Frames(70);
+			Assert.False(body.isPlayingAnim || head.isPlayingAnim || beak.isPlayingAnim || eye.isPlayingAnim);
+			Assert.False(eye.renderer.enabled || beak.renderer.enabled);
+		}
+
+		[Fact]
+		public void The_tapped_crow_stops_speaking_when_the_name_has_played()
+		{
+			BornPage.Scene();
+			BornPage.ParticleName<BrimeNiaPage10_ParticleName>("_7_pg10_particle_name");
+			foreach (string cloud in new[] { "_3_pg10_clouds_set1_1", "_3_pg10_clouds_set1_2", "_3_pg10_clouds_set2_1", "_3_pg10_clouds_set2_2" })
+				new GameObject(cloud);
+			BornPage.Animated("_7_pg10_moon", 24);
+			BornPage.Animated("_4_pg10_moon_glow", 24);
+			// The crow idles for half a second; speaking loops its 1 s clip.
+			AUAnimations crow = BornPage.Animated("_290_pg10_crow_01", 12, 24);
+			BrimeNiaPage10 page = BornPage.Make<BrimeNiaPage10>();
+			Host.Frames(30);
+
+			page.OnLayerTouchBegan(crow.GetComponent<AULayer>(), null);
+			Assert.True(crow.isPlayingAnim);
+
+			// The name clip lasts 2 s.
+			Host.Frames(70);
+			Assert.False(crow.isPlayingAnim && crow.defaultImageAnimIndex == 1);
+		}
+
+		/// <summary>
+		/// Page 11's pond and frog, the page listening to their animations as its scene has it: the
+		/// water's idle ripple lasts half a second.
+		/// </summary>
+		static BrimeNiaPage11 Pond(out AUAnimations water, out AUAnimations frog)
+		{
+			BornPage.Scene();
+			BornPage.ParticleName<BrimeNiaPage11_ParticleName>("_1_pg11_particle_name");
+			new GameObject("FrogLayer").AddComponent<AULayer>();
+			water = BornPage.Animated("_1_pg11_ripple_001", 12);
+			// The frog comes up (set A), blinks (B), says the name (C, looping) and dives (D); the
+			// ripple of D and the blink end before the clips they play with.
+			AUAnimations[] animations = {
+				water,
+				BornPage.Animated("_2_pg11_ripple_001", 12, 6),
+				BornPage.Animated("_3_pg11_frog_shdw_start_001", 12, 12, 24, 12),
+				frog = BornPage.Animated("_4_pg11_frog_001", 12, 12, 24, 12),
+				BornPage.Animated("_7_pg11_frog_eyeblink", 6) };
+			BrimeNiaPage11 page = BornPage.Make<BrimeNiaPage11>();
+			foreach (AUAnimations animation in animations) animation.AddListener(page);
+			return page;
+		}
+
+		[Fact]
+		public void The_pond_ripples_on_its_own_every_3_to_10_seconds()
+		{
+			Pond(out AUAnimations water, out _);
+
+			for (int ripple = 1; ripple <= 2; ripple++) {
+				Assert.True(BornFixture.FramesUntil(() => water.isPlayingAnim, 300));
+				Assert.True(BornFixture.FramesUntil(() => !water.isPlayingAnim, 30));
+			}
+		}
+
+		[Fact]
+		public void On_page_14_the_bird_stops_talking_when_the_name_has_played_and_the_duck_can_talk_next()
+		{
+			BornPage.Scene();
+			new GameObject("BrimeNiaDockPrefab(Clone)");
+			BornPage.TextManager("BrimeNiaTextFxWord_Manager13");
+			BornPage.TextManager("BrimeNiaTextFxWord_Manager14");
+			var layers = new[] { "_3_pg14_moon", "_2_pg14_moon_glow", "_6_pg14_bear_01", "_7_pg14_bear_eye_05", "_8_pg14_bearmouth_04",
+				"_10_pg14_bird_01", "_11_pg14_bird_beak_01", "_9_pg14_bird_shdw_01", "_13_pg14_duck_01", "_14_pg14_duck_head_06", "_12_pg14_duck_ul" }
+				.ToDictionary(name => name, name => BornPage.Animated(name, Enumerable.Repeat(12, 8).ToArray()));
+			BrimeNiaPage14 page = BornPage.Make<BrimeNiaPage14>();
+			page.GoToPage(14);
+			Host.Frames(30);
+			AUAnimations beak = layers["_11_pg14_bird_beak_01"], duckHead = layers["_14_pg14_duck_head_06"];
+
+			page.OnLayerTouchBegan(layers["_10_pg14_bird_01"].GetComponent<AULayer>(), null);
+			Assert.True(beak.isPlayingAnim);
+
+			// The bird's name clip lasts 2 s.
+			Host.Frames(70);
+			Assert.False(beak.isPlayingAnim);
+			page.OnLayerTouchBegan(layers["_13_pg14_duck_01"].GetComponent<AULayer>(), null);
+			Assert.True(duckHead.isPlayingAnim);
+			Host.Frames(70);
+			Assert.False(duckHead.isPlayingAnim);
+		}
+
+		[Theory]
+		[InlineData(100, true)]
+		[InlineData(60, false)]
+		public void Holding_a_page_17_frame_with_a_photo_for_3_seconds_opens_its_popup(int heldFrames, bool popup)
+		{
+			BornPage.Scene();
+			AULayer popupLayer = new GameObject("_4_popup_layer").AddComponent<AULayer>();
+			new GameObject("_2_photo1").AddComponent<AUSprite>();
+			new GameObject("_2_photo2").AddComponent<AUSprite>();
+			Directory.CreateDirectory(PageManager.Instance.userDataDir + "/Pg17");
+			File.WriteAllBytes(PageManager.Instance.userDataDir + "/Pg17/photo1.png", new Texture2D(4, 4).EncodeToPNG());
+			BrimeNiaPage17 page = BornPage.Make<BrimeNiaPage17>();
+			AUButton frame = new GameObject("_3_frame1").AddComponent<AUButton>();
+			Host.Frames(10);
+
+			page.OnButtonDown(frame);
+			Host.Frames(heldFrames);
+			page.OnButtonUp(frame);
+			Host.Frames(60);
+
+			Assert.Equal(popup ? 1f : 0f, popupLayer.opacity);
 		}
 
 		[Fact]

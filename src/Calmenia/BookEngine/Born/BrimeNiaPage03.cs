@@ -22,8 +22,6 @@ namespace Calmenia.BookEngine.Born
         public AudioSource background_audio_source;
         public AudioSource whistle_audio_source;
 
-        private System.Timers.Timer _name_timer;
-
         private UnityEngine.Object _lock = new UnityEngine.Object();
 
         private List<BornIncrementalDisplayer> _displayer = new List<BornIncrementalDisplayer>();
@@ -221,8 +219,9 @@ namespace Calmenia.BookEngine.Born
             StopMoonAnim();
         }
         
-        private void _name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private IEnumerator _name_timer_Elapsed(float seconds)
         {
+            yield return new WaitForSeconds(seconds);
             stopAnimationSetC();
         }
 
@@ -279,20 +278,13 @@ namespace Calmenia.BookEngine.Born
             if (UnityEngine.Random.Range(0, 2) == 0)
             {
                 owl_vo_audio_source.Play();
-                // Clip length is in seconds and the timer wants milliseconds: a 2.5 s clip gives
-                // 2500. The callback runs off the main thread.
-                _name_timer = new System.Timers.Timer(owl_vo_audio_source.clip.length * 1000);    
-                _name_timer.Elapsed += _name_timer_Elapsed;
-                _name_timer.AutoReset = false;
-                _name_timer.Enabled = true;
+                // The coroutine waits the clip length in seconds on Unity's main thread.
+                StartCoroutine(_name_timer_Elapsed(owl_vo_audio_source.clip.length));
             }
             else
             {
                 owl_name_audio_source.Play();
-                _name_timer = new System.Timers.Timer(owl_name_audio_source.clip.length * 1000);    
-                _name_timer.Elapsed += _name_timer_Elapsed;
-                _name_timer.AutoReset = false;
-                _name_timer.Enabled = true;
+                StartCoroutine(_name_timer_Elapsed(owl_name_audio_source.clip.length));
             }
         }
 

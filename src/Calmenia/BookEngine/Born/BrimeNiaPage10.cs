@@ -25,7 +25,6 @@ namespace Calmenia.BookEngine.Born
 		public AudioSource background_audio_source = null;
 
 		private System.Timers.Timer _crow_timer;
-		private System.Timers.Timer _name_timer;
 
 		AUBasicAnim<float> _textFadeAnim = new AUBasicAnim<float>();
 		AUBasicAnim<float> _birdAnim = new AUBasicAnim<float>();
@@ -328,12 +327,8 @@ namespace Calmenia.BookEngine.Born
 
 			name_audio_source.Play();
 
-			// The clip length is converted from seconds to milliseconds, and the timer fires once
-			// because AutoReset is false.
-			_name_timer = new System.Timers.Timer(name_audio_source.clip.length * 1000);
-			_name_timer.Elapsed += new System.Timers.ElapsedEventHandler(_name_timer_Elapsed);
-			_name_timer.AutoReset = false;
-			_name_timer.Enabled = true;
+			// The coroutine waits the clip length in seconds, once, on Unity's main thread.
+			StartCoroutine(_name_timer_Elapsed(name_audio_source.clip.length));
 		}
 
 		private void StopCrowSpeakAnimation()
@@ -342,8 +337,9 @@ namespace Calmenia.BookEngine.Born
 			_crow_speaking = false;
 		}
 
-		private void _name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		private IEnumerator _name_timer_Elapsed(float seconds)
 		{
+			yield return new WaitForSeconds(seconds);
 			StopCrowSpeakAnimation();
 		}
 		#endregion

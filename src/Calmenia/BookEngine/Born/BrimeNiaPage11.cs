@@ -21,7 +21,6 @@ namespace Calmenia.BookEngine.Born
 		public AudioSource background_audio_source;
 
 		Timer _moon_timer;
-		Timer _name_timer;
 
 		AULayer _defaultRipple;
 
@@ -226,13 +225,9 @@ namespace Calmenia.BookEngine.Born
 			_frogAnim.PlayDefault(AUAnimations.AnimationType.Loop);
 
 			name_audio_source.Play();
-			// Timer takes milliseconds and clip length is in seconds, so a 1.5 s clip gives 1500
-			// ms before set C is stopped.
-			_name_timer = new Timer(name_audio_source.clip.length*1000f);
-			_name_timer.Elapsed += new ElapsedEventHandler(_name_timer_Elapsed);
-			// Fires once; a new timer is created each time set C plays.
-			_name_timer.AutoReset = false;
-			_name_timer.Enabled = true;
+			// Set C is stopped once the clip length in seconds has passed, on Unity's main thread;
+			// a new coroutine is started each time set C plays.
+			StartCoroutine(_name_timer_Elapsed(name_audio_source.clip.length));
 		}
 
 		void stopAnimationSetC () {
@@ -277,16 +272,15 @@ namespace Calmenia.BookEngine.Born
 		
 			// Waits 3000..9999 ms, so the idle ripple replays every 3 to 10 seconds while nothing
 			// is tapped.
-			Timer moon_timer = new Timer(UnityEngine.Random.Range(3000,10000));
-			moon_timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
-			moon_timer.AutoReset = false;
-			moon_timer.Enabled = true;
+			StartCoroutine(_timer_Elapsed(UnityEngine.Random.Range(3000,10000)/1000f));
 		}
 
-		void _timer_Elapsed (object sender, ElapsedEventArgs e) {
+		IEnumerator _timer_Elapsed (float seconds) {
+			yield return new WaitForSeconds(seconds);
 			_defaultRippleAnim.PlayDefault();
 		}
-		void _name_timer_Elapsed (object sender, ElapsedEventArgs e) {
+		IEnumerator _name_timer_Elapsed (float seconds) {
+			yield return new WaitForSeconds(seconds);
 			stopAnimationSetC();
 		}
 	}

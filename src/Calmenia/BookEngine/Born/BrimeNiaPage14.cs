@@ -58,7 +58,6 @@ namespace Calmenia.BookEngine.Born
         public AudioSource whisperer_audio_source;
         public AudioSource background_audio_source;
 
-        private System.Timers.Timer _moon_timer;
         private System.Timers.Timer _name_timer;
 
         private AULayer _moon;
@@ -683,12 +682,8 @@ namespace Calmenia.BookEngine.Born
 
             bear_name_audio_source.Play();
 
-            // timer for stopping bear animation
-            _moon_timer = new System.Timers.Timer(bear_name_audio_source.clip.length * 1000.0f);
-            _moon_timer.Elapsed += new ElapsedEventHandler(_bear_name_timer_Elapsed);
-            // This is a one-shot timer, so Elapsed fires once per talk.
-            _moon_timer.AutoReset = false;
-            _moon_timer.Enabled = true;
+            // timer for stopping bear animation, run once per talk on Unity's main thread
+            StartCoroutine(_bear_name_timer_Elapsed(bear_name_audio_source.clip.length));
         }
 
         /// <summary>
@@ -720,10 +715,7 @@ namespace Calmenia.BookEngine.Born
             bird_name_audio_source.Play();
 
             // timer for stopping bird animation
-            _moon_timer = new System.Timers.Timer(bird_name_audio_source.clip.length * 1000.0f);
-            _moon_timer.Elapsed += new ElapsedEventHandler(_bird_name_timer_Elapsed);
-            _moon_timer.AutoReset = false;
-            _moon_timer.Enabled = true;
+            StartCoroutine(_bird_name_timer_Elapsed(bird_name_audio_source.clip.length));
             
         }
 
@@ -757,31 +749,31 @@ namespace Calmenia.BookEngine.Born
             duck_name_audio_source.Play();
 
             // timer for stopping duck animation
-            _moon_timer = new System.Timers.Timer(duck_name_audio_source.clip.length * 1000.0f);
-            _moon_timer.Elapsed += new ElapsedEventHandler(_duck_name_timer_Elapsed);
-            _moon_timer.AutoReset = false;
-            _moon_timer.Enabled = true;
+            StartCoroutine(_duck_name_timer_Elapsed(duck_name_audio_source.clip.length));
         }
 
         /// <summary>
         /// This runs when the bear's name clip has ended. Resetting the status to AllSilent is what
         /// lets the next character tap through.
         /// </summary>
-        void _bear_name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        IEnumerator _bear_name_timer_Elapsed(float seconds)
         {
+            yield return new WaitForSeconds(seconds);
             _current_talk_status = TalkStatus.AllSilent;
             _bear_eyes_anim.StopAllAnims();
             _bear_mouth_anim.StopAllAnims();
         }
 
-        void _bird_name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        IEnumerator _bird_name_timer_Elapsed(float seconds)
         {
+            yield return new WaitForSeconds(seconds);
             _current_talk_status = TalkStatus.AllSilent;
             _bird_beak_anim.StopAllAnims();
         }
 
-        void _duck_name_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        IEnumerator _duck_name_timer_Elapsed(float seconds)
         {
+            yield return new WaitForSeconds(seconds);
             Debug.Log("call _duck_name_timer_Elapsed");
             _current_talk_status = TalkStatus.AllSilent;
             _duck_head_anim.StopAllAnims();

@@ -33,7 +33,6 @@ namespace Calmenia.BookEngine.Born
 				private bool _hasPhoto2;
 				private bool _disableButton;
 				private bool _keyboardPresent;
-				private Timer _timer;
 				private CoroutineManager _coroutine_manager;
 
 				AUImagePicker _imagePicker = new AUImagePicker ();
@@ -157,21 +156,17 @@ namespace Calmenia.BookEngine.Born
 						if (button.name == "_3_frame1") {
 								_photoLayer = GameObject.Find ("_2_photo1").GetComponent<AULayer> ();
 								// Holding a frame that already has a photo for 3 seconds raises
-								// the popup. Releasing earlier cancels the timer in OnButtonUp.
-								// The Timers.Timer callback runs off the main thread and sets the
-								// popup opacity from there.
-								if (_hasPhoto1 && _timer == null) {
-										_timer = new Timer (3000);
-										_timer.Elapsed += displayPopup;
-										_timer.Enabled = true;
+								// the popup. Releasing earlier cancels the invoke in OnButtonUp.
+								// Invoke calls back on Unity's main thread, which sets the popup
+								// opacity.
+								if (_hasPhoto1 && !IsInvoking ("displayPopup")) {
+										Invoke ("displayPopup", 3);
 								}
 						}
 						if (button.name == "_3_frame2") {
 								_photoLayer = GameObject.Find ("_2_photo2").GetComponent<AULayer> ();
-								if (_hasPhoto2 && _timer == null) {
-										_timer = new Timer (3000);
-										_timer.Elapsed += displayPopup;
-										_timer.Enabled = true;
+								if (_hasPhoto2 && !IsInvoking ("displayPopup")) {
+										Invoke ("displayPopup", 3);
 								}
 						}
 				}
@@ -180,10 +175,7 @@ namespace Calmenia.BookEngine.Born
 
 						// The hold timer is cleared on every release, before the disable checks,
 						// so a release never leaves a pending timer behind.
-						if (_timer != null) {
-								_timer.Enabled = false;
-								_timer = null;
-						}
+						CancelInvoke ("displayPopup");
 
 						if (_disableButton)
 								return;
@@ -234,7 +226,7 @@ namespace Calmenia.BookEngine.Born
 
 				}
 
-				void displayPopup(object sender, ElapsedEventArgs e){
+				void displayPopup(){
 						_popupLayer.opacity = 1;
 				}
 
