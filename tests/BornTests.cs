@@ -447,6 +447,21 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_tap_on_the_pond_brings_the_frog_up_to_say_the_name_once_and_dive_back()
+		{
+			BrimeNiaPage11 page = Pond(out AUAnimations water, out AUAnimations frog);
+
+			page.OnLayerTouchBegan(water.GetComponent<AULayer>(), null);
+			Assert.True(frog.renderer.enabled);
+
+			// Half a second up, half a second blinking, 2 s for the name and half a second down.
+			Assert.True(BornFixture.FramesUntil(() => !frog.renderer.enabled, 150));
+			Assert.False(frog.isPlayingAnim);
+			Host.Frames(60);
+			Assert.False(frog.renderer.enabled || frog.isPlayingAnim);
+		}
+
+		[Fact]
 		public void On_page_14_the_bird_stops_talking_when_the_name_has_played_and_the_duck_can_talk_next()
 		{
 			BornPage.Scene();

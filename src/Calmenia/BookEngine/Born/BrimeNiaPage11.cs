@@ -157,18 +157,19 @@ namespace Calmenia.BookEngine.Born
 
 
 		/// <summary>
-		/// Finished clips are routed by the index they ran with: transform 0 only comes from set A,
-		/// so B follows; image 1 comes from set B, so C follows; image 3 comes from set D, which
-		/// ends the sequence.
+		/// Finished clips are routed by the index they ran with: transform 0 comes from set A (the
+		/// eye blink of set B also runs it and moves nothing on), so B follows; image 1 comes from
+		/// set B (the ripple of set D also runs it and moves nothing on), so C follows; image 3
+		/// comes from set D, which ends the sequence.
 		/// </summary>
 		public void OnAnimationEnded (AUAnimations anim) {
 			if(anim==_defaultRippleAnim) {
 				// A scheduled idle ripple that ends while the frog is out must not reset the scene
 				// under the running sequence.
 				if (!_isAnimating) { resetToDefault(); }
-			} else if(anim.defaultTransformAnimIndex==0) {
+			} else if(anim.defaultTransformAnimIndex==0 && anim!=_frogEyeAnim) {
 				playAnimationSetB();
-			} else if(anim.defaultImageAnimIndex==1) {
+			} else if(anim.defaultImageAnimIndex==1 && anim!=_rippleAnim) {
 				playAnimationSetC();
 			} else if(anim.defaultImageAnimIndex==3) {
 				resetToDefault();
