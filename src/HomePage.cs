@@ -278,15 +278,16 @@ public class HomePage : MonoBehaviour
 				else if(hit.collider.gameObject.name == "Personalization_button")
 				{
 					fPersonalizationButtonWidth = hit.collider.bounds.max.x - hit.collider.bounds.min.x;
-					// The selector slides left until only the button's width of it stays where it
-					// began. Example: initial x 5, selector width 4, button width 1 gives a final
-					// x of 5 - (4 - 1) = 2.
-					fPersonalizationSelectorFinalPos = fPersonalizationSelectorInitialPos - (fPersonalizationSelectorWidth - fPersonalizationButtonWidth);
 					// The selector opens only when it is hidden. A repeat tap while it is open
 					// does nothing here.
 					if(GameObject.Find("Personalization_Selector").renderer.enabled == false)
 					{
 						ShowPersonalizationSelector();
+						// The selector slides left until only the button's width of it stays where it
+						// began. Example: initial x 5, selector width 4, button width 1 gives a final
+						// x of 5 - (4 - 1) = 2. The initial x is the one ShowPersonalizationSelector
+						// has just captured.
+						fPersonalizationSelectorFinalPos = fPersonalizationSelectorInitialPos - (fPersonalizationSelectorWidth - fPersonalizationButtonWidth);
 						m_per_sel_anim_state = Personalization_Selector_Animstate.slideoutAnim;
 						
 						if(PageFlipScript.mBookEngineClient != null)

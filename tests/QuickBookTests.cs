@@ -57,6 +57,22 @@ namespace Reader.Tests
 	public class QuickBookReaderTests
 	{
 		[Fact]
+		public void The_first_tap_on_the_personalization_button_slides_the_selector_from_where_it_rests()
+		{
+			QuickBookFixture.Launch(new RecordingClient(), "quickbook_personalized_sample");
+			// The selector rests away from the origin, unturned, so that it slides along x.
+			Transform selector = GameObject.Find("Customization_Selector").transform;
+			selector.eulerAngles = Vector3.zero;
+			selector.position = new Vector3(2f, selector.position.y, selector.position.z);
+			float open = 2f - (GameObject.Find("Personalization_Selector").renderer.bounds.size.x - GameObject.Find("Personalization_button").collider.bounds.size.x);
+
+			QuickBookFixture.Tap("Personalization_button");
+			Host.Frames(150);
+
+			Assert.Equal(open, selector.position.x, 3);
+		}
+
+		[Fact]
 		public void LaunchBook_reaches_the_reader_home_page_with_the_sample_config()
 		{
 			var client = new RecordingClient();
