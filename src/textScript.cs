@@ -1131,14 +1131,17 @@ public class textScript : MonoBehaviour {
 					var customPath = "/Audio/pg" + pageIndex.ToString() + "ph" + ph.ToString() + "tb" + tb.ToString() + ".wav";
 					// A recorded WAV at "/Audio/pg{p}ph{ph}tb{tb}.wav" under the personalisation
 					// path is used in place of the book's audio when it exists. If a block has
-					// neither, no clip and no flag are added, and the following blocks move down
-					// an index.
+					// neither, a null clip and a false flag keep the following blocks at their own
+					// index, where autoReadBook looks them up.
 					if (PageFlpScrptObject.audioMode == PageFlipScript.AudioCustomizationMode.AudioCustomizationModeCustom && File.Exists (UrlUtils.GetLocalPathFromLocalFileUrl(PageFlipScript.personalizationDataPath + customPath))) {
 						Debug.Log (string.Concat ("Loading custom audio for reading text at path ", (PageFlipScript.personalizationDataPath + customPath)));
 						yield return StartCoroutine (loadAudio (audios, PageFlipScript.personalizationDataPath + customPath));
 						custom_audio_bools.Add(true);
 					} else if (textblock.text_audio != null) {
 						yield return StartCoroutine (loadAudio (audios, PageFlipScript.path + textblock.text_audio));
+						custom_audio_bools.Add(false);
+					} else {
+						audios.Add(null);
 						custom_audio_bools.Add(false);
 					}
 					tb++;

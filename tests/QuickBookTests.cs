@@ -73,6 +73,26 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_text_block_without_audio_keeps_the_clips_and_custom_flags_of_the_blocks_after_it_at_their_own_index()
+		{
+			PageFlipScript reader = QuickBookFixture.Launch(new RecordingClient(), "quickbook_personalized_sample");
+			string userDir = UrlUtils.GetLocalPathFromLocalFileUrl(PageFlipScript.personalizationDataPath);
+			Directory.CreateDirectory(userDir + "Audio");
+			File.Copy(BookTests.SampleBookDir("quickbook_personalized_sample") + "audio/blank.wav", userDir + "Audio/pg1ph0tb1.wav");
+			reader.bookConfig.book.pages[1].phases[0].text_blocks.Insert(0, new TextBlock { text_lines = new List<string> { "Hi." } });
+			reader.audioMode = PageFlipScript.AudioCustomizationMode.AudioCustomizationModeCustom;
+			textScript text = reader.GetComponent<textScript>();
+
+			text.StartCoroutine(text.loadAllAudio(reader.bookConfig, 1));
+			Assert.True(BookTests.FramesUntil(() => text.is_audio_custom.Count == 1));
+
+			Assert.Equal(new[] { false, true }, text.is_audio_custom[0]);
+			Assert.Equal(2, text.audioList[0].Count);
+			Assert.Null(text.audioList[0][0]);
+			Assert.NotNull(text.audioList[0][1]);
+		}
+
+		[Fact]
 		public void LaunchBook_reaches_the_reader_home_page_with_the_sample_config()
 		{
 			var client = new RecordingClient();
