@@ -1594,7 +1594,8 @@ Calmenia.BookEngine.QuickBook.INavigationBar
     /// Removes the active page. Books with two or fewer pages are left as they are. OnButtonUp
     /// never calls this on page 0. The page's entries are removed from mOriginalBGNames and the
     /// pages list at the same index, so the two stay aligned. Its thumbnail and user folder are
-    /// also removed. The folders of later pages keep their old numbers.
+    /// also removed. The folders of later pages move down one number with their pages, as do
+    /// their camera lists, named by page, and the config paths into them.
     /// </summary>
     private void deletePage()
     {
@@ -1636,6 +1637,26 @@ Calmenia.BookEngine.QuickBook.INavigationBar
         if (Directory.Exists(UrlUtils.GetLocalPathFromLocalFileUrl(mUserDataPath) + mPageDirPrefix + mActivePageIndex.ToString()))
         { 
             Directory.Delete(UrlUtils.GetLocalPathFromLocalFileUrl(mUserDataPath) + mPageDirPrefix + mActivePageIndex.ToString(), true);
+        }
+        string userDir = UrlUtils.GetLocalPathFromLocalFileUrl(mUserDataPath);
+        for (int i = mActivePageIndex; i < mBookConfig.book.pages.Count; i++)
+        {
+            if (Directory.Exists(userDir + mPageDirPrefix + (i + 1)))
+            {
+                Directory.Move(userDir + mPageDirPrefix + (i + 1), userDir + mPageDirPrefix + i);
+            }
+            if (File.Exists(userDir + mPageDirPrefix + i + "/Camera/pg" + (i + 1) + ".json"))
+            {
+                File.Move(userDir + mPageDirPrefix + i + "/Camera/pg" + (i + 1) + ".json", userDir + mPageDirPrefix + i + "/Camera/pg" + i + ".json");
+            }
+            if (mBookConfig.book.pages[i].background_image == mPageDirPrefix + (i + 1) + "/pageBG.png")
+            {
+                mBookConfig.book.pages[i].background_image = mPageDirPrefix + i + "/pageBG.png";
+            }
+            if (mBookConfig.book.pages[i].phases[0].text_audio == mPageDirPrefix + (i + 1) + "/audio.wav")
+            {
+                mBookConfig.book.pages[i].phases[0].text_audio = mPageDirPrefix + i + "/audio.wav";
+            }
         }
         // The view moves back one page. For 5 pages with page 1 deleted, the index becomes 0 and
         // is then bumped to 1, so editing never lands on the home page.

@@ -77,6 +77,41 @@ namespace Reader.Tests
 	public class BookCreatorEditorTests
 	{
 		[Fact]
+		public void A_page_after_a_deleted_page_keeps_its_recording_and_photo_under_its_new_number()
+		{
+			string userDir = BookCreatorFixture.LaunchAndEdit();
+			BookCreatorFixture.Click("Add_Delete_Button");
+			BookCreatorFixture.Click("AddPageButton");
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("CameraButton");
+			BookCreatorFixture.Click("TakeFromLibraryButton");
+			BookCreatorFixture.Click("AcceptPic");
+			BookCreatorFixture.Click("AudioButton");
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("record"));
+			BookCreatorFixture.Click(BookCreatorScene.AudioButtonCenter("x"));
+			BookCreatorFixture.SaveBook(userDir);
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Click("EditButton");
+			BookCreatorFixture.Swipe();
+
+			BookCreatorFixture.Click("Add_Delete_Button");
+			BookCreatorFixture.Click("DeletePageButton");
+			BookCreatorFixture.Click("EditButton");
+
+			string config = userDir + "new_book_config.json";
+			Assert.True(BookTests.FramesUntil(() => File.ReadAllText(config).Contains("\"text_audio\":\"_bc_page1/audio.wav\"")));
+			Assert.Contains("\"background_image\":\"_bc_page1/pageBG.png\"", File.ReadAllText(config));
+			Assert.True(File.Exists(userDir + "_bc_page1/audio.wav"));
+			Assert.False(Directory.Exists(userDir + "_bc_page2"));
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("EditButton");
+			Assert.True(BookTests.FramesUntil(() => GameObject.Find("pics0") != null));
+		}
+
+		[Fact]
 		public void A_text_block_typed_in_the_editor_is_saved_to_the_user_folder_and_shown_on_the_next_launch()
 		{
 			string userDir = BookTests.NewTempDir("creator-user") + "/";
