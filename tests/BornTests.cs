@@ -512,6 +512,29 @@ namespace Reader.Tests
 		}
 
 		[Fact]
+		public void A_layer_taken_off_a_clipping_layer_gets_its_own_material_back_while_another_keeps_the_clip_material()
+		{
+			Host.Reset();
+			AUClippingLayer clip = new GameObject("Nest").AddComponent<AUClippingLayer>();
+			Texture2D image = new Texture2D(4, 4);
+			AULayer[] eggs = new AULayer[2];
+			Material[] ownMaterials = new Material[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject egg = new GameObject("Egg" + i);
+				egg.AddComponent<MeshRenderer>().material = ownMaterials[i] = new Material(Shader.Find("ex2D/Alpha Blended")) { mainTexture = image };
+				eggs[i] = egg.AddComponent<AULayer>();
+				clip.AddLayer(eggs[i]);
+			}
+			Assert.Same(eggs[0].renderer.sharedMaterial, eggs[1].renderer.sharedMaterial);
+
+			Assert.True(clip.RemoveLayer(eggs[1]));
+
+			Assert.Same(ownMaterials[1], eggs[1].renderer.sharedMaterial);
+			Assert.Equal("BrimeNia/Alpha Blended (Clipping)", eggs[0].renderer.sharedMaterial.shader.name);
+		}
+
+		[Fact]
 		public void A_fade_of_zero_length_sends_its_end_value_at_once_and_ends()
 		{
 			Host.Reset();

@@ -18,6 +18,10 @@ namespace Calmenia.BookEngine.Born
 		/// main texture. The first material seen for a texture wins.
 		/// </summary>
 		[NonSerialized]private Dictionary<Texture2D, Material> _textureToClipMaterialTable = new Dictionary<Texture2D, Material>();
+		/// <summary>
+		/// The materials the listed layers had before they were given clip materials.
+		/// </summary>
+		[NonSerialized]private Dictionary<AULayer, Material> _layerToOriginalMaterialTable = new Dictionary<AULayer, Material>();
 		
 		private void Start()
 		{
@@ -99,13 +103,16 @@ namespace Calmenia.BookEngine.Born
 					    _layerList[i].renderer.sharedMaterial == layer.renderer.sharedMaterial)
 					{
 						noMoreReference = false;				
-						layer.renderer.material = null;
+						Material originalMaterial;
+						_layerToOriginalMaterialTable.TryGetValue(layer, out originalMaterial);
+						layer.renderer.material = originalMaterial;
 						break;
 					}
 				}
 				
 				// The texture's entry is dropped only when no remaining listed layer shares this
-				// renderer's material.
+				// renderer's material; otherwise the layer gets back the material it had before it
+				// was added.
 				if(noMoreReference && layer.renderer.sharedMaterial != null)
 				{
 					var texture = layer.renderer.sharedMaterial.mainTexture as Texture2D;
@@ -161,6 +168,7 @@ namespace Calmenia.BookEngine.Born
 		{
 			_layerList.Clear();
 			_textureToClipMaterialTable.Clear();
+			_layerToOriginalMaterialTable.Clear();
 		}
 		
 		public bool HasLayer(AULayer layer)
@@ -182,6 +190,7 @@ namespace Calmenia.BookEngine.Born
 			if(renderer != null && renderer.sharedMaterial != null)
 			{
 				
+				_layerToOriginalMaterialTable[layer] = renderer.sharedMaterial;
 				// Reading renderer.material gives this renderer its own material instance in
 				// Unity.
 				var texture = renderer.material.mainTexture as Texture2D;
