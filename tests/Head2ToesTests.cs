@@ -207,5 +207,22 @@ namespace Reader.Tests
 			Assert.True(clip.RemoveLayer(layer));
 			Assert.Equal(0, clip.ClipLayerCount());
 		}
+
+		[Fact]
+		public void A_fitted_video_stays_centred_when_loaded_again()
+		{
+			Host.Reset();
+			AUVideoSprite video = new GameObject("video").AddComponent<AUVideoSprite>();
+
+			// Two clips loaded one after another, each fitted to the box.
+			for (int load = 1; load <= 2; load++) {
+				video.Load("head2toes_video.m4v", 1366, 768, false, true);
+				video.Play(false);
+				Host.Frames(30);
+
+				// The stand-in's 1024x768 frame is fitted into 1366x768 and centred across.
+				Assert.Equal((1366f - 1024f) / 2, video.transform.localPosition.x);
+			}
+		}
 	}
 }

@@ -293,13 +293,16 @@ namespace Calmenia.BookEngine.Head2Toes
 						// centres it on the spare axis. Example: a 1920x1080 video in a 1000x1000
 						// box gives 1.92 > 1.08, so the mesh becomes 1000x562.5 and the sprite
 						// moves up by (1000-562.5)/2 = 218.75.
+						this.transform.localPosition -= _centringOffset;
 						if (videoWidth / _meshWidth > videoHeight / _meshHeight) {               
 							videoHeight *= (float)_meshWidth / videoWidth;
 							videoWidth =(float) _meshWidth;          
+							_centringOffset = new Vector3(0f, ((float)_meshHeight - videoHeight) / 2, 0f);
 							this.transform.localPosition = new Vector3(this.transform.localPosition.x, this.transform.localPosition.y + ((float)_meshHeight - videoHeight) / 2, this.transform.localPosition.z);
 						} else {
 							videoWidth = videoWidth * (float)_meshHeight / videoHeight;
 							videoHeight = (float)_meshHeight;
+							_centringOffset = new Vector3(((float)_meshWidth - videoWidth) / 2, 0f, 0f);
 							this.transform.localPosition = new Vector3(this.transform.localPosition.x +((float)_meshWidth - videoWidth) / 2, this.transform.localPosition.y, this.transform.localPosition.z);
 						}          
 						CreateMesh (new Vector2 (videoWidth, videoHeight));
@@ -779,6 +782,7 @@ namespace Calmenia.BookEngine.Head2Toes
         }
         
         bool _meshUpdated = true;
+        Vector3 _centringOffset = Vector3.zero; // offset added by the last aspect fit
         bool _playAudio = true;
     }
 }
