@@ -730,7 +730,10 @@ Calmenia.BookEngine.QuickBook.INavigationBar
 			}
 
             if (mPersonalizeMask != null)
+            {
+                mPersonalizeMask.LoadPage(index, mUserDataPath);
                 mPersonalizeMask.SetMaskPlaybackMode(false);
+            }
 
         }
         else

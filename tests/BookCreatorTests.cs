@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Calmenia.BookEngine.QuickBook;
 using UnityEngine;
 using Xunit;
 
@@ -67,6 +70,14 @@ namespace Reader.Tests
 			Host.Frames(20);
 		}
 
+		/// <summary>A swipe to the right above the buttons: the page before.</summary>
+		public static void SwipeBack()
+		{
+			Input.FeedTouch(TouchPhase.Began, new Vector2(300, 400), 0);
+			Input.FeedTouch(TouchPhase.Ended, new Vector2(900, 400), 0);
+			Host.Frames(20);
+		}
+
 		public static string[] TextBlocks()
 		{
 			return GameObject.FindGameObjectsWithTag("text").Select(t => t.GetComponent<TextMesh>().text).ToArray();
@@ -109,6 +120,42 @@ namespace Reader.Tests
 			BookCreatorFixture.Swipe();
 			BookCreatorFixture.Click("EditButton");
 			Assert.True(BookTests.FramesUntil(() => GameObject.Find("pics0") != null));
+		}
+
+		[Fact]
+		public void Resetting_or_deleting_a_page_in_the_editor_keeps_the_hotspots_of_the_page_read_before()
+		{
+			string userDir = BookCreatorFixture.LaunchAndEdit();
+			BookCreatorFixture.Click("Add_Delete_Button");
+			BookCreatorFixture.Click("AddPageButton");
+			BookCreatorFixture.SaveBook(userDir);
+			string hotspots = "[{\"mWord\":null,\"mColor\":\"rgb(255,0,0)\",\"mAudioPath\":\"0.wav\"}]";
+			foreach (string page in new[] { "_bc_page1", "_bc_page2" })
+			{
+				Directory.CreateDirectory(userDir + page + "/Mask");
+				File.WriteAllText(userDir + page + "/Mask/config.json", hotspots);
+			}
+			BookCreatorFixture.Launch(new RecordingClient(), userDir);
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("EditButton");
+			BookCreatorFixture.SwipeBack();
+
+			BookCreatorFixture.Click("ResetButton");
+			BookCreatorFixture.Click("ResetYesButton");
+
+			Assert.True(File.Exists(userDir + "_bc_page2/Mask/config.json"));
+			BookCreatorFixture.Click("EditButton");
+			BookCreatorFixture.Swipe();
+			BookCreatorFixture.Click("EditButton");
+			BookCreatorFixture.SwipeBack();
+
+			BookCreatorFixture.Click("Add_Delete_Button");
+			BookCreatorFixture.Click("DeletePageButton");
+
+			Assert.Equal(hotspots, File.ReadAllText(userDir + "_bc_page1/Mask/config.json"));
+			PersonalizeMask mask = UnityEngine.Object.FindObjectOfType<PersonalizeMask>();
+			Assert.Single((List<PersonalizeMask.PersonalizeMaskInfo>)typeof(PersonalizeMask).GetField("mMaskInfoList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mask));
 		}
 
 		[Fact]

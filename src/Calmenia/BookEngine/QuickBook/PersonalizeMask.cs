@@ -608,6 +608,8 @@ namespace Calmenia.BookEngine.QuickBook
 		public void Reset()
 		{
 			ResetHotspotInfo ();
+			// The page is no longer loaded, so the next LoadPage reads its folder again.
+			mPageIndex = -1;
 			if (Directory.Exists (UrlUtils.GetLocalPathFromLocalFileUrl(mMaskDataPathPrefix)))
 			{
 				Directory.Delete (UrlUtils.GetLocalPathFromLocalFileUrl(mMaskDataPathPrefix), true);
